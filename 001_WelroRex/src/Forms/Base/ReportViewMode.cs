@@ -1,0 +1,12 @@
+namespace WelroRex.Forms.Base
+{
+    /// <summary>
+    /// Rapor görünüm modu
+    /// </summary>
+    public enum ReportViewMode
+    {
+        Grid,
+        Chart,
+        Both
+    }
+}

@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace WelroRex.Core.Entities
+{
+    [Table("Bravatix_InvoiceGeneralDiscounts")]
+    public class InvoiceGeneralDiscount
+    {
+        public int ID { get; set; }
+
+        [DisplayName("Fatura ID")]
+        public int InvoiceId { get; set; }
+
+        [DisplayName("İndirim Türü")]
+        public int? DiscountType { get; set; }
+
+        [DisplayName("İndirim Oranı")]
+        public decimal? DiscountRate { get; set; }
+
+        [DisplayName("İndirim Tutarı")]
+        public decimal DiscountAmount { get; set; }
+
+        [DisplayName("Açıklama")]
+        public string Description { get; set; }
+    }
+}
