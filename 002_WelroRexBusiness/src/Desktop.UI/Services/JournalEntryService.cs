@@ -66,7 +66,7 @@ namespace WelroRex.Business.Services
                         EntryDate = header.EntryDate,
                         EntryType = header.EntryType,
                         Description = header.Description,
-                        SourceType = (int)EntrySourceType.Manual,
+                        SourceType = (int)JournalSourceType.Manual,
                         SourceId = null,
                         TotalDebit = totalDebit,
                         TotalCredit = totalCredit,
@@ -85,7 +85,7 @@ namespace WelroRex.Business.Services
                     if (entity == null)
                         throw new InvalidOperationException("Muhasebe fişi bulunamadı.");
 
-                    if (entity.SourceType != (int)EntrySourceType.Manual)
+                    if (entity.SourceType != (int)JournalSourceType.Manual)
                         throw new InvalidOperationException(
                             "Otomatik oluşturulmuş fişler düzenlenemez.");
 
@@ -160,7 +160,7 @@ namespace WelroRex.Business.Services
                 var entry = ctx.journalEntries.Find(entryId);
                 if (entry == null)
                     return false;
-                return entry.SourceType != (int)EntrySourceType.Manual;
+                return entry.SourceType != (int)JournalSourceType.Manual;
             }
         }
 

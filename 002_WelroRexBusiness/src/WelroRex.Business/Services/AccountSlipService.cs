@@ -147,7 +147,7 @@ namespace WelroRex.Business.Services
             }
 
             // Virman type requires total debit == total credit
-            if (header.SlipType == AccountSlipType.Virman)
+            if (header.SlipType == AccountSlipType.Transfer)
             {
                 decimal totalDebit = lines.Sum(l => l.DebitAmount);
                 decimal totalCredit = lines.Sum(l => l.CreditAmount);

@@ -96,7 +96,7 @@ namespace WelroRex.Business.Services
                                 DueDate = model.DueDate,
                                 FirmId = model.FirmId,
                                 InvoiceId = model.InvoiceId,
-                                Status = ConsignmentStatus.Open,
+                                Status = ConsignmentStatus.Waiting,
                                 Notes = model.Notes,
                                 CompanyId = model.CompanyId,
                                 CreateDate = DateTime.Now,
@@ -501,11 +501,11 @@ namespace WelroRex.Business.Services
                 .Sum();
 
             if (totalDelivered <= 0)
-                receipt.Status = ConsignmentStatus.Open;
+                receipt.Status = ConsignmentStatus.Waiting;
             else if (totalDelivered >= totalReceived)
                 receipt.Status = ConsignmentStatus.Completed;
             else
-                receipt.Status = ConsignmentStatus.PartiallyDelivered;
+                receipt.Status = ConsignmentStatus.PartialDelivery;
 
             receipt.UpdateDate = DateTime.Now;
         }

@@ -24,7 +24,7 @@ namespace WelroRex.Business.Services
                     Name = $"{year} Mali Yılı",
                     StartDate = new DateTime(year, 1, 1),
                     EndDate = new DateTime(year, 12, 31),
-                    Status = FiscalYearStatus.Acik,
+                    Status = FiscalYearStatus.Open,
                     CompanyId = companyId,
                     CreatedDate = DateTime.Now,
                     CreatedBy = createdBy
@@ -44,7 +44,7 @@ namespace WelroRex.Business.Services
                         Name = $"{monthNames[m - 1]} {year}",
                         StartDate = new DateTime(year, m, 1),
                         EndDate = new DateTime(year, m, DateTime.DaysInMonth(year, m)),
-                        Status = FiscalPeriodStatus.Açık,
+                        Status = FiscalPeriodStatus.Open,
                         CompanyId = companyId
                     };
                     ctx.fiscalPeriods.Add(period);
@@ -63,18 +63,18 @@ namespace WelroRex.Business.Services
                 if (period == null)
                     throw new InvalidOperationException("Dönem bulunamadı.");
 
-                if (period.Status == FiscalPeriodStatus.Kapali)
+                if (period.Status == FiscalPeriodStatus.Closed)
                     throw new InvalidOperationException("Bu dönem zaten kapalı.");
 
                 var previousOpen = ctx.fiscalPeriods
                     .Any(p => p.FiscalYearId == period.FiscalYearId
                            && p.PeriodNumber < period.PeriodNumber
-                           && p.Status == FiscalPeriodStatus.Açık);
+                           && p.Status == FiscalPeriodStatus.Open);
 
                 if (previousOpen)
                     throw new InvalidOperationException("Önceki dönemler kapatılmadan bu dönem kapatılamaz.");
 
-                period.Status = FiscalPeriodStatus.Kapali;
+                period.Status = FiscalPeriodStatus.Closed;
                 period.ClosedDate = DateTime.Now;
                 period.ClosedBy = closedBy;
                 ctx.SaveChanges();
@@ -89,18 +89,18 @@ namespace WelroRex.Business.Services
                 if (period == null)
                     throw new InvalidOperationException("Dönem bulunamadı.");
 
-                if (period.Status != FiscalPeriodStatus.Kapali)
+                if (period.Status != FiscalPeriodStatus.Closed)
                     return; // Already open
 
                 var nextClosed = ctx.fiscalPeriods
                     .Any(p => p.FiscalYearId == period.FiscalYearId
                            && p.PeriodNumber > period.PeriodNumber
-                           && p.Status == FiscalPeriodStatus.Kapali);
+                           && p.Status == FiscalPeriodStatus.Closed);
 
                 if (nextClosed)
                     throw new InvalidOperationException("Sonraki dönemler kapatılmışken bu dönem açılamaz. Önce sonraki dönemleri açın.");
 
-                period.Status = FiscalPeriodStatus.Açık;
+                period.Status = FiscalPeriodStatus.Open;
                 period.ClosedDate = null;
                 period.ClosedBy = null;
                 ctx.SaveChanges();
@@ -119,7 +119,7 @@ namespace WelroRex.Business.Services
                 // If no period defined, allow (flexible)
                 if (period == null) return true;
 
-                return period.Status == FiscalPeriodStatus.Açık;
+                return period.Status == FiscalPeriodStatus.Open;
             }
         }
 
@@ -132,14 +132,14 @@ namespace WelroRex.Business.Services
             {
                 var fy = ctx.fiscalYears.Find(fiscalYearId);
                 if (fy == null) throw new InvalidOperationException("Mali yıl bulunamadı.");
-                if (fy.Status == FiscalYearStatus.Kapali) throw new InvalidOperationException("Bu mali yıl zaten kapatılmış.");
+                if (fy.Status == FiscalYearStatus.Closed) throw new InvalidOperationException("Bu mali yıl zaten kapatılmış.");
 
                 // Check all periods are closed
-                var openPeriods = ctx.fiscalPeriods.Where(p => p.FiscalYearId == fiscalYearId && p.Status == FiscalPeriodStatus.Açık).ToList();
+                var openPeriods = ctx.fiscalPeriods.Where(p => p.FiscalYearId == fiscalYearId && p.Status == FiscalPeriodStatus.Open).ToList();
                 if (openPeriods.Any())
                     throw new InvalidOperationException($"Yıl sonu kapanışı için tüm dönemlerin kapatılması gerekir. {openPeriods.Count} açık dönem var.");
 
-                fy.Status = FiscalYearStatus.YilSonuIslemleri;
+                fy.Status = FiscalYearStatus.Closing;
                 ctx.SaveChanges();
             }
 
@@ -156,9 +156,9 @@ namespace WelroRex.Business.Services
                 {
                     EntryNumber = GenerateEntryNumber(ctx, companyId, "KPN"),
                     EntryDate = fy.EndDate,
-                    EntryType = EntryType.Kapama,
+                    EntryType = (int)JournalEntryType.Kapanis,
                     Description = $"{fy.Year} Yıl Sonu Kapanış Fişi",
-                    SourceType = IntegrationSourceType.Manual,
+                    SourceType = (int)JournalSourceType.Manual,
                     TotalDebit = 0,
                     TotalCredit = 0,
                     IsApproved = true,
@@ -226,9 +226,9 @@ namespace WelroRex.Business.Services
                 {
                     EntryNumber = GenerateEntryNumber(ctx, companyId, "ACS"),
                     EntryDate = new DateTime(nextYear, 1, 1),
-                    EntryType = EntryType.Acilis,
+                    EntryType = (int)JournalEntryType.Acilis,
                     Description = $"{nextYear} Açılış Fişi",
-                    SourceType = IntegrationSourceType.Manual,
+                    SourceType = (int)JournalSourceType.Manual,
                     TotalDebit = 0,
                     TotalCredit = 0,
                     IsApproved = true,
@@ -262,7 +262,7 @@ namespace WelroRex.Business.Services
                 openingEntry.TotalCredit = openCredit;
 
                 // Mark fiscal year as Kapali
-                fy.Status = FiscalYearStatus.Kapali;
+                fy.Status = FiscalYearStatus.Closed;
                 fy.ClosingEntryId = closingEntry.ID;
                 fy.OpeningEntryId = openingEntry.ID;
                 fy.ClosedDate = DateTime.Now;
@@ -283,7 +283,7 @@ namespace WelroRex.Business.Services
             {
                 var fiscalYear = ctx.fiscalYears.Find(fiscalYearId);
                 if (fiscalYear == null) throw new InvalidOperationException("Mali yıl bulunamadı.");
-                if (fiscalYear.Status != FiscalYearStatus.Kapali)
+                if (fiscalYear.Status != FiscalYearStatus.Closed)
                     throw new InvalidOperationException("Bu mali yıl kapalı değil.");
 
                 // Delete closing entry (KPN)
@@ -304,7 +304,7 @@ namespace WelroRex.Business.Services
                     if (openEntry != null) ctx.journalEntries.Remove(openEntry);
                 }
 
-                fiscalYear.Status = FiscalYearStatus.Acik;
+                fiscalYear.Status = FiscalYearStatus.Open;
                 fiscalYear.ClosingEntryId = null;
                 fiscalYear.OpeningEntryId = null;
                 fiscalYear.ClosedDate = null;
@@ -312,7 +312,7 @@ namespace WelroRex.Business.Services
 
                 // Reopen all periods
                 var periods = ctx.fiscalPeriods.Where(p => p.FiscalYearId == fiscalYearId).ToList();
-                foreach (var p in periods) { p.Status = FiscalPeriodStatus.Açık; p.ClosedDate = null; p.ClosedBy = null; }
+                foreach (var p in periods) { p.Status = FiscalPeriodStatus.Open; p.ClosedDate = null; p.ClosedBy = null; }
 
                 ctx.SaveChanges();
             }

@@ -365,7 +365,7 @@ namespace WelroRex.Business.Services
 
             if (details.Count == 0)
             {
-                order.Status = OrderStatus.Open;
+                order.Status = OrderStatus.Pending;
                 return;
             }
 
@@ -374,11 +374,11 @@ namespace WelroRex.Business.Services
 
             if (allShipped)
             {
-                order.Status = OrderStatus.Closed;
+                order.Status = OrderStatus.Shipped;
                 return;
             }
 
-            order.Status = anyShipped ? OrderStatus.PartiallyShipped : OrderStatus.Open;
+            order.Status = anyShipped ? OrderStatus.PartiallyShipped : OrderStatus.Pending;
         }
 
         private string GenerateOrderNumber(DateTime date, int? companyId)

@@ -20,11 +20,17 @@ namespace WelroRex.Core.Entities
         Suggestion = 3,
 
         [Description("Soru")]
-        Question = 4
+        Question = 4,
+
+        [Description("Lisans Talebi")]
+        License = 5
     }
 
     public enum FeedbackStatus
     {
+        [Description("Taslak")]
+        Draft = 0,
+
         [Description("Gönderildi")]
         Sent = 1,
 
@@ -41,7 +47,10 @@ namespace WelroRex.Core.Entities
         Resolved = 5,
 
         [Description("Kapatıldı")]
-        Closed = 6
+        Closed = 6,
+
+        [Description("Gönderilemedi")]
+        Failed = 7
     }
 
     [Table("Bravatix_Feedbacks")]
