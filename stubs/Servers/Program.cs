@@ -1,0 +1,45 @@
+// Stand-in for the outside HTTP servers WelroRex talks to, for runs and tests on this machine (127.0.0.1 only).
+// None of the real services can be reached here; each route below answers only as far as the program calls it.
+//   /api/license/*  the licence server: refuses every request (403), so the program's own offline trial path runs.
+// Usage: WelroRex.StandInServers [port]   (default 18080; the program's App.config points at http://127.0.0.1:18080)
+using System.Net;
+using System.Text;
+
+int port = args.Length > 0 ? int.Parse(args[0]) : 18080;
+var listener = new HttpListener();
+listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+listener.Start();
+Console.WriteLine($"WelroRex stand-in servers listening on http://127.0.0.1:{port}/");
+
+while (true)
+{
+    var context = await listener.GetContextAsync();
+    _ = Task.Run(() => Handle(context));
+}
+
+static void Handle(HttpListenerContext context)
+{
+    string path = context.Request.Url.AbsolutePath;
+    try
+    {
+        if (path.StartsWith("/api/license/", StringComparison.OrdinalIgnoreCase))
+            Reply(context, 403, "{\"error\":\"license server stand-in: request refused\"}");
+        else
+            Reply(context, 404, "{\"error\":\"not found\"}");
+    }
+    catch (Exception ex)
+    {
+        Console.Error.WriteLine($"{path}: {ex.Message}");
+        try { Reply(context, 500, "{\"error\":\"stand-in error\"}"); } catch { }
+    }
+}
+
+static void Reply(HttpListenerContext context, int status, string json)
+{
+    byte[] body = Encoding.UTF8.GetBytes(json);
+    context.Response.StatusCode = status;
+    context.Response.ContentType = "application/json; charset=utf-8";
+    context.Response.ContentLength64 = body.Length;
+    context.Response.OutputStream.Write(body, 0, body.Length);
+    context.Response.Close();
+}
