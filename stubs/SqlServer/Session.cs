@@ -1,0 +1,656 @@
+// One client connection: login, requests (SQL batches, RPC, transaction manager), and the batch executor that
+// runs T-SQL statement by statement on this connection's own PostgreSQL connection.
+using System.Net.Sockets;
+using System.Text;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+using Npgsql;
+
+namespace SqlServerStandIn;
+
+public sealed class Variable
+{
+    public SqlType Type;
+    public object Value;
+}
+
+/// <summary>Variables of one batch or one sp_executesql call.</summary>
+public sealed class Scope
+{
+    public readonly Dictionary<string, Variable> Vars = new(StringComparer.OrdinalIgnoreCase);
+    public bool InProc;
+}
+
+public sealed class Session
+{
+    public const string ProductVersion = "13.0.4001.0";
+    public static readonly string ServerName = Environment.MachineName.ToUpperInvariant();
+    public static readonly string VersionText =
+        $"Microsoft SQL Server 2016 (SP1) - {ProductVersion} (X64) - SqlServerStandIn on PostgreSQL (a stand-in, not SQL Server)";
+    static int _lastSpid = 50;
+
+    readonly TcpClient _client;
+    readonly TdsStream _io;
+    readonly TdsWriter _w = new();
+    readonly Settings _settings;
+
+    public readonly int Spid = Interlocked.Increment(ref _lastSpid);
+    public string Login = "";
+    NpgsqlConnection _pg;
+    string _pgDb, _loginDb;
+    uint _tdsVersion;
+
+    public string Database => Backend.SqlName(_pgDb);
+    public long RowCount;
+    public int LastError;
+    public int TranCount;
+    long _tranId;
+    byte[] _tranDescriptor = new byte[8];
+    bool _noCount;
+    string _isolation;
+
+    // the statement DONE token waiting to be written (with DONE_MORE if anything follows)
+    (byte token, ushort status, ushort cmd, long count)? _pending;
+    bool _requestError;
+
+    public Session(TcpClient client, Settings settings)
+    {
+        _client = client;
+        _settings = settings;
+        _io = new TdsStream(client.GetStream());
+    }
+
+    public void Run()
+    {
+        try
+        {
+            while (true)
+            {
+                var (type, status, data) = _io.ReadMessage();
+                if (data == null) return;
+                _w.Reset();
+                _pending = null;
+                _requestError = false;
+                bool keep = true;
+                if ((status & (Tds.ResetConnection | Tds.ResetConnectionSkipTran)) != 0 && _pg != null)
+                    Reset((status & Tds.ResetConnectionSkipTran) != 0);
+                switch (type)
+                {
+                    case Tds.PreLogin: PreLogin(); break;
+                    case Tds.Login7: keep = Login7(data); break;
+                    case Tds.SqlBatch: Batch(data); break;
+                    case Tds.Rpc: Rpc(data); break;
+                    case Tds.TransMgr: TransMgr(data); break;
+                    case Tds.Attention: _w.Done(Tds.Done, Tds.DoneAttn, 0, 0); break;
+                    default: return;
+                }
+                _io.WriteMessage(Tds.Reply, _w.Ms.GetBuffer(), (int)_w.Ms.Length);
+                if (!keep) return;
+                if (type == Tds.Login7) _io.PacketSize = _packetSize;
+            }
+        }
+        catch (IOException) { }
+        catch (SocketException) { }
+        catch (Exception e) { Console.Error.WriteLine($"[spid {Spid}] {e}"); }
+        finally
+        {
+            _pg?.Dispose();
+            _client.Close();
+        }
+    }
+
+    // ---------------- login ----------------
+
+    int _packetSize = 4096;
+
+    void PreLogin()
+    {
+        // VERSION, ENCRYPTION (not supported), INSTOPT, THREADID, MARS, terminator
+        var opts = new (byte token, byte[] data)[]
+        {
+            (0, new byte[] { 13, 0, 0x0F, 0xA1, 0, 0 }),
+            (1, new byte[] { 2 }),
+            (2, new byte[] { 0 }),
+            (3, Array.Empty<byte>()),
+            (4, new byte[] { 0 }),
+        };
+        int offset = opts.Length * 5 + 1;
+        foreach (var (token, data) in opts)
+        {
+            _w.U8(token);
+            _w.U8((byte)(offset >> 8)); _w.U8((byte)offset);
+            _w.U8((byte)(data.Length >> 8)); _w.U8((byte)data.Length);
+            offset += data.Length;
+        }
+        _w.U8(0xFF);
+        foreach (var (_, data) in opts) _w.Bytes(data);
+    }
+
+    bool Login7(byte[] d)
+    {
+        string Field(int at) => Encoding.Unicode.GetString(d, BitConverter.ToUInt16(d, at), BitConverter.ToUInt16(d, at + 2) * 2);
+        _tdsVersion = Math.Min(BitConverter.ToUInt32(d, 4), 0x74000004u);
+        _packetSize = Math.Clamp(BitConverter.ToInt32(d, 8), 512, 32767);
+        bool integrated = (d[25] & 0x80) != 0;
+        Login = Field(40);
+        var pw = new byte[BitConverter.ToUInt16(d, 46) * 2];
+        int pwAt = BitConverter.ToUInt16(d, 44);
+        for (int i = 0; i < pw.Length; i++) { byte b = (byte)(d[pwAt + i] ^ 0xA5); pw[i] = (byte)((b << 4) | (b >> 4)); }
+        string password = Encoding.Unicode.GetString(pw);
+        string database = Field(68);
+        if (database.Length == 0) database = "master";
+
+        if (integrated || !string.Equals(Login, _settings.Login, StringComparison.OrdinalIgnoreCase) || password != _settings.Password)
+            return LoginFailed(integrated
+                ? new TSqlException(18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14)
+                : new TSqlException(18456, $"Login failed for user '{Login}'.", 14));
+        try
+        {
+            using (var master = Backend.Open(Backend.Prefix + "master"))
+                _pgDb = Backend.Find(master, database);
+            if (_pgDb == null)
+            {
+                _w.Message(true, 4060, 1, 11, $"Cannot open database \"{database}\" requested by the login. The login failed.", ServerName, 1);
+                return LoginFailed(new TSqlException(18456, $"Login failed for user '{Login}'.", 14));
+            }
+            _pg = Backend.Open(_pgDb);
+        }
+        catch (Exception e) when (e is NpgsqlException or InvalidOperationException)
+        {
+            Console.Error.WriteLine($"[spid {Spid}] PostgreSQL: {e.Message}");
+            return LoginFailed(new TSqlException(18456, $"Login failed for user '{Login}'. Reason: the stand-in cannot reach PostgreSQL ({e.Message}).", 14));
+        }
+        _loginDb = _pgDb;
+        _w.EnvChange(1, Database, "master");
+        _w.Message(false, 5701, 2, 0, $"Changed database context to '{Database}'.", ServerName, 1);
+        _w.EnvChangeBytes(7, Tds.Collation, Array.Empty<byte>());
+        _w.EnvChange(2, "us_english", "");
+        _w.LoginAck(_tdsVersion, "Microsoft SQL Server", 13, 0, 4001);
+        _w.EnvChange(4, _packetSize.ToString(), "4096");
+        _w.Done(Tds.Done, 0, 0, 0);
+        return true;
+    }
+
+    bool LoginFailed(TSqlException e)
+    {
+        _w.Message(true, e.Number, 1, e.Class, e.Message, ServerName, 1);
+        _w.Done(Tds.Done, Tds.DoneError, 0, 0);
+        return false;
+    }
+
+    /// <summary>sp_reset_connection: what a pooled connection gets before it is used again.</summary>
+    void Reset(bool skipTran)
+    {
+        if (!skipTran && TranCount > 0) { try { Pg("ROLLBACK"); } catch (NpgsqlException) { } TranCount = 0; }
+        _noCount = false;
+        _isolation = null;
+        RowCount = 0;
+        LastError = 0;
+        if (_pgDb != _loginDb) SwitchTo(_loginDb);
+        else if (TranCount == 0) Pg("DISCARD TEMP");
+        _w.EnvChangeBytes(18, Array.Empty<byte>(), Array.Empty<byte>());
+    }
+
+    void SwitchTo(string pgDb)
+    {
+        var c = Backend.Open(pgDb);
+        _pg?.Dispose();
+        _pg = c;
+        _pgDb = pgDb;
+    }
+
+    // ---------------- requests ----------------
+
+    void Batch(byte[] data)
+    {
+        var r = new TdsReader(data);
+        if (_tdsVersion >= 0x72000000) r.AllHeaders();
+        string sql = r.Ucs2((data.Length - r.Pos) / 2);
+        RunBatch(sql, new Scope());
+        if (_pending is { } p) { _w.Done(Tds.Done, p.status, p.cmd, p.count); _pending = null; }
+        else _w.Done(Tds.Done, _requestError ? Tds.DoneError : (ushort)0, 0, 0);
+    }
+
+    void Rpc(byte[] data)
+    {
+        var r = new TdsReader(data);
+        if (_tdsVersion >= 0x72000000) r.AllHeaders();
+        while (!r.End)
+        {
+            string proc = null;
+            ushort nameLen = r.U16();
+            if (nameLen == 0xFFFF)
+            {
+                ushort id = r.U16();
+                proc = id switch { 10 => "sp_executesql", 11 => "sp_prepare", 12 => "sp_execute", 13 => "sp_prepexec", 15 => "sp_unprepare", _ => "proc#" + id };
+            }
+            else proc = r.Ucs2(nameLen);
+            r.U16(); // option flags
+            var pars = new List<(string name, bool output, SqlType type, object value)>();
+            while (!r.End && r.B[r.Pos] != 0x80 && r.B[r.Pos] != 0xFF && r.B[r.Pos] != 0xFE)
+            {
+                string name = r.BVarChar();
+                byte status = r.U8();
+                var ti = r.TypeInfo();
+                pars.Add((name, (status & 1) != 0, ti.type, r.Value(ti)));
+            }
+            RunProc(proc, pars);
+            if (!r.End) r.Pos++;
+        }
+    }
+
+    void RunProc(string proc, List<(string name, bool output, SqlType type, object value)> pars)
+    {
+        var scope = new Scope { InProc = true };
+        string name = proc.Split('.').Last().Trim('[', ']').ToLowerInvariant();
+        switch (name)
+        {
+            case "sp_executesql":
+                for (int i = 2; i < pars.Count; i++)
+                    scope.Vars[pars[i].name] = new Variable { Type = pars[i].type, Value = pars[i].type.Coerce(pars[i].value) };
+                RunBatch(pars.Count > 0 ? pars[0].value as string ?? "" : "", scope);
+                break;
+            case "sp_reset_connection":
+                Reset(false);
+                break;
+            default:
+                Error(new TSqlException(2812, $"Could not find stored procedure '{proc}'."), 1);
+                break;
+        }
+        Flush();
+        _w.ReturnStatus(0);
+        for (int i = 2; i < pars.Count; i++)
+            if (pars[i].output && scope.Vars.TryGetValue(pars[i].name, out var v))
+                _w.ReturnValue((ushort)i, pars[i].name, v.Type, v.Value);
+        _w.Done(Tds.DoneProc, _requestError ? Tds.DoneError : (ushort)0, 0, 0);
+    }
+
+    void TransMgr(byte[] data)
+    {
+        var r = new TdsReader(data);
+        r.AllHeaders();
+        ushort request = r.U16();
+        try
+        {
+            switch (request)
+            {
+                case 5: // TM_BEGIN_XACT
+                {
+                    byte iso = r.U8(); r.BVarChar();
+                    Begin(Isolation(iso));
+                    break;
+                }
+                case 7: case 8: // TM_COMMIT_XACT, TM_ROLLBACK_XACT
+                {
+                    string savepoint = r.BVarChar();
+                    byte flags = r.End ? (byte)0 : r.U8();
+                    if (request == 8 && savepoint.Length > 0) Pg("ROLLBACK TO SAVEPOINT " + Translator.Id(savepoint));
+                    else if (request == 7) { TranCount = Math.Min(TranCount, 1); Commit(); }
+                    else Rollback();
+                    if ((flags & 1) != 0) { byte iso = r.U8(); r.BVarChar(); Begin(Isolation(iso)); }
+                    break;
+                }
+                case 9: // TM_SAVE_XACT
+                    Pg("SAVEPOINT " + Translator.Id(r.BVarChar()));
+                    break;
+                default:
+                    throw new TSqlException(40517, "Distributed transactions are not supported by the SQL Server stand-in.");
+            }
+        }
+        catch (TSqlException e) { Error(e, 1); }
+        catch (PostgresException e) { Error(Backend.Map(e, Database), 1); }
+        Flush();
+        _w.Done(Tds.Done, _requestError ? Tds.DoneError : (ushort)0, 0, 0);
+    }
+
+    string Isolation(byte level) => level switch
+    {
+        1 => "READ UNCOMMITTED",
+        2 => "READ COMMITTED",
+        3 or 5 => "REPEATABLE READ",
+        4 => "SERIALIZABLE",
+        _ => _isolation,
+    };
+
+    // ---------------- transactions ----------------
+
+    void Begin(string isolation)
+    {
+        if (TranCount == 0)
+        {
+            Pg("BEGIN" + (isolation != null ? " ISOLATION LEVEL " + isolation : ""));
+            _tranDescriptor = BitConverter.GetBytes(++_tranId + ((long)Spid << 32));
+            Flush();
+            _w.EnvChangeBytes(8, _tranDescriptor, Array.Empty<byte>());
+        }
+        TranCount++;
+    }
+
+    void Commit()
+    {
+        if (TranCount == 0) throw new TSqlException(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+        if (--TranCount > 0) return;
+        _savepoints.Clear();
+        Flush();
+        try { Pg("COMMIT"); }
+        catch (PostgresException) { _w.EnvChangeBytes(10, Array.Empty<byte>(), _tranDescriptor); Backend.Invalidate(_pgDb); throw; }
+        _w.EnvChangeBytes(9, Array.Empty<byte>(), _tranDescriptor);
+    }
+
+    void Rollback()
+    {
+        if (TranCount == 0) throw new TSqlException(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+        TranCount = 0;
+        _savepoints.Clear();
+        Flush();
+        Pg("ROLLBACK");
+        Backend.Invalidate(_pgDb);
+        _w.EnvChangeBytes(10, Array.Empty<byte>(), _tranDescriptor);
+    }
+
+    // ---------------- batch executor ----------------
+
+    void RunBatch(string sql, Scope scope)
+    {
+        var parser = new TSql160Parser(true);
+        var fragment = parser.Parse(new StringReader(sql), out var errors);
+        if (errors.Count > 0)
+        {
+            var e = errors[0];
+            Error(new TSqlException(102, e.Message), e.Line);
+            return;
+        }
+        foreach (var batch in ((TSqlScript)fragment).Batches)
+            if (!RunList(batch.Statements, scope)) return;
+    }
+
+    /// <summary>Runs statements in order; false when an error ended the batch.</summary>
+    bool RunList(IEnumerable<TSqlStatement> statements, Scope scope)
+    {
+        foreach (var st in statements)
+        {
+            try
+            {
+                Exec(st, scope);
+            }
+            catch (Exception ex) when (ex is not IOException and not SocketException && (ex is PostgresException || ex is not NpgsqlException))
+            {
+                var e = ex switch
+                {
+                    TSqlException t => t,
+                    PostgresException p => Backend.Map(p, Database),
+                    OverflowException => new TSqlException(8115, "Arithmetic overflow error converting expression to data type numeric."),
+                    InvalidCastException or FormatException => new TSqlException(245, "Conversion failed: " + ex.Message),
+                    _ => new TSqlException(50000, "SqlServerStandIn: " + ex.Message),
+                };
+                if (e.Number == 50000) Console.Error.WriteLine($"[spid {Spid}] {ex}");
+                else if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] error {e.Number}: {e.Message}");
+                Error(e, st.StartLine);
+                if (e.AbortsBatch) return false;
+            }
+        }
+        return true;
+    }
+
+    void Exec(TSqlStatement st, Scope scope)
+    {
+        var tr = new Translator(this, scope);
+        switch (st)
+        {
+            case SelectStatement s:
+            {
+                string sql = tr.Select(s);
+                var res = Query(sql);
+                RowCount = res.rows.Count;
+                if (tr.Assignments.Count > 0)
+                {
+                    if (res.rows.Count > 0)
+                    {
+                        var last = res.rows[^1];
+                        for (int i = 0; i < tr.Assignments.Count; i++)
+                        {
+                            var (name, kind) = tr.Assignments[i];
+                            var v = scope.Vars.TryGetValue(name, out var x) ? x : throw new TSqlException(137, $"Must declare the scalar variable \"{name}\".");
+                            v.Value = v.Type.Coerce(last[i]);
+                        }
+                    }
+                    Done(scope, Tds.CmdSelect, RowCount);
+                    break;
+                }
+                Flush();
+                _w.ColMetadata(res.cols);
+                foreach (var row in res.rows) _w.Row(res.cols, row);
+                Done(scope, Tds.CmdSelect, RowCount);
+                break;
+            }
+            case InsertStatement s: Dml(tr.Insert(s), scope, Tds.CmdInsert); break;
+            case UpdateStatement s: Dml(tr.Update(s), scope, Tds.CmdUpdate); break;
+            case DeleteStatement s: Dml(tr.Delete(s), scope, Tds.CmdDelete); break;
+            case CreateTableStatement s:
+                Savepointed(() => { foreach (var sql in tr.CreateTable(s)) Pg(sql); });
+                Backend.Invalidate(_pgDb);
+                Done(scope, 0, -1);
+                break;
+            case DropTableStatement s:
+                Savepointed(() => Pg("DROP TABLE " + (s.IsIfExists ? "IF EXISTS " : "") + string.Join(", ", s.Objects.Select(tr.TableName))));
+                Backend.Invalidate(_pgDb);
+                Done(scope, 0, -1);
+                break;
+            case CreateDatabaseStatement s:
+                if (TranCount > 0) throw new TSqlException(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
+                Backend.Create(_pg, s.DatabaseName.Value);
+                Done(scope, 0, -1);
+                break;
+            case DropDatabaseStatement s:
+                if (TranCount > 0) throw new TSqlException(226, "DROP DATABASE statement not allowed within multi-statement transaction.");
+                foreach (var db in s.Databases)
+                {
+                    if (s.IsIfExists && Backend.Find(_pg, db.Value) == null) continue;
+                    if (string.Equals(db.Value, Database, StringComparison.OrdinalIgnoreCase))
+                        throw new TSqlException(3702, $"Cannot drop database \"{db.Value}\" because it is currently in use.");
+                    Backend.Drop(_pg, db.Value);
+                }
+                Done(scope, 0, -1);
+                break;
+            case UseStatement s:
+            {
+                if (TranCount > 0) throw new TSqlException(40517, "USE inside a transaction is not supported by the SQL Server stand-in.");
+                string pgDb = Backend.Find(_pg, s.DatabaseName.Value)
+                    ?? throw new TSqlException(911, $"Database '{s.DatabaseName.Value}' does not exist. Make sure that the name is entered correctly.");
+                string old = Database;
+                SwitchTo(pgDb);
+                Flush();
+                _w.EnvChange(1, Database, old);
+                _w.Message(false, 5701, 1, 0, $"Changed database context to '{Database}'.", ServerName, st.StartLine);
+                break;
+            }
+            case DeclareVariableStatement s:
+                foreach (var d in s.Declarations)
+                {
+                    var type = Translator.TypeOf(d.DataType, false);
+                    scope.Vars[d.VariableName.Value] = new Variable { Type = type, Value = d.Value == null ? null : type.Coerce(Eval(tr.ScalarSelect(d.Value))) };
+                }
+                break;
+            case SetVariableStatement s:
+            {
+                if (s.Expression == null || s.CursorDefinition != null) throw Translator.NotSupported(s);
+                var v = scope.Vars.TryGetValue(s.Variable.Name, out var x) ? x : throw new TSqlException(137, $"Must declare the scalar variable \"{s.Variable.Name}\".");
+                ScalarExpression e = s.AssignmentKind == AssignmentKind.Equals ? s.Expression
+                    : new BinaryExpression { FirstExpression = s.Variable, SecondExpression = s.Expression, BinaryExpressionType = s.AssignmentKind switch
+                    {
+                        AssignmentKind.AddEquals => BinaryExpressionType.Add, AssignmentKind.SubtractEquals => BinaryExpressionType.Subtract,
+                        AssignmentKind.MultiplyEquals => BinaryExpressionType.Multiply, AssignmentKind.DivideEquals => BinaryExpressionType.Divide,
+                        _ => BinaryExpressionType.Modulo,
+                    } };
+                v.Value = v.Type.Coerce(Eval(tr.ScalarSelect(e)));
+                break;
+            }
+            case BeginTransactionStatement: Begin(_isolation); break;
+            case CommitTransactionStatement: Commit(); break;
+            case RollbackTransactionStatement s:
+                if (s.Name != null && TranCount > 0 && _savepoints.Contains(s.Name.Value)) Pg("ROLLBACK TO SAVEPOINT " + Translator.Id(s.Name.Value));
+                else Rollback();
+                break;
+            case SaveTransactionStatement s:
+                if (TranCount == 0) throw new TSqlException(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
+                Pg("SAVEPOINT " + Translator.Id(s.Name.Value));
+                _savepoints.Add(s.Name.Value);
+                break;
+            case PredicateSetStatement s:
+                if ((s.Options & SetOptions.NoCount) != 0) _noCount = s.IsOn;
+                break;
+            case SetTransactionIsolationLevelStatement s:
+                _isolation = s.Level switch
+                {
+                    IsolationLevel.ReadUncommitted => "READ UNCOMMITTED",
+                    IsolationLevel.RepeatableRead or IsolationLevel.Snapshot => "REPEATABLE READ",
+                    IsolationLevel.Serializable => "SERIALIZABLE",
+                    _ => "READ COMMITTED",
+                };
+                break;
+            case IfStatement s:
+                if (Convert.ToInt32(Eval(tr.PredicateSelect(s.Predicate))) == 1) Exec(s.ThenStatement, scope);
+                else if (s.ElseStatement != null) Exec(s.ElseStatement, scope);
+                break;
+            case BeginEndBlockStatement s:
+                foreach (var inner in s.StatementList.Statements) Exec(inner, scope);
+                break;
+            case PrintStatement s:
+                Flush();
+                _w.Message(false, 0, 1, 0, Convert.ToString(Eval(tr.ScalarSelect(s.Expression)), System.Globalization.CultureInfo.InvariantCulture) ?? "", ServerName, st.StartLine);
+                break;
+            case ExecuteStatement s when s.ExecuteSpecification.ExecutableEntity is ExecutableProcedureReference p && p.ProcedureReference?.ProcedureReference?.Name is { } n
+                                         && !n.BaseIdentifier.Value.StartsWith("sp_", StringComparison.OrdinalIgnoreCase):
+                throw new TSqlException(2812, $"Could not find stored procedure '{n.BaseIdentifier.Value}'.");
+            default:
+                throw Translator.NotSupported(st);
+        }
+    }
+
+    readonly HashSet<string> _savepoints = new(StringComparer.OrdinalIgnoreCase);
+
+    void Dml(string sql, Scope scope, ushort cmd)
+    {
+        var res = Query(sql);
+        RowCount = res.affected;
+        Done(scope, cmd, res.affected);
+    }
+
+    /// <summary>The statement's DONE (DONEINPROC inside sp_executesql); count -1 = no row count.</summary>
+    void Done(Scope scope, ushort cmd, long count)
+    {
+        Flush();
+        ushort status = count >= 0 && !_noCount ? Tds.DoneCount : (ushort)0;
+        _pending = (scope.InProc ? Tds.DoneInProc : Tds.Done, status, cmd, Math.Max(count, 0));
+    }
+
+    void Flush()
+    {
+        if (_pending is { } p) _w.Done(p.token, (ushort)(p.status | Tds.DoneMore), p.cmd, p.count);
+        _pending = null;
+    }
+
+    void Error(TSqlException e, int line)
+    {
+        Flush();
+        _requestError = true;
+        LastError = e.Number;
+        _w.Message(true, e.Number, 1, e.Class, e.Message, ServerName, line);
+    }
+
+    // ---------------- PostgreSQL ----------------
+
+    void Pg(string sql)
+    {
+        if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] {sql}");
+        using var cmd = new NpgsqlCommand(sql, _pg);
+        cmd.ExecuteNonQuery();
+    }
+
+    /// <summary>Inside a transaction a failed statement is undone alone (savepoint), as in SQL Server.</summary>
+    T Savepointed<T>(Func<T> run)
+    {
+        if (TranCount == 0) return run();
+        Pg("SAVEPOINT ss_stmt");
+        try
+        {
+            var r = run();
+            Pg("RELEASE SAVEPOINT ss_stmt");
+            return r;
+        }
+        catch (PostgresException)
+        {
+            Pg("ROLLBACK TO SAVEPOINT ss_stmt");
+            throw;
+        }
+    }
+
+    void Savepointed(Action run) => Savepointed(() => { run(); return 0; });
+
+    object Eval(string sql)
+    {
+        var res = Query(sql);
+        return res.rows.Count > 0 ? res.rows[0][0] : null;
+    }
+
+    (List<Column> cols, List<object[]> rows, int affected) Query(string sql) => Savepointed(() =>
+    {
+        if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] {sql}");
+        var rows = new List<object[]>();
+        string[] names, types;
+        (uint, short)[] sources;
+        int affected;
+        using (var cmd = new NpgsqlCommand(sql, _pg))
+        using (var r = cmd.ExecuteReader())
+        {
+            int n = r.FieldCount;
+            if (n == 0)
+            {
+                while (r.NextResult()) { }
+                return (null, rows, r.RecordsAffected);
+            }
+            names = Enumerable.Range(0, n).Select(r.GetName).ToArray();
+            types = Enumerable.Range(0, n).Select(r.GetDataTypeName).ToArray();
+            sources = Backend.Sources(r);
+            while (r.Read())
+            {
+                var values = new object[n];
+                for (int i = 0; i < n; i++) values[i] = r.IsDBNull(i) ? null : r.GetValue(i);
+                rows.Add(values);
+            }
+            affected = r.RecordsAffected;
+        }
+        var info = Backend.Lookup(_pg, _pgDb, sources);
+        var cols = new List<Column>();
+        for (int i = 0; i < names.Length; i++)
+        {
+            string name = info[i] != null && string.Equals(info[i].Name, names[i], StringComparison.OrdinalIgnoreCase) ? info[i].Name
+                        : names[i] == "?column?" ? "" : names[i];
+            cols.Add(new Column(name, info[i]?.Type ?? Fit(SqlType.FromPg(StripTypmod(types[i])), rows, i)));
+        }
+        return (cols, rows, affected);
+    });
+
+    static string StripTypmod(string t) { int p = t.IndexOf('('); return p < 0 ? t : (t[..p] + t[(t.IndexOf(')') + 1)..]).Trim(); }
+
+    /// <summary>A type for a computed column that holds every value: decimal scale, string and binary length, date range.</summary>
+    static SqlType Fit(SqlType t, List<object[]> rows, int i)
+    {
+        var values = rows.Select(r => r[i]).Where(v => v != null);
+        switch (t.Kind)
+        {
+            case K.Decimal:
+                t.Scale = (byte)Math.Min(values.Select(v => v is decimal d ? (int)d.Scale : 0).DefaultIfEmpty(0).Max(), 28);
+                break;
+            case K.NVarChar:
+                if (values.Any(v => (v as string ?? v.ToString()).Length > 4000)) t.Length = -1;
+                break;
+            case K.VarBinary:
+                if (values.Any(v => v is byte[] b && b.Length > 8000)) t.Length = -1;
+                break;
+            case K.DateTime:
+                if (values.Any(v => v is DateTime d && d.Year < 1753)) t = new SqlType(K.DateTime2, 0, 0, 7);
+                break;
+        }
+        return t;
+    }
+}
