@@ -231,7 +231,7 @@ namespace WelroRex
             kullaniciAdi = !string.IsNullOrEmpty(kullaniciAdi) ? "User Id=" + kullaniciAdi + ";" : kullaniciAdi;
             sifre = !string.IsNullOrEmpty(sifre) ? "Password=" + sifre + ";" : sifre;
 
-            return $"Server ={serverName}; Database = {dbName}; {sifre} {kullaniciAdi} Trusted_Connection = True;";
+            return $"Server ={serverName}; Database = {dbName}; {sifre} {kullaniciAdi}" + (string.IsNullOrEmpty(kullaniciAdi) && string.IsNullOrEmpty(sifre) ? " Trusted_Connection = True;" : "");
         }
     }
 }
