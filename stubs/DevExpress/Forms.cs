@@ -8,7 +8,7 @@ using DevExpress.Utils;
 namespace DevExpress.XtraEditors
 {
     /// <summary>The program's form base: a plain Form with an appearance.</summary>
-    public class XtraForm : Form
+    public partial class XtraForm : Form
     {
         /// <summary>
         /// Not DevExpress: raised (sender = the form) once a form opened with ShowDialog is on screen, so that a test
@@ -33,12 +33,12 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    public class XtraUserControl : UserControl
+    public partial class XtraUserControl : UserControl
     {
     }
 
     /// <summary>Modal message box: text, caption, buttons and icon; returns the button pressed.</summary>
-    public static class XtraMessageBox
+    public static partial class XtraMessageBox
     {
         public static DialogResult Show(string text) =>
             Show(null, text, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.None);

@@ -24,7 +24,7 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 namespace DevExpress.XtraGrid
 {
     /// <summary>Grid: a find panel, a DataGridView and a summary footer, driven by its MainView (a GridView).</summary>
-    public class GridControl : UserControl, ISupportInitialize
+    public partial class GridControl : UserControl, ISupportInitialize
     {
         public const int InvalidRowHandle = int.MinValue;
         public const int NewItemRowHandle = int.MinValue + 1;
@@ -153,7 +153,7 @@ namespace DevExpress.XtraGrid
 
 namespace DevExpress.XtraGrid.Columns
 {
-    public class OptionsColumn
+    public partial class OptionsColumn
     {
         internal Action Changed;
         private bool allowEdit = true, readOnly, fixedWidth, allowSort = true, allowFocus = true;
@@ -168,14 +168,14 @@ namespace DevExpress.XtraGrid.Columns
         public bool ShowCaption { get; set; } = true;
     }
 
-    public class OptionsColumnFilter
+    public partial class OptionsColumnFilter
     {
         public bool AllowFilter { get; set; } = true;
         public bool AllowAutoFilter { get; set; } = true;
     }
 
     /// <summary>Total shown in the footer under a column (Sum, Count, Average, Min, Max) with a format such as "{0:n2}".</summary>
-    public class GridColumnSummaryItem
+    public partial class GridColumnSummaryItem
     {
         public GridColumnSummaryItem() { }
 
@@ -205,7 +205,7 @@ namespace DevExpress.XtraGrid.Columns
     }
 
     /// <summary>A column of a GridView: a field of the data source (or an unbound value), its caption, format and editor.</summary>
-    public class GridColumn
+    public partial class GridColumn
     {
         private string fieldName = string.Empty, caption;
         private int visibleIndex = -1, width = 75;
@@ -311,7 +311,7 @@ namespace DevExpress.XtraGrid.Columns
         public override string ToString() => Caption;
     }
 
-    public class GridColumnCollection : Collection<GridColumn>
+    public partial class GridColumnCollection : Collection<GridColumn>
     {
         private readonly GridView view;
 
@@ -381,7 +381,7 @@ namespace DevExpress.XtraGrid.Columns
 namespace DevExpress.XtraGrid.Views.Base
 {
     /// <summary>A view of a grid's data (GridView is the one the program uses).</summary>
-    public abstract class BaseView : Component, ISupportInitialize
+    public abstract partial class BaseView : Component, ISupportInitialize
     {
         public string Name { get; set; } = string.Empty;
 
@@ -410,7 +410,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public abstract void RefreshData();
     }
 
-    public class FocusedRowChangedEventArgs : EventArgs
+    public partial class FocusedRowChangedEventArgs : EventArgs
     {
         public FocusedRowChangedEventArgs(int prevFocusedRowHandle, int focusedRowHandle)
         {
@@ -424,7 +424,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public delegate void FocusedRowChangedEventHandler(object sender, FocusedRowChangedEventArgs e);
 
-    public class CellValueChangedEventArgs : EventArgs
+    public partial class CellValueChangedEventArgs : EventArgs
     {
         public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value)
         {
@@ -440,7 +440,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
 
-    public class CustomColumnDisplayTextEventArgs : EventArgs
+    public partial class CustomColumnDisplayTextEventArgs : EventArgs
     {
         public GridColumn Column { get; internal set; }
         public object Value { get; internal set; }
@@ -452,7 +452,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public delegate void CustomColumnDisplayTextEventHandler(object sender, CustomColumnDisplayTextEventArgs e);
 
-    public class CustomColumnDataEventArgs : EventArgs
+    public partial class CustomColumnDataEventArgs : EventArgs
     {
         public GridColumn Column { get; internal set; }
         public int ListSourceRowIndex { get; internal set; }
@@ -467,7 +467,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
 namespace DevExpress.Data
 {
-    public class RowDeletedEventArgs : EventArgs
+    public partial class RowDeletedEventArgs : EventArgs
     {
         public RowDeletedEventArgs(int rowHandle, object row)
         {
@@ -484,7 +484,7 @@ namespace DevExpress.Data
 
 namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
 {
-    public class GridHitInfo
+    public partial class GridHitInfo
     {
         public int RowHandle { get; internal set; } = GridControl.InvalidRowHandle;
         public GridColumn Column { get; internal set; }
@@ -507,7 +507,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     public enum EditorShowMode { Default, MouseDown, MouseUp, Click, MouseDownFocused }
 
     /// <summary>Options of a view; a change is applied to the grid at once.</summary>
-    public abstract class ViewOptionsBase
+    public abstract partial class ViewOptionsBase
     {
         internal Action Changed;
 
@@ -518,7 +518,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
     }
 
-    public class GridOptionsView : ViewOptionsBase
+    public partial class GridOptionsView : ViewOptionsBase
     {
         private bool showGroupPanel = true, columnAutoWidth = true, showAutoFilterRow, showIndicator = true, showFooter, showColumnHeaders = true, rowAutoHeight, enableAppearanceEvenRow;
         private NewItemRowPosition newItemRowPosition;
@@ -537,7 +537,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool ShowVerticalLines { get; set; } = true;
     }
 
-    public class GridOptionsBehavior : ViewOptionsBase
+    public partial class GridOptionsBehavior : ViewOptionsBase
     {
         private bool editable = true, readOnly;
 
@@ -550,7 +550,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public EditorShowMode EditorShowMode { get; set; }
     }
 
-    public class GridOptionsSelection : ViewOptionsBase
+    public partial class GridOptionsSelection : ViewOptionsBase
     {
         private bool multiSelect;
 
@@ -561,7 +561,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public int CheckBoxSelectorColumnWidth { get; set; }
     }
 
-    public class ColumnViewOptionsFind : ViewOptionsBase
+    public partial class ColumnViewOptionsFind : ViewOptionsBase
     {
         private bool alwaysVisible;
 
@@ -572,7 +572,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public string FindNullPrompt { get; set; } = string.Empty;
     }
 
-    public class GridOptionsCustomization : ViewOptionsBase
+    public partial class GridOptionsCustomization : ViewOptionsBase
     {
         public bool AllowGroup { get; set; } = true;
         public bool AllowFilter { get; set; } = true;
@@ -582,7 +582,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool AllowQuickHideColumns { get; set; } = true;
     }
 
-    public class RowCellStyleEventArgs : EventArgs
+    public partial class RowCellStyleEventArgs : EventArgs
     {
         public int RowHandle { get; internal set; }
         public GridColumn Column { get; internal set; }
@@ -592,7 +592,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public delegate void RowCellStyleEventHandler(object sender, RowCellStyleEventArgs e);
 
-    public class RowStyleEventArgs : EventArgs
+    public partial class RowStyleEventArgs : EventArgs
     {
         public int RowHandle { get; internal set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -605,7 +605,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// Tabular view of the grid's data source. Row handles are positions in the shown (found and sorted) rows; the data
     /// source's own index of a row is its list-source index.
     /// </summary>
-    public class GridView : BaseView
+    public partial class GridView : BaseView
     {
         private IList list = new object[0];
         private PropertyDescriptorCollection properties = PropertyDescriptorCollection.Empty;

@@ -47,7 +47,7 @@ namespace DevExpress.XtraLayout
     public enum SizeConstraintsType { Default, SupportHorzAlignment, Custom }
 
     /// <summary>An item of a layout: a control with its caption, an empty space, or a group.</summary>
-    public abstract class BaseLayoutItem : Component, ISupportInitialize
+    public abstract partial class BaseLayoutItem : Component, ISupportInitialize
     {
         private string text = string.Empty;
         private bool textVisible = true;
@@ -115,7 +115,7 @@ namespace DevExpress.XtraLayout
         }
     }
 
-    public class LayoutControlItem : BaseLayoutItem
+    public partial class LayoutControlItem : BaseLayoutItem
     {
         private Control control;
 
@@ -140,17 +140,17 @@ namespace DevExpress.XtraLayout
         }
     }
 
-    public class EmptySpaceItem : BaseLayoutItem
+    public partial class EmptySpaceItem : BaseLayoutItem
     {
         internal override int PreferredHeight(int width) => Size.Height > 0 ? Size.Height : 10;
     }
 
-    public class SimpleSeparator : BaseLayoutItem
+    public partial class SimpleSeparator : BaseLayoutItem
     {
         internal override int PreferredHeight(int width) => 6;
     }
 
-    public class LayoutGroupItemCollection : Collection<BaseLayoutItem>
+    public partial class LayoutGroupItemCollection : Collection<BaseLayoutItem>
     {
         private readonly LayoutControlGroup group;
 
@@ -180,7 +180,7 @@ namespace DevExpress.XtraLayout
     }
 
     /// <summary>A group of items, with a caption and border unless GroupBordersVisible is false.</summary>
-    public class LayoutControlGroup : BaseLayoutItem
+    public partial class LayoutControlGroup : BaseLayoutItem
     {
         internal LayoutControl RootOwner;
 
@@ -278,7 +278,7 @@ namespace DevExpress.XtraLayout
     }
 
     /// <summary>Lays out its Root group's items and draws their captions and group borders.</summary>
-    public class LayoutControl : ContainerControl, IStyleController, ISupportInitialize
+    public partial class LayoutControl : ContainerControl, IStyleController, ISupportInitialize
     {
         private LayoutControlGroup root;
         private int updating;

@@ -25,7 +25,7 @@ namespace DevExpress.XtraEditors.Controls
         Up, Down, Left, Right, SpinUp, SpinDown, SpinLeft, SpinRight, Separator
     }
 
-    public class EditorButton
+    public partial class EditorButton
     {
         public EditorButton() : this(ButtonPredefines.Ellipsis) { }
 
@@ -72,7 +72,7 @@ namespace DevExpress.XtraEditors.Controls
         }
     }
 
-    public class EditorButtonCollection : Collection<EditorButton>
+    public partial class EditorButtonCollection : Collection<EditorButton>
     {
         public event EventHandler Changed;
 
@@ -87,7 +87,7 @@ namespace DevExpress.XtraEditors.Controls
         protected override void ClearItems() { base.ClearItems(); Changed?.Invoke(this, EventArgs.Empty); }
     }
 
-    public class ButtonPressedEventArgs : EventArgs
+    public partial class ButtonPressedEventArgs : EventArgs
     {
         public ButtonPressedEventArgs(EditorButton button)
         {
@@ -100,7 +100,7 @@ namespace DevExpress.XtraEditors.Controls
     public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
 
     /// <summary>Items of a combo box editor.</summary>
-    public class ComboBoxItemCollection : Collection<object>
+    public partial class ComboBoxItemCollection : Collection<object>
     {
         private int updating;
 
@@ -136,7 +136,7 @@ namespace DevExpress.XtraEditors.Controls
         protected override void ClearItems() { base.ClearItems(); OnChanged(); }
     }
 
-    public class LookUpColumnInfo
+    public partial class LookUpColumnInfo
     {
         public LookUpColumnInfo() { }
 
@@ -162,7 +162,7 @@ namespace DevExpress.XtraEditors.Controls
         public HorzAlignment Alignment { get; set; }
     }
 
-    public class LookUpColumnInfoCollection : Collection<LookUpColumnInfo>
+    public partial class LookUpColumnInfoCollection : Collection<LookUpColumnInfo>
     {
         public void AddRange(LookUpColumnInfo[] columns)
         {
@@ -187,7 +187,7 @@ namespace DevExpress.XtraEditors.Mask
 {
     public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom }
 
-    public class MaskProperties
+    public partial class MaskProperties
     {
         public MaskType MaskType { get; set; }
         public string EditMask { get; set; } = string.Empty;
@@ -201,7 +201,7 @@ namespace DevExpress.XtraEditors.Repository
     /// Settings of an editor. An editor owns one (its Properties) and applies it whenever a setting changes; a grid column
     /// uses one as its in-place editor (ColumnEdit) and asks it for display texts and for a cell type.
     /// </summary>
-    public class RepositoryItem : Component, ISupportInitialize
+    public partial class RepositoryItem : Component, ISupportInitialize
     {
         private bool readOnly;
         private int initializing;
@@ -276,7 +276,7 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemTextEdit : RepositoryItem
+    public partial class RepositoryItemTextEdit : RepositoryItem
     {
         private int maxLength;
         private char passwordChar;
@@ -331,13 +331,13 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemMemoEdit : RepositoryItemTextEdit
+    public partial class RepositoryItemMemoEdit : RepositoryItemTextEdit
     {
         public ScrollBars ScrollBars { get; set; } = ScrollBars.Vertical;
         public bool WordWrap { get; set; } = true;
     }
 
-    public class RepositoryItemButtonEdit : RepositoryItemTextEdit
+    public partial class RepositoryItemButtonEdit : RepositoryItemTextEdit
     {
         private TextEditStyles textEditStyle;
 
@@ -355,7 +355,7 @@ namespace DevExpress.XtraEditors.Repository
         internal void RaiseButtonClick(object editor, ButtonPressedEventArgs e) => ButtonClick?.Invoke(editor, e);
     }
 
-    public class RepositoryItemPopupBase : RepositoryItemButtonEdit
+    public partial class RepositoryItemPopupBase : RepositoryItemButtonEdit
     {
         public event EventHandler Popup;
         public event EventHandler CloseUp;
@@ -364,7 +364,7 @@ namespace DevExpress.XtraEditors.Repository
         internal void RaiseCloseUp(object editor) => CloseUp?.Invoke(editor, EventArgs.Empty);
     }
 
-    public class RepositoryItemComboBox : RepositoryItemPopupBase
+    public partial class RepositoryItemComboBox : RepositoryItemPopupBase
     {
         public RepositoryItemComboBox()
         {
@@ -389,7 +389,7 @@ namespace DevExpress.XtraEditors.Repository
 
     /// <summary>Settings shared by LookUpEdit and SearchLookUpEdit: a data source whose ValueMember is the value and
     /// whose DisplayMember is shown.</summary>
-    public class RepositoryItemLookUpEditBase : RepositoryItemPopupBase
+    public partial class RepositoryItemLookUpEditBase : RepositoryItemPopupBase
     {
         private object dataSource;
         private string valueMember = string.Empty;
@@ -481,17 +481,17 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemLookUpEdit : RepositoryItemLookUpEditBase
+    public partial class RepositoryItemLookUpEdit : RepositoryItemLookUpEditBase
     {
     }
 
-    public class RepositoryItemSearchLookUpEdit : RepositoryItemLookUpEditBase
+    public partial class RepositoryItemSearchLookUpEdit : RepositoryItemLookUpEditBase
     {
         /// <summary>Grid view describing the popup's columns.</summary>
         public XtraGrid.Views.Grid.GridView View { get; set; } = new XtraGrid.Views.Grid.GridView();
     }
 
-    public class RepositoryItemDateEdit : RepositoryItemPopupBase
+    public partial class RepositoryItemDateEdit : RepositoryItemPopupBase
     {
         public RepositoryItemDateEdit()
         {
@@ -517,7 +517,7 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemSpinEdit : RepositoryItemButtonEdit
+    public partial class RepositoryItemSpinEdit : RepositoryItemButtonEdit
     {
         private decimal minValue, maxValue, increment = 1m;
         private bool isFloatValue = true;
@@ -539,11 +539,11 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemCalcEdit : RepositoryItemSpinEdit
+    public partial class RepositoryItemCalcEdit : RepositoryItemSpinEdit
     {
     }
 
-    public class RepositoryItemCheckEdit : RepositoryItem
+    public partial class RepositoryItemCheckEdit : RepositoryItem
     {
         private string caption = string.Empty;
 
@@ -561,7 +561,7 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemToggleSwitch : RepositoryItemCheckEdit
+    public partial class RepositoryItemToggleSwitch : RepositoryItemCheckEdit
     {
         private string onText = "On", offText = "Off";
 
@@ -571,7 +571,7 @@ namespace DevExpress.XtraEditors.Repository
     }
 
     /// <summary>Repository items a grid holds for its columns.</summary>
-    public class RepositoryItemCollection : Collection<RepositoryItem>
+    public partial class RepositoryItemCollection : Collection<RepositoryItem>
     {
         public void AddRange(RepositoryItem[] items)
         {

@@ -20,7 +20,7 @@ namespace DevExpress.Utils
     public enum FormatType { None, Numeric, DateTime, Custom }
 
     /// <summary>Format type and string of a displayed value (column DisplayFormat, editor DisplayFormat/EditFormat).</summary>
-    public class FormatInfo
+    public partial class FormatInfo
     {
         private FormatType formatType;
         private string formatString = string.Empty;
@@ -57,7 +57,7 @@ namespace DevExpress.Utils
         }
     }
 
-    public class TextOptions
+    public partial class TextOptions
     {
         private HorzAlignment hAlignment;
         private VertAlignment vAlignment;
@@ -79,7 +79,7 @@ namespace DevExpress.Utils
         public DataGridViewContentAlignment ToGridAlignment() => (DataGridViewContentAlignment)(int)ToContentAlignment();
     }
 
-    public class AppearanceOptions
+    public partial class AppearanceOptions
     {
         public bool UseFont { get; set; }
         public bool UseForeColor { get; set; }
@@ -90,7 +90,7 @@ namespace DevExpress.Utils
     }
 
     /// <summary>Font, colours and text options; the owning control applies them when they change.</summary>
-    public class AppearanceObject
+    public partial class AppearanceObject
     {
         private Font font;
         private Color foreColor, backColor, backColor2, borderColor;
@@ -174,7 +174,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider
     public enum ErrorType { None, Default, Information, Warning, Critical, User1, User2, User3 }
 
     /// <summary>Shows an error icon and tooltip beside a control.</summary>
-    public class DXErrorProvider : ErrorProvider
+    public partial class DXErrorProvider : ErrorProvider
     {
         public DXErrorProvider() { }
 
@@ -204,7 +204,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider
 namespace DevExpress.XtraCharts
 {
     /// <summary>Chart area; its series drawing comes with the report screens that use it.</summary>
-    public class ChartControl : Control
+    public partial class ChartControl : Control
     {
     }
 }
