@@ -1,5 +1,6 @@
-// The PostgreSQL side: one PostgreSQL database per SQL Server database, its compatibility layer in schema dbo,
-// the remembered T-SQL names and types of table columns, and SQL Server error numbers for PostgreSQL errors.
+// The PostgreSQL side: one PostgreSQL database per SQL Server database, made from a template database that holds the
+// compatibility layer (Compat.sql), the remembered T-SQL names and types of columns, and SQL Server error numbers
+// for PostgreSQL errors.
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -17,9 +18,10 @@ public static class Backend
 {
     /// <summary>SQL Server database X lives in PostgreSQL database Prefix + X (case kept, looked up case-insensitively).</summary>
     public const string Prefix = "mssql_";
+    /// <summary>The PostgreSQL database new databases are copied from (it holds the compatibility layer).</summary>
+    const string Template = "ss_template";
     public static string ConnectionString;
 
-    const int CompatVersion = 2;
     static readonly ConcurrentDictionary<string, bool> Compatible = new();
     static readonly ConcurrentDictionary<string, ConcurrentDictionary<uint, Dictionary<short, ColInfo>>> Catalogs = new();
 
@@ -49,14 +51,42 @@ public static class Backend
 
     public static string SqlName(string pgDatabase) => pgDatabase[Prefix.Length..];
 
-    /// <summary>Makes sure master exists (at start-up).</summary>
+    /// <summary>Makes sure the template and master exist (at start-up).</summary>
     public static void Bootstrap()
     {
         var b = new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres" };
         using var c = new NpgsqlConnection(b.ConnectionString);
         c.Open();
+        EnsureTemplate(c);
         if (Find(c, "master") == null) Create(c, "master");
         Open(Prefix + "master").Dispose();
+    }
+
+    static void EnsureTemplate(NpgsqlConnection c)
+    {
+        var b = new NpgsqlConnectionStringBuilder(ConnectionString) { Database = Template, Pooling = false };
+        bool exists = new NpgsqlCommand($"SELECT 1 FROM pg_database WHERE datname = '{Template}'", c).ExecuteScalar() != null;
+        if (exists)
+        {
+            using var t = new NpgsqlConnection(b.ConnectionString);
+            t.Open();
+            try { if (Convert.ToInt32(new NpgsqlCommand("SELECT dbo.__ss_version()", t).ExecuteScalar()) == CompatVersion) return; }
+            catch (PostgresException) { }
+        }
+        if (exists) new NpgsqlCommand($"DROP DATABASE \"{Template}\" WITH (FORCE)", c).ExecuteNonQuery();
+        try
+        {
+            new NpgsqlCommand($"CREATE DATABASE \"{Template}\" TEMPLATE template0 ENCODING 'UTF8' LOCALE_PROVIDER icu ICU_LOCALE 'tr-TR' LOCALE 'C.UTF-8'", c).ExecuteNonQuery();
+        }
+        catch (PostgresException e) when (e.SqlState != "42P04")
+        {
+            new NpgsqlCommand($"CREATE DATABASE \"{Template}\" TEMPLATE template0 ENCODING 'UTF8'", c).ExecuteNonQuery();
+        }
+        using (var t = new NpgsqlConnection(b.ConnectionString))
+        {
+            t.Open();
+            new NpgsqlCommand(CompatSql, t).ExecuteNonQuery();
+        }
     }
 
     public static void Create(NpgsqlConnection c, string name)
@@ -65,16 +95,9 @@ public static class Backend
             throw new TSqlException(102, $"Incorrect syntax near '{name}'.");
         if (Find(c, name) != null)
             throw new TSqlException(1801, $"Database '{name}' already exists. Choose a different database name.");
-        string q = "\"" + Prefix + name + "\"";
-        try
-        {
-            new NpgsqlCommand($"CREATE DATABASE {q} TEMPLATE template0 ENCODING 'UTF8' LOCALE_PROVIDER icu ICU_LOCALE 'tr-TR' LOCALE 'C.UTF-8'", c).ExecuteNonQuery();
-        }
-        catch (PostgresException e) when (e.SqlState != "42P04")
-        {
-            new NpgsqlCommand($"CREATE DATABASE {q} TEMPLATE template0 ENCODING 'UTF8'", c).ExecuteNonQuery();
-        }
-        Open(Prefix + name).Dispose(); // installs the compatibility layer now
+        string pg = Prefix + name;
+        new NpgsqlCommand($"CREATE DATABASE \"{pg}\" TEMPLATE \"{Template}\"", c).ExecuteNonQuery();
+        Compatible[pg] = true;
     }
 
     public static void Drop(NpgsqlConnection c, string name)
@@ -97,96 +120,18 @@ public static class Backend
             int have = 0;
             try { have = Convert.ToInt32(new NpgsqlCommand("SELECT dbo.__ss_version()", c).ExecuteScalar()); }
             catch (PostgresException) { }
-            if (have != CompatVersion)
-                new NpgsqlCommand(CompatSql.Replace("@VERSION", CompatVersion.ToString()), c).ExecuteNonQuery();
+            if (have != CompatVersion) new NpgsqlCommand(CompatSql, c).ExecuteNonQuery();
             Compatible[db] = true;
         }
     }
 
-    /// <summary>The compatibility layer every database gets (idempotent; re-run when CompatVersion changes).</summary>
-    const string CompatSql = """
-        CREATE SCHEMA IF NOT EXISTS dbo;
-        -- T-SQL compares and assigns integers to bit columns (PostgreSQL boolean): make int -> boolean implicit.
-        DO $$ BEGIN
-          UPDATE pg_catalog.pg_cast SET castcontext = 'i' WHERE castsource = 'integer'::regtype AND casttarget = 'boolean'::regtype;
-        EXCEPTION WHEN others THEN NULL; END $$;
-        -- '+' on strings
-        DO $$ BEGIN
-          IF NOT EXISTS (SELECT 1 FROM pg_operator o JOIN pg_namespace n ON n.oid = o.oprnamespace
-                         WHERE n.nspname = 'dbo' AND o.oprname = '+' AND o.oprleft = 'text'::regtype AND o.oprright = 'text'::regtype) THEN
-            CREATE OPERATOR dbo.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = pg_catalog.textcat);
-          END IF;
-        END $$;
-        CREATE OR REPLACE FUNCTION dbo.getdate() RETURNS timestamp(3) LANGUAGE sql VOLATILE AS $$ SELECT clock_timestamp()::timestamp(3) $$;
-        CREATE OR REPLACE FUNCTION dbo.getutcdate() RETURNS timestamp(3) LANGUAGE sql VOLATILE AS $$ SELECT (clock_timestamp() AT TIME ZONE 'UTC')::timestamp(3) $$;
-        CREATE OR REPLACE FUNCTION dbo.sysdatetime() RETURNS timestamp LANGUAGE sql VOLATILE AS $$ SELECT clock_timestamp()::timestamp $$;
-        CREATE OR REPLACE FUNCTION dbo.scope_identity() RETURNS numeric(38,0) LANGUAGE plpgsql VOLATILE AS $$
-          BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
-        -- Turkish-aware case folding for LIKE: I, İ, ı and i are all the same letter.
-        CREATE OR REPLACE FUNCTION dbo.tr_fold(text) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT lower(translate($1, 'İIı', 'iii')) $$;
-        CREATE OR REPLACE FUNCTION dbo.len(text) RETURNS int LANGUAGE sql IMMUTABLE AS $$ SELECT length(rtrim($1)) $$;
-        CREATE OR REPLACE FUNCTION dbo.charindex(text, text, int DEFAULT 1) RETURNS int LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE WHEN p = 0 THEN 0 ELSE p + greatest($3, 1) - 1 END
-          FROM (SELECT strpos(substr(dbo.tr_fold($2), greatest($3, 1)), dbo.tr_fold($1)) AS p) s $$;
-        CREATE OR REPLACE FUNCTION dbo.ss_part(text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE lower($1 COLLATE "C")
-            WHEN 'yy' THEN 'year' WHEN 'yyyy' THEN 'year' WHEN 'qq' THEN 'quarter' WHEN 'q' THEN 'quarter'
-            WHEN 'mm' THEN 'month' WHEN 'm' THEN 'month' WHEN 'dy' THEN 'dayofyear' WHEN 'y' THEN 'dayofyear'
-            WHEN 'dd' THEN 'day' WHEN 'd' THEN 'day' WHEN 'wk' THEN 'week' WHEN 'ww' THEN 'week'
-            WHEN 'dw' THEN 'weekday' WHEN 'w' THEN 'weekday' WHEN 'hh' THEN 'hour' WHEN 'mi' THEN 'minute' WHEN 'n' THEN 'minute'
-            WHEN 'ss' THEN 'second' WHEN 's' THEN 'second' WHEN 'ms' THEN 'millisecond' WHEN 'isowk' THEN 'iso_week' WHEN 'isoww' THEN 'iso_week'
-            ELSE lower($1) END $$;
-        CREATE OR REPLACE FUNCTION dbo.dateadd(text, numeric, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
-          SELECT $3 + trunc($2)::int * CASE dbo.ss_part($1)
-            WHEN 'year' THEN interval '1 year' WHEN 'quarter' THEN interval '3 months' WHEN 'month' THEN interval '1 month'
-            WHEN 'week' THEN interval '7 days' WHEN 'hour' THEN interval '1 hour' WHEN 'minute' THEN interval '1 minute'
-            WHEN 'second' THEN interval '1 second' WHEN 'millisecond' THEN interval '1 millisecond'
-            ELSE interval '1 day' END $$;
-        CREATE OR REPLACE FUNCTION dbo.datepart(text, timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE dbo.ss_part($1)
-            WHEN 'year' THEN extract(year FROM $2) WHEN 'quarter' THEN extract(quarter FROM $2) WHEN 'month' THEN extract(month FROM $2)
-            WHEN 'dayofyear' THEN extract(doy FROM $2) WHEN 'day' THEN extract(day FROM $2)
-            WHEN 'week' THEN floor((extract(doy FROM $2) - 1 + extract(dow FROM date_trunc('year', $2))) / 7) + 1
-            WHEN 'weekday' THEN extract(dow FROM $2) + 1 WHEN 'hour' THEN extract(hour FROM $2) WHEN 'minute' THEN extract(minute FROM $2)
-            WHEN 'second' THEN floor(extract(second FROM $2)) WHEN 'millisecond' THEN floor(extract(milliseconds FROM $2))::int % 1000
-            WHEN 'iso_week' THEN extract(week FROM $2) END::int $$;
-        CREATE OR REPLACE FUNCTION dbo.datename(text, timestamp) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE dbo.ss_part($1) WHEN 'month' THEN to_char($2, 'FMMonth') WHEN 'weekday' THEN to_char($2, 'FMDay')
-            ELSE dbo.datepart($1, $2)::text END $$;
-        CREATE OR REPLACE FUNCTION dbo.datediff(text, timestamp, timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE dbo.ss_part($1)
-            WHEN 'year' THEN extract(year FROM $3) - extract(year FROM $2)
-            WHEN 'quarter' THEN (extract(year FROM $3) * 4 + extract(quarter FROM $3)) - (extract(year FROM $2) * 4 + extract(quarter FROM $2))
-            WHEN 'month' THEN (extract(year FROM $3) * 12 + extract(month FROM $3)) - (extract(year FROM $2) * 12 + extract(month FROM $2))
-            WHEN 'week' THEN ((($3::date - extract(dow FROM $3)::int) - ($2::date - extract(dow FROM $2)::int)) / 7)
-            WHEN 'hour' THEN (extract(epoch FROM date_trunc('hour', $3)) - extract(epoch FROM date_trunc('hour', $2))) / 3600
-            WHEN 'minute' THEN (extract(epoch FROM date_trunc('minute', $3)) - extract(epoch FROM date_trunc('minute', $2))) / 60
-            WHEN 'second' THEN extract(epoch FROM date_trunc('second', $3)) - extract(epoch FROM date_trunc('second', $2))
-            WHEN 'millisecond' THEN (extract(epoch FROM date_trunc('milliseconds', $3)) - extract(epoch FROM date_trunc('milliseconds', $2))) * 1000
-            ELSE $3::date - $2::date END::int $$;
-        CREATE OR REPLACE FUNCTION dbo.ss_style(int) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE $1 WHEN 1 THEN 'MM/DD/YY' WHEN 101 THEN 'MM/DD/YYYY' WHEN 2 THEN 'YY.MM.DD' WHEN 102 THEN 'YYYY.MM.DD'
-            WHEN 3 THEN 'DD/MM/YY' WHEN 103 THEN 'DD/MM/YYYY' WHEN 4 THEN 'DD.MM.YY' WHEN 104 THEN 'DD.MM.YYYY'
-            WHEN 5 THEN 'DD-MM-YY' WHEN 105 THEN 'DD-MM-YYYY' WHEN 106 THEN 'DD Mon YYYY' WHEN 108 THEN 'HH24:MI:SS'
-            WHEN 110 THEN 'MM-DD-YYYY' WHEN 111 THEN 'YYYY/MM/DD' WHEN 11 THEN 'YY/MM/DD' WHEN 112 THEN 'YYYYMMDD' WHEN 12 THEN 'YYMMDD'
-            WHEN 20 THEN 'YYYY-MM-DD HH24:MI:SS' WHEN 120 THEN 'YYYY-MM-DD HH24:MI:SS' WHEN 21 THEN 'YYYY-MM-DD HH24:MI:SS.MS'
-            WHEN 121 THEN 'YYYY-MM-DD HH24:MI:SS.MS' WHEN 23 THEN 'YYYY-MM-DD' WHEN 126 THEN 'YYYY-MM-DD"T"HH24:MI:SS.MS'
-            ELSE 'Mon DD YYYY HH12:MIAM' END $$;
-        CREATE OR REPLACE FUNCTION dbo.ss_convert_text(timestamp, int) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT to_char($1, dbo.ss_style($2)) $$;
-        CREATE OR REPLACE FUNCTION dbo.ss_convert_ts(text, int) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
-          SELECT CASE WHEN $2 IN (0, 100, 120, 121, 20, 21, 23, 126) THEN $1::timestamp ELSE to_timestamp($1, dbo.ss_style($2))::timestamp END $$;
-        CREATE OR REPLACE FUNCTION dbo.db_name() RETURNS text LANGUAGE sql STABLE AS $$ SELECT substr(current_database(), 7) $$;
-        CREATE OR REPLACE FUNCTION dbo.db_id(text) RETURNS int LANGUAGE sql STABLE AS $$
-          SELECT CASE WHEN lower($1 COLLATE "C") = 'master' THEN 1
-            ELSE (SELECT oid::int FROM pg_database WHERE lower(datname::text COLLATE "C") = lower(('mssql_' || $1) COLLATE "C")) END $$;
-        CREATE OR REPLACE FUNCTION dbo.db_name(int) RETURNS text LANGUAGE sql STABLE AS $$
-          SELECT CASE WHEN $1 = 1 THEN 'master' ELSE (SELECT substr(datname, 7) FROM pg_database WHERE oid = $1 AND datname LIKE 'mssql\_%') END $$;
-        CREATE OR REPLACE FUNCTION dbo.__ss_version() RETURNS int LANGUAGE sql IMMUTABLE AS $$ SELECT @VERSION $$;
-        """;
+    /// <summary>The compatibility layer every database gets (Compat.sql; idempotent). Its version is a hash of its text,
+    /// so a database whose layer is older gets the new one when it is opened.</summary>
+    static readonly string CompatText = new StreamReader(typeof(Backend).Assembly.GetManifestResourceStream("SqlServerStandIn.Compat.sql")!).ReadToEnd();
+    static readonly int CompatVersion = BitConverter.ToInt32(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(CompatText))) & 0x7FFFFFFF;
+    static readonly string CompatSql = CompatText.Replace("@VERSION", CompatVersion.ToString());
 
-    // ---- remembered T-SQL names and types of table columns (PostgreSQL column comments "Name<TAB>type") ----
-
-    public static string ColumnComment(string name, SqlType type) => name + "\t" + type;
+    // ---- remembered T-SQL names and types of columns (PostgreSQL column comments "Name<TAB>type<TAB>...") ----
 
     public static void Invalidate(string pgDatabase) => Catalogs.TryRemove(pgDatabase, out _);
 
@@ -204,8 +149,8 @@ public static class Backend
                 while (r.Read())
                 {
                     var parts = r.GetString(2).Split('\t');
-                    if (parts.Length != 2) continue;
-                    try { found[(uint)r.GetFieldValue<uint>(0)][(short)r.GetInt32(1)] = new ColInfo { Name = parts[0], Type = SqlType.Parse(parts[1]) }; }
+                    if (parts.Length < 2) continue;
+                    try { found[(uint)r.GetFieldValue<uint>(0)][(short)r.GetInt32(1)] = new ColInfo { Name = parts[0], Type = parts[1] == "" ? null : SqlType.Parse(parts[1]) }; }
                     catch (TSqlException) { }
                 }
             }
@@ -275,6 +220,10 @@ public static class Backend
             case "40001": case "40P01": return new(1205, "Transaction was deadlocked on lock resources with another process and has been chosen as the deadlock victim. Rerun the transaction.", 13);
             case "3D000": return new(911, $"Database '{Quoted(e.MessageText)}' does not exist. Make sure that the name is entered correctly.");
             case "42P04": return new(1801, $"Database '{Quoted(e.MessageText)}' already exists. Choose a different database name.");
+            case "ZS000": // raised by the compatibility layer as 'number|message'
+                int bar = e.MessageText.IndexOf('|');
+                return new(int.Parse(e.MessageText[..bar]), e.MessageText[(bar + 1)..]);
+            case "2BP01": return new(3729, $"Cannot drop or alter an object because other objects depend on it. ({e.MessageText})");
             default: return new(50000, $"{e.MessageText} (PostgreSQL {e.SqlState})");
         }
     }

@@ -1,5 +1,5 @@
-// One client connection: login, requests (SQL batches, RPC, transaction manager), and the batch executor that
-// runs T-SQL statement by statement on this connection's own PostgreSQL connection.
+// One client connection: login, requests (SQL batches, RPC, transaction manager), transactions, and this
+// connection's own PostgreSQL connection; the batch executor is in Executor.cs.
 using System.Net.Sockets;
 using System.Text;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
@@ -17,10 +17,11 @@ public sealed class Variable
 public sealed class Scope
 {
     public readonly Dictionary<string, Variable> Vars = new(StringComparer.OrdinalIgnoreCase);
+    public readonly List<string> TableVariables = new();
     public bool InProc;
 }
 
-public sealed class Session
+public sealed partial class Session
 {
     public const string ProductVersion = "13.0.4001.0";
     public static readonly string ServerName = Environment.MachineName.ToUpperInvariant();
@@ -47,6 +48,7 @@ public sealed class Session
     byte[] _tranDescriptor = new byte[8];
     bool _noCount;
     string _isolation;
+    public bool DdlInTransaction;
 
     // the statement DONE token waiting to be written (with DONE_MORE if anything follows)
     (byte token, ushort status, ushort cmd, long count)? _pending;
@@ -59,30 +61,75 @@ public sealed class Session
         _io = new TdsStream(client.GetStream());
     }
 
+    // Requests are read by a thread of their own, so that an Attention (the client's cancel, e.g. at its command
+    // timeout) stops the PostgreSQL statement that runs; the reply to the request then ends with DONE_ATTN.
+    readonly System.Collections.Concurrent.BlockingCollection<(byte type, byte status, byte[] data)> _inbox = new();
+    volatile NpgsqlCommand _running;
+    volatile bool _busy, _attention;
+
+    sealed class AttentionSignal : Exception { }
+
+    void ReadRequests()
+    {
+        (byte type, byte status, byte[] data) m = (0, 0, null);
+        try
+        {
+            do
+            {
+                m = _io.ReadMessage();
+                if ((m.type == Tds.Attention || m.data == null) && _busy) // cancelled, or the client went away
+                {
+                    _attention = true;
+                    try { _running?.Cancel(); } catch (Exception) { }
+                }
+                _inbox.Add(m);
+            } while (m.data != null);
+        }
+        catch (Exception)
+        {
+            if (_busy) { _attention = true; try { _running?.Cancel(); } catch (Exception) { } }
+            _inbox.Add((0, 0, null));
+        }
+    }
+
     public void Run()
     {
+        new Thread(ReadRequests) { IsBackground = true }.Start();
+        bool answered = false; // the last Attention was answered with its request's reply
         try
         {
             while (true)
             {
-                var (type, status, data) = _io.ReadMessage();
+                var (type, status, data) = _inbox.Take();
                 if (data == null) return;
                 _w.Reset();
                 _pending = null;
                 _requestError = false;
                 bool keep = true;
-                if ((status & (Tds.ResetConnection | Tds.ResetConnectionSkipTran)) != 0 && _pg != null)
-                    Reset((status & Tds.ResetConnectionSkipTran) != 0);
-                switch (type)
+                if (type == Tds.Attention && answered) { answered = false; continue; }
+                _busy = true;
+                try
                 {
-                    case Tds.PreLogin: PreLogin(); break;
-                    case Tds.Login7: keep = Login7(data); break;
-                    case Tds.SqlBatch: Batch(data); break;
-                    case Tds.Rpc: Rpc(data); break;
-                    case Tds.TransMgr: TransMgr(data); break;
-                    case Tds.Attention: _w.Done(Tds.Done, Tds.DoneAttn, 0, 0); break;
-                    default: return;
+                    if ((status & (Tds.ResetConnection | Tds.ResetConnectionSkipTran)) != 0 && _pg != null)
+                        Reset((status & Tds.ResetConnectionSkipTran) != 0);
+                    switch (type)
+                    {
+                        case Tds.PreLogin: PreLogin(); break;
+                        case Tds.Login7: keep = Login7(data); break;
+                        case Tds.SqlBatch: Batch(data); break;
+                        case Tds.Rpc: Rpc(data); break;
+                        case Tds.TransMgr: TransMgr(data); break;
+                        case Tds.Attention: _w.Done(Tds.Done, Tds.DoneAttn, 0, 0); break;
+                        default: return;
+                    }
                 }
+                catch (AttentionSignal)
+                {
+                    _w.Reset();
+                    _w.Done(Tds.Done, Tds.DoneAttn, 0, 0);
+                    answered = true;
+                }
+                finally { _busy = false; _attention = false; }
                 _io.WriteMessage(Tds.Reply, _w.Ms.GetBuffer(), (int)_w.Ms.Length);
                 if (!keep) return;
                 if (type == Tds.Login7) _io.PacketSize = _packetSize;
@@ -96,6 +143,16 @@ public sealed class Session
             _pg?.Dispose();
             _client.Close();
         }
+    }
+
+    /// <summary>Runs a PostgreSQL command; a cancelled one (the client's Attention) ends the whole request.</summary>
+    T Run<T>(NpgsqlCommand cmd, Func<NpgsqlCommand, T> run)
+    {
+        if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] {cmd.CommandText}");
+        _running = cmd;
+        try { return run(cmd); }
+        catch (Exception e) when (_attention && e is OperationCanceledException or PostgresException { SqlState: "57014" }) { throw new AttentionSignal(); }
+        finally { _running = null; }
     }
 
     // ---------------- login ----------------
@@ -240,27 +297,14 @@ public sealed class Session
 
     void RunProc(string proc, List<(string name, bool output, SqlType type, object value)> pars)
     {
-        var scope = new Scope { InProc = true };
-        string name = proc.Split('.').Last().Trim('[', ']').ToLowerInvariant();
-        switch (name)
-        {
-            case "sp_executesql":
-                for (int i = 2; i < pars.Count; i++)
-                    scope.Vars[pars[i].name] = new Variable { Type = pars[i].type, Value = pars[i].type.Coerce(pars[i].value) };
-                RunBatch(pars.Count > 0 ? pars[0].value as string ?? "" : "", scope);
-                break;
-            case "sp_reset_connection":
-                Reset(false);
-                break;
-            default:
-                Error(new TSqlException(2812, $"Could not find stored procedure '{proc}'."), 1);
-                break;
-        }
+        var args = pars.Select(p => new ProcArg { Name = string.IsNullOrEmpty(p.name) ? null : p.name, Output = p.output, Type = p.type, Value = p.value }).ToList();
+        try { CallProc(proc, args); }
+        catch (TSqlException e) { Report(e); }
+        catch (PostgresException e) { Report(Backend.Map(e, Database)); }
         Flush();
         _w.ReturnStatus(0);
-        for (int i = 2; i < pars.Count; i++)
-            if (pars[i].output && scope.Vars.TryGetValue(pars[i].name, out var v))
-                _w.ReturnValue((ushort)i, pars[i].name, v.Type, v.Value);
+        for (int i = 0; i < args.Count; i++)
+            if (args[i].Output) _w.ReturnValue((ushort)i, pars[i].name, args[i].Type, args[i].Value);
         _w.Done(Tds.DoneProc, _requestError ? Tds.DoneError : (ushort)0, 0, 0);
     }
 
@@ -333,6 +377,8 @@ public sealed class Session
         Flush();
         try { Pg("COMMIT"); }
         catch (PostgresException) { _w.EnvChangeBytes(10, Array.Empty<byte>(), _tranDescriptor); Backend.Invalidate(_pgDb); throw; }
+        if (DdlInTransaction) Backend.Invalidate(_pgDb); // other connections may have read the catalog before the commit
+        DdlInTransaction = false;
         _w.EnvChangeBytes(9, Array.Empty<byte>(), _tranDescriptor);
     }
 
@@ -344,196 +390,11 @@ public sealed class Session
         Flush();
         Pg("ROLLBACK");
         Backend.Invalidate(_pgDb);
+        DdlInTransaction = false;
         _w.EnvChangeBytes(10, Array.Empty<byte>(), _tranDescriptor);
     }
 
-    // ---------------- batch executor ----------------
-
-    void RunBatch(string sql, Scope scope)
-    {
-        var parser = new TSql160Parser(true);
-        var fragment = parser.Parse(new StringReader(sql), out var errors);
-        if (errors.Count > 0)
-        {
-            var e = errors[0];
-            Error(new TSqlException(102, e.Message), e.Line);
-            return;
-        }
-        foreach (var batch in ((TSqlScript)fragment).Batches)
-            if (!RunList(batch.Statements, scope)) return;
-    }
-
-    /// <summary>Runs statements in order; false when an error ended the batch.</summary>
-    bool RunList(IEnumerable<TSqlStatement> statements, Scope scope)
-    {
-        foreach (var st in statements)
-        {
-            try
-            {
-                Exec(st, scope);
-            }
-            catch (Exception ex) when (ex is not IOException and not SocketException && (ex is PostgresException || ex is not NpgsqlException))
-            {
-                var e = ex switch
-                {
-                    TSqlException t => t,
-                    PostgresException p => Backend.Map(p, Database),
-                    OverflowException => new TSqlException(8115, "Arithmetic overflow error converting expression to data type numeric."),
-                    InvalidCastException or FormatException => new TSqlException(245, "Conversion failed: " + ex.Message),
-                    _ => new TSqlException(50000, "SqlServerStandIn: " + ex.Message),
-                };
-                if (e.Number == 50000) Console.Error.WriteLine($"[spid {Spid}] {ex}");
-                else if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] error {e.Number}: {e.Message}");
-                Error(e, st.StartLine);
-                if (e.AbortsBatch) return false;
-            }
-        }
-        return true;
-    }
-
-    void Exec(TSqlStatement st, Scope scope)
-    {
-        var tr = new Translator(this, scope);
-        switch (st)
-        {
-            case SelectStatement s:
-            {
-                string sql = tr.Select(s);
-                var res = Query(sql);
-                RowCount = res.rows.Count;
-                if (tr.Assignments.Count > 0)
-                {
-                    if (res.rows.Count > 0)
-                    {
-                        var last = res.rows[^1];
-                        for (int i = 0; i < tr.Assignments.Count; i++)
-                        {
-                            var (name, kind) = tr.Assignments[i];
-                            var v = scope.Vars.TryGetValue(name, out var x) ? x : throw new TSqlException(137, $"Must declare the scalar variable \"{name}\".");
-                            v.Value = v.Type.Coerce(last[i]);
-                        }
-                    }
-                    Done(scope, Tds.CmdSelect, RowCount);
-                    break;
-                }
-                Flush();
-                _w.ColMetadata(res.cols);
-                foreach (var row in res.rows) _w.Row(res.cols, row);
-                Done(scope, Tds.CmdSelect, RowCount);
-                break;
-            }
-            case InsertStatement s: Dml(tr.Insert(s), scope, Tds.CmdInsert); break;
-            case UpdateStatement s: Dml(tr.Update(s), scope, Tds.CmdUpdate); break;
-            case DeleteStatement s: Dml(tr.Delete(s), scope, Tds.CmdDelete); break;
-            case CreateTableStatement s:
-                Savepointed(() => { foreach (var sql in tr.CreateTable(s)) Pg(sql); });
-                Backend.Invalidate(_pgDb);
-                Done(scope, 0, -1);
-                break;
-            case DropTableStatement s:
-                Savepointed(() => Pg("DROP TABLE " + (s.IsIfExists ? "IF EXISTS " : "") + string.Join(", ", s.Objects.Select(tr.TableName))));
-                Backend.Invalidate(_pgDb);
-                Done(scope, 0, -1);
-                break;
-            case CreateDatabaseStatement s:
-                if (TranCount > 0) throw new TSqlException(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
-                Backend.Create(_pg, s.DatabaseName.Value);
-                Done(scope, 0, -1);
-                break;
-            case DropDatabaseStatement s:
-                if (TranCount > 0) throw new TSqlException(226, "DROP DATABASE statement not allowed within multi-statement transaction.");
-                foreach (var db in s.Databases)
-                {
-                    if (s.IsIfExists && Backend.Find(_pg, db.Value) == null) continue;
-                    if (string.Equals(db.Value, Database, StringComparison.OrdinalIgnoreCase))
-                        throw new TSqlException(3702, $"Cannot drop database \"{db.Value}\" because it is currently in use.");
-                    Backend.Drop(_pg, db.Value);
-                }
-                Done(scope, 0, -1);
-                break;
-            case UseStatement s:
-            {
-                if (TranCount > 0) throw new TSqlException(40517, "USE inside a transaction is not supported by the SQL Server stand-in.");
-                string pgDb = Backend.Find(_pg, s.DatabaseName.Value)
-                    ?? throw new TSqlException(911, $"Database '{s.DatabaseName.Value}' does not exist. Make sure that the name is entered correctly.");
-                string old = Database;
-                SwitchTo(pgDb);
-                Flush();
-                _w.EnvChange(1, Database, old);
-                _w.Message(false, 5701, 1, 0, $"Changed database context to '{Database}'.", ServerName, st.StartLine);
-                break;
-            }
-            case DeclareVariableStatement s:
-                foreach (var d in s.Declarations)
-                {
-                    var type = Translator.TypeOf(d.DataType, false);
-                    scope.Vars[d.VariableName.Value] = new Variable { Type = type, Value = d.Value == null ? null : type.Coerce(Eval(tr.ScalarSelect(d.Value))) };
-                }
-                break;
-            case SetVariableStatement s:
-            {
-                if (s.Expression == null || s.CursorDefinition != null) throw Translator.NotSupported(s);
-                var v = scope.Vars.TryGetValue(s.Variable.Name, out var x) ? x : throw new TSqlException(137, $"Must declare the scalar variable \"{s.Variable.Name}\".");
-                ScalarExpression e = s.AssignmentKind == AssignmentKind.Equals ? s.Expression
-                    : new BinaryExpression { FirstExpression = s.Variable, SecondExpression = s.Expression, BinaryExpressionType = s.AssignmentKind switch
-                    {
-                        AssignmentKind.AddEquals => BinaryExpressionType.Add, AssignmentKind.SubtractEquals => BinaryExpressionType.Subtract,
-                        AssignmentKind.MultiplyEquals => BinaryExpressionType.Multiply, AssignmentKind.DivideEquals => BinaryExpressionType.Divide,
-                        _ => BinaryExpressionType.Modulo,
-                    } };
-                v.Value = v.Type.Coerce(Eval(tr.ScalarSelect(e)));
-                break;
-            }
-            case BeginTransactionStatement: Begin(_isolation); break;
-            case CommitTransactionStatement: Commit(); break;
-            case RollbackTransactionStatement s:
-                if (s.Name != null && TranCount > 0 && _savepoints.Contains(s.Name.Value)) Pg("ROLLBACK TO SAVEPOINT " + Translator.Id(s.Name.Value));
-                else Rollback();
-                break;
-            case SaveTransactionStatement s:
-                if (TranCount == 0) throw new TSqlException(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
-                Pg("SAVEPOINT " + Translator.Id(s.Name.Value));
-                _savepoints.Add(s.Name.Value);
-                break;
-            case PredicateSetStatement s:
-                if ((s.Options & SetOptions.NoCount) != 0) _noCount = s.IsOn;
-                break;
-            case SetTransactionIsolationLevelStatement s:
-                _isolation = s.Level switch
-                {
-                    IsolationLevel.ReadUncommitted => "READ UNCOMMITTED",
-                    IsolationLevel.RepeatableRead or IsolationLevel.Snapshot => "REPEATABLE READ",
-                    IsolationLevel.Serializable => "SERIALIZABLE",
-                    _ => "READ COMMITTED",
-                };
-                break;
-            case IfStatement s:
-                if (Convert.ToInt32(Eval(tr.PredicateSelect(s.Predicate))) == 1) Exec(s.ThenStatement, scope);
-                else if (s.ElseStatement != null) Exec(s.ElseStatement, scope);
-                break;
-            case BeginEndBlockStatement s:
-                foreach (var inner in s.StatementList.Statements) Exec(inner, scope);
-                break;
-            case PrintStatement s:
-                Flush();
-                _w.Message(false, 0, 1, 0, Convert.ToString(Eval(tr.ScalarSelect(s.Expression)), System.Globalization.CultureInfo.InvariantCulture) ?? "", ServerName, st.StartLine);
-                break;
-            case ExecuteStatement s when s.ExecuteSpecification.ExecutableEntity is ExecutableProcedureReference p && p.ProcedureReference?.ProcedureReference?.Name is { } n
-                                         && !n.BaseIdentifier.Value.StartsWith("sp_", StringComparison.OrdinalIgnoreCase):
-                throw new TSqlException(2812, $"Could not find stored procedure '{n.BaseIdentifier.Value}'.");
-            default:
-                throw Translator.NotSupported(st);
-        }
-    }
-
     readonly HashSet<string> _savepoints = new(StringComparer.OrdinalIgnoreCase);
-
-    void Dml(string sql, Scope scope, ushort cmd)
-    {
-        var res = Query(sql);
-        RowCount = res.affected;
-        Done(scope, cmd, res.affected);
-    }
 
     /// <summary>The statement's DONE (DONEINPROC inside sp_executesql); count -1 = no row count.</summary>
     void Done(Scope scope, ushort cmd, long count)
@@ -554,16 +415,15 @@ public sealed class Session
         Flush();
         _requestError = true;
         LastError = e.Number;
-        _w.Message(true, e.Number, 1, e.Class, e.Message, ServerName, line);
+        _w.Message(true, e.Number, e.State, e.Class, e.Message, ServerName, line);
     }
 
     // ---------------- PostgreSQL ----------------
 
     void Pg(string sql)
     {
-        if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] {sql}");
         using var cmd = new NpgsqlCommand(sql, _pg);
-        cmd.ExecuteNonQuery();
+        Run(cmd, c => c.ExecuteNonQuery());
     }
 
     /// <summary>Inside a transaction a failed statement is undone alone (savepoint), as in SQL Server.</summary>
@@ -577,7 +437,7 @@ public sealed class Session
             Pg("RELEASE SAVEPOINT ss_stmt");
             return r;
         }
-        catch (PostgresException)
+        catch (Exception e) when (e is PostgresException or AttentionSignal)
         {
             Pg("ROLLBACK TO SAVEPOINT ss_stmt");
             throw;
@@ -594,19 +454,18 @@ public sealed class Session
 
     (List<Column> cols, List<object[]> rows, int affected) Query(string sql) => Savepointed(() =>
     {
-        if (_settings.LogSql) Console.Error.WriteLine($"[spid {Spid}] {sql}");
         var rows = new List<object[]>();
-        string[] names, types;
-        (uint, short)[] sources;
-        int affected;
-        using (var cmd = new NpgsqlCommand(sql, _pg))
-        using (var r = cmd.ExecuteReader())
+        string[] names = null, types = null;
+        (uint, short)[] sources = null;
+        using var cmd = new NpgsqlCommand(sql, _pg);
+        int affected = Run(cmd, c =>
         {
+            using var r = c.ExecuteReader();
             int n = r.FieldCount;
             if (n == 0)
             {
                 while (r.NextResult()) { }
-                return (null, rows, r.RecordsAffected);
+                return r.RecordsAffected;
             }
             names = Enumerable.Range(0, n).Select(r.GetName).ToArray();
             types = Enumerable.Range(0, n).Select(r.GetDataTypeName).ToArray();
@@ -617,8 +476,9 @@ public sealed class Session
                 for (int i = 0; i < n; i++) values[i] = r.IsDBNull(i) ? null : r.GetValue(i);
                 rows.Add(values);
             }
-            affected = r.RecordsAffected;
-        }
+            return r.RecordsAffected;
+        });
+        if (names == null) return (null, rows, affected);
         var info = Backend.Lookup(_pg, _pgDb, sources);
         var cols = new List<Column>();
         for (int i = 0; i < names.Length; i++)

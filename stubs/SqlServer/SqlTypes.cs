@@ -124,6 +124,17 @@ public sealed class SqlType
         _ => "bytea",
     };
 
+    /// <summary>PostgreSQL's format_type() of PgType: to tell whether ALTER COLUMN changes the stored type.</summary>
+    public string PgFormat => Kind switch
+    {
+        K.NVarChar or K.VarChar => Length == -1 ? "text" : $"character varying({Length})",
+        K.NChar or K.Char => $"character({Length})",
+        K.DateTime or K.SmallDateTime or K.DateTime2 or K.Time => PgType + " without time zone",
+        K.DateTimeOffset => $"timestamp({Math.Min((int)Scale, 6)}) with time zone",
+        K.Float => "double precision",
+        _ => PgType,
+    };
+
     /// <summary>The T-SQL type SqlClient would see for a PostgreSQL result column without catalog information.</summary>
     public static SqlType FromPg(string pgTypeName) => pgTypeName switch
     {
@@ -219,7 +230,10 @@ public sealed class TSqlException : Exception
 {
     public int Number;
     public byte Class;
+    public byte State = 1;
     public bool AbortsBatch;
+    public int Line;          // line of the statement in its batch
+    public string Statement;  // the statement's text (for the log)
     public TSqlException(int number, string message, byte cls = 16, bool abortsBatch = true) : base(message)
     {
         Number = number; Class = cls; AbortsBatch = abortsBatch;

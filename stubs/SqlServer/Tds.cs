@@ -16,7 +16,7 @@ public static class Tds
     // DONE status
     public const ushort DoneMore = 1, DoneError = 2, DoneInXact = 4, DoneCount = 0x10, DoneAttn = 0x20;
     // DONE CurCmd values SqlClient looks at (a SELECT's count does not add to RecordsAffected)
-    public const ushort CmdSelect = 0xC1, CmdInsert = 0xC3, CmdDelete = 0xC4, CmdUpdate = 0xC5;
+    public const ushort CmdSelect = 0xC1, CmdInsert = 0xC3, CmdDelete = 0xC4, CmdUpdate = 0xC5, CmdMerge = 0x117;
 
     /// <summary>Turkish_CI_AS (LCID 0x041F, case-insensitive, code page 1254) for the program's Turkish data.</summary>
     public static readonly byte[] Collation = { 0x1F, 0x04, 0xD0, 0x00, 0x00 };

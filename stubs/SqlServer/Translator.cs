@@ -1,25 +1,39 @@
-// Translates one T-SQL statement (a ScriptDom syntax tree) to PostgreSQL text.
-// Names: every identifier is folded to lower case and quoted, so [Name], Name and NAME are the same column, as in
-// SQL Server; the top-level select list keeps the names as written (aliases), so the client sees them unchanged.
-// Variables and parameters are written into the text as typed literals.
+// Translates one T-SQL statement (a ScriptDom syntax tree) to PostgreSQL text: queries, DML and expressions here,
+// DDL in Ddl.cs. Names: every identifier is folded to lower case and quoted, so [Name], Name and NAME are the same
+// column, as in SQL Server; the top-level select list keeps the names as written (aliases), so the client sees them
+// unchanged, and the catalog keeps the names as created (see Compat.sql). Variables and parameters are written into
+// the text as typed literals.
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlServerStandIn;
 
-public sealed class Translator
+public sealed partial class Translator
 {
     readonly Session _s;
     readonly Scope _scope;
     readonly List<string> _topNames = new();
 
-    /// <summary>Variables assigned by a top-level SELECT @v = ..., in select-list order.</summary>
-    public readonly List<(string name, AssignmentKind kind)> Assignments = new();
+    /// <summary>Variables assigned by a top-level SELECT @v = ... or UPDATE ... SET @v = ..., in result-column order.</summary>
+    public readonly List<string> Assignments = new();
+    /// <summary>The statement returns rows to the client (SELECT, or DML with OUTPUT).</summary>
+    public bool ReturnsRows;
+    bool _output; // translating an OUTPUT clause: INSERTED.x and DELETED.x are the row's columns
 
     public Translator(Session s, Scope scope) { _s = s; _scope = scope; }
 
-    public static string Id(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+    /// <summary>The PostgreSQL name of a T-SQL identifier: lower case; past PostgreSQL's 63 bytes shortened with a hash
+    /// (dbo.ss_pgname in Compat.sql does the same).</summary>
+    public static string PgName(string name)
+    {
+        string n = name.ToLowerInvariant();
+        if (Encoding.UTF8.GetByteCount(n) <= 63) return n;
+        return n[..Math.Min(40, n.Length)] + "_" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(n)))[..8].ToLowerInvariant();
+    }
+
+    public static string Id(string name) => "\"" + PgName(name).Replace("\"", "\"\"") + "\"";
     static string AsWritten(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
     public static string Str(string s) => "'" + s.Replace("\0", "").Replace("'", "''") + "'";
     static string Text(string expr) => "CAST(" + expr + " AS text)";
@@ -35,8 +49,11 @@ public sealed class Translator
 
     public string Select(SelectStatement s)
     {
-        if (s.Into != null) throw NotSupported(s);
-        return With(s.WithCtesAndXmlNamespaces) + Query(s.QueryExpression, true);
+        ReturnsRows = true;
+        string query = With(s.WithCtesAndXmlNamespaces) + Query(s.QueryExpression, s.Into == null);
+        if (s.Into == null) return query;
+        ReturnsRows = false;
+        return "CREATE " + (s.Into.BaseIdentifier.Value.StartsWith('#') ? "TEMP " : "") + "TABLE " + TableName(s.Into) + " AS " + query;
     }
 
     /// <summary>SELECT expr, for SET @v = expr, DECLARE @v = expr and IF conditions.</summary>
@@ -46,7 +63,7 @@ public sealed class Translator
     public string Insert(InsertStatement st)
     {
         var s = st.InsertSpecification;
-        if (s.OutputClause != null || s.OutputIntoClause != null || s.TopRowFilter != null) throw NotSupported(s);
+        if (s.OutputIntoClause != null || s.TopRowFilter != null) throw NotSupported(s);
         var sb = new StringBuilder(With(st.WithCtesAndXmlNamespaces));
         sb.Append("INSERT INTO ").Append(Target(s.Target));
         if (s.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", s.Columns.Select(c => Id(c.MultiPartIdentifier.Identifiers.Last().Value)))).Append(')');
@@ -57,45 +74,102 @@ public sealed class Translator
             case SelectInsertSource q: sb.Append(' ').Append(Query(q.Select, false)); break;
             default: throw NotSupported(s.InsertSource);
         }
-        return sb.ToString();
+        return sb.Append(Output(s.OutputClause)).ToString();
     }
 
     public string Update(UpdateStatement st)
     {
         var s = st.UpdateSpecification;
-        if (s.OutputClause != null || s.OutputIntoClause != null || s.TopRowFilter != null) throw NotSupported(s);
-        var sets = string.Join(", ", s.SetClauses.Select(c => c switch
+        if (s.OutputIntoClause != null) throw NotSupported(s.OutputIntoClause);
+        var sets = new List<string>();
+        var returning = new List<string>();
+        foreach (var c in s.SetClauses)
         {
-            AssignmentSetClause a when a.Variable == null && a.Column != null =>
-                Id(a.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + Assign(E(a.Column), a.AssignmentKind, E(a.NewValue)),
-            _ => throw NotSupported(c),
-        }));
+            if (c is not AssignmentSetClause a) throw NotSupported(c);
+            string value = E(a.NewValue);
+            if (a.Column != null)
+            {
+                string col = Id(a.Column.MultiPartIdentifier.Identifiers.Last().Value);
+                sets.Add(col + " = " + Assign(E(a.Column), a.AssignmentKind, value));
+                value = col; // SET @v = column = expression: the variable gets the column's new value
+            }
+            if (a.Variable != null)
+            {
+                Assignments.Add(a.Variable.Name);
+                returning.Add(a.Column != null ? value : Assign(E(a.Variable), a.AssignmentKind, value));
+            }
+        }
+        if (s.OutputClause != null && returning.Count > 0) throw NotSupported(s.OutputClause);
         var (table, fromSql, match) = DmlFrom(s.Target, s.FromClause);
-        string where = s.WhereClause?.SearchCondition != null ? B(s.WhereClause.SearchCondition) : null;
-        if (s.WhereClause != null && s.WhereClause.SearchCondition == null) throw NotSupported(s.WhereClause);
         var sb = new StringBuilder(With(st.WithCtesAndXmlNamespaces)).Append("UPDATE ").Append(table);
         if (match != null) sb.Append(" AS \"__t\"");
-        sb.Append(" SET ").Append(sets);
+        sb.Append(" SET ").Append(string.Join(", ", sets));
         if (fromSql != null) sb.Append(" FROM ").Append(fromSql);
-        return sb.Append(DmlWhere(match, where)).ToString();
+        sb.Append(DmlWhere(match, Where(s.WhereClause), s.TopRowFilter, table));
+        if (returning.Count > 0) sb.Append(" RETURNING ").Append(string.Join(", ", returning));
+        return sb.Append(Output(s.OutputClause)).ToString();
     }
 
     public string Delete(DeleteStatement st)
     {
         var s = st.DeleteSpecification;
-        if (s.OutputClause != null || s.OutputIntoClause != null || s.TopRowFilter != null) throw NotSupported(s);
+        if (s.OutputIntoClause != null) throw NotSupported(s.OutputIntoClause);
         var (table, fromSql, match) = DmlFrom(s.Target, s.FromClause);
-        string where = s.WhereClause?.SearchCondition != null ? B(s.WhereClause.SearchCondition) : null;
-        if (s.WhereClause != null && s.WhereClause.SearchCondition == null) throw NotSupported(s.WhereClause);
         var sb = new StringBuilder(With(st.WithCtesAndXmlNamespaces)).Append("DELETE FROM ").Append(table);
         if (match != null) sb.Append(" AS \"__t\"");
         if (fromSql != null) sb.Append(" USING ").Append(fromSql);
-        return sb.Append(DmlWhere(match, where)).ToString();
+        return sb.Append(DmlWhere(match, Where(s.WhereClause), s.TopRowFilter, table)).Append(Output(s.OutputClause)).ToString();
+    }
+
+    /// <summary>MERGE (PostgreSQL 15 has it too; WHEN NOT MATCHED BY SOURCE it has not).</summary>
+    public string Merge(MergeStatement st)
+    {
+        var s = st.MergeSpecification;
+        if (s.OutputClause != null || s.OutputIntoClause != null || s.TopRowFilter != null) throw NotSupported(s);
+        var target = s.Target as NamedTableReference ?? throw NotSupported(s.Target);
+        string alias = s.TableAlias?.Value ?? target.Alias?.Value;
+        var sb = new StringBuilder(With(st.WithCtesAndXmlNamespaces)).Append("MERGE INTO ").Append(TableName(target.SchemaObject));
+        if (alias != null) sb.Append(" AS ").Append(Id(alias));
+        sb.Append(" USING ").Append(T(s.TableReference)).Append(" ON ").Append(B(s.SearchCondition));
+        foreach (var w in s.ActionClauses)
+        {
+            sb.Append(w.Condition switch
+            {
+                MergeCondition.Matched => " WHEN MATCHED",
+                MergeCondition.NotMatched or MergeCondition.NotMatchedByTarget => " WHEN NOT MATCHED",
+                _ => throw NotSupported(w),
+            });
+            if (w.SearchCondition != null) sb.Append(" AND ").Append(B(w.SearchCondition));
+            sb.Append(" THEN ").Append(w.Action switch
+            {
+                UpdateMergeAction u => "UPDATE SET " + string.Join(", ", u.SetClauses.Select(c => c is AssignmentSetClause a && a.Column != null && a.Variable == null
+                    ? Id(a.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + Assign(E(a.Column), a.AssignmentKind, E(a.NewValue))
+                    : throw NotSupported(c))),
+                DeleteMergeAction => "DELETE",
+                InsertMergeAction i => "INSERT" + (i.Columns.Count > 0 ? " (" + string.Join(", ", i.Columns.Select(c => Id(c.MultiPartIdentifier.Identifiers.Last().Value))) + ")" : "") +
+                                       (i.Source.IsDefaultValues ? " DEFAULT VALUES" : " VALUES " + Row(i.Source.RowValues.Single())),
+                _ => throw NotSupported(w.Action),
+            });
+        }
+        return sb.ToString();
+    }
+
+    string Where(WhereClause w) => w == null ? null : w.SearchCondition != null ? B(w.SearchCondition) : throw NotSupported(w);
+
+    /// <summary>OUTPUT INSERTED.x / DELETED.x as RETURNING (the new row of an UPDATE, the old one of a DELETE).</summary>
+    string Output(OutputClause o)
+    {
+        if (o == null) return "";
+        ReturnsRows = true;
+        _output = true;
+        try { return " RETURNING " + string.Join(", ", o.SelectColumns.Select(e => SelectElement(e, true))); }
+        finally { _output = false; }
     }
 
     // UPDATE/DELETE ... FROM: when the target names a table (or alias) of the FROM clause, the target row is that row (ctid).
     (string table, string from, string match) DmlFrom(TableReference target, FromClause from)
     {
+        if (target is VariableTableReference v) return (Id(v.Variable.Name), from == null ? null : string.Join(", ", from.TableReferences.Select(T)), null);
         if (target is not NamedTableReference t) throw NotSupported(target);
         if (from == null) return (Target(t), null, null);
         string name = t.SchemaObject.BaseIdentifier.Value;
@@ -118,92 +192,37 @@ public sealed class Translator
         return (TableName(found.SchemaObject), fromSql, Id(found.Alias?.Value ?? found.SchemaObject.BaseIdentifier.Value));
     }
 
-    static string DmlWhere(string match, string where)
+    string DmlWhere(string match, string where, TopRowFilter top, string table)
     {
         var conds = new List<string>();
         if (match != null) conds.Add($"\"__t\".ctid = {match}.ctid");
         if (where != null) conds.Add(match != null ? "(" + where + ")" : where);
+        if (top != null) // UPDATE/DELETE TOP (n): any n rows that qualify
+        {
+            if (top.Percent || match != null) throw NotSupported(top);
+            conds = new List<string> { $"ctid = ANY(ARRAY(SELECT ctid FROM {table}{(where != null ? " WHERE " + where : "")} LIMIT ({E(top.Expression)})))" };
+        }
         return conds.Count == 0 ? "" : " WHERE " + string.Join(" AND ", conds);
     }
 
-    string Target(TableReference t) => t is NamedTableReference n ? TableName(n.SchemaObject) : throw NotSupported(t);
-
-    /// <summary>CREATE TABLE, then the statements that remember the T-SQL names and types (column comments).</summary>
-    public List<string> CreateTable(CreateTableStatement s)
+    string Target(TableReference t) => t switch
     {
-        if (s.Definition == null || s.AsFileTable || s.SelectStatement != null) throw NotSupported(s);
-        string table = TableName(s.SchemaObjectName);
-        bool temp = s.SchemaObjectName.BaseIdentifier.Value.StartsWith('#');
-        var parts = new List<string>();
-        var after = new List<string> { $"COMMENT ON TABLE {table} IS {Str(s.SchemaObjectName.BaseIdentifier.Value)}" };
-        foreach (var c in s.Definition.ColumnDefinitions)
-        {
-            if (c.ComputedColumnExpression != null) throw NotSupported(c);
-            var type = TypeOf(c.DataType, false);
-            var sb = new StringBuilder(Id(c.ColumnIdentifier.Value)).Append(' ').Append(type.PgType);
-            if (c.IdentityOptions != null)
-                sb.Append(" GENERATED BY DEFAULT AS IDENTITY (START WITH ")
-                  .Append(c.IdentityOptions.IdentitySeed != null ? E(c.IdentityOptions.IdentitySeed) : "1")
-                  .Append(" INCREMENT BY ").Append(c.IdentityOptions.IdentityIncrement != null ? E(c.IdentityOptions.IdentityIncrement) : "1").Append(')');
-            if (c.DefaultConstraint != null) sb.Append(" DEFAULT ").Append(E(c.DefaultConstraint.Expression));
-            foreach (var k in c.Constraints) sb.Append(' ').Append(Constraint(k, true));
-            parts.Add(sb.ToString());
-            after.Add($"COMMENT ON COLUMN {table}.{Id(c.ColumnIdentifier.Value)} IS {Str(Backend.ColumnComment(c.ColumnIdentifier.Value, type))}");
-        }
-        foreach (var k in s.Definition.TableConstraints)
-        {
-            if (k is DefaultConstraintDefinition d)
-                after.Insert(0, $"ALTER TABLE {table} ALTER COLUMN {Id(d.Column.Value)} SET DEFAULT {E(d.Expression)}");
-            else parts.Add(Constraint(k, false));
-        }
-        foreach (var ix in s.Definition.Indexes)
-            after.Add($"CREATE {(ix.Unique ? "UNIQUE " : "")}INDEX {(ix.Name == null ? "" : Id(ix.Name.Value))} ON {table} ({string.Join(", ", ix.Columns.Select(SortedColumn))}){(ix.Unique ? " NULLS NOT DISTINCT" : "")}");
-        after.Insert(0, $"CREATE {(temp ? "TEMP " : "")}TABLE {table} ({string.Join(", ", parts)})");
-        return after;
-    }
-
-    string Constraint(ConstraintDefinition k, bool inline)
-    {
-        string name = k.ConstraintIdentifier != null ? "CONSTRAINT " + Id(k.ConstraintIdentifier.Value) + " " : "";
-        switch (k)
-        {
-            case NullableConstraintDefinition n: return n.Nullable ? "NULL" : "NOT NULL";
-            case DefaultConstraintDefinition d: return "DEFAULT " + E(d.Expression);
-            case UniqueConstraintDefinition u:
-                return name + (u.IsPrimaryKey ? "PRIMARY KEY" : "UNIQUE NULLS NOT DISTINCT") +
-                       (inline ? "" : " (" + string.Join(", ", u.Columns.Select(c => Id(c.Column.MultiPartIdentifier.Identifiers.Last().Value))) + ")");
-            case ForeignKeyConstraintDefinition f:
-                var sb = new StringBuilder(name);
-                if (!inline) sb.Append("FOREIGN KEY (").Append(string.Join(", ", f.Columns.Select(c => Id(c.Value)))).Append(") ");
-                sb.Append("REFERENCES ").Append(TableName(f.ReferenceTableName));
-                if (f.ReferencedTableColumns.Count > 0) sb.Append(" (").Append(string.Join(", ", f.ReferencedTableColumns.Select(c => Id(c.Value)))).Append(')');
-                sb.Append(Action("DELETE", f.DeleteAction)).Append(Action("UPDATE", f.UpdateAction));
-                return sb.ToString();
-            case CheckConstraintDefinition ch: return name + "CHECK (" + B(ch.CheckCondition) + ")";
-            default: throw NotSupported(k);
-        }
-    }
-
-    static string Action(string on, DeleteUpdateAction a) => a switch
-    {
-        DeleteUpdateAction.Cascade => $" ON {on} CASCADE",
-        DeleteUpdateAction.SetNull => $" ON {on} SET NULL",
-        DeleteUpdateAction.SetDefault => $" ON {on} SET DEFAULT",
-        _ => "",
+        NamedTableReference n => TableName(n.SchemaObject),
+        VariableTableReference v => Id(v.Variable.Name),
+        _ => throw NotSupported(t),
     };
-
-    string SortedColumn(ColumnWithSortOrder c) =>
-        Id(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + (c.SortOrder == SortOrder.Descending ? " DESC" : "");
 
     // ---------------- names and types ----------------
 
     public string TableName(SchemaObjectName o)
     {
-        string name = o.BaseIdentifier.Value;
-        if (name.StartsWith('#')) return Id(name);
-        if (o.DatabaseIdentifier != null && !string.Equals(o.DatabaseIdentifier.Value, _s.Database, StringComparison.OrdinalIgnoreCase))
-            throw new TSqlException(40515, $"Reference to database and/or server name in '{o.DatabaseIdentifier.Value}.{o.SchemaIdentifier?.Value}.{name}' is not supported by the stand-in.");
-        return o.SchemaIdentifier != null ? Id(o.SchemaIdentifier.Value) + "." + Id(name) : Id(name);
+        string name = o.BaseIdentifier.Value, schema = o.SchemaIdentifier?.Value, db = o.DatabaseIdentifier?.Value;
+        if (name.StartsWith('#')) return Id(name); // #temp tables (also tempdb..#t) live in this connection's pg_temp
+        if (string.Equals(schema, "sys", StringComparison.OrdinalIgnoreCase)) return "\"sys\"." + Id(name); // the same in every database
+        if (db != null && !string.Equals(db, _s.Database, StringComparison.OrdinalIgnoreCase))
+            throw new TSqlException(40515, $"Reference to database and/or server name in '{db}.{schema}.{name}' is not supported by the stand-in.");
+        if (string.Equals(schema, "INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) return "\"ss_information_schema\"." + Id(name);
+        return schema != null ? Id(schema) + "." + Id(name) : Id(name);
     }
 
     static string Multi(MultiPartIdentifier m) => string.Join(".", m.Identifiers.Select(i => Id(i.Value)));
@@ -289,20 +308,12 @@ public sealed class Translator
 
     string Spec(QuerySpecification s, bool top)
     {
+        if (s.ForClause is XmlForClause xml) return ForXmlPath(s, xml);
+        if (s.ForClause != null) throw NotSupported(s.ForClause);
         var sb = new StringBuilder("SELECT ");
         if (s.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");
         sb.Append(string.Join(", ", s.SelectElements.Select(e => SelectElement(e, top))));
-        if (s.FromClause != null) sb.Append(" FROM ").Append(string.Join(", ", s.FromClause.TableReferences.Select(T)));
-        if (s.WhereClause != null)
-        {
-            if (s.WhereClause.SearchCondition == null) throw NotSupported(s.WhereClause);
-            sb.Append(" WHERE ").Append(B(s.WhereClause.SearchCondition));
-        }
-        if (s.GroupByClause != null)
-            sb.Append(" GROUP BY ").Append(string.Join(", ", s.GroupByClause.GroupingSpecifications.Select(g =>
-                g is ExpressionGroupingSpecification eg ? E(eg.Expression) : throw NotSupported(g))));
-        if (s.HavingClause != null) sb.Append(" HAVING ").Append(B(s.HavingClause.SearchCondition));
-        sb.Append(Tail(s, top));
+        sb.Append(FromWhereGroup(s)).Append(Tail(s, top));
         if (s.TopRowFilter != null)
         {
             if (s.TopRowFilter.Percent) throw NotSupported(s.TopRowFilter);
@@ -312,6 +323,43 @@ public sealed class Translator
         return sb.ToString();
     }
 
+    string FromWhereGroup(QuerySpecification s)
+    {
+        var sb = new StringBuilder();
+        if (s.FromClause != null) sb.Append(" FROM ").Append(string.Join(", ", s.FromClause.TableReferences.Select(T)));
+        if (s.WhereClause != null) sb.Append(" WHERE ").Append(Where(s.WhereClause));
+        if (s.GroupByClause != null)
+            sb.Append(" GROUP BY ").Append(string.Join(", ", s.GroupByClause.GroupingSpecifications.Select(g =>
+                g is ExpressionGroupingSpecification eg ? E(eg.Expression) : throw NotSupported(g))));
+        if (s.HavingClause != null) sb.Append(" HAVING ").Append(B(s.HavingClause.SearchCondition));
+        return sb.ToString();
+    }
+
+    /// <summary>SELECT ... FOR XML PATH('row'): the rows' XML text, joined in the query's order (with TYPE the same
+    /// text stands for the XML value; .value('.', type) takes its text back, see Function).</summary>
+    string ForXmlPath(QuerySpecification s, XmlForClause xml)
+    {
+        var path = xml.Options.FirstOrDefault(o => o.OptionKind == XmlForClauseOptions.Path);
+        if (path == null || xml.Options.Any(o => o.OptionKind is not (XmlForClauseOptions.Path or XmlForClauseOptions.Type or XmlForClauseOptions.Root)))
+            throw NotSupported(xml);
+        string Tag(string name, string content) => name == "" ? content : $"'<{name}>' || {content} || '</{name}>'";
+        var parts = s.SelectElements.Select(e =>
+        {
+            if (e is not SelectScalarExpression se) throw NotSupported(e);
+            string name = se.ColumnName?.Value ?? (se.Expression is ColumnReferenceExpression c ? c.MultiPartIdentifier.Identifiers.Last().Value : "");
+            if (name.StartsWith('@') || name.Contains('/')) throw NotSupported(e);
+            return "COALESCE(" + Tag(name, "dbo.xml_escape(" + Text(E(se.Expression)) + ")") + ", '')";
+        });
+        string row = Tag((path.Value as StringLiteral)?.Value ?? "row", string.Join(" || ", parts));
+        string order = s.OrderByClause == null ? "(SELECT NULL)" : string.Join(", ", s.OrderByClause.OrderByElements.Select(o => SortItem(o, false)));
+        string inner = "SELECT " + (s.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "") + row + " AS v, row_number() OVER (ORDER BY " + order + ") AS n" +
+                       FromWhereGroup(s) + (s.TopRowFilter != null ? " ORDER BY n LIMIT (" + E(s.TopRowFilter.Expression) + ")" : "");
+        string all = "(SELECT string_agg(x.v, '' ORDER BY x.n) FROM (" + inner + ") AS x)";
+        var root = xml.Options.FirstOrDefault(o => o.OptionKind == XmlForClauseOptions.Root);
+        if (root != null) all = Tag((root.Value as StringLiteral)?.Value ?? "root", all);
+        return "SELECT " + all;
+    }
+
     string SelectElement(SelectElement e, bool top)
     {
         switch (e)
@@ -319,8 +367,9 @@ public sealed class Translator
             case SelectStarExpression star: return star.Qualifier != null ? Multi(star.Qualifier) + ".*" : "*";
             case SelectSetVariable v:
                 if (!top) throw NotSupported(v);
-                Assignments.Add((v.Variable.Name, v.AssignmentKind));
-                return E(v.Expression);
+                Assignments.Add(v.Variable.Name);
+                ReturnsRows = false;
+                return Assign(E(v.Variable), v.AssignmentKind, E(v.Expression));
             case SelectScalarExpression se:
                 string expr = E(se.Expression);
                 string name = se.ColumnName?.Value;
@@ -340,6 +389,8 @@ public sealed class Translator
         {
             case NamedTableReference n:
                 return TableName(n.SchemaObject) + (n.Alias != null ? " AS " + Id(n.Alias.Value) : "");
+            case VariableTableReference v:
+                return Id(v.Variable.Name) + (v.Alias != null ? " AS " + Id(v.Alias.Value) : "");
             case QualifiedJoin j:
                 string kind = j.QualifiedJoinType switch
                 {
@@ -388,6 +439,8 @@ public sealed class Translator
                 return var.Type.Literal(var.Value);
             case GlobalVariableExpression g: return Global(g.Name);
             case ColumnReferenceExpression c:
+                if (_output && c.MultiPartIdentifier?.Identifiers.Count == 2 && c.MultiPartIdentifier.Identifiers[0].Value.ToLowerInvariant() is "inserted" or "deleted")
+                    return c.ColumnType == ColumnType.Wildcard ? "*" : Id(c.MultiPartIdentifier.Identifiers[1].Value);
                 if (c.ColumnType == ColumnType.Wildcard) return c.MultiPartIdentifier == null ? "*" : Multi(c.MultiPartIdentifier) + ".*";
                 if (c.ColumnType != ColumnType.Regular || c.MultiPartIdentifier == null) throw NotSupported(c);
                 return Multi(c.MultiPartIdentifier);
@@ -473,6 +526,9 @@ public sealed class Translator
         return "CAST(" + x + " AS " + t.PgType + ")";
     }
 
+    /// <summary>A string argument for a PostgreSQL function that searches in it (these refuse case-insensitive collations).</summary>
+    static string Plain(string expr) => Text(expr) + " COLLATE \"default\"";
+
     string Function(FunctionCall f)
     {
         string name = f.FunctionName.Value.ToLowerInvariant();
@@ -485,27 +541,35 @@ public sealed class Translator
             Literal l => Str(l.Value.ToLowerInvariant()), // IdentifierLiteral (day, month...) or a string
             _ => throw NotSupported(p[0]),
         };
-        if (f.CallTarget != null)
+        switch (f.CallTarget)
         {
-            if (f.CallTarget is MultiPartIdentifierCallTarget mt) return Multi(mt.MultiPartIdentifier) + "." + Id(name) + "(" + Args() + ")";
-            throw NotSupported(f);
+            case null: break;
+            case ExpressionCallTarget x when name == "value" && p.Count == 2 && p[1] is StringLiteral type:
+                // xml.value('.', 'NVARCHAR(MAX)') of a FOR XML value: its text
+                return "CAST(dbo.xml_value(" + E(x.Expression) + ") AS " + SqlType.Parse(type.Value).PgType + ")";
+            case MultiPartIdentifierCallTarget mt when mt.MultiPartIdentifier.Identifiers.Count == 1 &&
+                                                     mt.MultiPartIdentifier.Identifiers[0].Value.Equals("dbo", StringComparison.OrdinalIgnoreCase):
+                break; // dbo.f(...): the compatibility layer's functions are in schema dbo anyway
+            default: throw NotSupported(f);
         }
         string distinct = f.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "";
         string over = f.OverClause == null ? "" : " " + Over(f.OverClause);
+        string Catalog(string fn) => "(SELECT dbo." + fn + "(" + string.Join(", ", p.Select(x => Text(E(x)))) + "))"; // evaluated once per statement
         string sql = name switch
         {
-            "getdate" => "dbo.getdate()",
+            "getdate" or "current_timestamp" => "dbo.getdate()",
             "getutcdate" => "dbo.getutcdate()",
             "sysdatetime" => "dbo.sysdatetime()",
             "sysutcdatetime" => "(clock_timestamp() AT TIME ZONE 'UTC')::timestamp",
             "sysdatetimeoffset" => "clock_timestamp()",
-            "isnull" => "COALESCE(" + A(0) + ", " + A(1) + ")",
+            // ISNULL(x, 0): an integer literal is left for PostgreSQL to type as x (a bit column compares to 0 and 1)
+            "isnull" => "COALESCE(" + A(0) + ", " + (p[1] is IntegerLiteral il ? Str(il.Value) : A(1)) + ")",
             "len" => "dbo.len(" + Text(A(0)) + ")",
-            "datalength" => "octet_length(" + Text(A(0)) + ")",
+            "datalength" => "dbo.datalength(" + A(0) + ")",
             "substring" => "substring(" + Text(A(0)) + ", " + A(1) + ", " + A(2) + ")",
-            "charindex" => "dbo.charindex(" + Text(A(0)) + ", " + Text(A(1)) + (p.Count > 2 ? ", " + A(2) : "") + ")",
-            "patindex" => "(position(" + A(0) + " in " + Text(A(1)) + "))",
-            "replace" => "replace(" + Text(A(0)) + ", " + Text(A(1)) + ", " + Text(A(2)) + ")",
+            "charindex" => "dbo.charindex(" + Plain(A(0)) + ", " + Plain(A(1)) + (p.Count > 2 ? ", " + A(2) : "") + ")",
+            "patindex" => "strpos(dbo.tr_fold(" + Plain(A(1)) + "), dbo.tr_fold(trim(both '%' from " + Plain(A(0)) + ")))",
+            "replace" => "replace(" + Plain(A(0)) + ", " + Plain(A(1)) + ", " + Plain(A(2)) + ")",
             "ltrim" => "ltrim(" + Text(A(0)) + ")",
             "rtrim" => "rtrim(" + Text(A(0)) + ")",
             "trim" => "btrim(" + Text(A(0)) + ")",
@@ -516,9 +580,11 @@ public sealed class Translator
             "space" => "repeat(' ', " + A(0) + ")",
             "stuff" => "overlay(" + Text(A(0)) + " placing " + Text(A(3)) + " from " + A(1) + " for " + A(2) + ")",
             "concat" => "concat(" + Args() + ")",
+            "string_agg" => "string_agg(" + Text(A(0)) + ", " + Text(A(1)) + ")",
             "str" => "ltrim(to_char(" + A(0) + ", 'FM9999999990'))",
             "ascii" or "unicode" => "ascii(" + Text(A(0)) + ")",
             "char" or "nchar" => "chr(" + A(0) + ")",
+            "format" => "dbo.format(" + A(0) + ", " + Text(A(1)) + (p.Count > 2 ? ", " + Text(A(2)) : "") + ")",
             "round" => p.Count > 2 ? "CASE WHEN " + A(2) + " = 0 THEN round(CAST(" + A(0) + " AS numeric), " + A(1) + ") ELSE trunc(CAST(" + A(0) + " AS numeric), " + A(1) + ") END"
                                    : "round(CAST(" + A(0) + " AS numeric), " + A(1) + ")",
             "ceiling" => "ceil(" + A(0) + ")",
@@ -538,17 +604,43 @@ public sealed class Translator
             "db_name" => p.Count == 0 ? "dbo.db_name()" : "dbo.db_name(CAST(" + A(0) + " AS int))",
             "db_id" => p.Count == 0 ? "dbo.db_id(dbo.db_name())" : "dbo.db_id(" + Text(A(0)) + ")",
             "serverproperty" => ServerProperty(p[0] is StringLiteral s ? s.Value : ""),
-            "isnumeric" => "(CASE WHEN " + Text(A(0)) + " ~ '^\\s*[-+]?([0-9]+\\.?[0-9]*|\\.[0-9]+)\\s*$' THEN 1 ELSE 0 END)",
+            "object_id" or "col_length" or "ident_current" => Catalog(name),
+            "object_name" => "(SELECT dbo.object_name(" + A(0) + "))",
+            "col_name" => "(SELECT dbo.col_name(" + A(0) + ", " + A(1) + "))",
+            "columnproperty" => "(SELECT dbo.columnproperty(" + A(0) + ", " + Text(A(1)) + ", " + Text(A(2)) + "))",
+            "objectproperty" => "(SELECT dbo.objectproperty(" + A(0) + ", " + Text(A(1)) + "))",
+            "schema_name" => p.Count == 0 || p[0] is IntegerLiteral { Value: "1" } ? "'dbo'" : "(SELECT name FROM sys.schemas WHERE schema_id = " + A(0) + ")",
+            "schema_id" => "1",
+            "error_message" or "error_number" or "error_severity" or "error_state" or "error_line" or "error_procedure" => ErrorFunction(name),
+            "xact_state" => _s.TranCount > 0 ? "1" : "0",
+            "isnumeric" => "(CASE WHEN " + Plain(A(0)) + " ~ '^\\s*[-+]?([0-9]+\\.?[0-9]*|\\.[0-9]+)\\s*$' THEN 1 ELSE 0 END)",
             "count" => "CAST(count(" + distinct + Args() + ")" + over + " AS int)",
             "count_big" => "count(" + distinct + Args() + ")",
+            "sum" => "dbo.ss_sum(" + distinct + Args() + ")", // an int's sum is an int, as in T-SQL
+            "avg" => "dbo.ss_avg(" + distinct + Args() + ")",
             "stdev" => "stddev_samp(" + distinct + Args() + ")",
             "stdevp" => "stddev_pop(" + distinct + Args() + ")",
             "var" => "var_samp(" + distinct + Args() + ")",
             "varp" => "var_pop(" + distinct + Args() + ")",
-            "format" or "object_id" or "col_length" or "ident_current" or "object_name" or "schema_name" => throw NotSupported(f),
             _ => Id(name) + "(" + distinct + Args() + ")",
         };
         return name == "count" ? sql : sql + over;
+    }
+
+    /// <summary>ERROR_MESSAGE() and its kin: the error being handled by the innermost CATCH block, else NULL.</summary>
+    string ErrorFunction(string name)
+    {
+        var e = _s.CaughtError;
+        if (e == null) return name is "error_message" or "error_procedure" ? "CAST(NULL AS text)" : "CAST(NULL AS int)";
+        return name switch
+        {
+            "error_message" => Str(e.Message),
+            "error_number" => e.Number.ToString(CultureInfo.InvariantCulture),
+            "error_severity" => e.Class.ToString(CultureInfo.InvariantCulture),
+            "error_state" => e.State.ToString(CultureInfo.InvariantCulture),
+            "error_line" => e.Line.ToString(CultureInfo.InvariantCulture),
+            _ => "CAST(NULL AS text)",
+        };
     }
 
     string Over(OverClause o)
@@ -572,6 +664,31 @@ public sealed class Translator
         "isfulltextinstalled" or "isintegratedsecurityonly" or "issingleuser" => "0",
         _ => "NULL",
     };
+
+    /// <summary>dbo.tr_fold of Compat.sql: I, İ, ı and i are one letter; lower case.</summary>
+    static string Fold(string s) => s.Replace('İ', 'i').Replace('I', 'i').Replace('ı', 'i').ToLowerInvariant();
+
+    /// <summary>A T-SQL LIKE pattern with [character classes] as a regular expression.</summary>
+    static string LikeRegex(string p, string escape)
+    {
+        var sb = new StringBuilder("^");
+        for (int i = 0; i < p.Length; i++)
+        {
+            char c = p[i];
+            int close = c == '[' ? p.IndexOf(']', i + 2) : -1;
+            if (escape?.Length == 1 && c == escape[0] && i + 1 < p.Length) sb.Append(System.Text.RegularExpressions.Regex.Escape(p[++i].ToString()));
+            else if (c == '%') sb.Append(".*");
+            else if (c == '_') sb.Append('.');
+            else if (close > i)
+            {
+                string body = p[(i + 1)..close].Replace("\\", "\\\\").Replace("[", "\\[");
+                sb.Append('[').Append(body).Append(']');
+                i = close;
+            }
+            else sb.Append(System.Text.RegularExpressions.Regex.Escape(c.ToString()));
+        }
+        return sb.Append('$').ToString();
+    }
 
     // ---------------- predicates ----------------
 
@@ -597,9 +714,14 @@ public sealed class Translator
             case BooleanParenthesisExpression p: return "(" + B(p.Expression) + ")";
             case BooleanIsNullExpression n: return E(n.Expression) + (n.IsNot ? " IS NOT NULL" : " IS NULL");
             case LikePredicate l:
+            {
                 // case-insensitive and Turkish-aware, as the program's collation; T-SQL has no default escape character
-                return "dbo.tr_fold(" + Text(E(l.FirstExpression)) + ")" + (l.NotDefined ? " NOT LIKE " : " LIKE ") +
-                       "dbo.tr_fold(" + Text(E(l.SecondExpression)) + ") ESCAPE " + (l.EscapeExpression != null ? E(l.EscapeExpression) : "''");
+                string left = "dbo.tr_fold(" + Plain(E(l.FirstExpression)) + ")";
+                if (l.SecondExpression is StringLiteral pattern && pattern.Value.Contains('[') && l.EscapeExpression is null or StringLiteral)
+                    return (l.NotDefined ? "NOT " : "") + "(" + left + " ~ " + Str(LikeRegex(Fold(pattern.Value), (l.EscapeExpression as StringLiteral)?.Value)) + ")";
+                return left + (l.NotDefined ? " NOT LIKE " : " LIKE ") +
+                       "dbo.tr_fold(" + Plain(E(l.SecondExpression)) + ") ESCAPE " + (l.EscapeExpression != null ? E(l.EscapeExpression) : "''");
+            }
             case InPredicate i:
                 return E(i.Expression) + (i.NotDefined ? " NOT IN (" : " IN (") +
                        (i.Subquery != null ? Query(i.Subquery.QueryExpression, false) : string.Join(", ", i.Values.Select(E))) + ")";

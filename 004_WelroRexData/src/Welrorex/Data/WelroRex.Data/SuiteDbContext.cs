@@ -568,7 +568,8 @@ namespace WelroRex.Data
         {
             try
             {
-                return Set(entityType).Cast<object>().Count();
+                return (int)typeof(Queryable).GetMethods().First(m => m.Name == "Count" && m.GetParameters().Length == 1)
+                    .MakeGenericMethod(entityType).Invoke(null, new object[] { Set(entityType) });
             }
             catch
             {
