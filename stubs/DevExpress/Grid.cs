@@ -119,11 +119,9 @@ namespace DevExpress.XtraGrid
             set { MainView = value; }
         }
 
-        public Collection<BaseView> ViewCollection { get; } = new ViewCollectionList();
+        public ViewRepositoryCollection ViewCollection { get; } = new ViewRepositoryCollection();
 
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
-
-        public bool UseEmbeddedNavigator { get; set; }
 
         public void RefreshDataSource() => (mainView as GridView)?.RefreshData();
 
@@ -141,7 +139,7 @@ namespace DevExpress.XtraGrid
 
         public void EndInit() => ForceInitialize();
 
-        private sealed class ViewCollectionList : Collection<BaseView>
+        public sealed class ViewRepositoryCollection : Collection<BaseView>
         {
             public void AddRange(BaseView[] views)
             {
@@ -504,8 +502,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public enum GridMultiSelectMode { RowSelect, CellSelect, CheckBoxRowSelect }
 
-    public enum EditorShowMode { Default, MouseDown, MouseUp, Click, MouseDownFocused }
-
     /// <summary>Options of a view; a change is applied to the grid at once.</summary>
     public abstract partial class ViewOptionsBase
     {
@@ -543,11 +539,11 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public bool Editable { get { return editable; } set { Set(ref editable, value); } }
         public bool ReadOnly { get { return readOnly; } set { Set(ref readOnly, value); } }
-        public bool AllowAddRows { get; set; } = true;
-        public bool AllowDeleteRows { get; set; } = true;
+        public DefaultBoolean AllowAddRows { get; set; } = DefaultBoolean.Default;
+        public DefaultBoolean AllowDeleteRows { get; set; } = DefaultBoolean.Default;
         public bool AutoPopulateColumns { get; set; } = true;
         public bool AutoSelectAllInEditor { get; set; } = true;
-        public EditorShowMode EditorShowMode { get; set; }
+        public DevExpress.Utils.EditorShowMode EditorShowMode { get; set; }
     }
 
     public partial class GridOptionsSelection : ViewOptionsBase

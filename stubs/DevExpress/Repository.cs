@@ -358,10 +358,10 @@ namespace DevExpress.XtraEditors.Repository
     public partial class RepositoryItemPopupBase : RepositoryItemButtonEdit
     {
         public event EventHandler Popup;
-        public event EventHandler CloseUp;
+        public event CloseUpEventHandler CloseUp;
 
         internal void RaisePopup(object editor) => Popup?.Invoke(editor, EventArgs.Empty);
-        internal void RaiseCloseUp(object editor) => CloseUp?.Invoke(editor, EventArgs.Empty);
+        internal void RaiseCloseUp(object editor, CloseUpEventArgs e) => CloseUp?.Invoke(editor, e);
     }
 
     public partial class RepositoryItemComboBox : RepositoryItemPopupBase

@@ -19,6 +19,8 @@ namespace DevExpress.Utils
 
     public enum FormatType { None, Numeric, DateTime, Custom }
 
+    public enum EditorShowMode { Default, MouseDown, MouseUp, Click, MouseDownFocused }
+
     /// <summary>Format type and string of a displayed value (column DisplayFormat, editor DisplayFormat/EditFormat).</summary>
     public partial class FormatInfo
     {

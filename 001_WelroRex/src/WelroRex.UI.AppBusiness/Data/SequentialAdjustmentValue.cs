@@ -6,7 +6,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Localization;
-using WelroRex.UIThemes.Fenvivel.UI.Controls;
 
 namespace WelroRex.Helpers
 {

@@ -52,20 +52,39 @@ namespace WelroRex.Helpers
             panel.Controls.Add(btnClose);
             this.Controls.Add(panel);
 
-            // WebBrowser - HTML içeriği göstermek için
-            webBrowser = new WebBrowser
+            if (Type.GetType("Mono.Runtime") != null)
             {
-                Dock = DockStyle.Fill,
-                IsWebBrowserContextMenuEnabled = false,
-                AllowWebBrowserDrop = false,
-                WebBrowserShortcutsEnabled = false,
-                ScriptErrorsSuppressed = true
-            };
-            this.Controls.Add(webBrowser);
+                // Mono'nun WebBrowser'ı HTML motoru (gluezilla) olmadan hiçbir şey çizmez: içerik düz metin olarak gösterilir.
+                var textView = new RichTextBox
+                {
+                    Name = "txtHelp",
+                    Dock = DockStyle.Fill,
+                    ReadOnly = true,
+                    BorderStyle = BorderStyle.None,
+                    BackColor = Color.White,
+                    Font = new Font("Tahoma", 10F),
+                    Text = HtmlToText(htmlContent)
+                };
+                this.Controls.Add(textView);
+                textView.BringToFront();
+            }
+            else
+            {
+                // WebBrowser - HTML içeriği göstermek için
+                webBrowser = new WebBrowser
+                {
+                    Dock = DockStyle.Fill,
+                    IsWebBrowserContextMenuEnabled = false,
+                    AllowWebBrowserDrop = false,
+                    WebBrowserShortcutsEnabled = false,
+                    ScriptErrorsSuppressed = true
+                };
+                this.Controls.Add(webBrowser);
 
-            // HTML'i şablona sar
-            string fullHtml = WrapInTemplate(htmlContent);
-            webBrowser.DocumentText = fullHtml;
+                // HTML'i şablona sar
+                string fullHtml = WrapInTemplate(htmlContent);
+                webBrowser.DocumentText = fullHtml;
+            }
 
             // Klavye: Escape ile kapat
             this.KeyDown += (s, e) =>
@@ -110,6 +129,26 @@ namespace WelroRex.Helpers
             }
 
             return null; // HTML dosyası bulunamadı
+        }
+
+        /// <summary>
+        /// HTML içeriğini düz metne çevirir: başlıklar ve paragraflar ayrı satırda, liste öğeleri madde işaretiyle.
+        /// </summary>
+        internal static string HtmlToText(string html)
+        {
+            if (string.IsNullOrEmpty(html)) return string.Empty;
+
+            string text = System.Text.RegularExpressions.Regex.Replace(html, @"<(script|style)[^>]*>.*?</\1>", string.Empty,
+                System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"<li[^>]*>", "\n  • ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"<(br|/p|/div|/h[1-6]|/ul|/ol|/tr|/table)[^>]*>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"<(h[1-6]|p|div|table)[^>]*>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"</t[dh]>", "\t", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"<[^>]+>", string.Empty);
+            text = System.Net.WebUtility.HtmlDecode(text);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"[ \t]*\n[ \t]*(?=\n)", "\n");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\n{3,}", "\n\n");
+            return text.Trim();
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ public partial class BaseProcessForm : DevExpress.XtraEditors.XtraForm
         // --- Yetki Kontrolü ---
         if (FormModule.HasValue && MainForm.ActiveProfile != null)
         {
-            PermissionAction requiredAction = IsNewForm ? PermissionAction.Add : PermissionAction.Update;
+            PermissionAction requiredAction = IsNewForm ? PermissionAction.Insert : PermissionAction.Update;
             if (!MainForm.ActiveProfile.HasPermission(FormModule.Value, requiredAction))
             {
                 IsReadOnly = true;
