@@ -653,6 +653,7 @@ namespace WelroRex.Tests
             protected override bool SaveRecord()
             {
                 Saves++;
+                RecordId = 42;
                 return true;
             }
         }

@@ -424,12 +424,13 @@ public partial class BaseProcessForm : DevExpress.XtraEditors.XtraForm
         if (!ValidateForm())
             return;
 
+        bool wasNew = IsNewForm;
         try
         {
             if (SaveRecord())
             {
                 ResetDirty();
-                ShowInfo(IsNewForm ? LanguageManager.T("BaseProcess.SaveSuccess") : LanguageManager.T("BaseProcess.UpdateSuccess"));
+                ShowInfo(wasNew ? LanguageManager.T("BaseProcess.SaveSuccess") : LanguageManager.T("BaseProcess.UpdateSuccess"));
                 DialogResult = DialogResult.OK;
                 Close();
             }
