@@ -362,7 +362,7 @@ namespace WelroRex.Forms.Marketplace
                 mapping.ExternalTitle = txtExternalTitle.Text.Trim();
                 mapping.ExternalCategoryId = txtExternalCategoryId.Text.Trim();
                 mapping.CommissionRate = spnCommissionRate.Value;
-                mapping.Status = MarketplaceProductStatus.Pending;
+                mapping.Status = MarketplaceProductStatus.Mapped;
                 mapping.CompanyId = MainForm.ActiveCompanyId.Value;
 
                 context.marketplaceProductMappings.AddOrUpdate(mapping);

@@ -513,7 +513,7 @@ namespace WelroRex.Forms.Marketplace
                 else
                 {
                     store.CreatedDate = DateTime.Now;
-                    store.ConnectionStatus = MarketplaceConnectionStatus.Untested;
+                    store.ConnectionStatus = MarketplaceConnectionStatus.Inactive;
                 }
 
                 store.MarketplaceType = GetSelectedMarketplaceType();
