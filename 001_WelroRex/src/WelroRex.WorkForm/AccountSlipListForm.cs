@@ -152,6 +152,7 @@ namespace WelroRex
                         return;
                     }
 
+                    db.accountSlipLines.RemoveRange(db.accountSlipLines.Where(l => l.SlipId == record.ID));
                     db.accountSlips.Remove(record);
                     db.SaveChanges();
                 }

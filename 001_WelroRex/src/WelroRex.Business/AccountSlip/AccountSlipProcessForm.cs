@@ -447,28 +447,14 @@ namespace WelroRex
 
             switch (slipType)
             {
-                case AccountSlipType.Debit: // Borç Dekontu
+                case AccountSlipType.DebitNote: // Borç Dekontu
                     colDebit.Visible = true;
                     colDebit.OptionsColumn.AllowEdit = true;
                     colCredit.Visible = false;
                     colCredit.OptionsColumn.AllowEdit = false;
                     break;
 
-                case AccountSlipType.ClosingEntry: // Mahsup Fişi
-                    colDebit.Visible = true;
-                    colDebit.OptionsColumn.AllowEdit = true;
-                    colCredit.Visible = false;
-                    colCredit.OptionsColumn.AllowEdit = false;
-                    break;
-
-                case AccountSlipType.Credit: // Alacak Dekontu
-                    colDebit.Visible = false;
-                    colDebit.OptionsColumn.AllowEdit = false;
-                    colCredit.Visible = true;
-                    colCredit.OptionsColumn.AllowEdit = true;
-                    break;
-
-                case AccountSlipType.Descriptive: // Açıklayıcı Bilgi Fişi
+                case AccountSlipType.CreditNote: // Alacak Dekontu
                     colDebit.Visible = false;
                     colDebit.OptionsColumn.AllowEdit = false;
                     colCredit.Visible = true;

@@ -23,7 +23,7 @@ namespace WelroRex.Business.Services
             using (var ctx = new SuiteDbContext(_connectionString))
             {
                 return ctx.accountSlips
-                    .Include(s => s.Lines)
+                    .Include(s => s.Lines.Select(l => l.Firm))
                     .FirstOrDefault(s => s.ID == slipId);
             }
         }

@@ -120,10 +120,10 @@ namespace WelroRex
         {
             switch (invoiceType)
             {
-                case InvoiceType.SatisFaturasi: return grandTotal;
-                case InvoiceType.AlisFaturasi: return -grandTotal;
-                case InvoiceType.SatisIadeFaturasi: return -grandTotal;
-                case InvoiceType.AlisIadeFaturasi: return -grandTotal;
+                case InvoiceType.Satis: return grandTotal;
+                case InvoiceType.Alis: return -grandTotal;
+                case InvoiceType.SatisIade: return -grandTotal;
+                case InvoiceType.AlisIade: return -grandTotal;
                 default: return 0;
             }
         }

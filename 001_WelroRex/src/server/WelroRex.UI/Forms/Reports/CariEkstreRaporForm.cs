@@ -316,11 +316,11 @@ namespace WelroRex.Forms.Reports
         {
             switch (type)
             {
-                case InvoiceType.Sales:
+                case InvoiceType.Satis:
                     return grandTotal;
-                case InvoiceType.Purchase:
-                case InvoiceType.SalesReturn:
-                case InvoiceType.PurchaseReturn:
+                case InvoiceType.Alis:
+                case InvoiceType.SatisIade:
+                case InvoiceType.AlisIade:
                     return -grandTotal;
                 default:
                     return 0m;
