@@ -231,7 +231,7 @@ namespace WelroRex
                 if (!IsNewRecord)
                 {
                     _openInvoices = _paymentService.GetOpenInvoicesByFirmExcludingSource(
-                        firmId, companyId, isSales, PaymentSourceType.CashBoxMovement, RecordId);
+                        firmId, companyId, isSales, PaymentSourceType.CashBox, RecordId);
                 }
                 else
                 {
@@ -446,7 +446,7 @@ namespace WelroRex
                 if (!IsNewRecord)
                 {
                     var existingPayments = _paymentService.GetPaymentsBySource(
-                        PaymentSourceType.CashBoxMovement, movement.ID);
+                        PaymentSourceType.CashBox, movement.ID);
                     foreach (var payment in existingPayments)
                     {
                         _paymentService.DeallocatePayment(payment.ID);
@@ -465,7 +465,7 @@ namespace WelroRex
                     .Select(x => new InvoicePaymentModel
                     {
                         InvoiceId = x.InvoiceId,
-                        SourceType = PaymentSourceType.CashBoxMovement,
+                        SourceType = PaymentSourceType.CashBox,
                         SourceId = movement.ID,
                         Amount = x.AllocateAmount,
                         Description = "Kasa tahsilat: " + movement.SlipNumber

@@ -13,7 +13,6 @@ using WelroRex.Forms.Base;
 using WelroRex.Helpers;
 using WelroRex.Localization;
 using WelroRex.Security;
-using CoreCompanyBranch = WelroRex.Core.Entities.CompanyBranch;
 using System.Diagnostics;
 
 namespace WelroRex

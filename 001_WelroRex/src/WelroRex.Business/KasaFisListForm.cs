@@ -148,7 +148,7 @@ namespace WelroRex
 
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
             {
-                var q = context.cashBoxes.Where(k => k.Status == true);
+                var q = context.cashBoxes.Where(k => k.Status == true && k.CompanyId == MainForm.ActiveCompanyId);
                 var scope = MainForm.ActiveDataScope;
                 if (scope != null && !scope.HasFullAccess && scope.AllowedBranchIds != null)
                 {
@@ -214,6 +214,49 @@ namespace WelroRex
                 form.StartPosition = FormStartPosition.CenterParent;
                 if (form.ShowDialog(this) == DialogResult.OK)
                     RefreshData();
+            }
+        }
+
+        protected override void LoadData()
+        {
+            KasaProcessForm.EnsureSchemaForActiveConnection();
+
+            using (var context = new SuiteDbContext(MainForm.ConnectionString))
+            {
+                var kasaQuery = context.cashBoxes.Where(k => k.CompanyId == MainForm.ActiveCompanyId);
+                var scope = MainForm.ActiveDataScope;
+                if (scope != null && !scope.HasFullAccess && scope.AllowedBranchIds != null)
+                {
+                    var allowedIds = scope.AllowedBranchIds.ToList();
+                    kasaQuery = kasaQuery.Where(k => k.BranchId == null || allowedIds.Contains(k.BranchId.Value));
+                }
+
+                var rows = (from m in context.cashBoxMovements
+                            join k in kasaQuery on m.KasaId equals k.ID
+                            join f in context.firms on m.FirmId equals f.ID into fj
+                            from f in fj.DefaultIfEmpty()
+                            orderby m.MovementDate descending, m.ID descending
+                            select new KasaFisRow
+                            {
+                                ID = m.ID,
+                                SlipNumber = m.SlipNumber,
+                                KasaId = m.KasaId,
+                                KasaName = k.KasaName,
+                                MovementDate = m.MovementDate,
+                                MovementType = m.MovementType,
+                                FirmName = f != null ? f.Definition : null,
+                                Amount = m.Amount,
+                                Description = m.Description
+                            }).ToList();
+
+                foreach (var row in rows)
+                {
+                    row.MovementTypeText = row.MovementType == 2
+                        ? LanguageManager.T("Form.KasaFis.Payment")
+                        : LanguageManager.T("Form.KasaFis.Collection");
+                }
+
+                mainGridControl.DataSource = new System.ComponentModel.BindingList<KasaFisRow>(rows);
             }
         }
 
@@ -300,7 +343,7 @@ namespace WelroRex
             {
                 // Bagli InvoicePayment kayitlari varsa dealloc yap - fatura bakiyesi geri acilsin.
                 var paymentService = new InvoicePaymentService(MainForm.ConnectionString);
-                var paymentLinks = paymentService.GetPaymentsBySource(PaymentSourceType.CashMovement, selected.ID);
+                var paymentLinks = paymentService.GetPaymentsBySource(PaymentSourceType.CashBox, selected.ID);
                 foreach (var link in paymentLinks)
                 {
                     paymentService.DeallocatePayment(link.ID);

@@ -240,16 +240,16 @@ namespace WelroRex.Services
         private PaymentStatus CalculateStatus(decimal grandTotal, decimal paidAmount)
         {
             if (grandTotal <= 0)
-                return PaymentStatus.FullPaid;
+                return PaymentStatus.Paid;
 
             if (paidAmount <= 0)
                 return PaymentStatus.Unpaid;
 
             // 0.01 TL tolerans — yuvarlama farkları için
             if (paidAmount >= grandTotal - 0.01m)
-                return PaymentStatus.FullPaid;
+                return PaymentStatus.Paid;
 
-            return PaymentStatus.PartialPaid;
+            return PaymentStatus.PartiallyPaid;
         }
 
         /// <summary>
@@ -280,14 +280,14 @@ namespace WelroRex.Services
             using (var context = new SuiteDbContext(_connectionString))
             {
                 InvoiceType[] invoiceTypes = isSales
-                    ? new[] { InvoiceType.Sales, InvoiceType.SalesReturn }
-                    : new[] { InvoiceType.Purchase, InvoiceType.PurchaseReturn };
+                    ? new[] { InvoiceType.Satis, InvoiceType.SatisIade }
+                    : new[] { InvoiceType.Alis, InvoiceType.AlisIade };
 
                 var invoices = context.invoices
                     .Where(i => i.FirmId == firmId
                              && i.CompanyId == companyId
                              && i.Status == true
-                             && i.PaymentStatus != PaymentStatus.FullPaid
+                             && i.PaymentStatus != PaymentStatus.Paid
                              && invoiceTypes.Contains(i.InvoiceType))
                     .OrderBy(i => i.InvoiceDate)
                     .ThenBy(i => i.ID)
@@ -351,8 +351,8 @@ namespace WelroRex.Services
             using (var context = new SuiteDbContext(_connectionString))
             {
                 InvoiceType[] invoiceTypes = isSales
-                    ? new[] { InvoiceType.Sales, InvoiceType.SalesReturn }
-                    : new[] { InvoiceType.Purchase, InvoiceType.PurchaseReturn };
+                    ? new[] { InvoiceType.Satis, InvoiceType.SatisIade }
+                    : new[] { InvoiceType.Alis, InvoiceType.AlisIade };
 
                 // Excluded kaynağa ait eşleşmelerin fatura ID'lerini pre-compute et
                 var excludedInvoiceIds = context.invoicePayments
@@ -367,7 +367,7 @@ namespace WelroRex.Services
                              && i.CompanyId == companyId
                              && i.Status == true
                              && invoiceTypes.Contains(i.InvoiceType)
-                             && (i.PaymentStatus != PaymentStatus.FullPaid
+                             && (i.PaymentStatus != PaymentStatus.Paid
                                  || excludedInvoiceIds.Contains(i.ID)))
                     .OrderBy(i => i.InvoiceDate)
                     .ThenBy(i => i.ID)

@@ -230,8 +230,8 @@ namespace WelroRex.Forms.Settings
 
             _currencyService.SaveRate(
                 source.Id, target.Id, rateDate.Value, rate,
-                ExchangeRateType.Daily, MainForm.ActiveCompanyId,
-                ExchangeRateCategory.SmmMm);
+                ExchangeRateType.Manual, MainForm.ActiveCompanyId,
+                ExchangeRateCategory.ForexBuying);
 
             return true;
         }

@@ -107,7 +107,7 @@ namespace WelroRex.Services
         /// </summary>
         public CurrencyExchangeRate SaveRate(int sourceCurrencyId, int targetCurrencyId,
             DateTime date, decimal rate, ExchangeRateType rateType, int? companyId,
-            ExchangeRateCategory rateCategory = ExchangeRateCategory.Operation)
+            ExchangeRateCategory rateCategory = ExchangeRateCategory.ForexSelling)
         {
             using (var context = new SuiteDbContext(_connectionString))
             {

@@ -78,38 +78,38 @@ namespace WelroRex
         private void InitializeLookups()
         {
             // Kasa lookups
-            kasaSourceCode.DataSource = new Controls.Lookup.KasaLookupDataSource(
+            kasaSourceCode.DataSource = new KasaLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            kasaSourceCode.DisplayMode = Controls.Lookup.LookupDisplayMode.Code;
+            kasaSourceCode.DisplayMode = LookupDisplayMode.Code;
 
-            kasaSourceName.DataSource = new Controls.Lookup.KasaLookupDataSource(
+            kasaSourceName.DataSource = new KasaLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            kasaSourceName.DisplayMode = Controls.Lookup.LookupDisplayMode.Name;
+            kasaSourceName.DisplayMode = LookupDisplayMode.Name;
 
-            kasaTargetCode.DataSource = new Controls.Lookup.KasaLookupDataSource(
+            kasaTargetCode.DataSource = new KasaLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            kasaTargetCode.DisplayMode = Controls.Lookup.LookupDisplayMode.Code;
+            kasaTargetCode.DisplayMode = LookupDisplayMode.Code;
 
-            kasaTargetName.DataSource = new Controls.Lookup.KasaLookupDataSource(
+            kasaTargetName.DataSource = new KasaLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            kasaTargetName.DisplayMode = Controls.Lookup.LookupDisplayMode.Name;
+            kasaTargetName.DisplayMode = LookupDisplayMode.Name;
 
             // Bank lookups
-            bankSourceCode.DataSource = new Controls.Lookup.BankLookupDataSource(
+            bankSourceCode.DataSource = new BankLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            bankSourceCode.DisplayMode = Controls.Lookup.LookupDisplayMode.Code;
+            bankSourceCode.DisplayMode = LookupDisplayMode.Code;
 
-            bankSourceName.DataSource = new Controls.Lookup.BankLookupDataSource(
+            bankSourceName.DataSource = new BankLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            bankSourceName.DisplayMode = Controls.Lookup.LookupDisplayMode.Name;
+            bankSourceName.DisplayMode = LookupDisplayMode.Name;
 
-            bankTargetCode.DataSource = new Controls.Lookup.BankLookupDataSource(
+            bankTargetCode.DataSource = new BankLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            bankTargetCode.DisplayMode = Controls.Lookup.LookupDisplayMode.Code;
+            bankTargetCode.DisplayMode = LookupDisplayMode.Code;
 
-            bankTargetName.DataSource = new Controls.Lookup.BankLookupDataSource(
+            bankTargetName.DataSource = new BankLookupDataSource(
                 MainForm.ConnectionString, MainForm.ActiveCompanyId);
-            bankTargetName.DisplayMode = Controls.Lookup.LookupDisplayMode.Name;
+            bankTargetName.DisplayMode = LookupDisplayMode.Name;
 
             // 4 lookup çifti için kod↔isim senkronizasyonu
             SyncLookups(kasaSourceCode, kasaSourceName);

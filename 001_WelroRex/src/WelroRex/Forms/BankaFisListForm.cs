@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
@@ -8,7 +9,6 @@ using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
-using WelroRex.Helpers.ListFormHelpers;
 using WelroRex.Localization;
 using WelroRex.Security;
 
@@ -70,7 +70,7 @@ namespace WelroRex
       incomingItem.ForeColor = System.Drawing.Color.FromArgb(0x2E, 0x7D, 0x32);
       var svgIn = WelroRex.Helpers.MenuIcons.GetColored("FilePlus", "#2E7D32");
       if (svgIn != null) incomingItem.Image = new DevExpress.Utils.Svg.SvgBitmap(svgIn).Render(new System.Drawing.Size(18, 18));
-      incomingItem.Click += (s, args) => OpenNewSlip(BankSlipType.Incoming);
+      incomingItem.Click += (s, args) => OpenNewSlip(BankSlipType.GelenHavale);
       _newSlipMenu.Items.Add(incomingItem);
 
       var outgoingItem = new ToolStripMenuItem("  " + LanguageManager.T("Form.BankaFis.OutgoingTransfer"));
@@ -78,7 +78,7 @@ namespace WelroRex
       outgoingItem.ForeColor = System.Drawing.Color.FromArgb(0xD3, 0x2F, 0x2F);
       var svgOut = WelroRex.Helpers.MenuIcons.GetColored("FilePlus", "#D32F2F");
       if (svgOut != null) outgoingItem.Image = new DevExpress.Utils.Svg.SvgBitmap(svgOut).Render(new System.Drawing.Size(18, 18));
-      outgoingItem.Click += (s, args) => OpenNewSlip(BankSlipType.Outgoing);
+      outgoingItem.Click += (s, args) => OpenNewSlip(BankSlipType.GidenHavale);
       _newSlipMenu.Items.Add(outgoingItem);
 
       var bankToCashItem = new ToolStripMenuItem("  " + LanguageManager.T("Form.BankaFis.BankToCash"));
@@ -86,7 +86,7 @@ namespace WelroRex
       bankToCashItem.ForeColor = System.Drawing.Color.FromArgb(0x15, 0x65, 0xC0);
       var svgBtC = WelroRex.Helpers.MenuIcons.GetColored("FilePlus", "#1565C0");
       if (svgBtC != null) bankToCashItem.Image = new DevExpress.Utils.Svg.SvgBitmap(svgBtC).Render(new System.Drawing.Size(18, 18));
-      bankToCashItem.Click += (s, args) => OpenNewSlip(BankSlipType.BankToCash);
+      bankToCashItem.Click += (s, args) => OpenNewSlip(BankSlipType.BankadanKasaya);
       _newSlipMenu.Items.Add(bankToCashItem);
 
       var bankToBankItem = new ToolStripMenuItem("  " + LanguageManager.T("Form.AccountTransfer.BankToBank"));
@@ -94,7 +94,7 @@ namespace WelroRex
       bankToBankItem.ForeColor = System.Drawing.Color.FromArgb(0x8E, 0x44, 0xAD);
       var svgBtB = WelroRex.Helpers.MenuIcons.GetColored("FilePlus", "#8E44AD");
       if (svgBtB != null) bankToBankItem.Image = new DevExpress.Utils.Svg.SvgBitmap(svgBtB).Render(new System.Drawing.Size(18, 18));
-      bankToBankItem.Click += (s, args) => OpenNewSlip(BankSlipType.BankToBank);
+      bankToBankItem.Click += (s, args) => OpenNewSlip(BankSlipType.BankadanBankaya);
       _newSlipMenu.Items.Add(bankToBankItem);
 
       _btnNewSlip = new DevExpress.XtraEditors.SimpleButton();
@@ -122,7 +122,15 @@ namespace WelroRex
     {
       switch (slipType)
       {
-        case BankSlipType.Incoming:
+        case BankSlipType.GelenHavale:
+          using (var frm = new BankaHavaleForm(0))
+          {
+            frm.StartPosition = FormStartPosition.CenterParent;
+            if (frm.ShowDialog(this) == DialogResult.OK) RefreshData();
+          }
+          break;
+
+        case BankSlipType.GidenHavale:
           using (var frm = new BankaHavaleForm(1))
           {
             frm.StartPosition = FormStartPosition.CenterParent;
@@ -130,15 +138,7 @@ namespace WelroRex
           }
           break;
 
-        case BankSlipType.Outgoing:
-          using (var frm = new BankaHavaleForm(2))
-          {
-            frm.StartPosition = FormStartPosition.CenterParent;
-            if (frm.ShowDialog(this) == DialogResult.OK) RefreshData();
-          }
-          break;
-
-        case BankSlipType.BankToCash:
+        case BankSlipType.BankadanKasaya:
           using (var frm = new AccountTransferForm(1))
           {
             frm.StartPosition = FormStartPosition.CenterParent;
@@ -146,13 +146,46 @@ namespace WelroRex
           }
           break;
 
-        case BankSlipType.BankToBank:
+        case BankSlipType.BankadanBankaya:
           using (var frm = new AccountTransferForm(2))
           {
             frm.StartPosition = FormStartPosition.CenterParent;
             if (frm.ShowDialog(this) == DialogResult.OK) RefreshData();
           }
           break;
+      }
+    }
+
+    protected override void LoadData()
+    {
+      using (var db = new SuiteDbContext(MainForm.ConnectionString))
+      {
+        var companyId = MainForm.ActiveCompanyId ?? 0;
+        var rows = (from m in db.bankMovements
+                    join b in db.banks on m.BankId equals b.ID into bj
+                    from b in bj.DefaultIfEmpty()
+                    where m.CompanyId == companyId
+                    orderby m.MovementDate descending, m.ID descending
+                    select new BankaFisRow
+                    {
+                      ID = m.ID,
+                      BankId = m.BankId,
+                      BankName = b != null ? b.BankName : null,
+                      SlipNumber = m.SlipNumber,
+                      MovementDate = m.MovementDate,
+                      MovementType = m.MovementType,
+                      SlipType = m.SlipType,
+                      Amount = m.Amount,
+                      Description = m.Description
+                    }).ToList();
+
+        foreach (var row in rows)
+        {
+          row.MovementTypeText = GetMovementTypeText(row.SlipType, row.Description, row.MovementType);
+          row.MovementType = GetMovementTypeFromSlip(row.SlipType, row.MovementType);
+        }
+
+        mainGridControl.DataSource = new System.ComponentModel.BindingList<BankaFisRow>(rows);
       }
     }
 
@@ -210,12 +243,12 @@ namespace WelroRex
       }
 
       var slipType = !selected.SlipType.HasValue || !System.Enum.IsDefined(typeof(BankSlipType), selected.SlipType.Value)
-        ? (selected.MovementType == 2 ? BankSlipType.Outgoing : BankSlipType.Incoming)
+        ? (selected.MovementType == 2 ? BankSlipType.GidenHavale : BankSlipType.GelenHavale)
         : (BankSlipType)selected.SlipType.Value;
 
       switch (slipType)
       {
-        case BankSlipType.Incoming:
+        case BankSlipType.GelenHavale:
           using (var frm = new BankaHavaleForm(0, selected.ID))
           {
             frm.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
@@ -224,7 +257,7 @@ namespace WelroRex
           }
           break;
 
-        case BankSlipType.Outgoing:
+        case BankSlipType.GidenHavale:
           using (var frm = new BankaHavaleForm(1, selected.ID))
           {
             frm.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
@@ -233,10 +266,10 @@ namespace WelroRex
           }
           break;
 
-        case BankSlipType.BankToCash:
-        case BankSlipType.BankToBank:
-        case BankSlipType.CheckEntry:
-        case BankSlipType.CheckExit:
+        case BankSlipType.BankadanKasaya:
+        case BankSlipType.BankadanBankaya:
+        case BankSlipType.KasadanBankaya:
+        case BankSlipType.KasadanKasaya:
           ShowWarning(LanguageManager.T("Form.BankaFis.UnsupportedEditType"));
           return;
 
@@ -309,8 +342,8 @@ namespace WelroRex
 
       switch ((BankSlipType)slipType.Value)
       {
-        case BankSlipType.Incoming: return 1; // Tahsilat
-        case BankSlipType.Outgoing: return 2; // Ödeme
+        case BankSlipType.GelenHavale: return 1; // Tahsilat
+        case BankSlipType.GidenHavale: return 2; // Ödeme
         default: return legacyMovementType;
       }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
@@ -22,6 +23,9 @@ public class EcbProvider : IExchangeRateProvider
 
     private static readonly XNamespace _ns = "http://www.ecb.int/vocabulary/2002-08-01/eurofxref";
 
+    // Adres App.config'deki "EcbRatesUrl" ayarıdır, yoksa ECB'nin kendi adresi
+    private static string BaseUrl => (ConfigurationManager.AppSettings["EcbRatesUrl"] ?? "https://www.ecb.europa.eu/stats/eurofxref").TrimEnd('/');
+
     public string Name => "ECB";
     public string BaseCurrencyCode => "EUR";
 
@@ -35,7 +39,7 @@ public class EcbProvider : IExchangeRateProvider
         if (date.Date == DateTime.Today)
         {
             var todayRates = await FetchFromUrlAsync(
-                "https://www.ecb.europa.eu/stats/eurofxref/eurofxref-daily.xml", date).ConfigureAwait(false);
+                BaseUrl + "/eurofxref-daily.xml", date).ConfigureAwait(false);
             if (todayRates.Count > 0) return todayRates;
         }
 
@@ -80,7 +84,7 @@ public class EcbProvider : IExchangeRateProvider
     // -------------------------------------------------------------------------
     private async Task<List<FetchedRate>> FetchFromHistoricalAsync(DateTime targetDate)
     {
-        var url = "https://www.ecb.europa.eu/stats/eurofxref/eurofxref-hist-90d.xml";
+        var url = BaseUrl + "/eurofxref-hist-90d.xml";
         var xml = await _httpClient.GetStringAsync(url).ConfigureAwait(false);
         var doc = XDocument.Parse(xml);
         var root = doc.Root;
@@ -136,7 +140,7 @@ public class EcbProvider : IExchangeRateProvider
                 CurrencyName = currCode, // ECB XML'de ad yok, ISO kodu göster
                 Rate = rate,
                 Unit = 1,
-                RateCategory = ExchangeRateCategory.Currency,
+                RateCategory = ExchangeRateCategory.Reference,
             });
         }
 

@@ -314,7 +314,7 @@ namespace WelroRex.Forms.Settings
                         TargetCurrencyId = providerBase.Id,
                         Date = date,
                         Rate = rate.Rate,
-                        RateType = ExchangeRateType.Fixed,
+                        RateType = ExchangeRateType.CentralBank,
                         RateCategory = rate.RateCategory
                     });
                 }

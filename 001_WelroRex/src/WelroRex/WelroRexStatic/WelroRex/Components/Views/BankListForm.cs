@@ -6,7 +6,6 @@ using WelroRex.Data;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
 using WelroRex.Localization;
-using WelroRex.Paper;
 using WelroRex.Security;
 using System;
 using System.Collections.Generic;
