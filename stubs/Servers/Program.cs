@@ -1,6 +1,11 @@
 // Stand-in for the outside HTTP servers WelroRex talks to, for runs and tests on this machine (127.0.0.1 only).
 // None of the real services can be reached here; each route below answers only as far as the program calls it.
 //   /api/license/*  the licence server: refuses every request (403), so the program's own offline trial path runs.
+//   /tcmb/kurlar/*  the Turkish central bank's daily rate bulletins (TcmbProvider, setting TcmbRatesUrl): today.xml and
+//                   yyyyMM/ddMMyyyy.xml in TCMB's XML; no bulletin (404) on Saturdays and Sundays, as there.
+//   /ecb/eurofxref/* the ECB's euro reference rates (EcbProvider, setting EcbRatesUrl): eurofxref-daily.xml and
+//                   eurofxref-hist-90d.xml in the ECB's gesmes XML, working days only.
+//                   Both serve the same fixed rates every working day (RatesTable below), dated with the day asked for.
 // Usage: WelroRex.StandInServers [port]   (default 18080; the program's App.config points at http://127.0.0.1:18080)
 using System.Net;
 using System.Text;
@@ -24,6 +29,10 @@ static void Handle(HttpListenerContext context)
     {
         if (path.StartsWith("/api/license/", StringComparison.OrdinalIgnoreCase))
             Reply(context, 403, "{\"error\":\"license server stand-in: request refused\"}");
+        else if (path.StartsWith("/tcmb/kurlar/", StringComparison.OrdinalIgnoreCase))
+            ExchangeRates.Tcmb(context, path.Substring("/tcmb/kurlar/".Length));
+        else if (path.StartsWith("/ecb/eurofxref/", StringComparison.OrdinalIgnoreCase))
+            ExchangeRates.Ecb(context, path.Substring("/ecb/eurofxref/".Length));
         else
             Reply(context, 404, "{\"error\":\"not found\"}");
     }
