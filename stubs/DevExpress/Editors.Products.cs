@@ -80,3 +80,25 @@ namespace DevExpress.XtraEditors
         public FormIconOptions IconOptions => iconOptions ?? (iconOptions = new FormIconOptions(this));
     }
 }
+
+namespace DevExpress.XtraEditors
+{
+    /// <summary>Designer code brackets a group's set-up with BeginInit / EndInit: layout waits until EndInit.</summary>
+    public partial class GroupControl : System.ComponentModel.ISupportInitialize
+    {
+        void System.ComponentModel.ISupportInitialize.BeginInit() => SuspendLayout();
+
+        void System.ComponentModel.ISupportInitialize.EndInit() => ResumeLayout(true);
+    }
+}
+
+namespace DevExpress.XtraTab
+{
+    /// <summary>Designer code brackets the tab control's set-up with BeginInit / EndInit: layout waits until EndInit.</summary>
+    public partial class XtraTabControl : System.ComponentModel.ISupportInitialize
+    {
+        void System.ComponentModel.ISupportInitialize.BeginInit() => SuspendLayout();
+
+        void System.ComponentModel.ISupportInitialize.EndInit() => ResumeLayout(true);
+    }
+}
