@@ -154,12 +154,13 @@ namespace DevExpress.XtraGrid.Columns
     public partial class OptionsColumn
     {
         internal Action Changed;
-        private bool allowEdit = true, readOnly, fixedWidth, allowSort = true, allowFocus = true;
+        private bool allowEdit = true, readOnly, fixedWidth, allowFocus = true;
+        private DefaultBoolean allowSort = DefaultBoolean.Default;
 
         public bool AllowEdit { get { return allowEdit; } set { allowEdit = value; Changed?.Invoke(); } }
         public bool ReadOnly { get { return readOnly; } set { readOnly = value; Changed?.Invoke(); } }
         public bool FixedWidth { get { return fixedWidth; } set { fixedWidth = value; Changed?.Invoke(); } }
-        public bool AllowSort { get { return allowSort; } set { allowSort = value; Changed?.Invoke(); } }
+        public DefaultBoolean AllowSort { get { return allowSort; } set { allowSort = value; Changed?.Invoke(); } }
         public bool AllowFocus { get { return allowFocus; } set { allowFocus = value; Changed?.Invoke(); } }
         public bool AllowSize { get; set; } = true;
         public bool AllowMove { get; set; } = true;
@@ -760,7 +761,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 building = true;
                 try
                 {
-                    Table.RowCount = rows.Count;
+                    Table.RowCount = rows.Count + NewItemRowCount;
                     Table.Invalidate();
                 }
                 finally
@@ -977,6 +978,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             get { return focusedRowHandle; }
             set
             {
+                if (value == GridControl.NewItemRowHandle && NewItemRowShown) { FocusNewItemRow(); return; }
                 var handle = IsDataRow(value) ? value : GridControl.InvalidRowHandle;
                 if (Table != null && handle >= 0 && Table.ColumnCount > 0 && handle < Table.RowCount)
                 {
@@ -1160,7 +1162,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             c.MinimumWidth = Math.Max(2, column.MinWidth);
             c.Width = Math.Max(c.MinimumWidth, column.Width);
             c.FillWeight = Math.Max(1, column.Width);
-            c.SortMode = column.OptionsColumn.AllowSort ? DataGridViewColumnSortMode.Programmatic : DataGridViewColumnSortMode.NotSortable;
+            c.SortMode = column.OptionsColumn.AllowSort != DefaultBoolean.False ? DataGridViewColumnSortMode.Programmatic : DataGridViewColumnSortMode.NotSortable;
             if (c is DataGridViewTextBoxColumn)
             {
                 var type = Nullable.GetUnderlyingType(column.ColumnType) ?? column.ColumnType;
@@ -1205,6 +1207,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             Grid.FindPanel.Visible = OptionsFind.AlwaysVisible || findFilterText.Length > 0;
             Grid.Footer.Visible = OptionsView.ShowFooter;
+            if (Table.ColumnCount > 0 && Table.RowCount != rows.Count + NewItemRowCount) ApplyRows();
             UpdateFooter();
         }
 
@@ -1219,12 +1222,12 @@ namespace DevExpress.XtraGrid.Views.Grid
             };
             t.CellValuePushed += (s, e) =>
             {
-                if (e.ColumnIndex < shown.Count) SetRowCellValue(e.RowIndex, shown[e.ColumnIndex], e.Value);
+                if (e.ColumnIndex < shown.Count) SetRowCellValue(PushRow(e.RowIndex), shown[e.ColumnIndex], e.Value);
             };
             t.CellFormatting += FormatCell;
             t.CurrentCellChanged += (s, e) =>
             {
-                if (!building && t.CurrentCell != null) SetFocused(t.CurrentCell.RowIndex);
+                if (!building && t.CurrentCell != null) SetFocused(HandleOfTableRow(t.CurrentCell.RowIndex));
             };
             t.CurrentCellDirtyStateChanged += (s, e) =>
             {
@@ -1242,7 +1245,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 if (e.Button != MouseButtons.Left || e.ColumnIndex >= shown.Count) return;
                 var column = shown[e.ColumnIndex];
-                if (!column.OptionsColumn.AllowSort || !OptionsCustomization.AllowSort) return;
+                if (column.OptionsColumn.AllowSort == DefaultBoolean.False || !OptionsCustomization.AllowSort) return;
                 var order = column.SortOrder == ColumnSortOrder.Ascending ? ColumnSortOrder.Descending : ColumnSortOrder.Ascending;
                 foreach (var other in Columns) if (other != column) other.SortOrder = ColumnSortOrder.None;
                 column.SortOrder = order;

@@ -69,7 +69,7 @@ namespace WelroRex.Forms.Accounting
             _lines.ListChanged += (s, e) => UpdateTotals();
 
             _service = new JournalEntryService(MainForm.ConnectionString);
-            _accountLookupDataSource = new AccountLookupDataSource(MainForm.ConnectionString, allowTransactionAccounts: true);
+            _accountLookupDataSource = new AccountLookupDataSource(MainForm.ConnectionString, onlyPostable: true);
 
             InitializeFormControls();
              
