@@ -1,7 +1,8 @@
 // Part of the DevExpress stand-in (stubs/DevExpress): grid members the accounting screens call (issue 17): the new-item
 // row of an editable view over a list that takes new items (OptionsView.NewItemRowPosition): an empty row after the
 // data rows, focused as GridControl.NewItemRowHandle; a value typed into it adds an item to the list (AddNewRow), raises
-// InitNewRow and goes into the new row. The focus rectangle style and the active editor.
+// InitNewRow and goes into the new row; a handler of the change may close the editor. A footer total
+// shows as soon as its summary type is set. The focus rectangle style and the active editor.
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -51,6 +52,30 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (HandleOfTableRow(index) != GridControl.NewItemRowHandle) return index;
             AddNewRow();
             return focusedRowHandle;
+        }
+
+        private bool pushing;
+
+        /// <summary>Computes the footer's totals again (a column's summary type changed).</summary>
+        internal void RefreshFooter() => UpdateFooter();
+
+        /// <summary>
+        /// Takes a value the table's editor commits (into a new row when typed into the new-item row). The value is
+        /// posted as in DevExpress, so CloseEditor / UpdateCurrentRow called by the handlers of the change do not end
+        /// the table's edit again (which would post the same value again, and again).
+        /// </summary>
+        private void PushValue(DataGridViewCellValueEventArgs e)
+        {
+            if (e.ColumnIndex >= shown.Count || pushing) return;
+            pushing = true;
+            try
+            {
+                SetRowCellValue(PushRow(e.RowIndex), shown[e.ColumnIndex], e.Value);
+            }
+            finally
+            {
+                pushing = false;
+            }
         }
 
         /// <summary>Focuses the new-item row (its table row, when the table shows it).</summary>

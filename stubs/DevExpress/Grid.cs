@@ -185,7 +185,10 @@ namespace DevExpress.XtraGrid.Columns
             DisplayFormat = displayFormat;
         }
 
-        public SummaryItemType SummaryType { get; set; } = SummaryItemType.None;
+        internal Action Changed;
+        private SummaryItemType summaryType = SummaryItemType.None;
+
+        public SummaryItemType SummaryType { get { return summaryType; } set { summaryType = value; Changed?.Invoke(); } }
         public string FieldName { get; set; }
         public string DisplayFormat { get; set; }
         public object Tag { get; set; }
@@ -216,6 +219,7 @@ namespace DevExpress.XtraGrid.Columns
             OptionsColumn.Changed = OnChanged;
             AppearanceCell.Changed += (s, e) => View?.InvalidateTable();
             DisplayFormat.Changed += (s, e) => View?.InvalidateTable();
+            SummaryItem.Changed = () => View?.RefreshFooter();
         }
 
         public GridView View { get; internal set; }
@@ -1069,13 +1073,16 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public void HideEditor() => Table?.CancelEdit();
 
-        public void CloseEditor() => Table?.EndEdit();
+        public void CloseEditor()
+        {
+            if (!pushing) Table?.EndEdit();
+        }
 
         public bool PostEditor() => Table == null || Table.CommitEdit(DataGridViewDataErrorContexts.Commit);
 
         public bool UpdateCurrentRow()
         {
-            Table?.EndEdit();
+            if (!pushing) Table?.EndEdit();
             return true;
         }
 
@@ -1220,10 +1227,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 if (e.ColumnIndex < shown.Count) e.Value = GetRowCellValue(e.RowIndex, shown[e.ColumnIndex]);
             };
-            t.CellValuePushed += (s, e) =>
-            {
-                if (e.ColumnIndex < shown.Count) SetRowCellValue(PushRow(e.RowIndex), shown[e.ColumnIndex], e.Value);
-            };
+            t.CellValuePushed += (s, e) => PushValue(e);
             t.CellFormatting += FormatCell;
             t.CurrentCellChanged += (s, e) =>
             {

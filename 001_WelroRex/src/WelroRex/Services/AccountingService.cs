@@ -36,6 +36,7 @@ namespace WelroRex.Services
             {
                 List<JournalEntryLine> lines = context.journalEntryLines.Where(l => l.EntryId == entry.ID).ToList();
                 context.journalEntryLines.RemoveRange(lines);
+                context.SaveChanges(); // the lines first: the database deletes them with their slip too
                 context.journalEntries.Remove(entry);
             }
             context.SaveChanges();
@@ -391,6 +392,7 @@ namespace WelroRex.Services
             {
                 List<JournalEntryLine> lines = context.journalEntryLines.Where(l => l.EntryId == entry.ID).ToList();
                 context.journalEntryLines.RemoveRange(lines);
+                context.SaveChanges(); // the lines first: the database deletes them with their slip too
                 context.journalEntries.Remove(entry);
             }
         }

@@ -205,12 +205,12 @@ namespace WelroRex.Business.Services
                     {
                         EntryId = closingEntry.ID,
                         AccountId = netIncomeAccountId.Value,
-                        DebitAmount = diff > 0 ? diff : 0,
-                        CreditAmount = diff < 0 ? Math.Abs(diff) : 0,
+                        DebitAmount = diff < 0 ? Math.Abs(diff) : 0,
+                        CreditAmount = diff > 0 ? diff : 0,
                         Description = $"Dönem Kâr/Zarar - {fy.Year}"
                     });
-                    totalDebit += diff > 0 ? diff : 0;
-                    totalCredit += diff < 0 ? Math.Abs(diff) : 0;
+                    totalDebit += diff < 0 ? Math.Abs(diff) : 0;
+                    totalCredit += diff > 0 ? diff : 0;
                 }
 
                 closingEntry.TotalDebit = totalDebit;
@@ -291,6 +291,7 @@ namespace WelroRex.Business.Services
                 {
                     var closeLines = ctx.journalEntryLines.Where(l => l.EntryId == fiscalYear.ClosingEntryId.Value).ToList();
                     ctx.journalEntryLines.RemoveRange(closeLines);
+                    ctx.SaveChanges(); // the lines first: the database deletes them with their slip too
                     var closeEntry = ctx.journalEntries.Find(fiscalYear.ClosingEntryId.Value);
                     if (closeEntry != null) ctx.journalEntries.Remove(closeEntry);
                 }
@@ -300,6 +301,7 @@ namespace WelroRex.Business.Services
                 {
                     var openLines = ctx.journalEntryLines.Where(l => l.EntryId == fiscalYear.OpeningEntryId.Value).ToList();
                     ctx.journalEntryLines.RemoveRange(openLines);
+                    ctx.SaveChanges(); // the lines first: the database deletes them with their slip too
                     var openEntry = ctx.journalEntries.Find(fiscalYear.OpeningEntryId.Value);
                     if (openEntry != null) ctx.journalEntries.Remove(openEntry);
                 }
