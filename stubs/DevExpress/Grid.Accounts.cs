@@ -88,15 +88,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public delegate void PopupMenuShowingEventHandler(object sender, PopupMenuShowingEventArgs e);
 
-    public partial class InitNewRowEventArgs : EventArgs
-    {
-        public InitNewRowEventArgs(int rowHandle) => RowHandle = rowHandle;
-
-        public int RowHandle { get; }
-    }
-
-    public delegate void InitNewRowEventHandler(object sender, InitNewRowEventArgs e);
-
     public partial class GridView
     {
         private PopupMenuShowingEventHandler popupMenuShowing;
@@ -119,9 +110,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             remove { popupMenuShowing -= value; }
         }
-
-        /// <summary>Raised for a row the view adds for the user, before the user fills it in.</summary>
-        public event InitNewRowEventHandler InitNewRow;
 
         /// <summary>Builds the context menu for a point of the grid (null when it has no items or was not allowed).</summary>
         public GridViewMenu ShowPopupMenu(System.Drawing.Point point)

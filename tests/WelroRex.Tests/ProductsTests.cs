@@ -280,7 +280,7 @@ namespace WelroRex.Tests
             {
                 list.Show();
                 var tree = AllControls(list).OfType<TreeList>().Single();
-                Pump(() => tree.Nodes.Count > 0);
+                Pump(() => tree.AllNodesCount > 0);
 
                 AnswerCard<CategoryProcessForm>(list, "btnNew", card =>
                 {
@@ -290,23 +290,23 @@ namespace WelroRex.Tests
                     Find<TextEdit>(card, "txtName").Text = "Hırdavat";
                 });
                 int rootId = (int)db.Scalar("SELECT [ID] FROM [Bravatix_Categories] WHERE [Name] = N'Hırdavat' AND [CompanyId] = " + companyId);
-                tree.FocusedNode = tree.Nodes.Single(n => (int)n.GetValue("ID") == rootId);
+                tree.FocusedNode = tree.FindNodeByKeyID(rootId);
 
                 var newChild = AllControls(list).OfType<SimpleButton>().Single(b => b.Text == LanguageManager.T("Form.Category.NewChild"));
                 AnswerCard<CategoryProcessForm>(list, newChild, card => Find<TextEdit>(card, "txtName").Text = "Vidalar");
-                var root = tree.Nodes.Single(n => (int)n.GetValue("ID") == rootId);
+                var root = tree.FindNodeByKeyID(rootId);
                 Assert.Equal("Vidalar", Assert.Single(root.Nodes).GetValue("Name"));
 
                 tree.FocusedNode = root;
                 AnswerCard<CategoryProcessForm>(list, "btnEdit", card => Find<TextEdit>(card, "txtName").Text = "Hırdavat ve Bağlantı");
                 Assert.Equal("Hırdavat ve Bağlantı", db.Scalar("SELECT [Name] FROM [Bravatix_Categories] WHERE [ID] = " + rootId));
 
-                tree.FocusedNode = tree.Nodes.Single(n => (int)n.GetValue("ID") == rootId);
+                tree.FocusedNode = tree.FindNodeByKeyID(rootId);
                 var refused = new List<KasMessageForm>();
                 WithMessages(refused, () => Click(list, "btnDelete"));
                 Assert.Equal(LanguageManager.T("Form.Category.HasChildren"), Assert.Single(refused).Message);
 
-                tree.FocusedNode = tree.Nodes.Single(n => (int)n.GetValue("ID") == rootId).Nodes.Single();
+                tree.FocusedNode = tree.FindNodeByKeyID(rootId).Nodes.Single();
                 WithMessages(new List<KasMessageForm>(), () => Click(list, "btnDelete"));
                 Assert.Equal(0, db.Scalar("SELECT COUNT(*) FROM [Bravatix_Categories] WHERE [ParentId] = " + rootId));
             }
