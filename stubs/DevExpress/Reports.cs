@@ -279,9 +279,9 @@ namespace DevExpress.XtraReports.UI
         public string DisplayName { get; set; } = string.Empty;
 
         /// <summary>Paper width in report units (hundredths of an inch), turned when Landscape.</summary>
-        public int PageWidth => Landscape ? PaperSize.Height : PaperSize.Width;
+        public int PageWidth { get { return Landscape ? PaperSize.Height : PaperSize.Width; } set { SetPageSize(value, PageHeight); } }
 
-        public int PageHeight => Landscape ? PaperSize.Width : PaperSize.Height;
+        public int PageHeight { get { return Landscape ? PaperSize.Width : PaperSize.Height; } set { SetPageSize(PageWidth, value); } }
 
         private Size PaperSize
         {
@@ -293,7 +293,7 @@ namespace DevExpress.XtraReports.UI
                     case DXPaperKind.A4: return new Size(827, 1169);
                     case DXPaperKind.A5: return new Size(583, 827);
                     case DXPaperKind.Legal: return new Size(850, 1400);
-                    default: return new Size(850, 1100);
+                    default: return PaperKind == DXPaperKind.Custom && customPaperSize.HasValue ? customPaperSize.Value : new Size(850, 1100);
                 }
             }
         }

@@ -216,7 +216,7 @@ namespace WelroRex
         {
             using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
             {
-                int companyId = MainForm.ActiveCompanyId;
+                int companyId = MainForm.ActiveCompanyId ?? 0;
                 var products = ctx.products
                     .Where(p => p.Status)
                     .OrderBy(p => p.Name)

@@ -194,7 +194,7 @@ namespace WelroRex
                 dateOrderDate.EditValue = DateTime.Today;
                 txtOrderNo.Text = GenerateOrderNo(DateTime.Today);
                 _satirlar = new BindingList<PickingLineRow>();
-                _currentStatus = PickingOrderStatus.Pending;
+                _currentStatus = PickingOrderStatus.Draft;
                 lblDurum.Text = LanguageManager.T("Common.DraftStatus");
                 lblDurum.Appearance.ForeColor = Color.OrangeRed;
             }
@@ -284,12 +284,12 @@ namespace WelroRex
             // Depoyu seçtikten sonra lokasyonları doldur (grid hücre editörleri hazır olsun)
             RefreshLocationLookups();
 
-            bool isReadOnly = _currentStatus != PickingOrderStatus.Pending
+            bool isReadOnly = _currentStatus != PickingOrderStatus.Draft
                            && _currentStatus != PickingOrderStatus.InProgress;
 
             switch (_currentStatus)
             {
-                case PickingOrderStatus.Pending:
+                case PickingOrderStatus.Draft:
                     lblDurum.Text = LanguageManager.T("Common.DraftStatus");
                     lblDurum.Appearance.ForeColor = Color.OrangeRed;
                     break;
@@ -377,7 +377,7 @@ namespace WelroRex
         private void ConfigureGrid()
         {
             gridView.Columns.Clear();
-            bool isPending = (_currentStatus == PickingOrderStatus.Pending);
+            bool isPending = (_currentStatus == PickingOrderStatus.Draft);
             bool isInProgress = (_currentStatus == PickingOrderStatus.InProgress);
 
             gridView.OptionsBehavior.Editable = isPending || isInProgress;

@@ -93,7 +93,7 @@ namespace WelroRex
 
         private void BuildHeaderPanel()
         {
-            bool isTransfer = _fisTuru == StockVoucherType.Transfer;
+            bool isTransfer = _fisTuru == StockVoucherType.DepoAktarim;
             int headerH = isTransfer ? 132 : 100;
             var pnl = new Panel { Dock = DockStyle.Top, Height = headerH, Padding = new System.Windows.Forms.Padding(10, 8, 10, 4) };
 
@@ -310,7 +310,7 @@ namespace WelroRex
 
             // Load location lookups for the selected warehouse(s)
             RefreshLocationLookups();
-            if (_fisTuru == StockVoucherType.Transfer)
+            if (_fisTuru == StockVoucherType.DepoAktarim)
             {
                 RefreshTargetLocationLookup();
             }
@@ -481,7 +481,7 @@ namespace WelroRex
             colLocation.Width = 120;
             colLocation.ColumnEdit = repoLocation;
 
-            if (_fisTuru == StockVoucherType.Transfer)
+            if (_fisTuru == StockVoucherType.DepoAktarim)
             {
                 repoTargetLocation = new RepositoryItemLookUpEdit();
                 repoTargetLocation.Columns.AddRange(new[]
@@ -672,7 +672,7 @@ namespace WelroRex
                 return;
             }
 
-            bool isOutgoing = _fisTuru == StockVoucherType.Sale || _fisTuru == StockVoucherType.Consumption;
+            bool isOutgoing = StockVoucherHelper.GetStokCarpani(_fisTuru) < 0;
             int? warehouseId = cmbDepo.SelectedIndex >= 0 ? _warehouseCache[cmbDepo.SelectedIndex].ID : (int?)null;
 
             using (var frm = new SerialLotPickerForm(
@@ -694,7 +694,7 @@ namespace WelroRex
                     _serialLotData[row.LineNo] = result;
 
                     // Update display
-                    if (row.TrackingType == ProductTrackingType.SerialNumber)
+                    if (row.TrackingType == ProductTrackingType.Serial)
                     {
                         int count = result.SelectedSerialIds.Count + result.NewSerialNumbers.Count;
                         row.SerialLotInfo = string.Format(LanguageManager.T("Form.SerialLotPicker.SerialSelectedFormat"), count);
@@ -783,12 +783,12 @@ namespace WelroRex
                 message = LanguageManager.T("Validation.SelectWarehouse");
                 return false;
             }
-            if (_fisTuru == StockVoucherType.Transfer && cmbHedefDepo?.SelectedIndex < 0)
+            if (_fisTuru == StockVoucherType.DepoAktarim && cmbHedefDepo?.SelectedIndex < 0)
             {
                 message = LanguageManager.T("Validation.SelectTargetWarehouse");
                 return false;
             }
-            if (_fisTuru == StockVoucherType.Transfer && cmbDepo.SelectedIndex == cmbHedefDepo?.SelectedIndex)
+            if (_fisTuru == StockVoucherType.DepoAktarim && cmbDepo.SelectedIndex == cmbHedefDepo?.SelectedIndex)
             {
                 message = LanguageManager.T("Validation.SourceTargetWarehouseSame");
                 return false;
@@ -834,7 +834,7 @@ namespace WelroRex
                     VoucherDate = Convert.ToDateTime(dateFisTarihi.EditValue),
                     Description = txtAciklama.Text.Trim(),
                     WarehouseId = _warehouseCache[cmbDepo.SelectedIndex].ID,
-                    TargetWarehouseId = _fisTuru == StockVoucherType.Transfer && cmbHedefDepo?.SelectedIndex >= 0 ? _warehouseCache[cmbHedefDepo.SelectedIndex].ID : (int?)null,
+                    TargetWarehouseId = _fisTuru == StockVoucherType.DepoAktarim && cmbHedefDepo?.SelectedIndex >= 0 ? _warehouseCache[cmbHedefDepo.SelectedIndex].ID : (int?)null,
                     CreatedBy = MainForm.ActiveUserName,
                     UpdatedBy = MainForm.ActiveUserName
                 };

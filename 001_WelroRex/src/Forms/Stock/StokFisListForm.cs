@@ -133,7 +133,7 @@ namespace WelroRex
             SetColumn("DepoAdi", LanguageManager.T("Common.Warehouse"), 160);
 
             // Transfer fislerinde hedef depoyu goster
-            bool isTransfer = _fisTuru == StockVoucherType.Transfer;
+            bool isTransfer = _fisTuru == StockVoucherType.DepoAktarim;
             SetColumn("HedefDepoAdi", LanguageManager.T("Common.TargetWarehouse"), 160, visible: isTransfer);
 
             SetColumn("Description", LanguageManager.T("Common.Description"), 300);

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
-using WelroRex.Business.ProcessManagers.Sales;
-using WelroRex.Business.ProcessManagers.Warehouse;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
 using WelroRex.Localization;
