@@ -619,11 +619,11 @@ namespace WelroRex
             {
                 if (_isManuelOffer && _manuelOfferID.HasValue)
                 {
-                    _offerService.UpdateMailSendInfo(_manuelOfferID.Value, emailAddress, isManuel: true);
+                    _offerService.UpdateMailSendInfo(_manuelOfferID.Value, emailAddress, isManuelOffer: true);
                 }
                 else if (_savedOfferID.HasValue)
                 {
-                    _offerService.UpdateMailSendInfo(_savedOfferID.Value, emailAddress, isManuel: false);
+                    _offerService.UpdateMailSendInfo(_savedOfferID.Value, emailAddress, isManuelOffer: false);
                 }
             }
             catch (Exception ex)
@@ -638,11 +638,11 @@ namespace WelroRex
             {
                 if (_isManuelOffer && _manuelOfferID.HasValue)
                 {
-                    _offerService.UpdateWhatsAppSendInfo(_manuelOfferID.Value, phoneNumber, isManuel: true);
+                    _offerService.UpdateWhatsAppSendInfo(_manuelOfferID.Value, phoneNumber, isManuelOffer: true);
                 }
                 else if (_savedOfferID.HasValue)
                 {
-                    _offerService.UpdateWhatsAppSendInfo(_savedOfferID.Value, phoneNumber, isManuel: false);
+                    _offerService.UpdateWhatsAppSendInfo(_savedOfferID.Value, phoneNumber, isManuelOffer: false);
                 }
             }
             catch (Exception ex)

@@ -150,6 +150,7 @@ namespace WelroRex
                         .ToList();
 
                     context.productPriceListDetails.RemoveRange(details);
+                    context.SaveChanges();
                     context.productPriceLists.Remove(entity);
 
                     context.SaveChanges();

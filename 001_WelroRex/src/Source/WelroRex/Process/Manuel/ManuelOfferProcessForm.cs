@@ -34,6 +34,7 @@ namespace WelroRex
         public ManuelOfferProcessForm()
         {
             InitializeComponent();
+            btnExit.Click += (s, e) => Close();
         }
 
         private void buttonEdit1_ButtonClick(object sender, ButtonPressedEventArgs e)
@@ -602,7 +603,7 @@ namespace WelroRex
                             if (firm != null)
                             {
                                 // Firma düzenleme ekranını aç
-                                FirmProcessForm detailsfirmProcessForm = new FirmProcessForm();
+                                CariHesapProcessForm detailsfirmProcessForm = new CariHesapProcessForm();
                                 detailsfirmProcessForm.FirmID = FirmId;
                                 detailsfirmProcessForm.ShowDialog();
 
