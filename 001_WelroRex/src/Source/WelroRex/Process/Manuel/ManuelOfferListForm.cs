@@ -100,6 +100,12 @@ namespace WelroRex
             SetCaption("Total", "Form.ManuelOffer.Price");
             SetCaption("MailSendTime", "Form.ManuelOffer.MailSendTime");
             SetCaption("WhatsAppSendTime", "Form.ManuelOffer.WhatsAppSendTime");
+            var totalCol = mainGridView.Columns["Total"];
+            if (totalCol != null)
+            {
+                totalCol.DisplayFormat.FormatType = DevExpress.Utils.FormatType.Numeric;
+                totalCol.DisplayFormat.FormatString = "N2";
+            }
             var dateCol = mainGridView.Columns["OfferDate"];
             if (dateCol != null)
             {
