@@ -14,9 +14,4 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public bool EnterMoveNextColumn { get { return enterMoveNextColumn; } set { Set(ref enterMoveNextColumn, value); } }
     }
-
-    public partial class GridView
-    {
-        public GridOptionsNavigation OptionsNavigation { get; } = new GridOptionsNavigation();
-    }
 }

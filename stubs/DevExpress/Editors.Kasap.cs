@@ -1,5 +1,6 @@
-// Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: editors the warehouse screens
-// call (issue 11): RadioGroup with its items (same shape as issue 12b's). No DevExpress code is used.
+// Stand-in for DevExpress WinForms (no registry serves it), written from WelroRex's callers: the editors of the
+// "Kasap İşlemleri" screens (ProductListForm, ManuelOfferProcessForm): RadioGroup with its items, CalcEdit, and the
+// MenuManager an editor names. No DevExpress code is used.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,6 +8,14 @@ using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.Utils.Menu
+{
+    /// <summary>What gives an editor its context menus (a BarManager).</summary>
+    public interface IDXMenuManager
+    {
+    }
+}
 
 namespace DevExpress.XtraEditors.Controls
 {
@@ -163,5 +172,21 @@ namespace DevExpress.XtraEditors
         {
             foreach (var b in buttons) b.Checked = Equals(((RadioGroupItem)b.Tag).Value, EditValue);
         }
+    }
+
+    /// <summary>Number editor whose drop-down is a calculator in DevExpress; here the number is typed (as in SpinEdit).</summary>
+    public partial class CalcEdit : SpinEdit
+    {
+        public new RepositoryItemCalcEdit Properties => (RepositoryItemCalcEdit)base.Properties;
+
+        protected override RepositoryItem CreateProperties() => new RepositoryItemCalcEdit();
+
+        protected override bool HostsButton(ButtonPredefines kind) => kind == ButtonPredefines.Combo;
+    }
+
+    public abstract partial class BaseEdit
+    {
+        /// <summary>The component that gives the editor its context menus.</summary>
+        public DevExpress.Utils.Menu.IDXMenuManager MenuManager { get; set; }
     }
 }
