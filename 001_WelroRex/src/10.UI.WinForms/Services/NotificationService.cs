@@ -107,13 +107,13 @@ namespace WelroRex.Services
                         case NotificationType.ChequeMaturity:
                             count = CheckChequeMaturity(rule);
                             break;
-                        case NotificationType.AccountBalance:
+                        case NotificationType.AccountBalanceWarning:
                             count = CheckAccountBalance(rule);
                             break;
                         case NotificationType.InvoiceDueDate:
                             count = CheckInvoiceDueDate(rule);
                             break;
-                        case NotificationType.OrderDelivery:
+                        case NotificationType.OrderDeliveryDate:
                             count = CheckOrderDeliveryDate(rule);
                             break;
                     }
@@ -375,9 +375,9 @@ WHERE c.Status = 0
             {
                 conn.Open();
                 using (var cmd = new SqlCommand(@"
-SELECT f.ID, f.Name, f.BalanceAmount
-FROM Bravatix_Firms f
-WHERE f.IsActive = 1 AND f.IsDeleted = 0
+SELECT f.ID, f.Definition, f.BalanceAmount
+FROM vw_CariHesapList f
+WHERE f.Status = 1
   AND ABS(f.BalanceAmount) >= @Threshold
   AND NOT EXISTS (
       SELECT 1 FROM Bravatix_Notifications n
@@ -401,7 +401,7 @@ ORDER BY ABS(f.BalanceAmount) DESC", conn))
                             notifications.Add(new Notification
                             {
                                 NotificationRuleId = rule.ID,
-                                NotificationType = NotificationType.AccountBalance,
+                                NotificationType = NotificationType.AccountBalanceWarning,
                                 Title = WelroRex.Localization.LanguageManager.T("Notification.AccountBalanceTitle"),
                                 Message = string.Format(WelroRex.Localization.LanguageManager.T("Notification.AccountBalanceMessage"), firmName, balance.ToString("N2")),
                                 Severity = NotificationSeverity.Warning,
@@ -464,7 +464,7 @@ WHERE o.Status = 1
                             notifications.Add(new Notification
                             {
                                 NotificationRuleId = rule.ID,
-                                NotificationType = NotificationType.OrderDelivery,
+                                NotificationType = NotificationType.OrderDeliveryDate,
                                 Title = WelroRex.Localization.LanguageManager.T("Notification.OrderDeliveryTitle"),
                                 Message = string.Format(WelroRex.Localization.LanguageManager.T("Notification.OrderDeliveryMessage"), documentNo, orderDate.ToString("dd.MM.yyyy")),
                                 Severity = NotificationSeverity.Warning,

@@ -2,6 +2,7 @@ using System;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using WelroRex.Core.Entities;
 using WelroRex.Data;

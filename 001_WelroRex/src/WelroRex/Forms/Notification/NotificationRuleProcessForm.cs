@@ -1,7 +1,5 @@
 using DevExpress.XtraEditors;
 using DevExpress.XtraLayout;
-using WelroRex.Business.Services.NotificationSystem;
-using WelroRex.Business.Services.RuleEngine;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
@@ -191,12 +189,12 @@ namespace WelroRex.Forms.Notification
             var selectedType = GetSelectedNotificationType();
 
             // Eşik değeri: yalnızca TotalBalance için gösterilir
-            var showThreshold = selectedType == NotificationType.TotalBalance;
+            var showThreshold = selectedType == NotificationType.AccountBalanceWarning;
 
             // Gün önce: Cheque, Invoice, Order için gösterilir
-            var showDays = selectedType == NotificationType.ChequeDue
-                        || selectedType == NotificationType.InvoiceDue
-                        || selectedType == NotificationType.OrderDue;
+            var showDays = selectedType == NotificationType.ChequeMaturity
+                        || selectedType == NotificationType.InvoiceDueDate
+                        || selectedType == NotificationType.OrderDeliveryDate;
 
             if (liThreshold != null)
                 liThreshold.Visibility = showThreshold
@@ -213,19 +211,19 @@ namespace WelroRex.Forms.Notification
             {
                 switch (selectedType)
                 {
-                    case NotificationType.LowStock:
+                    case NotificationType.StockMinLevel:
                         lblTypeHint.Text = LanguageManager.T("Notification.HintStockMin");
                         break;
-                    case NotificationType.ChequeDue:
+                    case NotificationType.ChequeMaturity:
                         lblTypeHint.Text = LanguageManager.T("Notification.HintCheque");
                         break;
-                    case NotificationType.TotalBalance:
+                    case NotificationType.AccountBalanceWarning:
                         lblTypeHint.Text = LanguageManager.T("Notification.HintBalance");
                         break;
-                    case NotificationType.InvoiceDue:
+                    case NotificationType.InvoiceDueDate:
                         lblTypeHint.Text = LanguageManager.T("Notification.HintInvoice");
                         break;
-                    case NotificationType.OrderDue:
+                    case NotificationType.OrderDeliveryDate:
                         lblTypeHint.Text = LanguageManager.T("Notification.HintOrder");
                         break;
                     default:
@@ -245,7 +243,7 @@ namespace WelroRex.Forms.Notification
             {
                 return (NotificationType)types.GetValue(cmbNotificationType.SelectedIndex);
             }
-            return NotificationType.LowStock;
+            return NotificationType.StockMinLevel;
         }
 
         #endregion

@@ -181,9 +181,9 @@ namespace WelroRex.Forms.Notification
         {
             switch (type)
             {
-                case WelroRex.Core.Entities.NotificationType.StockLevelLow: return LanguageManager.T("Notification.TypeStockMin");
-                case WelroRex.Core.Entities.NotificationType.ChequeMaturityNear: return LanguageManager.T("Notification.TypeChequeMaturity");
-                case WelroRex.Core.Entities.NotificationType.AccountBalanceHigh: return LanguageManager.T("Notification.TypeAccountBalance");
+                case WelroRex.Core.Entities.NotificationType.StockMinLevel: return LanguageManager.T("Notification.TypeStockMin");
+                case WelroRex.Core.Entities.NotificationType.ChequeMaturity: return LanguageManager.T("Notification.TypeChequeMaturity");
+                case WelroRex.Core.Entities.NotificationType.AccountBalanceWarning: return LanguageManager.T("Notification.TypeAccountBalance");
                 case WelroRex.Core.Entities.NotificationType.InvoiceDueDate: return LanguageManager.T("Notification.TypeInvoiceDue");
                 case WelroRex.Core.Entities.NotificationType.OrderDeliveryDate: return LanguageManager.T("Notification.TypeOrderDelivery");
                 default: return type.ToString();

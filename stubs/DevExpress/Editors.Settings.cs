@@ -1,0 +1,177 @@
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the settings screens call (issue 20): the user
+// screen's checked lists of roles and branches (CheckedListBoxControl), its list of roles (ListBoxControl) and the
+// backup screen's progress bar (ProgressBarControl with Properties.Maximum and ShowTitle).
+using System;
+using System.Windows.Forms;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.XtraEditors.Repository
+{
+    public partial class RepositoryItemProgressBar : RepositoryItem
+    {
+        private int minimum, maximum = 100;
+
+        public int Minimum { get { return minimum; } set { minimum = value; OnPropertiesChanged(); } }
+        public int Maximum { get { return maximum; } set { maximum = value; OnPropertiesChanged(); } }
+
+        /// <summary>Shows the position as a percentage on the bar (the WinForms bar has no text: kept as a setting).</summary>
+        public bool ShowTitle { get; set; }
+    }
+}
+
+namespace DevExpress.XtraEditors
+{
+    /// <summary>Progress bar: Position between Properties.Minimum and Properties.Maximum (EditValue is the position).</summary>
+    public partial class ProgressBarControl : BaseEdit
+    {
+        public ProgressBarControl()
+        {
+            base.EditValue = 0;
+        }
+
+        public new RepositoryItemProgressBar Properties => (RepositoryItemProgressBar)base.Properties;
+
+        protected ProgressBar Bar => (ProgressBar)Inner;
+
+        protected override Control CreateInner() => new ProgressBar { Style = ProgressBarStyle.Continuous };
+
+        protected override RepositoryItem CreateProperties() => new RepositoryItemProgressBar();
+
+        public int Position
+        {
+            get { return EditValue == null || EditValue == DBNull.Value ? 0 : Convert.ToInt32(EditValue); }
+            set { EditValue = value; }
+        }
+
+        protected override void ShowValue()
+        {
+            Bar.Value = Math.Min(Bar.Maximum, Math.Max(Bar.Minimum, Position));
+        }
+
+        protected override void ApplyProperties()
+        {
+            base.ApplyProperties();
+            Bar.Minimum = Math.Min(Properties.Minimum, Properties.Maximum);
+            Bar.Maximum = Math.Max(Properties.Minimum, Properties.Maximum);
+            ShowValue();
+        }
+    }
+
+    /// <summary>A list of items to pick one from.</summary>
+    public partial class ListBoxControl : ListBox
+    {
+    }
+
+    /// <summary>
+    /// A list of items with check boxes: Items holds CheckedListBoxItem (value, text, check state); checking an item on
+    /// screen or through SetItemCheckState changes the item's CheckState.
+    /// </summary>
+    public partial class CheckedListBoxControl : Control
+    {
+        private readonly CheckedListBox box = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
+        private bool filling;
+
+        public CheckedListBoxControl()
+        {
+            Items.Changed += (s, e) => Fill();
+            box.ItemCheck += (s, e) =>
+            {
+                if (!filling && e.Index >= 0 && e.Index < Items.Count) Items[e.Index].CheckState = e.NewValue;
+            };
+            Controls.Add(box);
+        }
+
+        public CheckedListBoxItemCollection Items { get; } = new CheckedListBoxItemCollection();
+
+        public void SetItemCheckState(int index, CheckState state)
+        {
+            Items[index].CheckState = state;
+            box.SetItemCheckState(index, state);
+        }
+
+        public CheckState GetItemCheckState(int index) => Items[index].CheckState;
+
+        private void Fill()
+        {
+            filling = true;
+            try
+            {
+                box.BeginUpdate();
+                box.Items.Clear();
+                foreach (var item in Items) box.Items.Add(item, item.CheckState);
+                box.EndUpdate();
+            }
+            finally
+            {
+                filling = false;
+            }
+        }
+    }
+}
+
+namespace DevExpress.XtraBars
+{
+    /// <summary>The bars' manager (only its namespace is named by the settings screens; its members come with the screens
+    /// that call them).</summary>
+    public partial class BarManager
+    {
+    }
+}
+
+namespace DevExpress.XtraEditors.Controls
+{
+    /// <summary>When an editor raises EditValueChanged: at once (Default) or after a pause in typing (Buffered).</summary>
+    public enum EditValueChangedFiringMode { Default, Buffered }
+}
+
+namespace DevExpress.XtraEditors.Repository
+{
+    public partial class RepositoryItemSpinEdit
+    {
+        /// <summary>The edit mask (the same as Mask.EditMask).</summary>
+        public string EditMask
+        {
+            get { return Mask.EditMask; }
+            set { Mask.EditMask = value ?? string.Empty; OnPropertiesChanged(); }
+        }
+    }
+
+    public partial class RepositoryItem
+    {
+        /// <summary>Kept as a setting: the stand-in raises EditValueChanged at once in both modes.</summary>
+        public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
+    }
+}
+
+namespace DevExpress.XtraEditors
+{
+    /// <summary>Modal box asking for one line of text: returns the text, or null when cancelled.</summary>
+    public static partial class XtraInputBox
+    {
+        public static string Show(string prompt, string title, string defaultResponse)
+        {
+            using (var form = new XtraForm())
+            {
+                form.Text = title ?? string.Empty;
+                form.FormBorderStyle = FormBorderStyle.FixedDialog;
+                form.StartPosition = FormStartPosition.CenterParent;
+                form.MinimizeBox = false;
+                form.MaximizeBox = false;
+                form.ShowInTaskbar = false;
+                form.ClientSize = new System.Drawing.Size(380, 110);
+
+                var label = new LabelControl { Text = prompt ?? string.Empty, Location = new System.Drawing.Point(12, 12), AutoSize = true };
+                var edit = new TextEdit { Name = "txtInput", Location = new System.Drawing.Point(12, 36), Width = 356 };
+                edit.EditValue = defaultResponse;
+                var ok = new SimpleButton { Name = "btnOk", Text = "OK", DialogResult = DialogResult.OK, Location = new System.Drawing.Point(206, 72), Size = new System.Drawing.Size(78, 26) };
+                var cancel = new SimpleButton { Name = "btnCancel", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(290, 72), Size = new System.Drawing.Size(78, 26) };
+                form.Controls.AddRange(new Control[] { label, edit, ok, cancel });
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+
+                return form.ShowDialog() == DialogResult.OK ? edit.Text : null;
+            }
+        }
+    }
+}
