@@ -90,7 +90,7 @@ namespace DevExpress.XtraBars
     }
 
     /// <summary>Owner of a form's bar items and menus.</summary>
-    public class BarManager : Component, ISupportInitialize, IDXMenuManager
+    public partial class BarManager : Component, ISupportInitialize, IDXMenuManager
     {
         public BarManager()
         {
