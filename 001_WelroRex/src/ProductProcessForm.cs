@@ -76,6 +76,7 @@ namespace WelroRex
         private GroupControl groupControlUnits;
         private SimpleButton btnAddUnit;
         private SimpleButton btnDeleteUnit;
+        private SimpleButton btnManageUnits;
         private DevExpress.XtraGrid.GridControl gridControlUnits;
         private DevExpress.XtraGrid.Views.Grid.GridView gridViewUnits;
         private DevExpress.XtraGrid.Columns.GridColumn colUnitId;
@@ -329,6 +330,7 @@ namespace WelroRex
             btnAddConversion.Text = LanguageManager.T("Form.Product.AddConversion");
             btnDeleteConversion.Text = LanguageManager.T("Form.Product.DeleteConversion");
             btnAddUnit.Text = LanguageManager.T("Form.Product.AddUnit");
+            btnManageUnits.Text = LanguageManager.T("Form.Product.ManageUnits");
             btnDeleteUnit.Text = LanguageManager.T("Form.Product.DeleteUnit");
 
             colUnitId.Caption = LanguageManager.T("Form.Product.ColUnit");

@@ -36,7 +36,7 @@ namespace WelroRex
 
         private void SetupForm()
         {
-            if (_trackingType == ProductTrackingType.SerialNumber)
+            if (_trackingType == ProductTrackingType.Serial)
             {
                 Text = LanguageManager.T("Form.Product.AddSerial");
                 lblNumber.Text = LanguageManager.T("Form.Product.ColSerialNumber") + ":";
@@ -71,7 +71,7 @@ namespace WelroRex
             if (string.IsNullOrWhiteSpace(txtNumber.Text))
             {
                 BravatixMessageBox.Show(
-                    _trackingType == ProductTrackingType.SerialNumber
+                    _trackingType == ProductTrackingType.Serial
                         ? LanguageManager.T("Form.Product.SerialNumberRequired")
                         : LanguageManager.T("Form.Product.LotNumberRequired"),
                     LanguageManager.T("MsgTitle.Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -82,7 +82,7 @@ namespace WelroRex
             {
                 using (var db = new SuiteDbContext(MainForm.ConnectionString))
                 {
-                    if (_trackingType == ProductTrackingType.SerialNumber)
+                    if (_trackingType == ProductTrackingType.Serial)
                     {
                         if (db.productSerialNumbers.Any(s => s.ProductId == _productId && s.SerialNumber == txtNumber.Text.Trim() && s.IsActive))
                         {

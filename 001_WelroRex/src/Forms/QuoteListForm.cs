@@ -396,7 +396,7 @@ namespace WelroRex.Forms
             var quote = gridView.GetRow(focusedRow) as QuoteListViewModel;
             if (quote == null) return;
 
-            if (quote.Status == QuoteStatus.Converted)
+            if (quote.Status == QuoteStatus.ConvertedToOrder)
             {
                 BravatixMessageBox.ShowWarning(LanguageManager.T("Form.Quote.AlreadyConverted"), null);
                 return;

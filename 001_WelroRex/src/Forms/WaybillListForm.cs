@@ -28,7 +28,7 @@ namespace WelroRex.Forms
         private SimpleButton _btnNewTransaction;
         private ContextMenuStrip _newTransactionMenu;
 
-        protected override Security.AppPermission? FormModule => Security.AppPermission.Waybills;
+        protected override global::WelroRex.Security.AppPermission? FormModule => global::WelroRex.Security.AppPermission.Waybills;
 
         #region Constructor
 
@@ -468,15 +468,15 @@ namespace WelroRex.Forms
 
                                         if (allComplete)
                                         {
-                                            order.Status = OrderStatus.Completed;
+                                            order.Status = OrderStatus.Shipped;
                                         }
                                         else if (hasAnyShipped)
                                         {
-                                            order.Status = OrderStatus.Sevk;
+                                            order.Status = OrderStatus.PartiallyShipped;
                                         }
                                         else
                                         {
-                                            order.Status = OrderStatus.Beklemede;
+                                            order.Status = OrderStatus.Pending;
                                         }
                                         order.UpdateDate = DateTime.Now;
                                         order.UpdatedBy = Environment.UserName;
@@ -634,7 +634,7 @@ namespace WelroRex.Forms
             var waybill = view.GetRow(rowHandle) as WaybillListViewModel;
             if (waybill == null) return;
 
-            if (waybill.Status == WaybillStatus.Converted)
+            if (waybill.Status == WaybillStatus.ConvertedToInvoice)
             {
                 BravatixMessageBox.ShowWarning(LanguageManager.T("Form.Waybill.AlreadyConverted"));
                 return;

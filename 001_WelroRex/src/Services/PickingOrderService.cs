@@ -169,7 +169,7 @@ namespace WelroRex.Services
                 // Create stock voucher (outgoing -- picking is a warehouse process)
                 var voucher = new StockVoucher
                 {
-                    SlipType = StockVoucherType.ReturnDeliveryNote,
+                    SlipType = StockVoucherType.ToplamaCikis,
                     VoucherNo = order.OrderNo,
                     VoucherDate = DateTime.Now,
                     Description = "Toplama Emri #" + order.OrderNo,

@@ -36,7 +36,7 @@ namespace WelroRex.Services
             var method = GetCostingMethod(connectionString);
             using (var ctx = new SuiteDbContext(connectionString))
             {
-                if (method == CostingMethod.Fifo)
+                if (method == CostingMethod.FIFO)
                 {
                     ctx.stockCostLayers.Add(new StockCostLayer
                     {
@@ -72,7 +72,7 @@ namespace WelroRex.Services
             if (quantity <= 0) return 0;
 
             var method = GetCostingMethod(connectionString);
-            if (method == CostingMethod.Fifo)
+            if (method == CostingMethod.FIFO)
                 return ConsumeFifoLayers(connectionString, companyId, productId, warehouseId, quantity);
 
             using (var ctx = new SuiteDbContext(connectionString))
@@ -87,7 +87,7 @@ namespace WelroRex.Services
             var method = GetCostingMethod(connectionString);
             using (var ctx = new SuiteDbContext(connectionString))
             {
-                if (method == CostingMethod.Fifo)
+                if (method == CostingMethod.FIFO)
                 {
                     int cid = companyId ?? 0;
                     var oldest = ctx.stockCostLayers
@@ -106,7 +106,7 @@ namespace WelroRex.Services
             var method = GetCostingMethod(connectionString);
             using (var ctx = new SuiteDbContext(connectionString))
             {
-                if (method == CostingMethod.Fifo)
+                if (method == CostingMethod.FIFO)
                 {
                     int cid = companyId ?? 0;
                     return ctx.stockCostLayers
@@ -143,7 +143,7 @@ namespace WelroRex.Services
                 ctx.stockCostLayers.RemoveRange(existing);
                 ctx.SaveChanges();
 
-                InvoiceType[] salesTypes = { InvoiceType.Sales };
+                InvoiceType[] salesTypes = { InvoiceType.Satis };
 
                 var currencyMap = ctx.fixedDefinitions
                     .Where(fd => fd.Type == 3 && fd.IsActive && !fd.IsDeleted)

@@ -273,7 +273,7 @@ namespace WelroRex.Services
         {
             var address = context.firmAddresses
                 .Where(a => a.FirmId == firmId && a.Status)
-                .OrderBy(a => a.AddressType == Core.Enums.AddressType.FatturaAdresi ? 0 : 1) // Fatura öncelikli
+                .OrderBy(a => a.AddressType == Core.Entities.AddressType.Billing ? 0 : 1) // Fatura öncelikli
                 .ThenByDescending(a => a.IsDefault) // Yoksa varsayılan adres
                 .FirstOrDefault();
             return address?.CountryCode?.Trim();

@@ -61,7 +61,7 @@ namespace WelroRex.Services
                     {
                         OrderNo = header.OrderNo,
                         OrderDate = header.OrderDate,
-                        Status = TransferOrderStatus.Taslak,
+                        Status = TransferOrderStatus.Draft,
                         Description = header.Description,
                         SourceWarehouseId = header.SourceWarehouseId,
                         TargetWarehouseId = header.TargetWarehouseId,
@@ -78,7 +78,7 @@ namespace WelroRex.Services
                     order = ctx.transferOrders.Find(header.ID);
                     if (order == null)
                         throw new InvalidOperationException(LanguageManager.T("Validation.RecordNotFound"));
-                    if (order.Status != TransferOrderStatus.Taslak)
+                    if (order.Status != TransferOrderStatus.Draft)
                         throw new InvalidOperationException(LanguageManager.T("Form.TransferOrder.OnlyDraftCanEdit"));
 
                     var oldLines = ctx.transferOrderLines.Where(l => l.TransferOrderId == order.ID).ToList();
@@ -128,13 +128,13 @@ namespace WelroRex.Services
 
                 if (order == null)
                     throw new InvalidOperationException(LanguageManager.T("Validation.RecordNotFound"));
-                if (order.Status != TransferOrderStatus.Taslak && order.Status != TransferOrderStatus.Bekliyor)
+                if (order.Status != TransferOrderStatus.Draft && order.Status != TransferOrderStatus.PendingApproval)
                     throw new InvalidOperationException(LanguageManager.T("Form.TransferOrder.OnlyDraftCanApprove"));
 
                 // 1) Stok Fişi oluştur (SlipType=5)
                 var stockVoucher = new StockVoucher
                 {
-                    SlipType = StockVoucherType.TransferOrder, // 5
+                    SlipType = StockVoucherType.DepoAktarim, // 5
                     VoucherNo = order.OrderNo,
                     VoucherDate = DateTime.Now,
                     Description = $"Transfer Emri #{order.OrderNo} - {order.Description}",
@@ -204,12 +204,12 @@ namespace WelroRex.Services
                 }
 
                 // 4) Sipariş durumunu güncelle
-                order.Status = TransferOrderStatus.Onaylandı;
+                order.Status = TransferOrderStatus.Approved;
                 order.ApprovedBy = approvedBy;
                 order.ApprovedDate = DateTime.Now;
                 order.CompletedDate = DateTime.Now;
                 order.StockVoucherId = stockVoucher.ID;
-                order.Status = TransferOrderStatus.Tamamlandı;
+                order.Status = TransferOrderStatus.Completed;
                 order.UpdateDate = DateTime.Now;
                 order.UpdatedBy = approvedBy;
 
@@ -230,12 +230,12 @@ namespace WelroRex.Services
 
                 if (order == null)
                     throw new InvalidOperationException(LanguageManager.T("Validation.RecordNotFound"));
-                if (order.Status == TransferOrderStatus.Tamamlandı)
+                if (order.Status == TransferOrderStatus.Completed)
                     throw new InvalidOperationException(LanguageManager.T("Form.TransferOrder.CannotCancel"));
-                if (order.Status == TransferOrderStatus.İptal)
+                if (order.Status == TransferOrderStatus.Cancelled)
                     throw new InvalidOperationException(LanguageManager.T("Form.TransferOrder.AlreadyCancelled"));
 
-                order.Status = TransferOrderStatus.İptal;
+                order.Status = TransferOrderStatus.Cancelled;
                 order.UpdateDate = DateTime.Now;
                 order.UpdatedBy = cancelledBy;
 

@@ -21,6 +21,7 @@ namespace WelroRex
         public static AuthorizationProfile ActiveProfile { get; private set; }
         public static DataScope ActiveDataScope { get; private set; }
         public static WelroRex.Core.Entities.CompanySettings ActiveCompanySettings { get; private set; }
+        public static WelroRex.Services.ApprovalNotificationService ApprovalNotificationServiceInstance { get; private set; }
 
         public static void SetAuthenticatedSession(string userLogin, string userName, int companyId, string companyName)
         {

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Grid.EditForm.Helpers;
 using DevExpress.XtraEditors;
 using DevExpress.XtraLayout;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Business;
-using WelroRex.Business.Models;
 using WelroRex.Forms.Base;
 
 namespace WelroRex

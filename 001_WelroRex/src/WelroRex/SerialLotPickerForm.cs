@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using DevExpress.XtraBars.Ribbon;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -172,7 +171,7 @@ namespace WelroRex
                 using var context = new SuiteDbContext(MainForm.ConnectionString);
 
                 var inStockQuery = context.productSerialNumbers
-                    .Where(s => s.ProductId == _productId && s.IsActive && s.Status == SerialStatus.InStock);
+                    .Where(s => s.ProductId == _productId && s.IsActive && s.Status == SerialNumberStatus.InStock);
 
                 if (_warehouseId.HasValue)
                     inStockQuery = inStockQuery.Where(s => s.WarehouseId == _warehouseId.Value);

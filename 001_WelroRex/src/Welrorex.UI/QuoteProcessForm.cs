@@ -226,7 +226,7 @@ namespace WelroRex.Forms
                         CompanyId = MainForm.ActiveCompanyId,
                         ScopeKey = "GLOBAL",
                         DocumentDate = quoteDate,
-                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Year,
+                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Yearly,
                         DefaultTemplate = "TKL-{YYYY}-{SEQ:6}",
                         StartNumber = 1,
                         Step = 1
@@ -564,7 +564,7 @@ namespace WelroRex.Forms
             lineNrCol.OptionsColumn.AllowEdit = false;
             lineNrCol.AppearanceCell.TextOptions.HAlignment = HorzAlignment.Center;
 
-            var productCodeCol = view.Columns.AddField(nameof(QuoteDetail.ProductCode));
+            var productCodeCol = view.Columns.AddField("ProductCode");
             productCodeCol.Caption = LanguageManager.T("Common.ItemCode");
             productCodeCol.VisibleIndex = 2;
             productCodeCol.Width = 80;
@@ -577,7 +577,7 @@ namespace WelroRex.Forms
             gridControlDetails.RepositoryItems.Add(repoBtnCode);
             productCodeCol.ColumnEdit = repoBtnCode;
 
-            var productNameCol = view.Columns.AddField(nameof(QuoteDetail.ProductName));
+            var productNameCol = view.Columns.AddField("ProductName");
             productNameCol.Caption = LanguageManager.T("Common.Item");
             productNameCol.VisibleIndex = 3;
             productNameCol.Width = 250;
@@ -619,7 +619,7 @@ namespace WelroRex.Forms
             _repoReadOnlyText = GridHelper.CreateReadOnlyTextRepo();
             gridControlDetails.RepositoryItems.Add(_repoReadOnlyText);
 
-            var adjustmentRateCol = view.Columns.AddField(nameof(QuoteDetail.AdjustmentRate));
+            var adjustmentRateCol = view.Columns.AddField("AdjustmentRate");
             adjustmentRateCol.Caption = "%";
             adjustmentRateCol.VisibleIndex = 6;
             adjustmentRateCol.Width = 70;
@@ -645,7 +645,7 @@ namespace WelroRex.Forms
             vatRateCol.DisplayFormat.FormatString = "n0";
             vatRateCol.AppearanceCell.TextOptions.HAlignment = HorzAlignment.Center;
 
-            var amountCol = view.Columns.AddField(nameof(QuoteDetail.Amount));
+            var amountCol = view.Columns.AddField("Amount");
             amountCol.Caption = LanguageManager.T("Common.Amount");
             amountCol.VisibleIndex = 9;
             amountCol.Width = 110;
@@ -788,15 +788,15 @@ namespace WelroRex.Forms
             var detail = e.Row as QuoteDetail;
             if (detail == null) return;
 
-            if (e.Column.FieldName == nameof(QuoteDetail.ProductCode) || e.Column.FieldName == nameof(QuoteDetail.ProductName))
+            if (e.Column.FieldName == "ProductCode" || e.Column.FieldName == "ProductName")
             {
                 if (detail.ProductId.HasValue && _productDisplayCache.TryGetValue(detail.ProductId.Value, out var info))
                 {
-                    e.Value = e.Column.FieldName == nameof(QuoteDetail.ProductCode) ? info.Code : info.Name;
+                    e.Value = e.Column.FieldName == "ProductCode" ? info.Code : info.Name;
                 }
                 else if (detail.ServiceId.HasValue && _serviceDisplayCache.TryGetValue(detail.ServiceId.Value, out var svc))
                 {
-                    e.Value = e.Column.FieldName == nameof(QuoteDetail.ProductCode) ? svc.Code : svc.Name;
+                    e.Value = e.Column.FieldName == "ProductCode" ? svc.Code : svc.Name;
                 }
             }
             else if (e.Column.FieldName == "VariantCode")
@@ -806,11 +806,11 @@ namespace WelroRex.Forms
                     e.Value = vCode;
                 }
             }
-            else if (e.Column.FieldName == nameof(QuoteDetail.Amount))
+            else if (e.Column.FieldName == "Amount")
             {
                 e.Value = GetSignedLineAmount(e.ListSourceRowIndex);
             }
-            else if (e.Column.FieldName == nameof(QuoteDetail.AdjustmentRate))
+            else if (e.Column.FieldName == "AdjustmentRate")
             {
                 if (e.IsGetData)
                     e.Value = IsAdjustment(detail.ItemType) ? detail.Quantity : 0m;
@@ -895,7 +895,7 @@ namespace WelroRex.Forms
             }
 
             if (!_isSyncingAdjustment &&
-                (e.Column.FieldName == nameof(QuoteDetail.AdjustmentRate) ||
+                (e.Column.FieldName == "AdjustmentRate" ||
                  e.Column.FieldName == nameof(QuoteDetail.UnitPrice)))
             {
                 var detail = view.GetRow(e.RowHandle) as QuoteDetail;
@@ -907,7 +907,7 @@ namespace WelroRex.Forms
                         _isSyncingAdjustment = true;
                         try
                         {
-                            if (e.Column.FieldName == nameof(QuoteDetail.AdjustmentRate))
+                            if (e.Column.FieldName == "AdjustmentRate")
                             {
                                 detail.UnitPrice = baseAmount * detail.Quantity / 100m;
                             }
@@ -927,7 +927,7 @@ namespace WelroRex.Forms
             if (e.Column.FieldName == nameof(QuoteDetail.Quantity) ||
                 e.Column.FieldName == nameof(QuoteDetail.UnitPrice) ||
                 e.Column.FieldName == nameof(QuoteDetail.VatRate) ||
-                e.Column.FieldName == nameof(QuoteDetail.AdjustmentRate))
+                e.Column.FieldName == "AdjustmentRate")
             {
                 view.RefreshRow(e.RowHandle);
             }
@@ -972,13 +972,13 @@ namespace WelroRex.Forms
                 if (detail != null && IsAdjustment(detail.ItemType))
                     e.RepositoryItem = _repoReadOnlyText;
             }
-            if (e.Column.FieldName == nameof(QuoteDetail.AdjustmentRate))
+            if (e.Column.FieldName == "AdjustmentRate")
             {
                 var detail = (sender as GridView)?.GetRow(e.RowHandle) as QuoteDetail;
                 if (detail != null && !IsAdjustment(detail.ItemType))
                     e.RepositoryItem = _repoReadOnlyText;
             }
-            if (e.Column.FieldName == nameof(QuoteDetail.ProductCode) || e.Column.FieldName == nameof(QuoteDetail.ProductName))
+            if (e.Column.FieldName == "ProductCode" || e.Column.FieldName == "ProductName")
             {
                 var detail = (sender as GridView)?.GetRow(e.RowHandle) as QuoteDetail;
                 if (detail != null && IsAdjustment(detail.ItemType))

@@ -249,7 +249,7 @@ namespace WelroRex.Forms
             // Seri/Lot seçimi yapılmış mı?
             if (_waybillSerialLotData.TryGetValue(detail.LineNr, out var data))
             {
-                if (trackingType == ProductTrackingType.SerialNumber)
+                if (trackingType == ProductTrackingType.Serial)
                 {
                     int count = data.SelectedSerialIds.Count + data.NewSerialNumbers.Count;
                     e.Value = string.Format(LanguageManager.T("Form.SerialLotPicker.SerialSelectedFormat"), count);
@@ -331,9 +331,9 @@ namespace WelroRex.Forms
                 productName: productName,
                 trackingType: trackingType,
                 requiredQuantity: detail.Quantity,
-                isStockIn: isStockIn,
+                isIncoming: isStockIn,
                 warehouseId: _selectedWarehouseId,
-                existingSelectedSerialIds: existingSerialIds,
+                existingSerialIds: existingSerialIds,
                 existingLotSelections: existingLotSelections))
             {
                 if (picker.ShowDialog(this) == DialogResult.OK)

@@ -1,10 +1,8 @@
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Tile;
 using WelroRex.Business.Services;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Data;
 using System;
 using System.Collections.Generic;

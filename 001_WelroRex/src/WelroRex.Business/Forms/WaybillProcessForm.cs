@@ -8,7 +8,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
 using WelroRex.Services;
@@ -58,7 +57,7 @@ namespace WelroRex.Forms
 
                         db.fixedDefinitions
 
-                          .Where(fd => fd.Id == selected.Id && fd.Type == (int)FixedDefinitionType.CURRENCY)
+                          .Where(fd => fd.Id == selected.Id && fd.Type == (int)FixedDefinitionType.Currency)
 
                           .Select(fd => fd.Code)
 
@@ -90,7 +89,7 @@ namespace WelroRex.Forms
 
                     var baseCurrency = db.fixedDefinitions
 
-                      .FirstOrDefault(fd => fd.Type == (int)FixedDefinitionType.CURRENCY && fd.Code == baseCurrencyCode && fd.IsActive && !fd.IsDeleted);
+                      .FirstOrDefault(fd => fd.Type == (int)FixedDefinitionType.Currency && fd.Code == baseCurrencyCode && fd.IsActive && !fd.IsDeleted);
 
 
 
@@ -133,7 +132,7 @@ namespace WelroRex.Forms
             var view = gridControlDetails.MainView as DevExpress.XtraGrid.Views.Grid.GridView;
             if (view == null) return;
 
-            using (var db = new WelroRex.Data.SuiteDbContext(WelroRex.Forms.MainForm.ConnectionString))
+            using (var db = new WelroRex.Data.SuiteDbContext(MainForm.ConnectionString))
             {
                 _unitList = db.units.Where(x => x.IsActive).Select(x => new { x.ID, x.Name })
                                     .ToList().Select(x => new KeyValuePair<int, string>(x.ID, x.Name)).ToList();
@@ -310,7 +309,7 @@ namespace WelroRex.Forms
                 detail.LineNr = maxLineNr + 1;
                 if (detail.ItemType == 0)
                 {
-                    int newItemType = _pendingNewRowItemType.HasValue ? (int)_pendingNewRowItemType.Value : (int)ItemType.PRODUCT;
+                    int newItemType = _pendingNewRowItemType.HasValue ? (int)_pendingNewRowItemType.Value : (int)ItemType.ProductOrService;
                     detail.ItemType = newItemType;
                     _pendingNewRowItemType = null;
                 }
@@ -319,7 +318,7 @@ namespace WelroRex.Forms
                 if (detail.VatRate == 0) detail.VatRate = ParameterHelper.GetDefaultVatRate();
             };
 
-            view.SetRowCellValue(GridControl.NewItemRowHandle, "ItemType", (int)ItemType.PRODUCT);
+            view.SetRowCellValue(GridControl.NewItemRowHandle, "ItemType", (int)ItemType.ProductOrService);
         }
 
         #region Totals and Expenses Grids

@@ -5,20 +5,14 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
-using WelroRex.Core.Common;
 using WelroRex.Core.Entities;
 using WelroRex.Forms.Base;
 using WelroRex.Data;
 using WelroRex.Helpers;
-using WelroRex.Core.Common.Entities;
-using DevExpress.XtraBars;
 using WelroRex.Security;
-using DevExpress.Pdf;
 using DevExpress.XtraReports.UI;
 using System.Data;
 using OfficeOpenXml;
-using ExcelDataReader;
-using DevExpress.Utils.Internal;
 
 
 namespace WelroRex.Forms

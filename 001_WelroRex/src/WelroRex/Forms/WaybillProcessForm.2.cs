@@ -1,14 +1,10 @@
-using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraSplashScreen;
 using WelroRex.Business.Services;
-using WelroRex.Core.Dtos;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Constants;
 using WelroRex.Data;
-using WelroRex.Extensions;
 using WelroRex.Forms.Base;
 using WelroRex.Services;
 using System;
@@ -17,7 +13,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static WelroRex.Business.Enums.BusinessEnums;
 
 namespace WelroRex.Forms
 {

@@ -10,7 +10,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Business.Services;
-using WelroRex.Core.DTOs;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms.Base;

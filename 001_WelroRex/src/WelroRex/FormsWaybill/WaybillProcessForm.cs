@@ -10,12 +10,9 @@ using WelroRex.Controls.Lookup;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
-using WelroRex.Forms.Lookups;
-using WelroRex.Forms.Lookups.Base;
 using WelroRex.Helpers;
 using WelroRex.Localization;
 using WelroRex.Services;
-using WelroRex.Shared;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -29,7 +26,7 @@ namespace WelroRex.Forms
 {
     public partial class WaybillProcessForm : BaseProcessForm
     {
-        protected override Security.AppPermission? FormModule => Security.AppPermission.Waybills;
+        protected override global::WelroRex.Security.AppPermission? FormModule => global::WelroRex.Security.AppPermission.Waybills;
         protected override string FormHelpKey => "WaybillProcess";
 public int WaybillID;
         private bool _isProcessing = false;
@@ -133,65 +130,6 @@ public int WaybillID;
             splitContainerFooter.Panel1.Text = Localization.LanguageManager.T("Form.Document.ExpensesAndDiscounts");
             splitContainerFooter.Panel2.Text = Localization.LanguageManager.T("Form.Document.Totals");
         }
-        // Form'un ilk yüklenmesi
-        private async void WaybillProcessForm_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                const string docTypeFormat = "Irsaliye";
-                _docNumberService = new WelroRex.Services.DocumentNumberService(MainForm.ConnectionString);
-                PrepareDocumentTypeItems(docTypeFormat);
-                loadldUnits();
-
-                using (SuiteDbContext context = new SuiteDbContext(MainForm.ConnectionString))
-                {
-                    FillComboBoxes(context);
-                    // Döviz dropdown'u local DB hazır olmasa bile doldursun.
-                    FillCurrencyDropdown();
-                    if (WaybillID > 0)
-                    {
-                        LoadWaybillData(context);
-                        _currentID = WaybillID;
-                    }
-                    else
-                    {
-                        // Yeni irsaliye
-                        if (_isFromOrder && _sourceOrderId.HasValue)
-                            LoadWaybillFromOrder(context);
-
-                        if (_documentTypeValues != null && _documentTypeValues.Length > 0)
-                            cmbDocumentType.SelectedIndex = 0;
-                        cmbStatus.SelectedIndex = (int)WaybillStatus.Draft;
-                        dateWaybillDate.EditValue = DateTime.Now;
-
-                        // Varsayılan aktif firma çerçevesi (firmaya bağlı sevk
-                        // adresi seçildiyse LoadClientAddresses ezer).
-                        ApplyWaybillFrameDefaults();
-
-                        if (!_isFromOrder)
-                        {
-                            await AssignNextWaybillNumberAsync(context);
-                            await AssignNextDocumentNumberAsync(context);
-                        }
-                    }
-
-                    // Tam liste: formdaki fatura/sipariş gibi, CurrencyLookupService
-                    // üzerinden her zaman tam döviz listesi yüklenir.
-                    LoadCurrencies(context);
-                }
-
-                UpdateWindowTitle();
-            }
-            catch (Exception ex)
-            {
-                AppErrorHandler.Handle(ex, "Form yükleme hatası");
-            }
-            finally
-            {
-                _isFirstLoad = false;
-            }
-        }
-
         private void UpdateWindowTitle()
         {
             try
@@ -509,11 +447,11 @@ public int WaybillID;
                                               orderDetails.All(d => d.ShippedQuantity >= d.Quantity);
 
                             if (allShipped)
-                                order.Status = OrderStatus.InDelivery;
+                                order.Status = OrderStatus.Shipped;
                             else if (anyShipped)
                                 order.Status = OrderStatus.PartiallyShipped;
                             else
-                                order.Status = OrderStatus.Waiting;
+                                order.Status = OrderStatus.Pending;
 
                             order.UpdateDate = DateTime.Now;
                             order.UpdatedBy = Environment.UserName;

@@ -71,6 +71,7 @@ partial class ProductProcessForm
         this.groupControlUnits = new DevExpress.XtraEditors.GroupControl();
         this.btnAddUnit = new DevExpress.XtraEditors.SimpleButton();
         this.btnDeleteUnit = new DevExpress.XtraEditors.SimpleButton();
+        this.btnManageUnits = new DevExpress.XtraEditors.SimpleButton();
         this.gridControlUnits = new DevExpress.XtraGrid.GridControl();
         this.gridViewUnits = new DevExpress.XtraGrid.Views.Grid.GridView();
         this.colUnitId = new DevExpress.XtraGrid.Columns.GridColumn();
@@ -679,6 +680,7 @@ partial class ProductProcessForm
         // 
         // groupControlUnits
         // 
+        this.groupControlUnits.Controls.Add(this.btnManageUnits);
         this.groupControlUnits.Controls.Add(this.btnDeleteUnit);
         this.groupControlUnits.Controls.Add(this.btnAddUnit);
         this.groupControlUnits.Controls.Add(this.gridControlUnits);
@@ -706,6 +708,15 @@ partial class ProductProcessForm
         this.btnDeleteUnit.TabIndex = 2;
         this.btnDeleteUnit.Text = "Birim Sil";
         this.btnDeleteUnit.Click += new System.EventHandler(this.btnDeleteUnit_Click);
+        // 
+        // btnManageUnits
+        // 
+        this.btnManageUnits.Location = new System.Drawing.Point(512, 1);
+        this.btnManageUnits.Name = "btnManageUnits";
+        this.btnManageUnits.Size = new System.Drawing.Size(120, 23);
+        this.btnManageUnits.TabIndex = 3;
+        this.btnManageUnits.Text = "Birim Yönetimi";
+        this.btnManageUnits.Click += new System.EventHandler(this.btnManageUnits_Click);
         // 
         // gridControlUnits
         // 

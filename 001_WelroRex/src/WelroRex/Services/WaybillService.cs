@@ -493,11 +493,11 @@ namespace WelroRex.Services
                 bool anyShipped = allDetails.Any(d => d.ShippedQuantity > 0);
 
                 if (allShipped)
-                    order.Status = OrderStatus.Completed;
+                    order.Status = OrderStatus.Shipped;
                 else if (anyShipped)
                     order.Status = OrderStatus.Shipped;
                 else
-                    order.Status = OrderStatus.Preparing;
+                    order.Status = OrderStatus.Pending;
             }
 
             context.SaveChanges();

@@ -5,15 +5,12 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using DevExpress.Data.Filtering;
 using DevExpress.Utils;
 using DevExpress.Utils.Menu;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Menu;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Layout;
 using WelroRex.Business.Services;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
@@ -316,7 +313,7 @@ namespace WelroRex.Forms
             for (int i = 0; i < orderTypes.Length; i++)
             {
                 int docTypeValue = (int)orderTypes[i];
-                string typeName = orderTypes[i] == DocumentType.Sales
+                string typeName = orderTypes[i] == DocumentType.Satis
                     ? "Satış Siparişi" : "Alış Siparişi";
 
                 var item = new ToolStripMenuItem("  " + typeName);
@@ -520,7 +517,7 @@ namespace WelroRex.Forms
             if (order == null) return;
 
             // Eğer sipariş zaten irsaliyeye dönüştürülmüşse uyarı ver
-            if (order.Status == OrderStatus.Converted)
+            if (order.Status == OrderStatus.ConvertedToWaybill)
             {
                 WelroRex.Helpers.BravatixMessageBox.ShowWarning(LanguageManager.T("Form.Order.AlreadyConverted"));
                 return;

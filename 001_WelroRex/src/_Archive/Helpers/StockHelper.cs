@@ -267,6 +267,30 @@ namespace WelroRex.Helpers
         }
 
         /// <summary>
+        /// Gets the quantity of a product held in consignment (emanet): received on consignment receipts that are not
+        /// cancelled, less what has been delivered back.
+        /// </summary>
+        public static decimal GetConsignmentBalance(string connectionString, int? companyId, int productId)
+        {
+            using (var db = new SuiteDbContext(connectionString))
+            {
+                var lineIds = db.consignmentReceiptLines
+                    .Where(l => l.ProductId == productId)
+                    .Join(db.consignmentReceipts, l => l.ConsignmentReceiptId, r => r.ID, (l, r) => new { l, r })
+                    .Where(x => (companyId == null || x.r.CompanyId == companyId) && x.r.Status != ConsignmentStatus.Cancelled)
+                    .Select(x => x.l.ID);
+
+                decimal received = db.consignmentReceiptLines
+                    .Where(l => lineIds.Contains(l.ID))
+                    .Sum(l => (decimal?)l.ReceivedQty) ?? 0;
+                decimal delivered = db.consignmentDeliveryLines
+                    .Where(d => lineIds.Contains(d.ConsignmentReceiptLineId))
+                    .Sum(d => (decimal?)d.DeliveredQty) ?? 0;
+                return received - delivered;
+            }
+        }
+
+        /// <summary>
         /// Records a purchase through the stock costing service.
         /// </summary>
         public static void UpdateAverageCost(string connectionString, int? companyId, int productId, decimal purchasedQty, decimal unitPrice)
@@ -333,7 +357,7 @@ namespace WelroRex.Helpers
                     {
                         if (isIncoming)
                         {
-                            serial.Status = SerialNumberStatus.Active;
+                            serial.Status = SerialNumberStatus.InStock;
                             serial.WarehouseId = warehouseId;
                         }
                         else
@@ -354,7 +378,7 @@ namespace WelroRex.Helpers
                         ProductId = productId,
                         SerialNumber = sn,
                         WarehouseId = warehouseId,
-                        Status = SerialNumberStatus.Active,
+                        Status = SerialNumberStatus.InStock,
                         IsActive = true,
                         CompanyId = MainForm.ActiveCompanyId ?? 0,
                         CreatedDate = DateTime.Now,
@@ -427,7 +451,7 @@ namespace WelroRex.Helpers
                     if (serial != null)
                     {
                         // Whether it was sold or transferred, set it back to Active
-                        serial.Status = SerialNumberStatus.Active;
+                        serial.Status = SerialNumberStatus.InStock;
                     }
                 }
             }

@@ -20,13 +20,6 @@ namespace WelroRex
         public string Description { get; set; }
     }
 
-    public class UdiGridItem
-    {
-        public int UserDefinedInfoId { get; set; }
-        public string Code { get; set; }
-        public string Description { get; set; }
-    }
-
     public class UdiSelectForm : XtraForm
     {
         private GridControl gridControl;

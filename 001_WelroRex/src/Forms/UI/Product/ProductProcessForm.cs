@@ -281,7 +281,7 @@ namespace WelroRex
 
             xtraTabPageSerialLot.PageVisible = trackingType != ProductTrackingType.None;
 
-            if (trackingType == ProductTrackingType.SerialNumber)
+            if (trackingType == ProductTrackingType.Serial)
             {
                 xtraTabPageSerialLot.Text = LanguageManager.T("Form.Product.TabSerials");
                 colSerialLotNumber.Caption = LanguageManager.T("Form.Product.ColSerialNumber");
@@ -315,7 +315,7 @@ namespace WelroRex
                     // Önce depo sözlüğünü oluştur
                     var warehouses = context.warehouses.ToDictionary(w => w.ID, w => w.Name);
 
-                    if (product.TrackingType == ProductTrackingType.SerialNumber)
+                    if (product.TrackingType == ProductTrackingType.Serial)
                     {
                         var serials = context.productSerialNumbers
                             .Where(s => s.ProductId == ID && s.IsActive)
@@ -406,7 +406,7 @@ namespace WelroRex
                 using (var context = new Data.SuiteDbContext(MainForm.ConnectionString))
                 {
                     var trackingType = GetSelectedTrackingType();
-                    if (trackingType == ProductTrackingType.SerialNumber)
+                    if (trackingType == ProductTrackingType.Serial)
                     {
                         var serial = context.productSerialNumbers.Find(item.ID);
                         if (serial != null)
@@ -462,7 +462,7 @@ namespace WelroRex
             // Veri tipine göre özel editör ver
             switch (row.DataType)
             {
-                case AttributeDataType.Bool:
+                case AttributeDataType.Boolean:
                     e.RepositoryItem = repositoryItemCheckEditAttrBool;
                     break;
 
@@ -475,7 +475,7 @@ namespace WelroRex
                     e.RepositoryItem = repositoryItemSpinEditAttr;
                     break;
 
-                case AttributeDataType.Dropdown:
+                case AttributeDataType.List:
                     // Dropdown seçenekleri varsa ComboBox oluştur
                     var repoCombo = new DevExpress.XtraEditors.Repository.RepositoryItemComboBox();
                     if (row.Options != null)

@@ -69,7 +69,7 @@ namespace WelroRex
             switch (type)
             {
                 case WelroRex.Core.Entities.AttributeDataType.Text: return "Metin";
-                case WelroRex.Core.Entities.AttributeDataType.Integer: return "Tam Sayı";
+                case WelroRex.Core.Entities.AttributeDataType.Number: return "Tam Sayı";
                 case WelroRex.Core.Entities.AttributeDataType.Decimal: return "Ondalık";
                 case WelroRex.Core.Entities.AttributeDataType.Boolean: return "Evet/Hayır";
                 case WelroRex.Core.Entities.AttributeDataType.Date: return "Tarih";

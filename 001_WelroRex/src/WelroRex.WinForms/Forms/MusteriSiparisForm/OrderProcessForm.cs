@@ -4,16 +4,12 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Business.Services;
-using WelroRex.Business.Services.Integration;
-using WelroRex.Controls.Core;
 using WelroRex.Controls.Lookup;
 using WelroRex.Core;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Core.Numbering;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
-using WelroRex.Forms.SiparisForms;
 using WelroRex.Helpers;
 using WelroRex.Localization;
 using WelroRex.Security;
@@ -63,7 +59,6 @@ namespace WelroRex.Forms
 
         private DocumentType[] _documentTypeValues;
 
-        private IContainer components;
         private PanelControl panelTop;
         private LabelControl lblOrderNumber;
         private TextEdit txtOrderNumber;
@@ -100,7 +95,7 @@ namespace WelroRex.Forms
         protected override AppPermission? FormModule => AppPermission.Orders;
         protected override string FormHelpKey => "OrderProcess";
 
-        protected override ApprovalDocumentType? ApprovalDocType => ApprovalDocumentType.MusteriSiparis;
+        protected override ApprovalDocumentType? ApprovalDocType => ApprovalDocumentType.Order;
         protected override int ApprovalDocumentId => OrderID;
 
         private int _initialDocumentType = -1;
@@ -521,7 +516,7 @@ namespace WelroRex.Forms
                 }
 
                 decimal? grandTotal = totalsList.FirstOrDefault(t => t.Label == LanguageManager.T("Common.GrandTotal"))?.Amount;
-                ApprovalHelper.TrySubmitForApproval(ApprovalDocumentType.MusteriSiparis, OrderID, txtOrderNumber.Text.Trim(), grandTotal);
+                ApprovalHelper.TrySubmitForApproval(ApprovalDocumentType.Order, OrderID, txtOrderNumber.Text.Trim(), grandTotal);
 
                 this.DialogResult = DialogResult.OK;
                 this.Close();
@@ -540,14 +535,14 @@ namespace WelroRex.Forms
         {
             var order = context.orders.Find(request.DocumentId);
             if (order != null)
-                order.Status = OrderStatus.Processing;
+                order.Status = OrderStatus.Approved;
         }
 
         protected override void OnApprovalRejected(SuiteDbContext context, ApprovalRequest request)
         {
             var order = context.orders.Find(request.DocumentId);
             if (order != null)
-                order.Status = OrderStatus.Rejected;
+                order.Status = OrderStatus.Cancelled;
         }
 
         protected override void btnCancel_Click(object sender, EventArgs e)

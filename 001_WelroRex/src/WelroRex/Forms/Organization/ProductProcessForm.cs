@@ -8,11 +8,8 @@ using WelroRex.Core.Entities;
 using WelroRex.Core.Interfaces;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
-using WelroRex.Forms.Finance;
 using WelroRex.Helpers;
 using WelroRex.Localization;
-using WelroRex.RepositoryItems;
-using WelroRex.Utilities;
 using DevExpress.Data;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -69,8 +66,8 @@ namespace WelroRex
         {
             switch (cmbTrackingType.SelectedIndex)
             {
-                case 1: return ProductTrackingType.SerialNumber;
-                case 2: return ProductTrackingType.LotBatch;
+                case 1: return ProductTrackingType.Serial;
+                case 2: return ProductTrackingType.Lot;
                 default: return ProductTrackingType.None;
             }
         }
@@ -89,7 +86,7 @@ namespace WelroRex
                 CompanyId = MainForm.ActiveCompanyId,
                 ScopeKey = "GLOBAL",
                 DocumentDate = DateTime.Now,
-                ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Never,
+                ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.None,
                 DefaultTemplate = "URN-{SEQ:6}",
                 StartNumber = 1,
                 Step = 1

@@ -5,14 +5,12 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using WelroRex.Core.Constants;
 using WelroRex.Core.Entities;
 using WelroRex.Core.Interfaces;
 using WelroRex.Data;
@@ -104,7 +102,7 @@ namespace WelroRex.Forms
                     detailsList = new BindingList<WaybillDetail>(orderDetails);
                     gridControlDetails.DataSource = detailsList;
 
-                    await BatchPopulateDisplayCacheAsync(orderDetails, context);
+                    await LoadCachesForWaybillAsync(orderDetails, context);
 
                     // Load expenses and discounts from the Order as reference
                     var orderExpenses = await context.orderGeneralExpenses
@@ -215,7 +213,7 @@ namespace WelroRex.Forms
                 // Populate display cache and serial/lot data
                 using (var context = new SuiteDbContext(MainForm.ConnectionString))
                 {
-                    await BatchPopulateDisplayCacheAsync(details, context);
+                    await LoadCachesForWaybillAsync(details, context);
                     await LoadExistingSerialLotDataAsync(details, context);
                 }
 

@@ -196,11 +196,11 @@ namespace WelroRex
         {
             switch (turu)
             {
-                case StockVoucherType.StokGirisi:
-                case StockVoucherType.DevirGiris:
-                    return quantity;
-                case StockVoucherType.StokCikisi:
                 case StockVoucherType.SayimFazlasi:
+                case StockVoucherType.UretimdenGiris:
+                    return quantity;
+                case StockVoucherType.SayimEksigi:
+                case StockVoucherType.FireFisi:
                     return -quantity;
                 default:
                     return 0;

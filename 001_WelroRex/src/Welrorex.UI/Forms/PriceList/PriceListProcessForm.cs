@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Data;
-using DevExpress.Data.Filtering;
 using WelroRex.Business.Services;
 using WelroRex.Core.Entities;
 using WelroRex.Data;

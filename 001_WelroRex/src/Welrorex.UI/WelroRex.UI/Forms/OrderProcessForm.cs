@@ -1,6 +1,5 @@
 using DevExpress.Data;
 using DevExpress.Utils;
-using DevExpress.Utils.Serializing;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
@@ -451,11 +450,11 @@ namespace WelroRex.Forms
         {
             try
             {
-                lookUpFirmCode.DataSource = new Controls.Lookup.FirmLookupDataSource(MainForm.ConnectionString, Controls.Lookup.FirmSearchMode.Code, MainForm.ActiveCompanyId);
-                lookUpFirmCode.DisplayMode = Controls.Lookup.LookupDisplayMode.Code;
+                lookUpFirmCode.DataSource = new WelroRex.Controls.Lookup.FirmLookupDataSource(MainForm.ConnectionString, WelroRex.Controls.Lookup.FirmSearchMode.Code, MainForm.ActiveCompanyId);
+                lookUpFirmCode.DisplayMode = WelroRex.Controls.Lookup.LookupDisplayMode.Code;
 
-                lookUpFirmName.DataSource = new Controls.Lookup.FirmLookupDataSource(MainForm.ConnectionString, Controls.Lookup.FirmSearchMode.Name, MainForm.ActiveCompanyId);
-                lookUpFirmName.DisplayMode = Controls.Lookup.LookupDisplayMode.Name;
+                lookUpFirmName.DataSource = new WelroRex.Controls.Lookup.FirmLookupDataSource(MainForm.ConnectionString, WelroRex.Controls.Lookup.FirmSearchMode.Name, MainForm.ActiveCompanyId);
+                lookUpFirmName.DisplayMode = WelroRex.Controls.Lookup.LookupDisplayMode.Name;
             }
             catch (Exception ex)
             {

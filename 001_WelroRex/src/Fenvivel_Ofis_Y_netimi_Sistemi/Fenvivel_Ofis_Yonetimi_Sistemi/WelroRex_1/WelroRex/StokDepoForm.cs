@@ -1,8 +1,6 @@
 using DevExpress.XtraLayout;
-using WelroRex.Components;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
-using WelroRex.Forms.Validators;
 using System;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;

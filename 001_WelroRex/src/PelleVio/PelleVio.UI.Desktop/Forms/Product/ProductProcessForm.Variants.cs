@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
-using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
@@ -17,7 +16,6 @@ using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
-using WelroRex.Helpers.Classes;
 using WelroRex.Localization;
 
 namespace WelroRex

@@ -37,7 +37,7 @@ namespace WelroRex.Forms.Reports
         private readonly GridControl _gridControl;
         private readonly GridView _gridView;
 
-        private static readonly InvoiceType[] SalesTypes = new[] { InvoiceType.SalesInvoice };
+        private static readonly InvoiceType[] SalesTypes = new[] { InvoiceType.Satis };
 
         protected override bool ShowChartPanel => true;
 

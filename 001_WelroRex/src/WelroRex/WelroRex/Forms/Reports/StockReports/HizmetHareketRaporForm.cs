@@ -116,10 +116,10 @@ namespace WelroRex
         {
             switch (type)
             {
-                case InvoiceType.Purchase: return LanguageManager.T("Enum.InvoiceType.Alis");
-                case InvoiceType.Sale: return LanguageManager.T("Enum.InvoiceType.Satis");
-                case InvoiceType.SalesReturn: return LanguageManager.T("Enum.InvoiceType.SatisIade");
-                case InvoiceType.PurchaseReturn: return LanguageManager.T("Enum.InvoiceType.AlisIade");
+                case InvoiceType.Alis: return LanguageManager.T("Enum.InvoiceType.Alis");
+                case InvoiceType.Satis: return LanguageManager.T("Enum.InvoiceType.Satis");
+                case InvoiceType.SatisIade: return LanguageManager.T("Enum.InvoiceType.SatisIade");
+                case InvoiceType.AlisIade: return LanguageManager.T("Enum.InvoiceType.AlisIade");
                 default: return LanguageManager.T("Enum.InvoiceType.Default");
             }
         }
