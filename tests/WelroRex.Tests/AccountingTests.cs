@@ -369,7 +369,8 @@ namespace WelroRex.Tests
                     Assert.Equal(new DateTime(2027, 12, 31), closing.EntryDate);
                     Assert.Equal(new DateTime(2028, 1, 1), opening.EntryDate);
                     Assert.Equal(new[] { ("590", 0m, 1000m), ("600", 1000m, 0m) }, Lines(closing.EntryNumber));
-                    Assert.Equal(new[] { ("100", 1180m, 0m), ("391", 0m, 180m) }, Lines(opening.EntryNumber));
+                    Assert.Equal(new[] { ("100", 1180m, 0m), ("391", 0m, 180m), ("590", 0m, 1000m) }, Lines(opening.EntryNumber));
+                    Assert.Equal(new[] { 1180m, 1180m }, new[] { opening.TotalDebit, opening.TotalCredit });
                     Assert.Equal(new[] { 1000m, 1000m }, new[] { closing.TotalDebit, closing.TotalCredit });
                 }
 

@@ -240,6 +240,8 @@ namespace WelroRex.Business.Services
                 ctx.journalEntries.Add(openingEntry);
                 ctx.SaveChanges();
 
+                // Açılış bakiyeleri kapanış fişinden sonra okunur: dönem kârı 590'a aktarılmış olmalı
+                balances = GetAccountBalances(connectionString, fiscalYearId);
                 decimal openDebit = 0, openCredit = 0;
                 foreach (var bal in balances.Where(b => b.AccountType == 1 || b.AccountType == 2 || b.AccountType == 3))
                 {
