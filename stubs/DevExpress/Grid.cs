@@ -528,7 +528,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool RowAutoHeight { get { return rowAutoHeight; } set { Set(ref rowAutoHeight, value); } }
         public bool EnableAppearanceEvenRow { get { return enableAppearanceEvenRow; } set { Set(ref enableAppearanceEvenRow, value); } }
         public NewItemRowPosition NewItemRowPosition { get { return newItemRowPosition; } set { Set(ref newItemRowPosition, value); } }
-        public bool ColumnHeaderAutoHeight { get; set; }
+        public DefaultBoolean ColumnHeaderAutoHeight { get; set; } = DefaultBoolean.Default;
         public bool ShowHorizontalLines { get; set; } = true;
         public bool ShowVerticalLines { get; set; } = true;
     }

@@ -35,7 +35,7 @@ namespace WelroRex.Forms.Reports
 
         protected override bool ShowChartPanel => true;
 
-        private static readonly InvoiceType[] SalesTypes = new[] { InvoiceType.Sales };
+        private static readonly InvoiceType[] SalesTypes = new[] { InvoiceType.Satis };
 
         public SatisAnaliziRaporForm()
         {
@@ -202,7 +202,7 @@ namespace WelroRex.Forms.Reports
             var baseCurrencyCode = cdl?.CurrencyCode ?? "TRY";
             Dictionary<int, string> currencyLookup = convertToBase
                 ? context.fixedDefinitions
-                    .Where(fd => fd.Type == FixedDefinitionType.CurrencyGroup && fd.IsActive && !fd.IsDeleted)
+                    .Where(fd => fd.Type == (int)FixedDefinitionType.Currency && fd.IsActive && !fd.IsDeleted)
                     .ToDictionary(fd => fd.Id, fd => fd.Code)
                 : null;
             var rateCache = new Dictionary<string, decimal>();

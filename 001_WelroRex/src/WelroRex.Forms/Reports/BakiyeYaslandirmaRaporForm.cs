@@ -148,11 +148,11 @@ namespace WelroRex.Forms.Reports
                 // Debit set
                 var debitInvoiceIds = new HashSet<int>(
                     invoicesList
-                        .Where(x => x.InvoiceType == InvoiceType.SalesInvoice && x.FirmId.HasValue)
+                        .Where(x => x.InvoiceType == InvoiceType.Satis && x.FirmId.HasValue)
                         .Select(x => x.FirmId.Value));
                 var creditInvoiceIds = new HashSet<int>(
                     invoicesList
-                        .Where(x => x.InvoiceType == InvoiceType.PurchaseInvoice && x.FirmId.HasValue)
+                        .Where(x => x.InvoiceType == InvoiceType.Alis && x.FirmId.HasValue)
                         .Select(x => x.FirmId.Value));
 
                 // Invoice details map
@@ -327,12 +327,12 @@ namespace WelroRex.Forms.Reports
                         decimal signedAmt;
                         switch (pinvoice.InvoiceType)
                         {
-                            case InvoiceType.SalesInvoice:
+                            case InvoiceType.Satis:
                                 signedAmt = pinvoice.GrandTotal;
                                 break;
-                            case InvoiceType.SalesReturn:
-                            case InvoiceType.PurchaseInvoice:
-                            case InvoiceType.PurchaseReturn:
+                            case InvoiceType.SatisIade:
+                            case InvoiceType.Alis:
+                            case InvoiceType.AlisIade:
                                 signedAmt = -pinvoice.GrandTotal;
                                 break;
                             default:

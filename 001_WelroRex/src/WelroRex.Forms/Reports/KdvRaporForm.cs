@@ -149,22 +149,22 @@ namespace WelroRex.Forms.Reports
 
                     var row = vatDictionary[detail.VatRate];
 
-                    if (invoiceType == InvoiceType.Purchase) // Alış
+                    if (invoiceType == InvoiceType.Alis) // Alış
                     {
                         row.PurchaseBase += lineTotal;
                         row.PurchaseVAT += lineVatAmount;
                     }
-                    else if (invoiceType == InvoiceType.Sales) // Satış
+                    else if (invoiceType == InvoiceType.Satis) // Satış
                     {
                         row.SalesBase += lineTotal;
                         row.SalesVAT += lineVatAmount;
                     }
-                    else if (invoiceType == InvoiceType.SalesReturn) // Satış İade (Borcu düşürür)
+                    else if (invoiceType == InvoiceType.SatisIade) // Satış İade (Borcu düşürür)
                     {
                         row.SalesBase -= lineTotal;
                         row.SalesVAT -= lineVatAmount;
                     }
-                    else if (invoiceType == InvoiceType.PurchaseReturn) // Alış İade
+                    else if (invoiceType == InvoiceType.AlisIade) // Alış İade
                     {
                         row.PurchaseBase -= lineTotal;
                         row.PurchaseVAT -= lineVatAmount;

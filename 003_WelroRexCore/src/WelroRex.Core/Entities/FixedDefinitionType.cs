@@ -1,0 +1,13 @@
+namespace WelroRex.Core.Entities
+{
+    /// <summary>
+    /// Sabit tanım tipleri (Bravatix_FixedDefinitions.Type)
+    /// </summary>
+    public enum FixedDefinitionType
+    {
+        /// <summary>
+        /// Para birimleri
+        /// </summary>
+        Currency = 3
+    }
+}
