@@ -637,6 +637,8 @@ namespace WelroRex.Forms.Reports
 
         protected override void LoadData()
         {
+            if (IsNewRecord) return;
+
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
             {
                 var rd = context.reportDefinitions.FirstOrDefault(r => r.ID == RecordId);
