@@ -78,35 +78,3 @@ namespace DevExpress.XtraEditors.Repository
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
     }
 }
-
-namespace DevExpress.XtraEditors
-{
-    /// <summary>Modal box asking for one line of text: returns the text, or null when cancelled.</summary>
-    public static partial class XtraInputBox
-    {
-        public static string Show(string prompt, string title, string defaultResponse)
-        {
-            using (var form = new XtraForm())
-            {
-                form.Text = title ?? string.Empty;
-                form.FormBorderStyle = FormBorderStyle.FixedDialog;
-                form.StartPosition = FormStartPosition.CenterParent;
-                form.MinimizeBox = false;
-                form.MaximizeBox = false;
-                form.ShowInTaskbar = false;
-                form.ClientSize = new System.Drawing.Size(380, 110);
-
-                var label = new LabelControl { Text = prompt ?? string.Empty, Location = new System.Drawing.Point(12, 12), AutoSize = true };
-                var edit = new TextEdit { Name = "txtInput", Location = new System.Drawing.Point(12, 36), Width = 356 };
-                edit.EditValue = defaultResponse;
-                var ok = new SimpleButton { Name = "btnOk", Text = "OK", DialogResult = DialogResult.OK, Location = new System.Drawing.Point(206, 72), Size = new System.Drawing.Size(78, 26) };
-                var cancel = new SimpleButton { Name = "btnCancel", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(290, 72), Size = new System.Drawing.Size(78, 26) };
-                form.Controls.AddRange(new Control[] { label, edit, ok, cancel });
-                form.AcceptButton = ok;
-                form.CancelButton = cancel;
-
-                return form.ShowDialog() == DialogResult.OK ? edit.Text : null;
-            }
-        }
-    }
-}

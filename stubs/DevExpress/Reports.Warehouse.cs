@@ -30,18 +30,6 @@ namespace DevExpress.Drawing
 
 namespace DevExpress.XtraReports.UI
 {
-    public partial class XtraReport
-    {
-        private Size? customPaperSize;
-
-        /// <summary>A page size set in report units makes the paper custom.</summary>
-        private void SetPageSize(int width, int height)
-        {
-            customPaperSize = Landscape ? new Size(height, width) : new Size(width, height);
-            PaperKind = DXPaperKind.Custom;
-        }
-    }
-
     /// <summary>A horizontal line across the control's width (drawn as its top border).</summary>
     public partial class XRLine : XRControl
     {
