@@ -131,7 +131,11 @@ namespace DevExpress.Utils
         {
             if (font != null) control.Font = font;
             if (FontSizeDelta != 0 || FontStyleDelta != FontStyle.Regular)
-                control.Font = new Font(control.Font.FontFamily, control.Font.Size + FontSizeDelta, control.Font.Style | FontStyleDelta);
+            {
+                // from the set font or the parent's, not the control's own (which holds the deltas already applied)
+                var baseFont = font ?? control.Parent?.Font ?? Control.DefaultFont;
+                control.Font = new Font(baseFont.FontFamily, baseFont.Size + FontSizeDelta, baseFont.Style | FontStyleDelta);
+            }
             if (!foreColor.IsEmpty) control.ForeColor = foreColor;
             if (!backColor.IsEmpty) control.BackColor = backColor;
         }

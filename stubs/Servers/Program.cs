@@ -6,6 +6,10 @@
 //   /ecb/eurofxref/* the ECB's euro reference rates (EcbProvider, setting EcbRatesUrl): eurofxref-daily.xml and
 //                   eurofxref-hist-90d.xml in the ECB's gesmes XML, working days only.
 //                   Both serve the same fixed rates every working day (RatesTable below), dated with the day asked for.
+//   /updates/*      the update server (UpdateService, setting UpdateInfoUrl): api/update-info.json and the zip it names
+//                   (Updates.cs).
+//   /jira/*         Jira's REST API (JiraService, parameter JIRA_URL = http://127.0.0.1:<port>/jira): creates the issues
+//                   the feedback screen sends, takes their attachments (Jira.cs).
 // Usage: WelroRex.StandInServers [port]   (default 18080; the program's App.config points at http://127.0.0.1:18080)
 using System.Net;
 using System.Text;
@@ -33,6 +37,10 @@ static void Handle(HttpListenerContext context)
             ExchangeRates.Tcmb(context, path.Substring("/tcmb/kurlar/".Length));
         else if (path.StartsWith("/ecb/eurofxref/", StringComparison.OrdinalIgnoreCase))
             ExchangeRates.Ecb(context, path.Substring("/ecb/eurofxref/".Length));
+        else if (path.StartsWith("/updates/", StringComparison.OrdinalIgnoreCase))
+            Updates.Handle(context, path.Substring("/updates/".Length), context.Request.LocalEndPoint.Port);
+        else if (path.StartsWith("/jira/", StringComparison.OrdinalIgnoreCase))
+            Jira.Handle(context, path.Substring("/jira/".Length));
         else
             Reply(context, 404, "{\"error\":\"not found\"}");
     }

@@ -448,8 +448,8 @@ namespace WelroRex.Forms.Dashboard
                         !x.WarehouseId.HasValue || allowedWh.Contains(x.WarehouseId.Value));
                 }
 
-                var salesTypes = new[] { InvoiceType.SalesInvoice };
-                var purchaseTypes = new[] { InvoiceType.PurchaseInvoice };
+                var salesTypes = new[] { InvoiceType.Satis };
+                var purchaseTypes = new[] { InvoiceType.Alis };
 
                 // Bugünkü satışlar — doviz kuruyla tutara cevir
                 data.TodaySales = invoiceListQuery

@@ -123,7 +123,7 @@ namespace WelroRex.Forms.Settings
                     return sc.Status.ToString();
                 }
             }
-            catch (InvalidOperationException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException) // Mono: Windows servisi yok
             {
                 return "NotInstalled";
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -13,7 +14,9 @@ namespace WelroRex.Services
 {
     public class UpdateService
     {
-        private const string UpdateInfoUrl = "https://updates.example/api/update-info.json";
+        // Adres App.config'deki "UpdateInfoUrl" ayarıdır, yoksa güncelleme sunucusunun kendi adresi.
+        private const string DefaultUpdateInfoUrl = "https://updates.example/api/update-info.json";
+        private static string UpdateInfoUrl => ConfigurationManager.AppSettings["UpdateInfoUrl"] ?? DefaultUpdateInfoUrl;
 
         // Geçici indirme dizini
         private static readonly string TempDir = Path.Combine(Path.GetTempPath(), "WelroRexUpdate");
