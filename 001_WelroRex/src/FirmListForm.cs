@@ -153,6 +153,34 @@ namespace WelroRex
             }
         }
 
+        protected override void OnDeleteRecord()
+        {
+            var selectedFirm = GetSelectedRecord<Firm>();
+            if (selectedFirm == null)
+            {
+                ShowWarning(LanguageManager.T("Form.Firm.SelectFirm"));
+                return;
+            }
+
+            if (!WelroRex.Helpers.BravatixMessageBox.AskDelete(string.Format(LanguageManager.T("Common.DeleteConfirmMsg"), selectedFirm.Definition)))
+                return;
+
+            TryExecute(() =>
+            {
+                using (var db = new SuiteDbContext(MainForm.ConnectionString))
+                {
+                    var entity = db.firms.Find(selectedFirm.ID);
+                    if (entity != null)
+                    {
+                        db.firms.Remove(entity);
+                        db.SaveChanges();
+                        ShowInfo(LanguageManager.T("Common.RecordDeleted"));
+                        RefreshData();
+                    }
+                }
+            }, LanguageManager.T("Common.ErrorDuringOperation"));
+        }
+
         private void btnOfferSend_Click(object sendere, EventArgs e)
         {
             var firmID = gridView1.GetRowCellValue(gridView1.FocusedRowHandle, "ID");

@@ -222,6 +222,7 @@ namespace DevExpress.XtraEditors
             base.ApplyProperties();
             Box.ReadOnly = true;
             arrow.Enabled = !Properties.ReadOnly;
+            SyncEditValueWithItems();
             RefreshDisplay();
         }
 

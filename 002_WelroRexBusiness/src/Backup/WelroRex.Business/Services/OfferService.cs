@@ -94,16 +94,18 @@ namespace WelroRex.Business.Services
                 }
 
                 // 7) Tüm ürünler (Products tablosundan)
+                var allFirmProductIds = allFirmProducts.Select(fp => fp.ProductID).ToList();
                 var allProducts = db.products.AsNoTracking()
                     .Where(p => !exclusiveOtherFirmsProductIds.Contains(p.ID)
                         && (firmProductIds.Contains(p.ID)
-                            || !allFirmProducts.Select(fp => fp.ProductID).Contains(p.ID)
+                            || !allFirmProductIds.Contains(p.ID)
                             || firmProductIds.Contains(p.ID)))
                     .ToList();
 
                 // 8) Ürün - kategori eşleşmeleri
+                var allProductIds = allProducts.Select(p => p.ID).ToList();
                 var allProductCategories = db.productCategories.AsNoTracking()
-                    .Where(pc => allProducts.Select(p => p.ID).Contains(pc.ProductId))
+                    .Where(pc => allProductIds.Contains(pc.ProductId))
                     .ToList();
 
                 // Kategoriye göre ürünleri grupla (performans için dictionary kullanıyoruz)
