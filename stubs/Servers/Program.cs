@@ -10,6 +10,9 @@
 //                   (Updates.cs).
 //   /jira/*         Jira's REST API (JiraService, parameter JIRA_URL = http://127.0.0.1:<port>/jira): creates the issues
 //                   the feedback screen sends, takes their attachments (Jira.cs).
+//   /izibiz/*       the İzibiz e-document provider's REST API (IzibizRestEDocumentProviderClient, e-document setting
+//                   ServiceUrl = http://127.0.0.1:<port>/izibiz): keeps what is sent, gives statuses, offers inbox
+//                   documents, takes accept/reject responses (EDocuments.cs).
 // Usage: WelroRex.StandInServers [port]   (default 18080; the program's App.config points at http://127.0.0.1:18080)
 using System.Net;
 using System.Text;
@@ -41,6 +44,8 @@ static void Handle(HttpListenerContext context)
             Updates.Handle(context, path.Substring("/updates/".Length), context.Request.LocalEndPoint.Port);
         else if (path.StartsWith("/jira/", StringComparison.OrdinalIgnoreCase))
             Jira.Handle(context, path.Substring("/jira/".Length));
+        else if (path.StartsWith("/izibiz/", StringComparison.OrdinalIgnoreCase))
+            EDocuments.Handle(context, path.Substring("/izibiz/".Length));
         else
             Reply(context, 404, "{\"error\":\"not found\"}");
     }

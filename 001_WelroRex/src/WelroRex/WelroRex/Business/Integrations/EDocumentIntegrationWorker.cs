@@ -252,7 +252,7 @@ namespace WelroRex.Integrations.EDoc
                         .FirstOrDefault(inv => inv.FirmId == firm.ID
                             && inv.InvoiceDate == issueDate
                             && inv.GrandTotal >= totalAmount - tolerance && inv.GrandTotal <= totalAmount + tolerance
-                            && inv.InvoiceType == 11);
+                            && inv.InvoiceType == InvoiceType.Alis);
 
                     if (matched != null)
                     {
