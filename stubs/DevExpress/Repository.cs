@@ -343,6 +343,8 @@ namespace DevExpress.XtraEditors.Repository
 
         public RepositoryItemButtonEdit()
         {
+            // a button edit starts with one (ellipsis) button, which callers set through Buttons[0]
+            if (GetType() == typeof(RepositoryItemButtonEdit)) Buttons.Add(new EditorButton());
             Buttons.Changed += (s, e) => OnPropertiesChanged();
         }
 

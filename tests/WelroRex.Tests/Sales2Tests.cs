@@ -119,7 +119,7 @@ namespace WelroRex.Tests
             string first;
             using (var form = new QuoteProcessForm(1, true))
             {
-                form.Show();
+                ShowForm(form);
                 first = WaitForNumber(form, "txtQuoteNumber");
                 Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
                 var lines = DetailView(form, "gridControlDetails");
@@ -158,13 +158,13 @@ namespace WelroRex.Tests
             // the saved quote opens with the same totals; the next new quote takes the next number
             using (var form = new QuoteProcessForm(quoteId, false))
             {
-                form.Show();
+                ShowForm(form);
                 Pump(() => DetailView(form, "gridControlDetails").RowCount == 3 && Totals(form).Last() == 281m);
                 Assert.Equal(new[] { 250m, 41m, 30m, -40m, 281m }, Totals(form));
             }
             using (var form = new QuoteProcessForm(1, true))
             {
-                form.Show();
+                ShowForm(form);
                 string next = WaitForNumber(form, "txtQuoteNumber");
                 Assert.Equal(Sequence(first) + 1, Sequence(next));
             }
@@ -177,16 +177,265 @@ namespace WelroRex.Tests
             AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
             using (var form = new QuoteProcessForm(1, true))
             {
-                form.Show();
-                string number = WaitForNumber(form, "txtQuoteNumber");
+                ShowForm(form);
+                WaitForNumber(form, "txtQuoteNumber");
                 EnterProduct(DetailView(form, "gridControlDetails"), "P1-" + companyId, 1m);
+                int before = CountQuotes();
                 var messages = new List<string>();
                 Dialogs(messages, d => false, () => Click(form, "btnSave"));
                 Assert.Equal(new[] { LanguageManager.T("Validation.SelectFirm") }, messages);
                 Assert.True(form.Visible);
+                Assert.Equal(before, CountQuotes());
+            }
+        }
+
+        [Fact]
+        public void QuoteIsConvertedToAnOrderWhichIsChangedAndDeletedFromTheOrderList()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "M-" + companyId, "Sipariş Müşterisi");
+            int warehouseId = AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
+            AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
+            int quoteId = SaveQuote(firmId, "P1-" + companyId, "P2-" + companyId);
+            var messages = new List<string>();
+            string orderNumber = null;
+
+            using (var quotes = OpenList(new QuoteListForm()))
+            {
+                var view = MainView(quotes);
+                Pump(() => Handle(view, "ID", quoteId) >= 0);
+                view.FocusedRowHandle = Handle(view, "ID", quoteId);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is OrderProcessForm form)) return false;
+                    var lines = DetailView(form, "gridControlDetails");
+                    Pump(() => lines.RowCount == 2);
+                    Assert.Equal(firmId, Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId);
+                    orderNumber = WaitForNumber(form, "txtOrderNumber");
+                    Click(form, "btnSave");
+                    return true;
+                }, () => Click(quotes, "btnConvertToOrder"));
+                Assert.Equal(new[] { string.Format(LanguageManager.T("Form.Quote.ConvertToOrderConfirm"), QuoteNumber(quoteId)) }, messages);
+                messages.Clear();
+            }
+
+            int orderId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                Assert.Equal(QuoteStatus.ConvertedToOrder, ctx.quotes.Find(quoteId).Status);
+                var order = ctx.orders.Single(o => o.SourceQuoteId == quoteId);
+                orderId = order.ID;
+                Assert.StartsWith("SIP-", order.OrderNumber);
+                Assert.Equal(orderNumber, order.OrderNumber);
+                Assert.Equal(warehouseId, order.WarehouseId);
+                Assert.Equal(companyId, order.CompanyId);
+                var details = ctx.orderDetails.Where(d => d.OrderId == orderId).OrderBy(d => d.LineNr).ToList();
+                Assert.Equal(new[] { 2m, 1m }, details.Select(d => d.Quantity));
+                Assert.Equal(new[] { 100m, 50m }, details.Select(d => d.UnitPrice));
+            }
+
+            using (var orders = OpenList(new OrderListForm()))
+            {
+                var view = MainView(orders);
+                Pump(() => Handle(view, "ID", orderId) >= 0);
+                Assert.Equal(orderNumber, view.GetRowCellValue(Handle(view, "ID", orderId), "OrderNumber"));
+
+                // changed: approved, the first line's quantity raised
+                view.FocusedRowHandle = Handle(view, "ID", orderId);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is OrderProcessForm form)) return false;
+                    var lines = DetailView(form, "gridControlDetails");
+                    Pump(() => lines.RowCount == 2);
+                    Field<ComboBoxEdit>(form, "cmbStatus").SelectedIndex = (int)OrderStatus.Approved;
+                    lines.SetRowCellValue(0, nameof(OrderDetail.Quantity), 5m);
+                    Click(form, "btnSave");
+                    return true;
+                }, () => Click(orders, "btnEdit"));
+                Assert.Empty(messages);
                 using (var ctx = new SuiteDbContext(db.ConnectionString))
                 {
-                    Assert.False(ctx.quotes.Any(q => q.QuoteNumber == number));
+                    Assert.Equal(OrderStatus.Approved, ctx.orders.Find(orderId).Status);
+                    Assert.Equal(new[] { 5m, 1m }, ctx.orderDetails.Where(d => d.OrderId == orderId).OrderBy(d => d.LineNr).Select(d => d.Quantity).ToList());
+                }
+
+                // deleted
+                Pump(() => Handle(view, "ID", orderId) >= 0);
+                view.FocusedRowHandle = Handle(view, "ID", orderId);
+                view.SelectRow(view.FocusedRowHandle);
+                Dialogs(messages, dialog => false, () => Click(orders, "btnDelete"));
+                Pump(() => Handle(view, "ID", orderId) < 0);
+                Assert.True(Handle(view, "ID", orderId) < 0);
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                {
+                    Assert.Null(ctx.orders.Find(orderId));
+                    Assert.False(ctx.orderDetails.Any(d => d.OrderId == orderId));
+                }
+            }
+        }
+
+        [Fact]
+        public void OrderWithoutACustomerIsRefusedAndNotSaved()
+        {
+            int companyId = SignIn();
+            AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
+            using (var form = new OrderProcessForm(1, true, false))
+            {
+                ShowForm(form);
+                string number = WaitForNumber(form, "txtOrderNumber");
+                EnterProduct(DetailView(form, "gridControlDetails"), "P1-" + companyId, 1m);
+                var messages = new List<string>();
+                Dialogs(messages, d => false, () => Click(form, "btnSave"));
+                Assert.Equal(new[] { LanguageManager.T("Validation.SelectFirm") }, messages);
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                {
+                    Assert.False(ctx.orders.Any(o => o.OrderNumber == number && o.CompanyId == companyId));
+                }
+            }
+        }
+
+        [Fact]
+        public void PurchaseWaybillWithATrackedProductTakesItsSerialNumbersAndCanBeChanged()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "T-" + companyId, "Tedarikçi");
+            int warehouseId = AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddProduct(companyId, "N-" + companyId, "Vida", 40m);
+            int trackedId = AddProduct(companyId, "S-" + companyId, "Matkap", 300m, ProductTrackingType.Serial);
+            var messages = new List<string>();
+            int waybillId;
+
+            // as the waybill list's "Alış İrsaliyesi" opens it
+            using (var form = new WaybillProcessForm((int)DocumentType.Alis, true, false))
+            {
+                ShowForm(form);
+                string number = WaitForNumber(form, "txtWaybillNumber");
+                Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                var lines = DetailView(form, "gridControlDetails");
+                EnterProduct(lines, "N-" + companyId, 3m);
+                EnterProduct(lines, "S-" + companyId, 2m);
+
+                var serialButton = (RepositoryItemButtonEdit)lines.Columns["SerialLotInfo"].ColumnEdit;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is SerialLotPickerForm picker)) return false;
+                    var serials = Field<GridView>(picker, "gridView");
+                    Assert.Equal(2, serials.RowCount);
+                    serials.CloseEditor();
+                    serials.SetRowCellValue(0, "SerialNumber", "SN-" + companyId + "-1");
+                    serials.SetRowCellValue(1, "SerialNumber", "SN-" + companyId + "-2");
+                    Field<SimpleButton>(picker, "btnOk").PerformClick();
+                    return true;
+                }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(serialButton, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(serialButton.Buttons[0]) }));
+                Assert.Empty(messages);
+
+                Dialogs(messages, d => false, () => Click(form, "btnSave"));
+                Pump(() => !form.Visible);
+                Assert.Empty(messages);
+                waybillId = Field<int>(form, "WaybillID");
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                {
+                    var waybill = ctx.waybills.Find(waybillId);
+                    Assert.Equal(number, waybill.WaybillNumber);
+                    Assert.Equal(DocumentType.Alis, waybill.DocumentType);
+                    Assert.Equal(warehouseId, waybill.WarehouseId);
+                    Assert.Equal(new[] { 3m, 2m }, ctx.waybillDetails.Where(d => d.WaybillId == waybillId).OrderBy(d => d.LineNr).Select(d => d.Quantity).ToList());
+                    var serials = ctx.productSerialNumbers.Where(x => x.ProductId == trackedId).OrderBy(x => x.SerialNumber).ToList();
+                    Assert.Equal(new[] { "SN-" + companyId + "-1", "SN-" + companyId + "-2" }, serials.Select(x => x.SerialNumber));
+                    Assert.All(serials, x => Assert.Equal(SerialNumberStatus.InStock, x.Status));
+                }
+            }
+
+            // changed, as the list's edit opens it
+            using (var form = new WaybillProcessForm(waybillId, false, false))
+            {
+                ShowForm(form);
+                var lines = DetailView(form, "gridControlDetails");
+                Pump(() => lines.RowCount == 2);
+                lines.SetRowCellValue(0, nameof(WaybillDetail.Quantity), 5m);
+                Dialogs(messages, d => false, () => Click(form, "btnSave"));
+                Pump(() => !form.Visible);
+                Assert.Empty(messages);
+            }
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                Assert.Equal(new[] { 5m, 2m }, ctx.waybillDetails.Where(d => d.WaybillId == waybillId).OrderBy(d => d.LineNr).Select(d => d.Quantity).ToList());
+                Assert.Equal(2, ctx.productSerialNumbers.Count(x => x.ProductId == trackedId));
+            }
+        }
+
+        [Fact]
+        public void OrderIsConvertedToAWaybillFromTheOrderListAndCountsAsShipped()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "M-" + companyId, "Sevk Müşterisi");
+            AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
+            AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
+            int orderId;
+            using (var form = new OrderProcessForm(1, true, false))
+            {
+                ShowForm(form);
+                WaitForNumber(form, "txtOrderNumber");
+                Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                var lines = DetailView(form, "gridControlDetails");
+                EnterProduct(lines, "P1-" + companyId, 2m);
+                EnterProduct(lines, "P2-" + companyId, 4m);
+                var saved = new List<string>();
+                Dialogs(saved, d => false, () => Click(form, "btnSave"));
+                Pump(() => !form.Visible);
+                Assert.Empty(saved);
+                orderId = Field<int>(form, "OrderID");
+            }
+
+            var messages = new List<string>();
+            using (var orders = OpenList(new OrderListForm()))
+            {
+                var view = MainView(orders);
+                Pump(() => Handle(view, "ID", orderId) >= 0);
+                view.FocusedRowHandle = Handle(view, "ID", orderId);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WaybillProcessForm form)) return false;
+                    var lines = DetailView(form, "gridControlDetails");
+                    Pump(() => lines.RowCount == 2);
+                    Assert.Equal(firmId, Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId);
+                    Click(form, "btnSave");
+                    return true;
+                }, () => Click(orders, "btnConvertToWaybill"));
+                Assert.Single(messages);
+            }
+
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                Assert.Equal(OrderStatus.Shipped, ctx.orders.Find(orderId).Status);
+                Assert.All(ctx.orderDetails.Where(d => d.OrderId == orderId).ToList(), d => Assert.Equal(d.Quantity, d.ShippedQuantity));
+                var waybill = ctx.waybills.Single(w => w.SourceOrderId == orderId);
+                Assert.Equal(DocumentType.Satis, waybill.DocumentType);
+                Assert.Equal(new[] { 2m, 4m }, ctx.waybillDetails.Where(d => d.WaybillId == waybill.ID).OrderBy(d => d.LineNr).Select(d => d.Quantity).ToList());
+            }
+        }
+
+        [Fact]
+        public void WaybillWithoutLinesIsRefusedAndNotSaved()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "M-" + companyId, "Müşteri");
+            AddWarehouse(companyId, "D1", "Merkez Depo");
+            using (var form = new WaybillProcessForm((int)DocumentType.Satis, true, false))
+            {
+                ShowForm(form);
+                string number = WaitForNumber(form, "txtWaybillNumber");
+                Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                var messages = new List<string>();
+                Dialogs(messages, d => false, () => Click(form, "btnSave"));
+                Assert.Equal(new[] { LanguageManager.T("Form.Waybill.EmptyWaybill") }, messages);
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                {
+                    Assert.False(ctx.waybills.Any(w => w.WaybillNumber == number && w.CompanyId == companyId));
                 }
             }
         }
@@ -200,6 +449,52 @@ namespace WelroRex.Tests
             MainForm.ConnectionString = db.ConnectionString;
             MainForm.SetAuthenticatedSession("tester", "Test Kullanıcısı", companyId, "Satış Şirketi");
             return companyId;
+        }
+
+        /// <summary>A quote of two product lines (2 x the first, 1 x the second), saved through its screen.</summary>
+        private int SaveQuote(int firmId, string firstCode, string secondCode)
+        {
+            using (var form = new QuoteProcessForm(1, true))
+            {
+                ShowForm(form);
+                WaitForNumber(form, "txtQuoteNumber");
+                Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                var lines = DetailView(form, "gridControlDetails");
+                EnterProduct(lines, firstCode, 2m);
+                EnterProduct(lines, secondCode, 1m);
+                var messages = new List<string>();
+                Dialogs(messages, d => false, () => Click(form, "btnSave"));
+                Pump(() => !form.Visible);
+                Assert.Empty(messages);
+                return Field<int>(form, "QuoteID");
+            }
+        }
+
+        private int CountQuotes()
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                return ctx.quotes.Count();
+            }
+        }
+
+        private string QuoteNumber(int quoteId)
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                return ctx.quotes.Find(quoteId).QuoteNumber;
+            }
+        }
+
+        private int AddWarehouse(int companyId, string code, string name)
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var warehouse = new Warehouse { Code = code, Name = name, IsActive = true, CompanyId = companyId };
+                ctx.warehouses.Add(warehouse);
+                ctx.SaveChanges();
+                return warehouse.ID;
+            }
         }
 
         private int AddFirm(int companyId, string code, string name)
@@ -256,6 +551,14 @@ namespace WelroRex.Tests
         private static int Sequence(string number)
         {
             return int.Parse(number.Substring(number.LastIndexOf('-') + 1));
+        }
+
+        /// <summary>Shows a document screen; a message its loading shows fails the test (instead of waiting on it).</summary>
+        private static void ShowForm(Form form)
+        {
+            var shown = new List<string>();
+            Dialogs(shown, d => false, () => form.Show());
+            Assert.Empty(shown);
         }
 
         private static string WaitForNumber(Form form, string name)
