@@ -58,7 +58,7 @@ namespace WelroRex
             XImage logoImage = XImage.FromFile(Path.Combine(resimYolu, "Images/logo.png"));
             gfx.DrawImage(logoImage, 40, 20, 90, 70);
 
-            XImage helalImage = XImage.FromFile(Path.Combine(resimYolu, "images/helal.png"));
+            XImage helalImage = XImage.FromFile(Path.Combine(resimYolu, "Images/helal.png"));
             gfx.DrawImage(helalImage, 430, 20, 110, 70);
 
             XSolidBrush redBrush = new XSolidBrush(XColor.FromArgb(255, 51, 51, 51));
