@@ -490,6 +490,14 @@ public sealed partial class Session
         return (cols, rows, affected);
     });
 
+    static int IntegralDigits(decimal d)
+    {
+        d = Math.Abs(decimal.Truncate(d));
+        int n = 1;
+        while (d >= 10m) { d = decimal.Truncate(d / 10m); n++; }
+        return n;
+    }
+
     static string StripTypmod(string t) { int p = t.IndexOf('('); return p < 0 ? t : (t[..p] + t[(t.IndexOf(')') + 1)..]).Trim(); }
 
     /// <summary>A type for a computed column that holds every value: decimal scale, string and binary length, date range.</summary>
@@ -499,7 +507,17 @@ public sealed partial class Session
         switch (t.Kind)
         {
             case K.Decimal:
-                t.Scale = (byte)Math.Min(values.Select(v => v is decimal d ? (int)d.Scale : 0).DefaultIfEmpty(0).Max(), 28);
+                // PostgreSQL's numeric arithmetic pads a result's scale far beyond SQL Server's (1 + 20/100.0 is
+                // 1.20000000000000000000 there, a decimal(18,7) in SQL Server; a product adds both scales): the column
+                // gets the scale its values need without trailing zeros, bounded as SQL Server bounds a result over
+                // 38 digits (the integral part kept, the scale cut but not below 6), and so that a client's decimal
+                // (28 digits) holds every value; the values are rounded to it when they are sent.
+                var numbers = values.OfType<decimal>().ToList();
+                int integral = numbers.Select(d => IntegralDigits(d)).DefaultIfEmpty(1).Max();
+                int scale = numbers.Select(d => (int)(d / 1.0000000000000000000000000000m).Scale).DefaultIfEmpty(0).Max();
+                if (integral + scale > 38) scale = Math.Max(6, 38 - integral);
+                if (integral + scale > 28) scale = Math.Max(0, 28 - integral);
+                t.Scale = (byte)Math.Min(scale, 28);
                 break;
             case K.NVarChar:
                 if (values.Any(v => (v as string ?? v.ToString()).Length > 4000)) t.Length = -1;

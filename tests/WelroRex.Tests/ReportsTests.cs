@@ -74,7 +74,7 @@ namespace WelroRex.Tests
             }
         }
 
-        [Fact(Skip = "SQL Server stand-in: the seeded aging query fails there with 'Conversion overflow' (see the issue's report)")]
+        [Fact]
         public void BakiyeYaslandirmaShowsEachFirmsBalanceInTheFirstBucket()
         {
             using (var wizard = OpenReport(new ReportWizardForm("BakiyeYaslandirma")))

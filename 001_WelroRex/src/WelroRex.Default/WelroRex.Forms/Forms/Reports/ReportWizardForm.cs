@@ -802,7 +802,7 @@ namespace WelroRex.Forms.Reports
         {
             int mode = 0;
             if (value is int) mode = (int)value;
-            else if (value is string) int.TryParse((string)value, out mode);
+            else if (value is string && !(_filterEditors.ContainsKey("FirmType") && _filterEditors["FirmType"] is ComboBoxEdit)) int.TryParse((string)value, out mode);
             else if (_filterEditors.ContainsKey("FirmType"))
             {
                 var c = _filterEditors["FirmType"] as ComboBoxEdit;
