@@ -465,7 +465,10 @@ namespace DevExpress.XtraReports.UI
             var rows = Rows(report);
             current = report;
             var pages = new List<LaidPage>();
-            float top = report.Margins.Top, bottom = report.PageHeight - report.Margins.Bottom;
+            // the margin bands fill the page's margins (their heights are the margins) and print on every page
+            var topMargin = report.Bands.OfType<TopMarginBand>().FirstOrDefault(b => b.Visible);
+            var bottomMargin = report.Bands.OfType<BottomMarginBand>().FirstOrDefault(b => b.Visible);
+            float top = topMargin?.HeightF ?? report.Margins.Top, bottom = report.PageHeight - (bottomMargin?.HeightF ?? report.Margins.Bottom);
             var pageHeader = report.Bands.OfType<PageHeaderBand>().FirstOrDefault();
             var pageFooter = report.Bands.OfType<PageFooterBand>().FirstOrDefault();
             var repeated = report.Bands.OfType<GroupHeaderBand>().Where(b => b.RepeatEveryPage).ToList();
@@ -477,6 +480,8 @@ namespace DevExpress.XtraReports.UI
             {
                 page = new LaidPage();
                 pages.Add(page);
+                if (topMargin != null) Place(page, topMargin, report, 0, null);
+                if (bottomMargin != null) Place(page, bottomMargin, report, bottom, null);
                 y = top;
                 if (pageHeader != null) { Place(page, pageHeader, report, y, null); y += pageHeader.HeightF; }
                 if (pages.Count > 1) foreach (var g in repeated) { Place(page, g, report, y, null); y += g.HeightF; }

@@ -123,7 +123,9 @@ namespace DevExpress.XtraReports.UI
             Height = 700;
             StartPosition = FormStartPosition.CenterScreen;
             document = report.CreatePrintDocument();
-            var preview = new PrintPreviewControl { Dock = DockStyle.Fill, Document = document, UseAntiAlias = true, Zoom = 0.75 };
+            // the pages are drawn here, not through PrintPreviewControl: that one prints through the printing system,
+            // which without a printer (Mono without CUPS) fails and shows an error box instead of the pages
+            var preview = new ReportPagesView(report) { Dock = DockStyle.Fill, Zoom = 0.75f };
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
             OkButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Width = 90 };
             PrintButton = new Button { Text = "Yazdır", Width = 90 };
@@ -148,6 +150,69 @@ namespace DevExpress.XtraReports.UI
         {
             if (disposing) document.Dispose();
             base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>The laid-out pages of a report, one under the other on grey, drawn at a zoom; scrolls.</summary>
+    internal sealed class ReportPagesView : ScrollableControl
+    {
+        private const float Gap = 12f;
+        private readonly XtraReport report;
+        private readonly List<LaidPage> pages;
+
+        public ReportPagesView(XtraReport report)
+        {
+            this.report = report;
+            pages = ReportLayout.Build(report);
+            AutoScroll = true;
+            BackColor = Color.Gray;
+            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+        }
+
+        public float Zoom { get; set; } = 1f;
+
+        /// <summary>One page in pixels (the page size is in hundredths of an inch).</summary>
+        private SizeF PagePixels(float dpi = 96f) => new SizeF(report.PageWidth * Zoom * dpi / 100f, report.PageHeight * Zoom * dpi / 100f);
+
+        protected override void OnLayout(LayoutEventArgs levent)
+        {
+            var page = PagePixels();
+            AutoScrollMinSize = new Size((int)(page.Width + 2 * Gap), (int)(Math.Max(1, pages.Count) * (page.Height + Gap) + Gap));
+            base.OnLayout(levent);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            var page = PagePixels(e.Graphics.DpiX);
+            float x = Math.Max(Gap, (ClientSize.Width - page.Width) / 2f) + AutoScrollPosition.X;
+            float y = Gap + AutoScrollPosition.Y;
+            foreach (var laid in pages)
+            {
+                e.Graphics.FillRectangle(Brushes.White, x, y, page.Width, page.Height);
+                // the layout is in points; drawn in pixels, each item's bounds and font scaled by the zoom (Mono's
+                // libgdiplus loses text drawn into a rectangle when the page unit is not the pixel)
+                float k = Zoom * e.Graphics.DpiX / 72f;
+                var canvas = new GdiReportCanvas(e.Graphics);
+                foreach (var item in laid.Items)
+                {
+                    using (var font = new Font(item.Font.FontFamily, item.Font.SizeInPoints * Zoom, item.Font.Style, GraphicsUnit.Point))
+                    {
+                        canvas.Draw(new LaidItem
+                        {
+                            Bounds = new RectangleF(x + item.Bounds.X * k, y + item.Bounds.Y * k, item.Bounds.Width * k, item.Bounds.Height * k),
+                            Text = item.Text,
+                            Font = font,
+                            ForeColor = item.ForeColor,
+                            BackColor = item.BackColor,
+                            BorderColor = item.BorderColor,
+                            Borders = item.Borders,
+                            Alignment = item.Alignment
+                        });
+                    }
+                }
+                y += page.Height + Gap;
+            }
         }
     }
 

@@ -259,7 +259,7 @@ namespace WelroRex.Tests
 
         // ---- Şablon Yöneticisi > Rapor Tasarımcısı, printing a template ----
 
-        [Fact(Skip = "hangs under Mono: the designer window closes itself while loading as a modal dialog; still to be settled")]
+        [Fact]
         public void TemplateDesignedIsSavedListedPrintedAndDeleted()
         {
             var messages = new List<string>();
@@ -473,7 +473,9 @@ namespace WelroRex.Tests
                 if (dialog is XtraMessageBox.MessageBoxForm plain)
                 {
                     messages.Add(plain.Message);
-                    plain.DialogResult = plain.Message == LanguageManager.T("Form.ReportTemplate.MakeDefault") ? DialogResult.Yes : DialogResult.OK;
+                    // the template's questions (make it the default, delete it) are answered Yes
+                    var questions = new[] { LanguageManager.T("Form.ReportTemplate.MakeDefault"), string.Format(LanguageManager.T("Form.ReportTemplate.DeleteConfirm"), "Satış Faturası") };
+                    plain.DialogResult = questions.Contains(plain.Message) ? DialogResult.Yes : DialogResult.OK;
                     return;
                 }
                 if (!handle(dialog)) dialog.DialogResult = DialogResult.Cancel;
