@@ -31,7 +31,7 @@ fi
 if ! cmp -s "$certs/ca.crt" "$anchor"; then
     cp "$certs/ca.crt" "$anchor"
     update-ca-certificates >/dev/null 2>&1
-    if [ ! -x /etc/ca-certificates/update.d/mono-keystore ] && command -v cert-sync >/dev/null; then
+    if command -v cert-sync >/dev/null; then
         cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
     fi
 fi
