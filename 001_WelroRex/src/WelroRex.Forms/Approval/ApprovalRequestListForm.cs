@@ -378,7 +378,8 @@ namespace WelroRex.Forms.Approval
                         processForm = new WaybillProcessForm(documentId, false, false);
                         break;
                     case ApprovalDocumentType.Invoice:
-                        processForm = new InvoiceProcessForm(documentId);
+                        // InvoiceProcessForm comes into the build with issue 15 (Fatura Yönetimi); then this line returns:
+                        // processForm = new InvoiceProcessForm(documentId);
                         break;
                 }
 
@@ -495,13 +496,13 @@ namespace WelroRex.Forms.Approval
                 case ApprovalDocumentType.Order:
                     var order = context.orders.Find(documentId);
                     if (order != null)
-                        order.Status = approved ? OrderStatus.Confirmed : OrderStatus.OnHold;
+                        order.Status = approved ? OrderStatus.Approved : OrderStatus.Pending;
                     break;
 
                 case ApprovalDocumentType.Waybill:
                     var waybill = context.waybills.Find(documentId);
                     if (waybill != null)
-                        waybill.Status = approved ? WaybillStatus.Approved : WaybillStatus.Cancelled;
+                        waybill.Status = approved ? WaybillStatus.Preparing : WaybillStatus.Cancelled;
                     break;
 
                 case ApprovalDocumentType.Invoice:
