@@ -14,7 +14,7 @@ public sealed class ColInfo
     public SqlType Type;    // T-SQL type as declared
 }
 
-public static class Backend
+public static partial class Backend
 {
     /// <summary>SQL Server database X lives in PostgreSQL database Prefix + X (case kept, looked up case-insensitively).</summary>
     public const string Prefix = "mssql_";

@@ -260,6 +260,9 @@ public sealed partial class Session
                 }
                 Done(scope, 0, -1);
                 break;
+            case BackupDatabaseStatement s: BackupDatabase(s, tr); Done(scope, 0, -1); break;
+            case RestoreStatement s: RestoreDatabase(s, tr); Done(scope, 0, -1); break;
+            case AlterDatabaseSetStatement s: AlterDatabaseSet(s); Done(scope, 0, -1); break;
             case UseStatement s:
             {
                 if (TranCount > 0) throw new TSqlException(40517, "USE inside a transaction is not supported by the SQL Server stand-in.");

@@ -243,7 +243,11 @@ public sealed partial class Session
         RowCount = 0;
         LastError = 0;
         if (_pgDb != _loginDb) SwitchTo(_loginDb);
-        else if (TranCount == 0) Pg("DISCARD TEMP");
+        else if (TranCount == 0)
+        {
+            try { Pg("DISCARD TEMP"); }
+            catch (NpgsqlException) when (_pg.FullState.HasFlag(System.Data.ConnectionState.Broken) || _pg.State != System.Data.ConnectionState.Open) { SwitchTo(_pgDb); } // ended by SINGLE_USER / RESTORE: a new connection
+        }
         _w.EnvChangeBytes(18, Array.Empty<byte>(), Array.Empty<byte>());
     }
 

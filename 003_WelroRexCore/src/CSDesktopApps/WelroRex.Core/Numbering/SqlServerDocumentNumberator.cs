@@ -25,6 +25,8 @@ namespace WelroRex.Core.Numbering
 
             if (request.StartNumber <= 0) request.StartNumber = 1;
             if (request.Step <= 0) request.Step = 1;
+            var startNumber = request.StartNumber;
+            var step = request.Step;
 
             var companyScope = request.CompanyId;
             // Geriye dönük uyumluluk (legacy FirmId parametrelerini okumak için).
@@ -58,13 +60,13 @@ namespace WelroRex.Core.Numbering
                         companyScope,
                         firmScope,
                         scopeKey,
-                        template,
+                        ref template,
                         request.ResetPolicy,
-                        request.StartNumber,
-                        request.Step);
+                        ref startNumber,
+                        ref step);
 
                     var periodKey = ComputePeriodKey(request.DocumentDate, request.ResetPolicy);
-                    var sequence = NextCounter(conn, tx, ruleId, periodKey, request.StartNumber, request.Step);
+                    var sequence = NextCounter(conn, tx, ruleId, periodKey, startNumber, step);
                     tx.Commit();
 
                     return new DocumentNumberResult
@@ -92,11 +94,11 @@ namespace WelroRex.Core.Numbering
 
         private static int EnsureRule(SqlConnection conn, SqlTransaction tx,
             string documentKey, int? companyId, int? firmId, string scopeKey,
-            string template, DocumentNumberResetPolicy resetPolicy, int startNumber, int step)
+            ref string template, DocumentNumberResetPolicy resetPolicy, ref int startNumber, ref int step)
         {
             // Önce eşleşen kural var mı diye bak (FirmId ve CompanyId).
             using (var q = new SqlCommand(@"
-SELECT TOP 1 [ID]
+SELECT TOP 1 [ID],[Template],[StartNumber],[Step]
 FROM [dbo].[Bravatix_DocumentNumberRules] WITH (UPDLOCK, HOLDLOCK)
 WHERE [DocumentKey] = @DocumentKey
   AND [ScopeKey] = @ScopeKey
@@ -109,9 +111,17 @@ ORDER BY [ID] DESC;", conn, tx))
                 q.Parameters.AddWithValue("@ScopeKey", scopeKey);
                 q.Parameters.AddWithValue("@CompanyId", (object)companyId ?? DBNull.Value);
                 q.Parameters.AddWithValue("@FirmId", (object)firmId ?? DBNull.Value);
-                var existing = q.ExecuteScalar();
-                if (existing != null && existing != DBNull.Value)
-                    return Convert.ToInt32(existing);
+                // Numaratör Ayarları'nda düzenlenen kural: şablonu, başlangıcı ve artışı geçerlidir.
+                using (var r = q.ExecuteReader())
+                {
+                    if (r.Read())
+                    {
+                        template = r.GetString(1);
+                        startNumber = r.GetInt32(2);
+                        step = r.GetInt32(3);
+                        return r.GetInt32(0);
+                    }
+                }
             }
 
             using (var i = new SqlCommand(@"
