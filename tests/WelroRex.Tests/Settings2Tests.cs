@@ -124,6 +124,55 @@ namespace WelroRex.Tests
             Assert.Equal("SF2603-0021", next());
         }
 
+        [Fact]
+        public void AuditTrailListsTheUsersInsertAndChangeOfACompanyCard()
+        {
+            string login = "denetci" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            MainForm.ConnectionString = db.ConnectionString;
+            MainForm.SetAuthenticatedSession(login, "Denetim Kullanıcısı", 1, "Ayar Şirketi");
+            string code = "D" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+            var messages = new List<string>();
+            using (var list = OpenList(new CompanyListForm()))
+            {
+                var view = MainView(list);
+                int before = view.RowCount;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is CompanyProcessForm card)) return false;
+                    Get<TextEdit>(card, "txtCode").Text = code;
+                    Get<TextEdit>(card, "txtName").Text = "Denetim Şirketi";
+                    Click(card, "btnSave");
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == before + 1);
+                view.FocusedRowHandle = Enumerable.Range(0, view.RowCount).Single(i => ((WelroRex.Core.Entities.Company)view.GetRow(i)).Code == code);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is CompanyProcessForm card)) return false;
+                    Get<TextEdit>(card, "txtName").Text = "Denetim Şirketi A.Ş.";
+                    Click(card, "btnSave");
+                    return true;
+                }, () => Click(list, "btnEdit"));
+            }
+            int id = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = '" + code + "'"));
+
+            // Yönetim > İşlem Geçmişi, filtered on the user
+            using (var audit = OpenList(new WelroRex.Forms.Security.AuditLogListForm()))
+            {
+                var view = MainView(audit);
+                Field<TextEdit>(audit, "txtUser").Text = login;
+                Field<SimpleButton>(audit, "btnFilter").PerformClick();
+                Pump(() => view.RowCount == 2);
+                Assert.Equal(2, view.RowCount);
+                var rows = Enumerable.Range(0, 2).Select(i => (WelroRex.Core.Entities.AuditLog)view.GetRow(i)).ToList();
+                Assert.Equal(new[] { "Update", "Insert" }, rows.Select(r => r.Action));
+                Assert.All(rows, r => Assert.Equal(id, r.RecordId));
+                Assert.All(rows, r => Assert.Equal(login, r.UserLogin));
+                Assert.Contains("Name", rows[0].ChangedColumns);
+                Assert.Contains("Denetim Şirketi A.Ş.", rows[0].NewValues);
+            }
+        }
+
         private static void Exec(string cs, string sql)
         {
             using (var conn = new SqlConnection(cs))
