@@ -34,7 +34,7 @@ public sealed partial class Session
     /// or, inside TRY, to the CATCH block.</summary>
     void RunBatch(string sql, Scope scope)
     {
-        var script = (TSqlScript)new TSql160Parser(true).Parse(new StringReader(sql), out var errors);
+        var script = (TSqlScript)new TSql160Parser(true).Parse(new StringReader(InsertBulkText(sql)), out var errors);
         try
         {
             if (errors.Count > 0) throw new TSqlException(102, errors[0].Message) { Line = errors[0].Line };
@@ -148,14 +148,16 @@ public sealed partial class Session
         var tr = new Translator(this, scope);
         switch (st)
         {
+            case SelectStatement s when _fmtOnly && s.Into == null: FmtOnly(s, tr, scope); break;
             case SelectStatement s:
                 Rows(tr.Select(s), tr, scope, Tds.CmdSelect);
                 if (s.Into != null) Backend.Invalidate(_pgDb);
                 break;
             case InsertStatement s: Rows(tr.Insert(s), tr, scope, Tds.CmdInsert); break;
+            case InsertBulkStatement s: InsertBulk(s, tr, scope); break;
             case UpdateStatement s: Rows(tr.Update(s), tr, scope, Tds.CmdUpdate); break;
             case DeleteStatement s: Rows(tr.Delete(s), tr, scope, Tds.CmdDelete); break;
-            case MergeStatement s: Rows(tr.Merge(s), tr, scope, Tds.CmdMerge); break;
+            case MergeStatement s: Rows(MergeWith(tr.Merge(s)), tr, scope, Tds.CmdMerge); break;
 
             case CreateTableStatement s: Ddl(scope, tr.CreateTable(s)); break;
             case AlterTableAddTableElementStatement s: Ddl(scope, tr.AlterTableAdd(s)); break;
@@ -285,6 +287,7 @@ public sealed partial class Session
                 break;
             case PredicateSetStatement s:
                 if ((s.Options & SetOptions.NoCount) != 0) _noCount = s.IsOn;
+                if ((s.Options & SetOptions.FmtOnly) != 0) _fmtOnly = s.IsOn;
                 break;
             case SetTransactionIsolationLevelStatement s:
                 _isolation = s.Level switch
@@ -430,6 +433,9 @@ public sealed partial class Session
                 Backend.Invalidate(_pgDb);
                 Flush();
                 _w.Message(false, 15477, 1, 10, "Caution: Changing any part of an object name could break scripts and stored procedures.", ServerName, 1);
+                break;
+            case "sp_tablecollations_100": case "sp_tablecollations_90": case "sp_tablecollations": // SqlBulkCopy (BulkCopy.cs)
+                TableCollations(Text(0), name);
                 break;
             case "sp_reset_connection":
                 Reset(false);

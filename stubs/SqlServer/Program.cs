@@ -6,8 +6,9 @@
 // Files: Tds.cs (wire protocol), Session.cs (a connection, its requests and transactions), Executor.cs (the batch
 // executor: statement by statement, control flow, dynamic SQL, system procedures, errors), Translator.cs (queries, DML
 // and expressions, T-SQL -> PostgreSQL), Ddl.cs (tables, indexes, views), SqlTypes.cs (SQL Server types), Backend.cs
-// (PostgreSQL databases made from a template, result metadata, error numbers), Compat.sql (each database's layer:
-// SQL Server's functions, the sys catalog views and INFORMATION_SCHEMA, the collation Turkish_CI_AS).
+// (PostgreSQL databases made from a template, result metadata, error numbers), BulkCopy.cs (SqlBulkCopy: SET FMTONLY,
+// sp_tablecollations_100, INSERT BULK and the BULK LOAD message), Compat.sql (each database's layer: SQL Server's
+// functions, the sys catalog views and INFORMATION_SCHEMA, the collation Turkish_CI_AS).
 // Settings: appsettings.json beside the program, then environment variables SQLSTANDIN_PORT, SQLSTANDIN_LOGIN,
 // SQLSTANDIN_PASSWORD, SQLSTANDIN_POSTGRES, SQLSTANDIN_LOGSQL, then command-line --Port=... --Login=... and so on.
 using System.Net;

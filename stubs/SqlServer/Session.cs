@@ -119,6 +119,7 @@ public sealed partial class Session
                         case Tds.SqlBatch: Batch(data); break;
                         case Tds.Rpc: Rpc(data); break;
                         case Tds.TransMgr: TransMgr(data); break;
+                        case Tds.BulkLoad: BulkLoad(data); break;
                         case Tds.Attention: _w.Done(Tds.Done, Tds.DoneAttn, 0, 0); break;
                         default: return;
                     }
@@ -239,6 +240,8 @@ public sealed partial class Session
     {
         if (!skipTran && TranCount > 0) { try { Pg("ROLLBACK"); } catch (NpgsqlException) { } TranCount = 0; }
         _noCount = false;
+        _fmtOnly = false;
+        _bulk = null;
         _isolation = null;
         RowCount = 0;
         LastError = 0;

@@ -7,7 +7,7 @@ namespace SqlServerStandIn;
 public static class Tds
 {
     // packet types
-    public const byte SqlBatch = 1, Rpc = 3, Reply = 4, Attention = 6, TransMgr = 14, Login7 = 16, PreLogin = 18;
+    public const byte SqlBatch = 1, Rpc = 3, Reply = 4, Attention = 6, BulkLoad = 7, TransMgr = 14, Login7 = 16, PreLogin = 18;
     // packet status bits
     public const byte Eom = 1, ResetConnection = 8, ResetConnectionSkipTran = 0x10;
     // tokens
@@ -336,7 +336,7 @@ public sealed class TdsWriter
         foreach (var c in cols)
         {
             U32(0);          // user type
-            U16(0x0009);     // nullable, updatable unknown
+            U16(c.Identity ? (ushort)0x0019 : (ushort)0x0009); // nullable, updatable unknown, identity
             TypeInfo(c.Type);
             BVarChar(c.Name);
         }
@@ -480,5 +480,6 @@ public sealed class Column
 {
     public string Name;
     public SqlType Type;
+    public bool Identity; // an identity column (SET FMTONLY ON's metadata for SqlBulkCopy)
     public Column(string name, SqlType type) { Name = name; Type = type; }
 }

@@ -193,7 +193,8 @@ namespace WelroRex.Tests
         public void TheMonitorRefusesToAnswerABasicInvoiceAndChangesNothing()
         {
             PointSettingAtStandIn(true);
-            RunWorkerUntil(() => InboxCount() >= 3 && Inbox().All(x => x.ReadMarkStatus == "SENT"));
+            int before = InboxCount(); // other tests' passes may have filled the inbox already: wait for this user's 3
+            RunWorkerUntil(() => InboxCount() >= before + 3 && Inbox().All(x => x.ReadMarkStatus == "SENT"));
             var messages = new List<string>();
             using (var form = new EDocumentMonitorForm())
             {
@@ -212,6 +213,34 @@ namespace WelroRex.Tests
                     Assert.Null(row.ResponseDate);
                 }
             }
+        }
+
+        [Fact]
+        public void AWorkerPassFillsTheAliasCacheWithTheProvidersAliasList()
+        {
+            PointSettingAtStandIn(true);
+            db.Scalar("DELETE FROM Bravatix_EDocumentAliasCaches"); // other tests' passes may have filled it
+            // the stand-in lists 3 registered users, each with a PK and a GB alias, for invoices and for despatch advices
+            RunWorkerUntil(() => AliasCache().Count >= 12);
+            var cache = AliasCache();
+            Assert.Equal(12, cache.Count);
+            var expected = from vkn in new[] { "1111111111", "1234567890", "9876543210" }
+                           from type in new[] { "DESPATCHADVICE", "INVOICE" }
+                           from aliasType in new[] { "GB", "PK" }
+                           select $"{vkn} {type} {aliasType} urn:mail:{(type == "INVOICE" ? "fatura" : "irsaliye")}{aliasType.ToLowerInvariant()}@{vkn}.example";
+            Assert.Equal(expected.OrderBy(x => x, StringComparer.Ordinal),
+                         cache.Select(a => $"{a.Vkn} {a.DocumentType} {a.AliasType} {a.Alias}").OrderBy(x => x, StringComparer.Ordinal));
+            var first = cache.First(a => a.Vkn == "1234567890" && a.DocumentType == "INVOICE" && a.AliasType == "PK");
+            Assert.Equal("Örnek Tedarik A.Ş.", first.Title);
+            Assert.Equal(new DateTime(2020, 1, 2), first.RegisterTime);
+            Assert.True(first.IsActive);
+            Assert.True(first.LastSyncDate > DateTime.Now.AddMinutes(-5));
+        }
+
+        private List<EDocumentAliasCache> AliasCache()
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+                return ctx.eDocumentAliasCache.AsNoTracking().ToList();
         }
 
         // ---- helpers ----

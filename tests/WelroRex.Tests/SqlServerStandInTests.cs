@@ -196,5 +196,48 @@ namespace WelroRex.Tests
                 Assert.Equal(typeof(bool), table.Columns["IsPaid"].DataType);
             }
         }
+        // ---- bulk copy ----
+
+        [Fact]
+        public void BulkCopyFillsATempTableThatAMergeCopiesOn()
+        {
+            string db = TestServer.CreateDatabase("StandIn_");
+            var when = new DateTime(2025, 12, 31, 23, 59, 58);
+            using (var conn = Open(db))
+            {
+                Exec(conn, "CREATE TABLE Aliases (ID int IDENTITY PRIMARY KEY, Code int NOT NULL UNIQUE, Name nvarchar(50) NULL, Rate decimal(18,4) NULL, Since datetime NULL, Active bit NOT NULL)");
+                Exec(conn, "INSERT INTO Aliases (Code, Name, Active) VALUES (2, N'eski', 0)");
+                Exec(conn, "CREATE TABLE #Staging (Code int NOT NULL, Name nvarchar(50) COLLATE DATABASE_DEFAULT NULL, Rate decimal(18,4) NULL, Since datetime NULL, Active bit NOT NULL)");
+                var rows = new DataTable();
+                rows.Columns.Add("Code", typeof(int)); rows.Columns.Add("Name", typeof(string)); rows.Columns.Add("Rate", typeof(decimal));
+                rows.Columns.Add("Since", typeof(DateTime)); rows.Columns.Add("Active", typeof(bool));
+                rows.Rows.Add(1, "Çağrı Işık", 12.3456m, when, true);
+                rows.Rows.Add(2, "yeni", -0.5m, when.Date, true);
+                rows.Rows.Add(3, DBNull.Value, DBNull.Value, DBNull.Value, false);
+                using (var bulk = new SqlBulkCopy(conn) { DestinationTableName = "#Staging" })
+                {
+                    foreach (DataColumn c in rows.Columns) bulk.ColumnMappings.Add(c.ColumnName, c.ColumnName);
+                    bulk.WriteToServer(rows);
+                }
+                using (var cmd = new SqlCommand("SELECT Code, Name, Rate, Since, Active FROM #Staging ORDER BY Code", conn))
+                using (var r = cmd.ExecuteReader())
+                {
+                    Assert.True(r.Read());
+                    Assert.Equal(new object[] { 1, "Çağrı Işık", 12.3456m, when, true }, new[] { r[0], r[1], r[2], r[3], r[4] });
+                    Assert.True(r.Read());
+                    Assert.Equal(-0.5m, r.GetDecimal(2));
+                    Assert.True(r.Read());
+                    Assert.True(r.IsDBNull(1) && r.IsDBNull(2) && r.IsDBNull(3));
+                    Assert.False(r.GetBoolean(4));
+                }
+                Exec(conn, ";WITH S AS (SELECT *, ROW_NUMBER() OVER (PARTITION BY Code ORDER BY (SELECT NULL)) AS _rn FROM #Staging) " +
+                           "MERGE [dbo].[Aliases] AS T USING (SELECT Code, Name, Rate, Since, Active FROM S WHERE _rn = 1) AS S ON T.Code = S.Code " +
+                           "WHEN MATCHED THEN UPDATE SET T.Name = S.Name, T.Active = S.Active " +
+                           "WHEN NOT MATCHED THEN INSERT (Code, Name, Rate, Since, Active) VALUES (S.Code, S.Name, S.Rate, S.Since, S.Active);");
+                Assert.Equal(3, Scalar(conn, "SELECT COUNT(*) FROM Aliases"));
+                Assert.Equal("yeni", Scalar(conn, "SELECT Name FROM Aliases WHERE Code = 2"));
+                Assert.Equal(when, Scalar(conn, "SELECT Since FROM Aliases WHERE Code = 1"));
+            }
+        }
     }
 }
