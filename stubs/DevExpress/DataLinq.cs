@@ -44,7 +44,13 @@ namespace DevExpress.Data.Linq
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
                 if (queryableSource != null)
                 {
-                    foreach (var row in queryableSource) list.Add(row);
+                    try
+                    {
+                        foreach (var row in queryableSource) list.Add(row);
+                    }
+                    catch (Exception ex) when (OnExceptionThrown(ex))
+                    {
+                    }
                 }
                 rows = list;
             }

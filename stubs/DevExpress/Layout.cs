@@ -304,7 +304,7 @@ namespace DevExpress.XtraLayout
         }
 
         public bool AllowCustomizationMenu { get; set; }
-        public object OptionsCustomizationForm { get; } = new object();
+        public OptionsCustomizationForm OptionsCustomizationForm { get; } = new OptionsCustomizationForm();
 
         public LayoutControlItem AddItem(string text, Control control) => Root.AddItem(text, control);
 

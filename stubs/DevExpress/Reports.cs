@@ -508,6 +508,7 @@ namespace DevExpress.XtraReports.UI
                 foreach (var item in pages[i].Items.Where(t => t.Text != null && t.Text.StartsWith(PageInfoMark, StringComparison.Ordinal)))
                     item.Text = string.Format(CultureInfo.CurrentCulture, item.Text.Substring(PageInfoMark.Length), i + 1, pages.Count);
             }
+            pages.AddRange(report.AddedPages);
             return pages;
         }
 

@@ -35,7 +35,7 @@ namespace WelroRex.Forms.Reports
 
         protected override bool ShowChartPanel => true;
 
-        private static readonly InvoiceType[] SalesTypes = { InvoiceType.Sales };
+        private static readonly InvoiceType[] SalesTypes = { InvoiceType.Satis };
 
         public KarZararRaporForm()
         {

@@ -8,7 +8,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Data;
 using WelroRex.Services;
 using WelroRex.Helpers;
@@ -273,7 +272,7 @@ namespace WelroRex.Forms
 
                 if (detail.ItemType == 0)
                 {
-                    int resolvedItemType = _pendingNewRowItemType.HasValue ? _pendingNewRowItemType.Value : (int)Core.Enums.ItemType.Product;
+                    int resolvedItemType = _pendingNewRowItemType.HasValue ? _pendingNewRowItemType.Value : (int)ItemType.ProductOrService;
                     detail.ItemType = resolvedItemType;
                     _pendingNewRowItemType = null;
                 }
@@ -293,7 +292,7 @@ namespace WelroRex.Forms
             view.SetRowCellValue(
                 GridControl.NewItemRowHandle,
                 colItemType,
-                (int)ItemType.Product);
+                (int)ItemType.ProductOrService);
         }
 
         private void ConfigureExpensesDiscountsGrid()

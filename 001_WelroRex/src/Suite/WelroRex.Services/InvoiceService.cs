@@ -424,12 +424,12 @@ namespace WelroRex.Services
 
         private bool IsIncomingInvoice(int invoiceType)
         {
-            return invoiceType == (int)InvoiceType.Purchase || invoiceType == (int)InvoiceType.Return;
+            return invoiceType == (int)InvoiceType.Alis || invoiceType == (int)InvoiceType.SatisIade;
         }
 
         private bool IsPurchaseInvoice(int invoiceType)
         {
-            return invoiceType == (int)InvoiceType.Purchase;
+            return invoiceType == (int)InvoiceType.Alis;
         }
 
         private string GenerateInvoiceNumber(DateTime date, int invoiceType, int? companyId)
@@ -438,8 +438,8 @@ namespace WelroRex.Services
             string defaultTemplate;
             switch (invoiceType)
             {
-                case (int)InvoiceType.Sales:
-                case (int)InvoiceType.Return:
+                case (int)InvoiceType.Satis:
+                case (int)InvoiceType.SatisIade:
                     documentKey = "INVOICE_SALES";
                     defaultTemplate = "SFT-{YYYY}-{SEQ:6}";
                     break;

@@ -2,13 +2,10 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using WelroRex.Business.Documents;
 using WelroRex.Business.Services;
-using WelroRex.Business.Services.Interfaces;
 using WelroRex.Core.Entities;
 using WelroRex.Core.Interfaces;
 using WelroRex.Data;
-using WelroRex.Data.Repositories.Oracle;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
 using WelroRex.Localization;
@@ -312,7 +309,7 @@ namespace WelroRex.Forms
                     if (IsAdjustment(detail.ItemType) && FindAnchorRowHandle(view, e.RowHandle) < 0)
                     {
                         BravatixMessageBox.ShowWarning(LanguageManager.T("Validation.DiscountNeedsParent"));
-                        detail.ItemType = (int)InvoiceDetailType.Product;
+                        detail.ItemType = (int)ItemType.ProductOrService;
                     }
 
                     detail.ProductId = null;
@@ -406,7 +403,7 @@ namespace WelroRex.Forms
                     {
                         var adj = detailsList[j];
                         var adjustmentValue = CalculateAdjustmentValue(lineAdjustedAmount, adj);
-                        if (adj.ItemType == (int)InvoiceDetailType.Discount)
+                        if (adj.ItemType == (int)ItemType.Discount)
                         {
                             discountTotal += adjustmentValue;
                             lineAdjustedAmount -= adjustmentValue;
@@ -480,7 +477,7 @@ namespace WelroRex.Forms
                     break;
 
                 var adjustmentValue = CalculateAdjustmentValue(runningAmount, item);
-                if (item.ItemType == (int)InvoiceDetailType.Discount)
+                if (item.ItemType == (int)ItemType.Discount)
                 {
                     runningAmount -= adjustmentValue;
                     if (idx == rowIndex)
@@ -529,7 +526,7 @@ namespace WelroRex.Forms
                     break;
 
                 var adjustmentValue = CalculateAdjustmentValue(runningAmount, item);
-                if (item.ItemType == (int)InvoiceDetailType.Discount)
+                if (item.ItemType == (int)ItemType.Discount)
                     runningAmount -= adjustmentValue;
                 else
                     runningAmount += adjustmentValue;
@@ -540,25 +537,25 @@ namespace WelroRex.Forms
 
         private bool IsProductOrService(int itemType)
         {
-            return itemType == (int)InvoiceDetailType.Product || itemType == (int)InvoiceDetailType.Service;
+            return itemType == (int)ItemType.ProductOrService || itemType == (int)ItemType.Service;
         }
 
         private bool IsAdjustment(int itemType)
         {
-            return itemType == (int)InvoiceDetailType.Expense || itemType == (int)InvoiceDetailType.Discount;
+            return itemType == (int)ItemType.Expense || itemType == (int)ItemType.Discount;
         }
 
         private int NormalizeItemType(int itemType)
         {
-            if (itemType == (int)InvoiceDetailType.Product ||
-                itemType == (int)InvoiceDetailType.Service ||
-                itemType == (int)InvoiceDetailType.Expense ||
-                itemType == (int)InvoiceDetailType.Discount)
+            if (itemType == (int)ItemType.ProductOrService ||
+                itemType == (int)ItemType.Service ||
+                itemType == (int)ItemType.Expense ||
+                itemType == (int)ItemType.Discount)
             {
                 return itemType;
             }
 
-            return (int)InvoiceDetailType.Product;
+            return (int)ItemType.ProductOrService;
         }
 
         private bool CanPersistDetail(InvoiceDetail detail)

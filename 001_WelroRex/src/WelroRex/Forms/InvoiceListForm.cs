@@ -115,20 +115,20 @@ namespace WelroRex.Forms
             cgi.Opening += (s, e) =>
             {
                 var inv = GetFocusedOrSelectedInvoice();
-                _menuEmanetKabul.Visible = inv != null && inv.InvoiceType == InvoiceType.SalesInvoice;
+                _menuEmanetKabul.Visible = inv != null && inv.InvoiceType == InvoiceType.Satis;
             };
         }
 
         private void OpenEmanetKabulFromInvoice()
         {
             var inv = GetFocusedOrSelectedInvoice();
-            if (inv == null || inv.InvoiceType != InvoiceType.SalesInvoice)
+            if (inv == null || inv.InvoiceType != InvoiceType.Satis)
             {
                 BravatixMessageBox.ShowWarning("Emanet kabul fişi sadece Satış Faturası için oluşturulabilir.");
                 return;
             }
 
-            using var frm = new EmanetKabulProcessForm(0, sourceInvoiceId: inv.ID);
+            using var frm = new EmanetKabulProcessForm(0, invoiceId: inv.ID);
             if (frm.ShowDialog(this) == DialogResult.OK)
             {
                 LoadData();
@@ -499,7 +499,7 @@ END").FirstOrDefault() == 1;
                     PaymentStatus ps = (PaymentStatus)(int)val;
                     switch (ps)
                     {
-                        case PaymentStatus.OverPaid:
+                        case PaymentStatus.Paid:
                             e.Appearance.ForeColor = System.Drawing.Color.Green;
                             break;
                         case PaymentStatus.PartiallyPaid:
@@ -560,10 +560,10 @@ END").FirstOrDefault() == 1;
             // Menu text color and SVG icon color per invoice type
             var typeColors = new Dictionary<InvoiceType, (System.Drawing.Color color, string svgHex)>
             {
-                { InvoiceType.SalesInvoice,            (System.Drawing.Color.FromArgb(46, 125, 50), "#2E7D32") },   // green
-                { InvoiceType.SalesReturn,              (System.Drawing.Color.FromArgb(211, 47, 47), "#D32F2F") },  // red
-                { InvoiceType.PurchaseInvoice,         (System.Drawing.Color.FromArgb(21, 101, 192), "#1565C0") },  // blue
-                { InvoiceType.PurchaseReturn,           (System.Drawing.Color.FromArgb(230, 81, 0),  "#E65100") }    // orange
+                { InvoiceType.Satis,            (System.Drawing.Color.FromArgb(46, 125, 50), "#2E7D32") },   // green
+                { InvoiceType.SatisIade,              (System.Drawing.Color.FromArgb(211, 47, 47), "#D32F2F") },  // red
+                { InvoiceType.Alis,         (System.Drawing.Color.FromArgb(21, 101, 192), "#1565C0") },  // blue
+                { InvoiceType.AlisIade,           (System.Drawing.Color.FromArgb(230, 81, 0),  "#E65100") }    // orange
             };
 
             foreach (var type in _typeFilter)
@@ -667,7 +667,7 @@ END").FirstOrDefault() == 1;
                                     var waybill = ctx.waybills.Find(sourceWaybillId.Value);
                                     if (waybill != null)
                                     {
-                                        waybill.Status = WaybillStatus.Completed;
+                                        waybill.Status = WaybillStatus.Delivered;
                                         waybill.UpdateDate = DateTime.Now;
                                         waybill.UpdatedBy = Environment.UserName;
                                         ctx.SaveChanges();

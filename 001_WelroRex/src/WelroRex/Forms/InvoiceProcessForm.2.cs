@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using WelroRex.Data;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Core.Numbering;
 using WelroRex.Helpers;
 using WelroRex.Forms.Base;
@@ -78,7 +77,7 @@ namespace WelroRex.Forms
                         CompanyId = MainForm.ActiveCompanyId,
                         ScopeKey = "GLOBAL",
                         DocumentDate = invDate,
-                        ResetPolicy = DocumentNumberResetPolicy.PerYear,
+                        ResetPolicy = DocumentNumberResetPolicy.Yearly,
                         DefaultTemplate = "FAT-{YYYY}-{SEQ:6}",
                         StartNumber = 1,
                         Step = 1
@@ -135,7 +134,7 @@ namespace WelroRex.Forms
                     if (cmbCurrency.EditValue != null && !string.IsNullOrEmpty(cmbCurrency.EditValue.ToString()))
                     {
                         int currencyId = context.fixedDefinitions
-                            .Where(x => x.Type == FixedDefinitionTypes.Currency && x.Name == cmbCurrency.EditValue.ToString())
+                            .Where(x => x.Type == (int)FixedDefinitionType.Currency && x.Name == cmbCurrency.EditValue.ToString())
                             .Select(x => x.Id)
                             .FirstOrDefault();
                         invoice.Currency = currencyId > 0 ? currencyId : null;
@@ -156,7 +155,7 @@ namespace WelroRex.Forms
                     if (cmbPaymentMethod.EditValue != null && !string.IsNullOrEmpty(cmbPaymentMethod.EditValue.ToString()))
                     {
                         int paymentMethodId = context.fixedDefinitions
-                            .Where(x => x.Type == FixedDefinitionTypes.PaymentMethod && x.Name == cmbPaymentMethod.EditValue.ToString())
+                            .Where(x => x.Type == (int)FixedDefinitionType.PaymentMethod && x.Name == cmbPaymentMethod.EditValue.ToString())
                             .Select(x => x.Id)
                             .FirstOrDefault();
                         invoice.PaymentMethodId = paymentMethodId > 0 ? paymentMethodId : null;
@@ -263,15 +262,15 @@ namespace WelroRex.Forms
                                 string? currencyCode = null;
                                 if (invoice.Currency != null)
                                     currencyCode = context.fixedDefinitions
-                                        .Where(fd => fd.Id == invoice.Currency.Value && fd.Type == FixedDefinitionTypes.Currency)
+                                        .Where(fd => fd.Id == invoice.Currency.Value && fd.Type == (int)FixedDefinitionType.Currency)
                                         .Select(fd => fd.Code)
                                         .FirstOrDefault();
                                 StockCostingService.RecordPurchase(
                                     MainForm.ConnectionString, MainForm.ActiveCompanyId,
                                     detail.ProductId!.Value, selectedWarehouseId.GetValueOrDefault(), detail.Quantity, detail.UnitPrice,
                                     "Invoice", invoice.ID,
-                                    documentDate: invoice.InvoiceDate,
-                                    sourceCurrency: currencyCode,
+                                    movementDate: invoice.InvoiceDate,
+                                    currencyCode: currencyCode,
                                     exchangeRate: invoice.ExchangeRate);
                             }
                         }
@@ -297,7 +296,7 @@ namespace WelroRex.Forms
                         var sourceWaybill = await context.waybills.FindAsync(_sourceWaybillId.Value);
                         if (sourceWaybill != null)
                         {
-                            sourceWaybill.Status = WaybillStatus.Invoiced; // Faturalaştı
+                            sourceWaybill.Status = WaybillStatus.ConvertedToInvoice; // Faturalaştı
                             sourceWaybill.UpdateDate = DateTime.Now;
                             sourceWaybill.UpdatedBy = Environment.UserName;
                             await context.SaveChangesAsync();
@@ -416,7 +415,7 @@ namespace WelroRex.Forms
             {
                 return invoiceType;
             }
-            return InvoiceType.SalesInvoice;
+            return InvoiceType.Satis;
         }
 
         private void SelectInvoiceTypeInCombo(InvoiceType invoiceType)
@@ -483,7 +482,7 @@ namespace WelroRex.Forms
             {
                 var firmCurrencyCode = context.companies.Find(MainForm.ActiveCompanyId)?.CurrencyCode ?? "TRY";
                 var selectedCurrencyCode = context.fixedDefinitions
-                    .Where(fd => fd.Type == FixedDefinitionTypes.Currency && fd.Name == selectedCurrencyName && fd.IsActive && !fd.IsDeleted)
+                    .Where(fd => fd.Type == (int)FixedDefinitionType.Currency && fd.Name == selectedCurrencyName && fd.IsActive && !fd.IsDeleted)
                     .Select(fd => fd.Code)
                     .FirstOrDefault();
                 var isForeign = !string.Equals(selectedCurrencyCode, firmCurrencyCode, StringComparison.OrdinalIgnoreCase);

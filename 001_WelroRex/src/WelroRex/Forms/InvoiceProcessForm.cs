@@ -19,11 +19,8 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraLayout;
 using System.Data.Entity;
 using WelroRex.Controls.Lookup;
-using WelroRex.Forms.Common;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
-using WelroRex.Reporting.Warehouse;
-using WelroRex.UI.Controls.Lookup;
 
 namespace WelroRex.Forms
 {
@@ -160,21 +157,6 @@ namespace WelroRex.Forms
         // FORM EVENT HANDLERS
         // =========================================================================
         private bool _isFromWaybill = false;
-
-        private async void InvoiceProcessForm_Load(object sender, EventArgs e)
-        {
-           _invoiceService = new InvoiceService(MainForm.ConnectionString);
-            
-            // Waybill ID varsa, onu InvoiceID olarak set et
-            if (_sourceWaybillId.HasValue && _isFromWaybill)
-            {
-                // InvoiceID'yi waybill ID olarak set et (GetModuleNumber için)
-                InvoiceID = _sourceWaybillId.Value;
-
-            }
-                
-            await InitializeForm();
-        }
 
         /// <summary>
         /// Header bilgisini günceller - Fatura başlığı üzerinde gösterilir.

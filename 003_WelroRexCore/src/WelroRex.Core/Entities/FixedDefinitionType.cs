@@ -8,6 +8,11 @@ namespace WelroRex.Core.Entities
         /// <summary>
         /// Para birimleri
         /// </summary>
-        Currency = 3
+        Currency = 3,
+
+        /// <summary>
+        /// Ödeme türleri
+        /// </summary>
+        PaymentMethod = 4
     }
 }

@@ -36,7 +36,7 @@ namespace WelroRex.Forms.Reports
         /// </summary>
         private static readonly InvoiceType[] PurchaseTypes = new[]
         {
-            InvoiceType.Purchase // 11
+            InvoiceType.Alis // 11
         };
 
         private class PurchaseRow

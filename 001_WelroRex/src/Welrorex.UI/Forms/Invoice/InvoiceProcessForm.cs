@@ -1,4 +1,3 @@
-using DevExpress.Drawing.Extensions;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -6,7 +5,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraLayout;
-using DevExpress.XtraLayout.Customization;
 using DevExpress.XtraLayout.Utils;
 using WelroRex.Core.Entities;
 using WelroRex.Core.Interfaces;
@@ -17,7 +15,6 @@ using WelroRex.Licensing;
 using WelroRex.Localization;
 using WelroRex.Security;
 using WelroRex.Services;
-using WelroRex.UI.Forms;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -332,7 +329,7 @@ namespace WelroRex.Forms
             // ==================== ADIM 4: DISPLAY CACHE DOLDUR VE SERİ/LOT YÜKLE ====================
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
             {
-                await BatchPopulateDisplayCacheAsync(details, context);
+                await LoadLookupDataAsync(details, context);
 
                 // Mevcut kayıtları yükle (Serial/Lot)
                 await LoadExistingSerialLotDataAsync(details, context);
@@ -450,7 +447,7 @@ namespace WelroRex.Forms
                     gridControlDetails.DataSource = detailsList;
                     
                     // Pre-populate display cache from loaded data
-                    await BatchPopulateDisplayCacheAsync(fromWaybillDetails, context);
+                    await LoadLookupDataAsync(fromWaybillDetails, context);
 
                     // Gider ve indirimleri waybill'den al
                     var waybillExpenses = await context.waybillGeneralExpenses

@@ -78,10 +78,10 @@ namespace WelroRex.Forms
         {
             switch (invoiceType)
             {
-                case InvoiceType.Sales: return "INVOICE_SATIS";
-                case InvoiceType.SalesReturn: return "INVOICE_SATIS_IADE";
-                case InvoiceType.Purchase: return "INVOICE_ALIS";
-                case InvoiceType.PurchaseReturn: return "INVOICE_ALIS_IADE";
+                case InvoiceType.Satis: return "INVOICE_SATIS";
+                case InvoiceType.SatisIade: return "INVOICE_SATIS_IADE";
+                case InvoiceType.Alis: return "INVOICE_ALIS";
+                case InvoiceType.AlisIade: return "INVOICE_ALIS_IADE";
                 default: return "INVOICE";
             }
         }
@@ -90,11 +90,11 @@ namespace WelroRex.Forms
         {
             switch (invoiceType)
             {
-                case InvoiceType.Sales: return DocumentType.Sales;
-                case InvoiceType.SalesReturn: return DocumentType.SalesReturn;
-                case InvoiceType.Purchase: return DocumentType.Purchase;
-                case InvoiceType.PurchaseReturn: return DocumentType.PurchaseReturn;
-                default: return DocumentType.Sales;
+                case InvoiceType.Satis: return DocumentType.Satis;
+                case InvoiceType.SatisIade: return DocumentType.SatisIade;
+                case InvoiceType.Alis: return DocumentType.Alis;
+                case InvoiceType.AlisIade: return DocumentType.AlisIade;
+                default: return DocumentType.Satis;
             }
         }
 
@@ -121,7 +121,7 @@ namespace WelroRex.Forms
                 Currency = invoice.Currency,
                 ShippingAddress = string.Empty,
                 Description = string.Format(LanguageManager.T("Form.Invoice.AutoWaybillDescription"), invoice.InvoiceNumber),
-                Status = WaybillStatus.Completed,
+                Status = WaybillStatus.Delivered,
                 SourceOrderId = null,
                 CreateDate = DateTime.Now,
                 CreatedBy = Environment.UserName
