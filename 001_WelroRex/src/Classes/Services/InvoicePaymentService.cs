@@ -227,11 +227,13 @@ namespace WelroRex.Services
         /// </summary>
         private decimal GetInvoiceGrandTotalInternal(SuiteDbContext context, int invoiceId)
         {
-            return context.invoiceDetails
-                .Where(d => d.InvoiceId == invoiceId)
+            return (context.invoiceDetails
+                .Where(d => d.InvoiceId == invoiceId && (d.ItemType == 1 || d.ItemType == 2))
                 .Select(d => (decimal?)(d.Quantity * d.UnitPrice * (1 + d.VatRate / 100)))
                 .DefaultIfEmpty(0)
-                .Sum() ?? 0;
+                .Sum() ?? 0)
+                + (context.invoiceGeneralExpenses.Where(x => x.InvoiceId == invoiceId).Sum(x => (decimal?)x.ExpenseAmount) ?? 0)
+                - (context.invoiceGeneralDiscounts.Where(x => x.InvoiceId == invoiceId).Sum(x => (decimal?)x.DiscountAmount) ?? 0);
         }
 
         /// <summary>
