@@ -190,6 +190,100 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void CascadedDiscountsLowerTheLineOneAfterAnotherBeforeItsVat()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "KD-01", "Kademeli Müşteri");
+            AddWarehouse(companyId);
+            AddProduct(companyId, "KD-A", "İskontolu Kalem");
+            var messages = new List<string>();
+            var totals = new Dictionary<string, decimal>();
+
+            using (var form = new InvoiceProcessForm(InvoiceType.Satis))
+            {
+                form.Show();
+                Pump(() => !string.IsNullOrEmpty(Field<TextEdit>(form, "txtInvoiceNumber").Text));
+                Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                AddLine(form, "KD-A", 1m, 1000m, 20m);
+                var lines = Field<GridView>(form, "gridViewDetails");
+                lines.FocusedRowHandle = 0;
+
+                // the line's context menu "Kademeli İskonto": 10 % then 5 %
+                Dialogs(messages, dialog =>
+                {
+                    if (dialog.Text != LanguageManager.T("Form.Invoice.SequentialDiscount")) return false;
+                    var grid = AllControls(dialog).OfType<GridControl>().First();
+                    ((GridView)grid.MainView).SetRowCellValue(0, "Rate", 10m);
+                    TypeIntoNewRow(grid, "Rate", "5");
+                    AllControls(dialog).OfType<SimpleButton>().First(b => b.Text == "Tamam").PerformClick();
+                    return true;
+                }, () => typeof(InvoiceProcessForm).GetMethod("AddAdjustmentRow", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(form, new object[] { 3, true }));
+                Assert.Equal(3, lines.RowCount);
+
+                var totalsView = Field<GridView>(form, "gridViewTotals");
+                for (int h = 0; h < totalsView.RowCount; h++)
+                    totals[Convert.ToString(totalsView.GetRowCellValue(h, "Label"))] = Convert.ToDecimal(totalsView.GetRowCellValue(h, "Amount"));
+                Dialogs(messages, dialog => false, () =>
+                {
+                    Click(form, "btnSave");                               // the save runs on after an await
+                    Pump(() => form.IsDisposed || !form.Visible);
+                });
+            }
+
+            // 1000 - 10 % = 900, - 5 % = 855; VAT 20 % of 855
+            Assert.Equal(1000m, totals[LanguageManager.T("Form.Invoice.SubTotal")]);
+            Assert.Equal(-145m, totals[LanguageManager.T("Form.Invoice.DiscountsTotal")]);
+            Assert.Equal(171m, totals[LanguageManager.T("Form.Invoice.VatTotal")]);
+            Assert.Equal(1026m, totals[LanguageManager.T("Form.Invoice.GrandTotal")]);
+            Assert.Equal(LanguageManager.T("Form.Invoice.SaveSuccess"), messages.Last());
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var invoice = ctx.invoices.Single(i => i.CompanyId == companyId);
+                var saved = ctx.invoiceDetails.Where(d => d.InvoiceId == invoice.ID).OrderBy(d => d.LineNr).ToList();
+                Assert.Equal(new[] { 1, 3, 3 }, saved.Select(d => d.ItemType));
+                Assert.Equal(new[] { 1m, 10m, 5m }, saved.Select(d => d.Quantity));
+            }
+        }
+
+        [Fact]
+        public void ConsignmentReceiptIsMadeFromASalesInvoice()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "EM-01", "Emanet Müşterisi");
+            int warehouseId = AddWarehouse(companyId);
+            int productId = AddProduct(companyId, "EM-A", "Emanet Kalemi");
+            AddInvoice(companyId, firmId, warehouseId, InvoiceType.Satis, productId, 6m, 10m, 20m);
+            var messages = new List<string>();
+
+            using (var list = OpenList(new InvoiceListForm(new[] { InvoiceType.Satis, InvoiceType.SatisIade })))
+            {
+                var view = MainView(list);
+                Pump(() => view.RowCount == 1);
+                view.FocusedRowHandle = 0;
+                int shownLines = -1;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is EmanetKabulProcessForm form)) return false;
+                    var lines = Field<GridView>(form, "gridViewKalemler");
+                    Pump(() => lines.RowCount > 0);
+                    shownLines = lines.RowCount;
+                    Click(form, "btnSave");
+                    return true;
+                }, () => Field<ToolStripMenuItem>(list, "_menuEmanetKabul").PerformClick());
+                Assert.Equal(1, shownLines);
+            }
+
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var receipt = ctx.consignmentReceipts.Single(r => r.CompanyId == companyId);
+                Assert.Equal(firmId, receipt.FirmId);
+                Assert.NotNull(receipt.InvoiceId);
+                Assert.Equal(6m, ctx.consignmentReceiptLines.Single(l => l.ConsignmentReceiptId == receipt.ID).ReceivedQty);
+            }
+        }
+
+        [Fact]
         public void WaybillIsConvertedToAnInvoiceOnceAndItsNumbersFollowOneAnother()
         {
             int companyId = SignIn();
