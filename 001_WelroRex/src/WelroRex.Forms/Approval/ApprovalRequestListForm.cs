@@ -378,8 +378,7 @@ namespace WelroRex.Forms.Approval
                         processForm = new WaybillProcessForm(documentId, false, false);
                         break;
                     case ApprovalDocumentType.Invoice:
-                        // InvoiceProcessForm comes into the build with issue 15 (Fatura Yönetimi); then this line returns:
-                        // processForm = new InvoiceProcessForm(documentId);
+                        processForm = new InvoiceProcessForm(documentId);
                         break;
                 }
 
