@@ -616,8 +616,8 @@ namespace WelroRex.Forms
                 {
                     var receipts = ctx.consignmentReceipts
                         .Where(r => r.FirmId == firmId &&
-                                    (r.Status == ConsignmentReceiptStatus.Kabul ||
-                                     r.Status == ConsignmentReceiptStatus.Kismi))
+                                    (r.Status == ConsignmentStatus.Waiting ||
+                                     r.Status == ConsignmentStatus.PartialDelivery))
                         .OrderByDescending(r => r.ReceiptDate)
                         .Select(r => new ReceiptSelectItem
                         {

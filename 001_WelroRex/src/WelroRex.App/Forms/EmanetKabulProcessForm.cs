@@ -1231,10 +1231,10 @@ namespace WelroRex.Forms
                 {
                     switch (InvoiceType)
                     {
-                        case InvoiceType.Sale: return "Satış";
-                        case InvoiceType.Purchase: return "Alış";
-                        case InvoiceType.SaleReturn: return "Satış İade";
-                        case InvoiceType.PurchaseReturn: return "Alış İade";
+                        case InvoiceType.Satis: return "Satış";
+                        case InvoiceType.Alis: return "Alış";
+                        case InvoiceType.SatisIade: return "Satış İade";
+                        case InvoiceType.AlisIade: return "Alış İade";
                         default: return InvoiceType.ToString();
                     }
                 }

@@ -146,7 +146,7 @@ namespace WelroRex.Forms
                 
                 if (!_showAll)
                 {
-                    int[] openStatuses = new[] { (int)Core.Entities.ConsignmentStatus.Open, (int)Core.Entities.ConsignmentStatus.Partial };
+                    int[] openStatuses = new[] { (int)Core.Entities.ConsignmentStatus.Waiting, (int)Core.Entities.ConsignmentStatus.PartialDelivery };
                     query = query.Where(x => openStatuses.Contains((int)x.Status));
                 }
 
@@ -178,10 +178,10 @@ namespace WelroRex.Forms
                 {
                     switch (status)
                     {
-                        case Core.Entities.ConsignmentStatus.Open:
+                        case Core.Entities.ConsignmentStatus.Waiting:
                             e.DisplayText = LanguageManager.T("Form.Consignment.StatusWaiting");
                             break;
-                        case Core.Entities.ConsignmentStatus.Partial:
+                        case Core.Entities.ConsignmentStatus.PartialDelivery:
                             e.DisplayText = LanguageManager.T("Form.Consignment.StatusPartial");
                             break;
                         case Core.Entities.ConsignmentStatus.Completed:
@@ -243,10 +243,10 @@ namespace WelroRex.Forms
 
                 switch (vm.Status)
                 {
-                    case Core.Entities.ConsignmentStatus.Open:
+                    case Core.Entities.ConsignmentStatus.Waiting:
                         e.Appearance.ForeColor = System.Drawing.Color.FromArgb(21, 101, 192);
                         break;
-                    case Core.Entities.ConsignmentStatus.Partial:
+                    case Core.Entities.ConsignmentStatus.PartialDelivery:
                         e.Appearance.ForeColor = System.Drawing.Color.FromArgb(230, 81, 0);
                         break;
                     case Core.Entities.ConsignmentStatus.Completed:
@@ -258,8 +258,8 @@ namespace WelroRex.Forms
                 }
 
                 // Gecikme kontrolü
-                if (vm.Status == Core.Entities.ConsignmentStatus.Open ||
-                    vm.Status == Core.Entities.ConsignmentStatus.Partial)
+                if (vm.Status == Core.Entities.ConsignmentStatus.Waiting ||
+                    vm.Status == Core.Entities.ConsignmentStatus.PartialDelivery)
                 {
                     if (vm.DueDate.HasValue && vm.DueDate.Value < DateTime.Today)
                     {
