@@ -341,9 +341,15 @@ namespace DevExpress.XtraEditors.Repository
     {
         private TextEditStyles textEditStyle;
 
-        public RepositoryItemButtonEdit()
+        public RepositoryItemButtonEdit() : this(true)
+        {
+        }
+
+        /// <summary>A repository item made on its own (a grid column's editor) comes with one button, as DevExpress's does.</summary>
+        internal RepositoryItemButtonEdit(bool defaultButton)
         {
             Buttons.Changed += (s, e) => OnPropertiesChanged();
+            if (defaultButton && GetType() == typeof(RepositoryItemButtonEdit)) Buttons.Add(new EditorButton());
         }
 
         public event ButtonPressedEventHandler ButtonClick;
@@ -500,7 +506,7 @@ namespace DevExpress.XtraEditors.Repository
 
         public DateTime MinValue { get; set; } = DateTime.MinValue;
         public DateTime MaxValue { get; set; } = DateTime.MinValue;
-        public RepositoryItemButtonEdit CalendarTimeProperties { get; } = new RepositoryItemButtonEdit();
+        public RepositoryItemButtonEdit CalendarTimeProperties { get; } = new RepositoryItemButtonEdit(false);
 
         /// <summary>Custom format of the date picker: the display or edit mask, else the short date.</summary>
         public string GetDateFormat()
