@@ -175,6 +175,260 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void ConsignmentIsReceivedThenPartlyDeliveredAndTheOpenQuantityFollows()
+        {
+            int companyId = SignIn();
+            int firmId = AddFirm(companyId, "EM" + companyId, "Emanet Müşterisi " + companyId);
+            var kavurma = AddProduct(companyId, "KV" + companyId, "Kavurma " + companyId);
+            var kuzu = AddProduct(companyId, "KZ" + companyId, "Kuzu " + companyId);
+            var messages = new List<string>();
+            using (var list = OpenList(new WelroRex.Forms.EmanetListForm()))
+            {
+                // a receipt with two lines; refused first without a firm
+                string slipNo = null;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WelroRex.Forms.EmanetKabulProcessForm receipt)) return false;
+                    slipNo = Get<TextEdit>(receipt, "txtFisNo").Text;
+                    ReceiveLine(receipt, kavurma.Code, 10m);
+                    ReceiveLine(receipt, kuzu.Code, 5m);
+                    Click(receipt, "btnSave");
+                    Assert.Equal(new[] { LanguageManager.T("Validation.SelectFirm") }, messages);
+                    Get<ButtonEdit>(receipt, "btnEditFirmaKod").Text = "EM" + companyId;
+                    Invoke(receipt, "BtnEditFirmaKod_Validating", Get<ButtonEdit>(receipt, "btnEditFirmaKod"), new System.ComponentModel.CancelEventArgs());
+                    Click(receipt, "btnSave");
+                    return true;
+                }, () => Invoke(list, "OnNewRecord"));
+                StringAssert(slipNo, "EK-" + DateTime.Today.Year + "-");
+
+                var view = MainView(list);
+                Pump(() => Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo));
+                int handle = Enumerable.Range(0, view.RowCount).First(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo);
+                var row = (WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(handle);
+                Assert.Equal(ConsignmentStatus.Waiting, row.Status);
+                Assert.Equal(2, row.LineCount);
+                Assert.Equal(15m, row.TotalReceivedQty);
+                Assert.Contains((LanguageManager.T("Form.StokDepo.ColConsignment"), 10m), StockByWarehouse(kavurma));
+
+                // deliver 4 kavurma back, nothing of the kuzu: the receipt is partly delivered
+                view.FocusedRowHandle = handle;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WelroRex.Forms.EmanetTeslimProcessForm delivery)) return false;
+                    var lines = (GridView)Get<GridControl>(delivery, "gridKalemler").MainView;
+                    Assert.Equal(2, lines.RowCount);
+                    Assert.Equal(10m, lines.GetRowCellValue(0, "DeliverQty"));
+                    lines.SetRowCellValue(0, "DeliverQty", 4m);
+                    lines.SetRowCellValue(1, "DeliverQty", 0m);
+                    Click(delivery, "btnSave");
+                    return true;
+                }, () => Field<ToolStripMenuItem>(list, "_menuYeniTeslimFisi").PerformClick());
+
+                Pump(() => view.RowCount > 0 && Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo
+                    && ConsignmentStatus.PartialDelivery.Equals(view.GetRowCellValue(h, "Status"))));
+                row = Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(h)).Single(r => r.SlipNo == slipNo);
+                Assert.Equal(ConsignmentStatus.PartialDelivery, row.Status);
+                Assert.Equal(4m, row.TotalDeliveredQty);
+                Assert.Equal(11m, row.TotalRemainingQty);
+                Assert.Contains((LanguageManager.T("Form.StokDepo.ColConsignment"), 6m), StockByWarehouse(kavurma));
+            }
+        }
+
+        private static void ReceiveLine(WelroRex.Forms.EmanetKabulProcessForm receipt, string code, decimal quantity)
+        {
+            var grid = (GridView)Get<GridControl>(receipt, "gridKalemler").MainView;
+            grid.AddNewRow();
+            // the code typed into the line's code editor, as its Validating handler reads it
+            Invoke(receipt, "RepoButtonEditCode_Validating", new ButtonEdit { Text = code }, new System.ComponentModel.CancelEventArgs());
+            grid.SetFocusedRowCellValue("ReceivedQty", quantity);
+        }
+
+        private static object Invoke(object owner, string method, params object[] args)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var m = type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (m != null) return m.Invoke(owner, args);
+            }
+            throw new InvalidOperationException(method + " not found");
+        }
+
+        private int AddFirm(int companyId, string code, string name)
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var firm = new Firm { Code = code, Definition = name, Status = true, CompanyId = companyId };
+                ctx.firms.Add(firm);
+                ctx.SaveChanges();
+                return firm.ID;
+            }
+        }
+
+        [Fact]
+        public void TransferOrderIsSavedAsDraftChangedApprovedAndMovesTheStock()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            int shop = AddWarehouse(companyId, "B" + companyId, "Mağaza " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
+            var messages = new List<string>();
+            using (var list = OpenList(new TransferOrderListForm()))
+            {
+                var view = MainView(list);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is TransferOrderProcessForm order)) return false;
+                    SelectWarehouse(Field<ComboBoxEdit>(order, "cmbKaynakDepo"), main);
+                    AddLine(Field<GridView>(order, "gridView"), sucuk.Code, 8m);
+                    AddLine(Field<GridView>(order, "gridView"), salam.Code, 2m);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    Assert.Equal(new[] { LanguageManager.T("Validation.SelectTargetWarehouse") }, messages);
+                    SelectWarehouse(Field<ComboBoxEdit>(order, "cmbHedefDepo"), shop);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == 1);
+                Assert.Equal(LanguageManager.T("Common.Draft"), view.GetRowCellValue(0, "StatusText"));
+                Assert.Equal("Mağaza " + companyId, view.GetRowCellValue(0, "TargetWarehouseName"));
+                Assert.Equal(0, db.Scalar($"SELECT COUNT(*) FROM [Bravatix_StockVouchers] WHERE [CompanyId] = {companyId}"));
+
+                // changed (sucuk 8 -> 6) and approved: a transfer slip moves the stock, the order is completed
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is TransferOrderProcessForm order)) return false;
+                    var grid = Field<GridView>(order, "gridView");
+                    Assert.Equal(2, grid.RowCount);
+                    grid.FocusedRowHandle = 0;
+                    grid.SetFocusedRowCellValue("Quantity", 6m);
+                    Field<SimpleButton>(order, "btnOnayla").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+                Pump(() => LanguageManager.T("Common.Completed").Equals(view.GetRowCellValue(0, "StatusText")));
+                Assert.Equal(LanguageManager.T("Common.Completed"), view.GetRowCellValue(0, "StatusText"));
+                Assert.Equal(new[] { ("Mağaza " + companyId, 6m), ("Merkez " + companyId, -6m) }, StockByWarehouse(sucuk));
+                Assert.Equal(new[] { ("Mağaza " + companyId, 2m), ("Merkez " + companyId, -2m) }, StockByWarehouse(salam));
+
+                // a completed order is not deleted
+                messages.Clear();
+                Dialogs(messages, dialog => false, () => Click(list, "btnDelete"));
+                Assert.Equal(new[] { LanguageManager.T("Form.TransferOrder.OnlyDraftCanDelete") }, messages);
+                Assert.Equal(1, db.Scalar($"SELECT COUNT(*) FROM [Bravatix_TransferOrders] WHERE [CompanyId] = {companyId}"));
+            }
+        }
+
+        private static void AddLine(GridView grid, string code, decimal quantity)
+        {
+            grid.AddNewRow();
+            grid.SetFocusedRowCellValue("ProductCode", code);
+            grid.SetFocusedRowCellValue("Quantity", quantity);
+        }
+
+        [Fact]
+        public void CountSlipOpenedFromTheMenuIsSavedWithTwoCountedLines()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
+            var messages = new List<string>();
+
+            // as OpenSayimFisi opens it: a new count slip on its own, not as a dialog
+            var count = new SayimFisProcessForm();
+            count.Show();
+            Application.DoEvents();
+            string slipNo = Field<TextEdit>(count, "txtFisNo").Text;
+            Assert.False(string.IsNullOrEmpty(slipNo));
+
+            // no lines yet: refused
+            Dialogs(messages, dialog => false, () => Field<SimpleButton>(count, "btnKaydet").PerformClick());
+            Assert.Equal(new[] { LanguageManager.T("Validation.AtLeastOneRow") }, messages);
+
+            SelectWarehouse(Field<ComboBoxEdit>(count, "cmbDepo"), main);
+            var grid = Field<GridView>(count, "gridView");
+            foreach (var (code, qty) in new[] { (sucuk.Code, 12.5m), (salam.Code, 3m) })
+            {
+                // the new row opens the code cell's editor; it is left, then the code and the count are entered
+                Field<SimpleButton>(count, "btnSatirEkle").PerformClick();
+                grid.CloseEditor();
+                grid.SetFocusedRowCellValue("ProductCode", code);
+                grid.SetFocusedRowCellValue("SayilanMiktar", qty);
+            }
+            Assert.Equal(2, grid.RowCount);
+            Dialogs(messages, dialog => false, () => Field<SimpleButton>(count, "btnKaydet").PerformClick());
+            Assert.Single(messages);
+            Assert.True(count.IsDisposed || !count.Visible);
+
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var saved = ctx.stockCounts.Single(c => c.FisNo == slipNo);
+                Assert.Equal(main, saved.WarehouseId);
+                Assert.False(saved.Durum);
+                var lines = ctx.stockCountLines.Where(l => l.SayimId == saved.ID).OrderBy(l => l.SiraNo).ToList();
+                Assert.Equal(new[] { (sucuk.ID, 12.5m), (salam.ID, 3m) }, lines.Select(l => (l.ProductId, l.SayilanMiktar)));
+            }
+        }
+
+        [Fact]
+        public void WarehouseLocationsAreAddedUnderTheSelectedWarehouseChangedAndDeleted()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var messages = new List<string>();
+            using (var list = OpenList(new WarehouseLocationListForm()))
+            {
+                var view = MainView(list);
+                Assert.Equal(main, Field<int?>(list, "_selectedWarehouseId"));
+
+                // an aisle: refused without a code, then saved; a shelf under it
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WarehouseLocationProcessForm card)) return false;
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    Assert.Equal(new[] { LanguageManager.T("Form.WarehouseLocation.CodeRequired") }, messages);
+                    Field<TextEdit>(card, "txtCode").Text = "K01";
+                    Field<TextEdit>(card, "txtName").Text = "Koridor 1";
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == 1);
+                int aisle = (int)view.GetRowCellValue(0, "ID");
+
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WarehouseLocationProcessForm card)) return false;
+                    Field<LookUpEdit>(card, "lueParent").EditValue = aisle;
+                    Field<ComboBoxEdit>(card, "cmbType").SelectedIndex = 1;
+                    Field<TextEdit>(card, "txtCode").Text = "R01";
+                    Field<TextEdit>(card, "txtName").Text = "Raf 1";
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == 2);
+                var paths = Enumerable.Range(0, view.RowCount).Select(h => (string)view.GetRowCellValue(h, "FullPath")).OrderBy(p => p).ToArray();
+                Assert.Equal(new[] { "K01", "K01-R01" }, paths);
+
+                // the shelf's name is changed, then it is deleted
+                view.FocusedRowHandle = Enumerable.Range(0, view.RowCount).First(h => (string)view.GetRowCellValue(h, "Code") == "R01");
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WarehouseLocationProcessForm card)) return false;
+                    Assert.Equal("Raf 1", Field<TextEdit>(card, "txtName").Text);
+                    Field<TextEdit>(card, "txtName").Text = "Soğuk Raf";
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+                Pump(() => Enumerable.Range(0, view.RowCount).Any(h => "Soğuk Raf".Equals(view.GetRowCellValue(h, "Name"))));
+                Assert.Contains("Soğuk Raf", Enumerable.Range(0, view.RowCount).Select(h => view.GetRowCellValue(h, "Name")));
+
+                view.FocusedRowHandle = Enumerable.Range(0, view.RowCount).First(h => (string)view.GetRowCellValue(h, "Code") == "R01");
+                Dialogs(messages, dialog => false, () => Click(list, "btnDelete"));
+                Pump(() => view.RowCount == 1);
+                Assert.Equal(1, view.RowCount);
+            }
+        }
+
         private void Slip(StockVoucherType type, int warehouseId, int? targetId, List<string> messages, params (string Code, decimal Qty)[] lines)
         {
             using (var list = OpenList(new StokFisListForm(type)))
@@ -207,10 +461,7 @@ namespace WelroRex.Tests
 
         private static void AddLine(StokFisProcessForm slip, string code, decimal quantity)
         {
-            var grid = Field<GridView>(slip, "gridView");
-            grid.AddNewRow();
-            grid.SetFocusedRowCellValue("ProductCode", code);
-            grid.SetFocusedRowCellValue("Quantity", quantity);
+            AddLine(Field<GridView>(slip, "gridView"), code, quantity);
         }
 
         private static void SelectWarehouse(ComboBoxEdit combo, int warehouseId)
