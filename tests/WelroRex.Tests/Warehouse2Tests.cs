@@ -320,9 +320,7 @@ namespace WelroRex.Tests
 
         private static void AddLine(GridView grid, string code, decimal quantity)
         {
-            grid.AddNewRow();
-            grid.SetFocusedRowCellValue("ProductCode", code);
-            grid.SetFocusedRowCellValue("Quantity", quantity);
+            AddLine(grid, code, "Quantity", quantity);
         }
 
         [Fact]
@@ -426,6 +424,145 @@ namespace WelroRex.Tests
                 Dialogs(messages, dialog => false, () => Click(list, "btnDelete"));
                 Pump(() => view.RowCount == 1);
                 Assert.Equal(1, view.RowCount);
+            }
+        }
+
+        [Fact]
+        public void PickingOrderGoesFromDraftThroughPickingToCompletedWithAPickingSlip()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
+            var messages = new List<string>();
+            using (var list = OpenList(new PickingOrderListForm()))
+            {
+                var view = MainView(list);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PickingOrderProcessForm order)) return false;
+                    var grid = Field<GridView>(order, "gridView");
+                    AddLine(grid, sucuk.Code, "RequestedQty", 5m);
+                    AddLine(grid, salam.Code, "RequestedQty", 2m);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    Assert.Equal(new[] { LanguageManager.T("Validation.SelectWarehouse") }, messages);
+                    SelectWarehouse(Field<ComboBoxEdit>(order, "cmbDepo"), main);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == 1);
+                Assert.Equal(LanguageManager.T("Common.Draft"), view.GetRowCellValue(0, "StatusText"));
+
+                Dialogs(messages, dialog => false, () => ToolbarButton(list, "Form.PickingOrder.StartPicking").PerformClick());
+                Pump(() => !LanguageManager.T("Common.Draft").Equals(view.GetRowCellValue(0, "StatusText")));
+                Assert.Equal(1, db.Scalar($"SELECT [Status] FROM [Bravatix_PickingOrders] WHERE [CompanyId] = {companyId}"));
+
+                // the picker enters what was picked: all the sucuk, one of the two salam
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PickingOrderProcessForm order)) return false;
+                    var grid = Field<GridView>(order, "gridView");
+                    grid.SetRowCellValue(0, "PickedQty", 5m);
+                    grid.SetRowCellValue(1, "PickedQty", 1m);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+
+                Dialogs(messages, dialog => false, () => ToolbarButton(list, "Form.PickingOrder.Complete").PerformClick());
+                Pump(() => LanguageManager.T("Common.Completed").Equals(view.GetRowCellValue(0, "StatusText")));
+                Assert.Equal(LanguageManager.T("Common.Completed"), view.GetRowCellValue(0, "StatusText"));
+            }
+
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var slip = ctx.stockVouchers.Single(v => v.CompanyId == companyId);
+                Assert.Equal(StockVoucherType.ToplamaCikis, slip.SlipType);
+                Assert.Equal(main, slip.WarehouseId);
+                var lines = ctx.stockVoucherLines.Where(l => l.VoucherId == slip.ID).OrderBy(l => l.LineNo).ToList();
+                Assert.Equal(new[] { (sucuk.ID, 5m), (salam.ID, 1m) }, lines.Select(l => (l.ProductId, l.Quantity)));
+            }
+        }
+
+        [Fact]
+        public void PutAwayOrderPlacesTheGoodsOnAShelfLocation()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            int shelf = AddLocation(companyId, main, "R" + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
+            var messages = new List<string>();
+            using (var list = OpenList(new PutAwayOrderListForm()))
+            {
+                var view = MainView(list);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PutAwayOrderProcessForm order)) return false;
+                    var grid = Field<GridView>(order, "gridView");
+                    SelectWarehouse(Field<ComboBoxEdit>(order, "cmbDepo"), main);
+                    AddLine(grid, sucuk.Code, "Quantity", 0m);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    Assert.Equal(new[] { string.Format(LanguageManager.T("Validation.QuantityMustBePositiveOnRow"), 1) }, messages);
+                    grid.SetRowCellValue(0, "Quantity", 20m);
+                    AddLine(grid, salam.Code, "Quantity", 4m);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => view.RowCount == 1);
+                Assert.Equal(LanguageManager.T("Common.Draft"), view.GetRowCellValue(0, "StatusText"));
+                Assert.Equal("Merkez " + companyId, view.GetRowCellValue(0, "WarehouseName"));
+
+                Dialogs(messages, dialog => false, () => ToolbarButton(list, "Form.PutAwayOrder.StartPutAway").PerformClick());
+                Pump(() => !LanguageManager.T("Common.Draft").Equals(view.GetRowCellValue(0, "StatusText")));
+
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PutAwayOrderProcessForm order)) return false;
+                    var grid = Field<GridView>(order, "gridView");
+                    grid.SetRowCellValue(0, "PlacedQty", 20m);
+                    grid.SetRowCellValue(0, "ActualLocationId", shelf);
+                    grid.SetRowCellValue(1, "PlacedQty", 4m);
+                    grid.SetRowCellValue(1, "ActualLocationId", shelf);
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+
+                Dialogs(messages, dialog => false, () => ToolbarButton(list, "Form.PutAwayOrder.Complete").PerformClick());
+                Pump(() => LanguageManager.T("Common.Completed").Equals(view.GetRowCellValue(0, "StatusText")));
+                Assert.Equal(LanguageManager.T("Common.Completed"), view.GetRowCellValue(0, "StatusText"));
+            }
+
+            // what was placed stands on the shelf's location stock
+            foreach (var (product, qty) in new[] { (sucuk, 20m), (salam, 4m) })
+            {
+                Assert.Equal(qty, Convert.ToDecimal(db.Scalar($"SELECT [Quantity] FROM [Bravatix_WarehouseLocationStocks] WHERE [ProductId] = {product.ID} AND [WarehouseLocationId] = {shelf} AND [WarehouseId] = {main}")));
+            }
+        }
+
+        private static SimpleButton ToolbarButton(BaseListForm list, string textKey)
+        {
+            return Field<List<Control>>(list, "PriorityToolbarControls").OfType<SimpleButton>().Single(b => b.Text == LanguageManager.T(textKey));
+        }
+
+        private static void AddLine(GridView grid, string code, string quantityField, decimal quantity)
+        {
+            grid.AddNewRow();
+            grid.SetFocusedRowCellValue("ProductCode", code);
+            grid.SetFocusedRowCellValue(quantityField, quantity);
+        }
+
+        private int AddLocation(int companyId, int warehouseId, string code)
+        {
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var location = new WarehouseLocation
+                {
+                    CompanyId = companyId, WarehouseId = warehouseId, Code = code, Name = code, FullPath = code,
+                    LocationType = WarehouseLocationType.Raf, IsActive = true, CreatedDate = DateTime.Now
+                };
+                ctx.warehouseLocations.Add(location);
+                ctx.SaveChanges();
+                return location.ID;
             }
         }
 
