@@ -9,10 +9,12 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Core.Entities;
+using WelroRex.Core.Models;
 using WelroRex.Data;
 using WelroRex.Forms.Base;
 using WelroRex.Helpers;
 using WelroRex.Localization;
+using WelroRex.Services;
 using Xunit;
 
 namespace WelroRex.Tests
@@ -566,6 +568,112 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void WithLocationTrackingOnAnApprovedSlipFillsTheShelfAndTheLocationStockReport()
+        {
+            int companyId = SignInToANewCompany();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            int shelf = AddLocation(companyId, main, "R" + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
+            var messages = new List<string>();
+
+            // Depo Ayarları: location tracking on
+            Dialogs(messages, dialog =>
+            {
+                if (!(dialog is WarehouseSettingsForm settings)) return false;
+                Assert.False(Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn);
+                Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn = true;
+                Field<SimpleButton>(settings, "btnSave").PerformClick();
+                return true;
+            }, () => new WarehouseSettingsForm().ShowDialog());
+            Assert.Equal(new[] { LanguageManager.T("Form.WarehouseSettings.SaveSuccess") }, messages);
+            Assert.Equal(true, db.Scalar($"SELECT [LocationTrackingEnabled] FROM [Bravatix_CompanySettings] WHERE [CompanyId] = {companyId}"));
+            Assert.True(MainForm.ActiveCompanySettings.LocationTrackingEnabled);
+
+            // a production entry onto the shelf
+            using (var list = OpenList(new StokFisListForm(StockVoucherType.UretimdenGiris)))
+            {
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is StokFisProcessForm slip)) return false;
+                    SelectWarehouse(Field<ComboBoxEdit>(slip, "cmbDepo"), main);
+                    var grid = Field<GridView>(slip, "gridView");
+                    AddLine(grid, sucuk.Code, 7m);
+                    grid.SetFocusedRowCellValue("LocationId", shelf);
+                    AddLine(grid, salam.Code, 2m);
+                    grid.SetFocusedRowCellValue("LocationId", shelf);
+                    Field<SimpleButton>(slip, "btnOnayla").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+                Pump(() => MainView(list).RowCount == 1);
+            }
+            Assert.Equal(7m, Convert.ToDecimal(db.Scalar($"SELECT [Quantity] FROM [Bravatix_WarehouseLocationStocks] WHERE [ProductId] = {sucuk.ID} AND [WarehouseLocationId] = {shelf}")));
+
+            using (var report = new WelroRex.Forms.Reports.LocationStockBalanceForm())
+            {
+                report.Show();
+                Application.DoEvents();
+                Dialogs(messages, dialog => false, () => Invoke(report, "ExecuteReport"));
+                var view = (GridView)Field<GridControl>(report, "_gridControl").MainView;
+                var rows = Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Forms.Reports.LocationStockRow)view.GetRow(h))
+                    .Where(r => r.ProductCode.EndsWith(companyId.ToString()))
+                    .Select(r => r.ProductCode + "@" + r.LocationPath + "=" + r.TotalStock.ToString("0"))
+                    .OrderBy(x => x, StringComparer.Ordinal).ToArray();
+                Assert.Equal(new[] { $"SC{companyId}@R{companyId}=7", $"SL{companyId}@R{companyId}=2" }, rows);
+            }
+        }
+
+        [Fact]
+        public void StockAlertsAndTurnoverShowAProductBelowItsMinimum()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                ctx.products.Find(sucuk.ID).MinimumStock = 10m;
+                ctx.SaveChanges();
+            }
+            new StockVoucherService(db.ConnectionString).SaveVoucher(
+                new StockVoucher { SlipType = StockVoucherType.SayimFazlasi, CompanyId = companyId, VoucherNo = "SKF-T-" + companyId, VoucherDate = DateTime.Today, WarehouseId = main },
+                new List<StockVoucherLineDto> { new StockVoucherLineDto { LineNo = 1, ProductId = sucuk.ID, Quantity = 3m } }, true, null);
+            var messages = new List<string>();
+
+            StockAlertRow alert = null;
+            Dialogs(messages, dialog =>
+            {
+                if (!(dialog is StockAlertListForm alerts)) return false;
+                var view = (GridView)Field<GridControl>(alerts, "_gridControl").MainView;
+                Pump(() => Rows<StockAlertRow>(view).Any(r => r.ProductId == sucuk.ID));
+                alert = Rows<StockAlertRow>(view).Single(r => r.ProductId == sucuk.ID);
+                alerts.Close();
+                return true;
+            }, () => new StockAlertListForm().ShowDialog());
+            Assert.Equal(3m, alert.CurrentStock);
+            Assert.Equal(2, alert.AlertLevel);
+            Assert.Equal(LanguageManager.T("StockAlert.StatusCritical"), alert.StatusText);
+
+            StockTurnoverRow turnover = null;
+            Dialogs(messages, dialog =>
+            {
+                if (!(dialog is StockTurnoverForm form)) return false;
+                var view = (GridView)Field<GridControl>(form, "_gridControl").MainView;
+                Pump(() => Rows<StockTurnoverRow>(view).Any(r => r.ProductId == sucuk.ID));
+                turnover = Rows<StockTurnoverRow>(view).Single(r => r.ProductId == sucuk.ID);
+                form.Close();
+                return true;
+            }, () => new StockTurnoverForm().ShowDialog());
+            Assert.Equal(3m, turnover.CurrentStock);
+            Assert.Equal(0m, turnover.AnnualSalesQty);
+            Assert.Empty(messages);
+        }
+
+        private static IEnumerable<T> Rows<T>(GridView view)
+        {
+            return Enumerable.Range(0, view.RowCount).Select(h => view.GetRow(h)).OfType<T>().ToList();
+        }
+
         private void Slip(StockVoucherType type, int warehouseId, int? targetId, List<string> messages, params (string Code, decimal Qty)[] lines)
         {
             using (var list = OpenList(new StokFisListForm(type)))
@@ -619,6 +727,22 @@ namespace WelroRex.Tests
         private int SignIn()
         {
             int companyId = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 999999);
+            MainForm.ConnectionString = db.ConnectionString;
+            MainForm.SetAuthenticatedSession("tester", "Test Kullanıcısı", companyId, "Depo Şirketi");
+            return companyId;
+        }
+
+        /// <summary>Signs in to a company that stands in the company table (its settings row refers to it).</summary>
+        private int SignInToANewCompany()
+        {
+            int companyId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var company = new Company { Code = "DP" + Guid.NewGuid().ToString("N").Substring(0, 8), Name = "Depo Şirketi", IsActive = true, CreateDate = DateTime.Now };
+                ctx.companies.Add(company);
+                ctx.SaveChanges();
+                companyId = company.ID;
+            }
             MainForm.ConnectionString = db.ConnectionString;
             MainForm.SetAuthenticatedSession("tester", "Test Kullanıcısı", companyId, "Depo Şirketi");
             return companyId;
@@ -697,10 +821,12 @@ namespace WelroRex.Tests
 
         /// <summary>
         /// Runs an action; the program's message boxes it opens are answered OK / Yes and their texts recorded, other
-        /// dialogs go to the handler, and one the handler does not take is cancelled.
+        /// dialogs go to the handler, and one the handler does not take is cancelled. A failure inside the handler
+        /// closes its dialog and is thrown once the action returns.
         /// </summary>
         private static void Dialogs(List<string> messages, Func<Form, bool> handle, Action action)
         {
+            Exception failure = null;
             EventHandler handler = (sender, e) =>
             {
                 var dialog = (Form)sender;
@@ -717,7 +843,16 @@ namespace WelroRex.Tests
                     plain.DialogResult = yesNo ? DialogResult.Yes : DialogResult.OK;
                     return;
                 }
-                if (!handle(dialog)) dialog.DialogResult = DialogResult.Cancel;
+                try
+                {
+                    // a dialog its handler took and left open (its save refused) is cancelled, not waited for
+                    if (!handle(dialog) || (!dialog.IsDisposed && dialog.Visible && dialog.DialogResult == DialogResult.None)) dialog.DialogResult = DialogResult.Cancel;
+                }
+                catch (Exception ex)
+                {
+                    failure = failure ?? ex;
+                    dialog.DialogResult = DialogResult.Cancel;
+                }
             };
             XtraForm.DialogShown += handler;
             try
@@ -728,6 +863,7 @@ namespace WelroRex.Tests
             {
                 XtraForm.DialogShown -= handler;
             }
+            if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
         private static IEnumerable<Control> AllControls(Control parent)
