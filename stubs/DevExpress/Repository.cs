@@ -348,8 +348,6 @@ namespace DevExpress.XtraEditors.Repository
         /// <summary>A repository item made on its own (a grid column's editor) comes with one button, as DevExpress's does.</summary>
         internal RepositoryItemButtonEdit(bool defaultButton)
         {
-            // a button edit starts with one (ellipsis) button, which callers set through Buttons[0]
-            if (GetType() == typeof(RepositoryItemButtonEdit)) Buttons.Add(new EditorButton());
             Buttons.Changed += (s, e) => OnPropertiesChanged();
             if (defaultButton && GetType() == typeof(RepositoryItemButtonEdit)) Buttons.Add(new EditorButton());
         }
