@@ -459,7 +459,7 @@ namespace WelroRex.Tests
 
         /// <summary>Clicks a list screen's button; the card it opens is filled by <paramref name="fill"/> and saved,
         /// the messages it shows are answered and returned.</summary>
-        private static List<KasMessageForm> AnswerCard<T>(Form list, object button, Action<T> fill) where T : Form
+        internal static List<KasMessageForm> AnswerCard<T>(Form list, object button, Action<T> fill) where T : Form
         {
             var messages = new List<KasMessageForm>();
             bool opened = false;
@@ -494,7 +494,7 @@ namespace WelroRex.Tests
             WithMessages(messages, () => Click(card, "btnSave"));
         }
 
-        private static T OpenList<T>(T form, bool needRows = true) where T : BaseListForm
+        internal static T OpenList<T>(T form, bool needRows = true) where T : BaseListForm
         {
             form.StartPosition = FormStartPosition.CenterScreen;
             form.Show();
@@ -504,7 +504,7 @@ namespace WelroRex.Tests
             return form;
         }
 
-        private static GridView MainView(BaseListForm form)
+        internal static GridView MainView(BaseListForm form)
         {
             return (GridView)typeof(BaseListForm).GetField("mainGridView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
@@ -515,7 +515,7 @@ namespace WelroRex.Tests
             return menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
         }
 
-        private static T Field<T>(object owner, string name)
+        internal static T Field<T>(object owner, string name)
         {
             for (var type = owner.GetType(); type != null; type = type.BaseType)
             {
@@ -525,16 +525,16 @@ namespace WelroRex.Tests
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
-        private static T Find<T>(Control parent, string name) where T : Control
+        internal static T Find<T>(Control parent, string name) where T : Control
         {
             var found = parent.Controls.Find(name, true);
             Assert.True(found.Length >= 1, name + " not found");
             return (T)found[0];
         }
 
-        private static void Click(Control parent, string name) => Find<SimpleButton>(parent, name).PerformClick();
+        internal static void Click(Control parent, string name) => Find<SimpleButton>(parent, name).PerformClick();
 
-        private static IEnumerable<Control> AllControls(Control parent)
+        internal static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
@@ -543,7 +543,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private static void Pump(Func<bool> done)
+        internal static void Pump(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(20))
@@ -554,7 +554,7 @@ namespace WelroRex.Tests
             Application.DoEvents();
         }
 
-        private static void WithDialogs(Func<Form, bool> handle, Action action)
+        internal static void WithDialogs(Func<Form, bool> handle, Action action)
         {
             EventHandler handler = (sender, e) =>
             {
@@ -572,7 +572,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private static void WithMessages(List<KasMessageForm> answered, Action action)
+        internal static void WithMessages(List<KasMessageForm> answered, Action action)
         {
             WithDialogs(dialog =>
             {
