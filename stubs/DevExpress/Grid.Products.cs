@@ -1,6 +1,7 @@
 // Part of the DevExpress stand-in (stubs/DevExpress): grid members the product screens call (issue 10):
 // CustomRowCellEdit, through which a row's cell gets its own repository item (its display text comes from that item).
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
@@ -108,7 +109,15 @@ namespace DevExpress.XtraGrid.Views.Grid
         public string ActiveFilterString
         {
             get { return FindFilterText; }
-            set { ApplyFindFilter(value ?? string.Empty); }
+            set { ApplyFindFilter(LikeText(value ?? string.Empty)); }
+        }
+
+        /// <summary>A criteria "[A] LIKE '%x%' OR [B] LIKE '%x%'" filters as the find text x (rows with x in a column).</summary>
+        private static string LikeText(string criteria)
+        {
+            var likes = System.Text.RegularExpressions.Regex.Matches(criteria, @"LIKE\s+'%?((?:[^']|'')*?)%?'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (likes.Count == 0) return criteria;
+            return string.Join(" ", likes.Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value.Replace("''", "'")).Distinct());
         }
     }
 }

@@ -344,8 +344,7 @@ namespace DevExpress.XtraReports.UI
 
         public void ShowPreviewDialog()
         {
-            using (var document = CreatePrintDocument())
-            using (var dialog = new PrintPreviewDialog { Document = document, Width = 900, Height = 700, UseAntiAlias = true })
+            using (var dialog = new ReportPreviewForm(this))
             {
                 dialog.ShowDialog();
             }
@@ -425,13 +424,13 @@ namespace DevExpress.XtraReports.UI
 
         public XtraReport Report { get; }
 
-        public void ShowRibbonDesignerDialog() => Report.ShowPreviewDialog();
+        public void ShowRibbonDesignerDialog() => DesignForm.ShowDialog();
 
-        public void ShowDesignerDialog() => Report.ShowPreviewDialog();
+        public void ShowDesignerDialog() => DesignForm.ShowDialog();
 
-        public void ShowRibbonDesigner() => Report.ShowPreviewDialog();
+        public void ShowRibbonDesigner() => DesignForm.ShowDialog();
 
-        public void ShowDesigner() => Report.ShowPreviewDialog();
+        public void ShowDesigner() => DesignForm.ShowDialog();
 
         public void Dispose()
         {
@@ -464,6 +463,7 @@ namespace DevExpress.XtraReports.UI
         public static List<LaidPage> Build(XtraReport report)
         {
             var rows = Rows(report);
+            current = report;
             var pages = new List<LaidPage>();
             float top = report.Margins.Top, bottom = report.PageHeight - report.Margins.Bottom;
             var pageHeader = report.Bands.OfType<PageHeaderBand>().FirstOrDefault();
@@ -508,6 +508,7 @@ namespace DevExpress.XtraReports.UI
                 foreach (var item in pages[i].Items.Where(t => t.Text != null && t.Text.StartsWith(PageInfoMark, StringComparison.Ordinal)))
                     item.Text = string.Format(CultureInfo.CurrentCulture, item.Text.Substring(PageInfoMark.Length), i + 1, pages.Count);
             }
+            pages.AddRange(report.AddedPages);
             return pages;
         }
 
@@ -531,7 +532,7 @@ namespace DevExpress.XtraReports.UI
 
         private static void PlaceControl(LaidPage page, XRControl control, float x, float y, object row)
         {
-            if (!control.Visible) return;
+            if (!control.Visible || control.CancelledBeforePrint()) return;
             var bounds = new RectangleF(x + control.LocationF.X, y + control.LocationF.Y, control.SizeF.Width, control.SizeF.Height);
             if (control is XRTable table)
             {
@@ -588,10 +589,15 @@ namespace DevExpress.XtraReports.UI
         private static readonly Regex Field = new Regex(@"\[([^\]]+)\]");
 
         /// <summary>The control's text: its "Text" expression binding over the row ("[Field]", joined with +), else Text.</summary>
+        [ThreadStatic]
+        private static XtraReport current;
+
         private static string Evaluate(XRControl control, object row)
         {
             var binding = control.ExpressionBindings.FirstOrDefault(b => string.Equals(b.PropertyName, "Text", StringComparison.OrdinalIgnoreCase));
             if (binding == null || string.IsNullOrEmpty(binding.Expression)) return control.Text;
+            if (ReportExpression.IsCall(binding.Expression) || binding.Expression.Contains("[Parameters."))
+                return Format(ReportExpression.Evaluate(binding.Expression, row, current), control.TextFormatString);
             var parts = binding.Expression.Split('+').Select(p => p.Trim()).ToList();
             var texts = new List<string>();
             foreach (var part in parts)
@@ -758,6 +764,7 @@ namespace DevExpress.XtraReports.UI
                 new XAttribute("Margins", string.Join(",", report.Margins.Left, report.Margins.Right, report.Margins.Top, report.Margins.Bottom)),
                 new XAttribute("DataMember", report.DataMember ?? string.Empty));
             foreach (var band in report.Bands) root.Add(Element(band));
+            ReportXmlExtras.Save(report, root);
             new XDocument(root).Save(stream);
         }
 
@@ -796,6 +803,7 @@ namespace DevExpress.XtraReports.UI
             report.DataMember = (string)root.Attribute("DataMember") ?? string.Empty;
             var margins = ((string)root.Attribute("Margins") ?? "100,100,100,100").Split(',').Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             report.Margins = new DXMargins(margins[0], margins[1], margins[2], margins[3]);
+            ReportXmlExtras.Load(report, root);
             report.Bands.Clear();
             foreach (var e in root.Elements("Control"))
             {

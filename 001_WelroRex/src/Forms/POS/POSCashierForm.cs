@@ -240,12 +240,12 @@ namespace WelroRex.Forms
                                 WaybillNumber = waybillNumber,
                                 WaybillDate = DateTime.Now,
                                 ShipmentDate = DateTime.Now,
-                                DocumentType = DocumentType.SatisIrsaliyesi,
+                                DocumentType = DocumentType.Satis,
                                 FirmId = this._selectedFirmId,
                                 CompanyId = MainForm.ActiveCompanyId,
                                 WarehouseId = this._selectedWarehouseId,
                                 Description = LanguageManager.T("Form.POS.POSSaleDescription") + " - " + GetPaymentDescription(method),
-                                Status = WaybillStatus.Onaylandi,
+                                Status = WaybillStatus.ConvertedToInvoice,
                                 CreateDate = DateTime.Now,
                                 CreatedBy = MainForm.ActiveUserName ?? Environment.UserName
                             };
@@ -286,7 +286,7 @@ namespace WelroRex.Forms
                             {
                                 InvoiceNumber = invoiceNumber,
                                 InvoiceDate = DateTime.Now,
-                                InvoiceType = InvoiceType.SatisFaturasi,
+                                InvoiceType = InvoiceType.Satis,
                                 FirmId = this._selectedFirmId,
                                 CompanyId = MainForm.ActiveCompanyId,
                                 WarehouseId = this._selectedWarehouseId,

@@ -262,8 +262,8 @@ namespace WelroRex.Forms
                 var stockList = StockHelper.GetProductStockByWarehouse(MainForm.ConnectionString, MainForm.ActiveCompanyId, productId);
                 gridStockInfo.DataSource = stockList.Select(s => new
                 {
-                    Depo = s.WarehouseName,
-                    Miktar = s.Stock
+                    WarehouseName = s.WarehouseName,
+                    Qty = s.Stock
                 }).ToList();
                 gridViewStockInfo.BestFitColumns();
             }
