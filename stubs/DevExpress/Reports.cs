@@ -537,7 +537,7 @@ namespace DevExpress.XtraReports.UI
 
         private static void PlaceControl(LaidPage page, XRControl control, float x, float y, object row)
         {
-            if (!control.Visible) return;
+            if (!control.Visible || control.CancelledBeforePrint()) return;
             var bounds = new RectangleF(x + control.LocationF.X, y + control.LocationF.Y, control.SizeF.Width, control.SizeF.Height);
             if (control is XRTable table)
             {
