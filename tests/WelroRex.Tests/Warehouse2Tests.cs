@@ -205,8 +205,8 @@ namespace WelroRex.Tests
                 StringAssert(slipNo, "EK-" + DateTime.Today.Year + "-");
 
                 var view = MainView(list);
-                Pump(() => Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo));
-                int handle = Enumerable.Range(0, view.RowCount).First(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo);
+                Pump(() => Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo && firmId.Equals(view.GetRowCellValue(h, "FirmId"))));
+                int handle = Enumerable.Range(0, view.RowCount).First(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo && firmId.Equals(view.GetRowCellValue(h, "FirmId")));
                 var row = (WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(handle);
                 Assert.Equal(ConsignmentStatus.Waiting, row.Status);
                 Assert.Equal(2, row.LineCount);
@@ -227,9 +227,9 @@ namespace WelroRex.Tests
                     return true;
                 }, () => Field<ToolStripMenuItem>(list, "_menuYeniTeslimFisi").PerformClick());
 
-                Pump(() => view.RowCount > 0 && Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo
+                Pump(() => view.RowCount > 0 && Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == slipNo && firmId.Equals(view.GetRowCellValue(h, "FirmId"))
                     && ConsignmentStatus.PartialDelivery.Equals(view.GetRowCellValue(h, "Status"))));
-                row = Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(h)).Single(r => r.SlipNo == slipNo);
+                row = Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(h)).Single(r => r.SlipNo == slipNo && r.FirmId == firmId);
                 Assert.Equal(ConsignmentStatus.PartialDelivery, row.Status);
                 Assert.Equal(4m, row.TotalDeliveredQty);
                 Assert.Equal(11m, row.TotalRemainingQty);
