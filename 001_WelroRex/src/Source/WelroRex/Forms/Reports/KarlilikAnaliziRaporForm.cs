@@ -168,8 +168,9 @@ namespace WelroRex.Forms.Reports
             var selectedCurrencyId = GetSelectedCurrencyId(_filterCurrency);
 
             // 1. Satış faturalarını filtrele
+            var activeCompany = MainForm.ActiveCompanyId;
             var invoiceQuery = context.invoices
-                .Where(inv => SalesTypes.Contains(inv.InvoiceType) &&
+                .Where(inv => inv.CompanyId == activeCompany && SalesTypes.Contains(inv.InvoiceType) &&
                            inv.InvoiceDate >= startDate && inv.InvoiceDate <= endDate);
 
             if (warehouseId.HasValue)
