@@ -218,7 +218,7 @@ namespace WelroRex
             {
                 int companyId = MainForm.ActiveCompanyId ?? 0;
                 var products = ctx.products
-                    .Where(p => p.Status)
+                    .Where(p => p.Status && p.CompanyId == companyId)
                     .OrderBy(p => p.Name)
                     .Select(p => new { p.ID, p.Name, p.Code })
                     .ToList();

@@ -397,6 +397,7 @@ namespace WelroRex
                     FisTarihi = Convert.ToDateTime(dateFisTarihi.EditValue),
                     Aciklama = txtAciklama.Text.Trim(),
                     WarehouseId = _warehouseCache[cmbDepo.SelectedIndex].ID,
+                    CompanyId = MainForm.ActiveCompanyId,
                     CreatedBy = MainForm.ActiveUserName,
                     UpdatedBy = MainForm.ActiveUserName
                 };

@@ -46,6 +46,7 @@ namespace WelroRex.Business.Services
                         FisTarihi = header.FisTarihi,
                         Aciklama = header.Aciklama,
                         WarehouseId = header.WarehouseId,
+                        CompanyId = header.CompanyId,
                         Durum = approve,
                         CreateDate = DateTime.Now,
                         CreatedBy = header.CreatedBy

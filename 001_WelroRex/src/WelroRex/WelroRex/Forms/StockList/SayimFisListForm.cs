@@ -58,7 +58,9 @@ namespace WelroRex
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
             {
                 var query = context.stockCounts
+                    .Where(x => x.CompanyId == MainForm.ActiveCompanyId)
                     .OrderByDescending(x => x.FisTarihi)
+                    .ToList()
                     .Select(x => new SayimFisListRow
                     {
                         ID = x.ID,
