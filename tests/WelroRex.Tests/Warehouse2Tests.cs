@@ -362,7 +362,7 @@ namespace WelroRex.Tests
 
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
-                var saved = ctx.stockCounts.Single(c => c.FisNo == slipNo);
+                var saved = ctx.stockCounts.Single(c => c.FisNo == slipNo && c.CompanyId == companyId);
                 Assert.Equal(main, saved.WarehouseId);
                 Assert.False(saved.Durum);
                 var lines = ctx.stockCountLines.Where(l => l.SayimId == saved.ID).OrderBy(l => l.SiraNo).ToList();

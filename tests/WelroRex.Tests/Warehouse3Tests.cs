@@ -245,7 +245,7 @@ namespace WelroRex.Tests
                 Assert.Equal(DateTime.Today, ((DateTime)view.GetRowCellValue(0, "FisTarihi")).Date);
                 using (var ctx = new SuiteDbContext(db.ConnectionString))
                 {
-                    var saved = ctx.stockCounts.Single(c => c.FisNo == slipNo);
+                    var saved = ctx.stockCounts.Single(c => c.FisNo == slipNo && c.CompanyId == companyId);
                     Assert.Equal(companyId, saved.CompanyId);
                     Assert.Equal(9m, ctx.stockCountLines.Single(l => l.SayimId == saved.ID).SayilanMiktar);
                 }
