@@ -246,7 +246,7 @@ namespace WelroRex.Tests
             grid.SetFocusedRowCellValue("ReceivedQty", quantity);
         }
 
-        private static object Invoke(object owner, string method, params object[] args)
+        internal static object Invoke(object owner, string method, params object[] args)
         {
             for (var type = owner.GetType(); type != null; type = type.BaseType)
             {
@@ -669,7 +669,7 @@ namespace WelroRex.Tests
             Assert.Empty(messages);
         }
 
-        private static IEnumerable<T> Rows<T>(GridView view)
+        internal static IEnumerable<T> Rows<T>(GridView view)
         {
             return Enumerable.Range(0, view.RowCount).Select(h => view.GetRow(h)).OfType<T>().ToList();
         }
@@ -709,7 +709,7 @@ namespace WelroRex.Tests
             AddLine(Field<GridView>(slip, "gridView"), code, quantity);
         }
 
-        private static void SelectWarehouse(ComboBoxEdit combo, int warehouseId)
+        internal static void SelectWarehouse(ComboBoxEdit combo, int warehouseId)
         {
             string name;
             using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
@@ -771,7 +771,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Shows a list screen as the menu does and waits until it has loaded and set its columns.</summary>
-        private static T OpenList<T>(T form) where T : BaseListForm
+        internal static T OpenList<T>(T form) where T : BaseListForm
         {
             form.StartPosition = FormStartPosition.CenterScreen;
             form.Show();
@@ -781,19 +781,19 @@ namespace WelroRex.Tests
             return form;
         }
 
-        private static GridView MainView(BaseListForm form)
+        internal static GridView MainView(BaseListForm form)
         {
             return (GridView)typeof(BaseListForm).GetField("mainGridView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
-        private static T Get<T>(Control parent, string name) where T : Control
+        internal static T Get<T>(Control parent, string name) where T : Control
         {
             var found = parent.Controls.Find(name, true);
             Assert.True(found.Length >= 1, name + " not found");
             return (T)found[0];
         }
 
-        private static T Field<T>(object owner, string name)
+        internal static T Field<T>(object owner, string name)
         {
             for (var type = owner.GetType(); type != null; type = type.BaseType)
             {
@@ -803,12 +803,12 @@ namespace WelroRex.Tests
             throw new InvalidOperationException(name + " not found");
         }
 
-        private static void Click(Control parent, string name)
+        internal static void Click(Control parent, string name)
         {
             Get<SimpleButton>(parent, name).PerformClick();
         }
 
-        private static void Pump(Func<bool> done)
+        internal static void Pump(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(20))
@@ -824,7 +824,7 @@ namespace WelroRex.Tests
         /// dialogs go to the handler, and one the handler does not take is cancelled. A failure inside the handler
         /// closes its dialog and is thrown once the action returns.
         /// </summary>
-        private static void Dialogs(List<string> messages, Func<Form, bool> handle, Action action)
+        internal static void Dialogs(List<string> messages, Func<Form, bool> handle, Action action)
         {
             Exception failure = null;
             EventHandler handler = (sender, e) =>
@@ -866,7 +866,7 @@ namespace WelroRex.Tests
             if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
-        private static IEnumerable<Control> AllControls(Control parent)
+        internal static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
             {

@@ -16,6 +16,7 @@ using WelroRex.Helpers;
 using WelroRex.Localization;
 using WelroRex.Services;
 using Xunit;
+using static WelroRex.Tests.Warehouse2Tests;
 
 namespace WelroRex.Tests
 {
@@ -252,31 +253,6 @@ namespace WelroRex.Tests
             }
         }
 
-        private static object Invoke(object owner, string method, params object[] args)
-        {
-            for (var type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                var m = type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (m != null) return m.Invoke(owner, args);
-            }
-            throw new InvalidOperationException(method + " not found");
-        }
-
-        private static IEnumerable<T> Rows<T>(GridView view)
-        {
-            return Enumerable.Range(0, view.RowCount).Select(h => view.GetRow(h)).OfType<T>().ToList();
-        }
-
-        private static void SelectWarehouse(ComboBoxEdit combo, int warehouseId)
-        {
-            string name;
-            using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
-            {
-                name = ctx.warehouses.Find(warehouseId).Name;
-            }
-            combo.SelectedIndex = Enumerable.Range(0, combo.Properties.Items.Count).First(i => (string)combo.Properties.Items[i] == name);
-        }
-
 
         private int SignIn()
         {
@@ -308,109 +284,5 @@ namespace WelroRex.Tests
             }
         }
 
-        /// <summary>Shows a list screen as the menu does and waits until it has loaded and set its columns.</summary>
-        private static T OpenList<T>(T form) where T : BaseListForm
-        {
-            form.StartPosition = FormStartPosition.CenterScreen;
-            form.Show();
-            var view = MainView(form);
-            Pump(() => view.Columns.Count > 0 && view.Columns.All(c => c.Caption != null));
-            Application.DoEvents();
-            return form;
-        }
-
-        private static GridView MainView(BaseListForm form)
-        {
-            return (GridView)typeof(BaseListForm).GetField("mainGridView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
-        private static T Get<T>(Control parent, string name) where T : Control
-        {
-            var found = parent.Controls.Find(name, true);
-            Assert.True(found.Length >= 1, name + " not found");
-            return (T)found[0];
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (var type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new InvalidOperationException(name + " not found");
-        }
-
-        private static void Click(Control parent, string name)
-        {
-            Get<SimpleButton>(parent, name).PerformClick();
-        }
-
-        private static void Pump(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-            Application.DoEvents();
-        }
-
-        /// <summary>
-        /// Runs an action; the program's message boxes it opens are answered OK / Yes and their texts recorded, other
-        /// dialogs go to the handler, and one the handler does not take is cancelled. A failure inside the handler
-        /// closes its dialog and is thrown once the action returns.
-        /// </summary>
-        private static void Dialogs(List<string> messages, Func<Form, bool> handle, Action action)
-        {
-            Exception failure = null;
-            EventHandler handler = (sender, e) =>
-            {
-                var dialog = (Form)sender;
-                if (dialog is KasMessageForm box)
-                {
-                    messages.Add(box.Message);
-                    box.Answer(box.Buttons == MessageButtons.OK ? DialogResult.OK : DialogResult.Yes);
-                    return;
-                }
-                if (dialog is XtraMessageBox.MessageBoxForm plain)
-                {
-                    messages.Add(plain.Message);
-                    bool yesNo = AllControls(plain).OfType<SimpleButton>().Any(b => b.DialogResult == DialogResult.Yes);
-                    plain.DialogResult = yesNo ? DialogResult.Yes : DialogResult.OK;
-                    return;
-                }
-                try
-                {
-                    // a dialog its handler took and left open (its save refused) is cancelled, not waited for
-                    if (!handle(dialog) || (!dialog.IsDisposed && dialog.Visible && dialog.DialogResult == DialogResult.None)) dialog.DialogResult = DialogResult.Cancel;
-                }
-                catch (Exception ex)
-                {
-                    failure = failure ?? ex;
-                    dialog.DialogResult = DialogResult.Cancel;
-                }
-            };
-            XtraForm.DialogShown += handler;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                XtraForm.DialogShown -= handler;
-            }
-            if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
-        }
-
-        private static IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (var child in AllControls(c)) yield return child;
-            }
-        }
     }
 }
