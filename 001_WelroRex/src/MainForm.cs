@@ -1,15 +1,10 @@
 using WelroRex.Data;
-using WelroRex.Entites;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using Microsoft.Win32;
-using DevExpress.XtraBars.Docking;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Layout;
-using DevExpress.XtraGrid.Views.Printing;
 using DevExpress.XtraGrid;
-using DevExpress.XtraBars.Alerter;
 using DevExpress.XtraGrid.Views.Base;
 using WelroRex.Helpers;
 using DevExpress.XtraTab;

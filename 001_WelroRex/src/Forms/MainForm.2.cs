@@ -7,7 +7,6 @@ using DevExpress.XtraEditors;
 using WelroRex.Helpers;
 using WelroRex.Localization;
 using WelroRex.Licensing;
-using WelroRex.Repositories;
 using WelroRex.Security;
 using WelroRex.Services;
 
@@ -42,18 +41,18 @@ namespace WelroRex
             else if (element == _aceBirimListesi)        { OpenMdiForm<UnitListForm>(); }
             else if (element == _aceKategoriListesi)     { OpenMdiForm<CategoryListForm>(); }
             // Stok Fişleri
-            else if (element == aceStokSayimEksigi)      { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.StokSayimEksigi); }
-            else if (element == aceStokSayimFazlasi)     { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.StokSayimFazlasi); }
-            else if (element == aceStokFire)             { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.StokFire); }
-            else if (element == aceStokUretimGiris)      { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.UretimGiris); }
+            else if (element == aceStokSayimEksigi)      { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.SayimEksigi); }
+            else if (element == aceStokSayimFazlasi)     { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.SayimFazlasi); }
+            else if (element == aceStokFire)             { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.FireFisi); }
+            else if (element == aceStokUretimGiris)      { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.UretimdenGiris); }
             else if (element == aceStokDepoAktarim)      { OpenStokFisListForm(WelroRex.Core.Entities.StockVoucherType.DepoAktarim); }
             // Cari Hesaplar
             else if (element == aceCariHesapListesi)     { OpenMdiForm<CariHesapListForm>(); }
             else if (element == _aceCariFisListesi)       { OpenMdiForm<AccountSlipListForm>(); }
             // Cari Fişleri
-            else if (element == aceBorcDekontu)          { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.Borc); }
-            else if (element == aceAlacakDekontu)        { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.Alacak); }
-            else if (element == aceVirmanFisi)           { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.Virman); }
+            else if (element == aceBorcDekontu)          { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.DebitNote); }
+            else if (element == aceAlacakDekontu)        { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.CreditNote); }
+            else if (element == aceVirmanFisi)           { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.Transfer); }
             else if (element == aceGiderMakbuzu)         { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.GiderMakbuzu); }
             else if (element == aceGelirMakbuzu)         { OpenAccountSlipProcessForm(WelroRex.Core.Entities.AccountSlipType.GelirMakbuzu); }
             // Kasa Satış (POS)
@@ -64,7 +63,7 @@ namespace WelroRex
             else if (element == aceTeklifListesi)        { OpenMdiForm<WelroRex.Forms.QuoteListForm>(); }
             else if (element == aceSiparisListesi)       { OpenMdiForm<WelroRex.Forms.OrderListForm>(); }
             else if (element == aceIrsaliyeListesi)      { OpenMdiForm<WelroRex.Forms.WaybillListForm>(); }
-            else if (element == aceSatisFaturalariListesi) { OpenInvoiceListFiltered("satis", WelroRex.Core.Entities.InvoiceType.Satis, WelroRex.Core.Entities.InvoiceType.Perakende); }
+            else if (element == aceSatisFaturalariListesi) { OpenInvoiceListFiltered("satis", WelroRex.Core.Entities.InvoiceType.Satis, WelroRex.Core.Entities.InvoiceType.SatisIade); }
             else if (element == aceAlisFaturalariListesi)  { OpenInvoiceListFiltered("alis", WelroRex.Core.Entities.InvoiceType.Alis, WelroRex.Core.Entities.InvoiceType.AlisIade); }
             // Bankalar & Kasalar
             else if (element == aceCekListesi)           { OpenMdiForm<ChequeListForm>(); }

@@ -5,23 +5,11 @@ using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Navigation;
 using DevExpress.XtraEditors;
-using WelroRex.Forms.ApiService;
-using WelroRex.Forms.Returns;
-using WelroRex.Forms.Reports.Stocks;
-using WelroRex.Forms.Reports.Bank;
-using WelroRex.Forms.Reports.Cash;
-using WelroRex.Forms.Reports.Common;
-using WelroRex.Forms.Reports.Stocks.Movement;
-using WelroRex.Forms.Reports.Stocks.Status;
-using WelroRex.Forms.Reports.Stocks.Turnover;
 using WelroRex.Forms;
-using WelroRex.Forms.Warehouse;
 
 using WelroRex.Data;
 
-using WelroRex.Forms.Sales.Stokfis;
 using WelroRex.Core.Entities;
-using WelroRex.Core.Enums;
 using WelroRex.Helpers;
 using WelroRex.Security;
 

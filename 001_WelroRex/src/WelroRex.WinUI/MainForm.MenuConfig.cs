@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.Utils;
 using DevExpress.XtraBars.Navigation;
-using WelroRex.UI.Views;
 
 namespace WelroRex
 {

@@ -102,6 +102,7 @@ namespace WelroRex
             this.grpFaturaYonetimi,
             this.grpFinans,
             this.grpMuhasebeEntegrasyon,
+            this.grpTanimlar,
             this.grpAyarlar});
             accordionControl1.Location = new Point(0, 20);
             accordionControl1.Name = "accordionControl1";

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.Skins;
-using DevExpress.LookAndFeel;
 using System.Drawing;
 using WelroRex.Data;
 using WelroRex.Forms.Security;

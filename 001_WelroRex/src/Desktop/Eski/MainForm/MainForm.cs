@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using DevExpress.Data.Filtering;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Navigation;
 using DevExpress.XtraEditors;
@@ -12,7 +11,6 @@ using WelroRex.Localization;
 using WelroRex.Data;
 using System.Data.Entity;
 using WelroRex.Forms;
-using WelroRex.Printing;
 using WelroRex.Security;
 
 
@@ -160,11 +158,11 @@ namespace WelroRex
                 if (tsmiRemoveShortcut != null) tsmiRemoveShortcut.Text = LanguageManager.T("Menu.RemoveShortcut");
 
                 // ── Cari Fisler alt-menu: AccountSlipType enum degerleri ──
-                if (aceBorcDekontu != null) aceBorcDekontu.Text = LanguageManager.GetEnumText(AccountSlipType.Borc);
-                if (aceAlacakDekontu != null) aceAlacakDekontu.Text = LanguageManager.GetEnumText(AccountSlipType.Alacak);
-                if (aceVirmanFisi != null) aceVirmanFisi.Text = LanguageManager.GetEnumText(AccountSlipType.Virman);
-                if (aceGiderMakbuzu != null) aceGiderMakbuzu.Text = LanguageManager.GetEnumText(AccountSlipType.Gider);
-                if (aceGelirMakbuzu != null) aceGelirMakbuzu.Text = LanguageManager.GetEnumText(AccountSlipType.Gelir);
+                if (aceBorcDekontu != null) aceBorcDekontu.Text = LanguageManager.GetEnumText(AccountSlipType.DebitNote);
+                if (aceAlacakDekontu != null) aceAlacakDekontu.Text = LanguageManager.GetEnumText(AccountSlipType.CreditNote);
+                if (aceVirmanFisi != null) aceVirmanFisi.Text = LanguageManager.GetEnumText(AccountSlipType.Transfer);
+                if (aceGiderMakbuzu != null) aceGiderMakbuzu.Text = LanguageManager.GetEnumText(AccountSlipType.GiderMakbuzu);
+                if (aceGelirMakbuzu != null) aceGelirMakbuzu.Text = LanguageManager.GetEnumText(AccountSlipType.GelirMakbuzu);
 
                 Text = LanguageManager.T("Menu.AppTitle");
             }
