@@ -209,7 +209,7 @@ namespace DevExpress.XtraBars.Navigation
                     var text = (group ? (row.Element.Expanded ? "▾ " : "▸ ") : "   ") + row.Element.Text;
                     var textBounds = new Rectangle(8 + row.Depth * 14, bounds.Y, bounds.Width - 8 - row.Depth * 14, RowHeight);
                     TextRenderer.DrawText(e.Graphics, text, group && row.Depth == 0 ? bold : Font, textBounds, ForeColor,
-                        TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+                        TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
                 }
             }
         }

@@ -97,6 +97,7 @@ namespace WelroRex
             else if (element == aceWhatsAppAyarlari)     { ShowDialogOnActive(new WhatsAppAyarForm()); }
             else if (element == aceNumaratorAyarlari)    { ShowDialogOnActive(new NumaratorAyarForm()); }
             else if (element == aceRafEtiketleri)        { OpenMdiForm<WelroRex.Forms.RetailLabelForm>(); }
+            else if (element == aceFormTasarimi)         { ShowDialogOnActive(new WelroRex.Forms.ReportDesignerForm()); }
             else if (element == aceSablonYoneticisi)     { OpenTemplateManager(); }
             else if (element == aceSirketDegistir)       { SwitchActiveCompany(); }
             else if (element == _aceKullaniciYonetimi)    { ShowDialogOnActive(new WelroRex.Forms.Security.UserManagementForm()); }

@@ -209,6 +209,56 @@ INSERT INTO @perms VALUES
   (N'UserManagement.Insert',      N'Kullanıcı Yönetimi — Kullanıcı ekleme'),
   (N'UserManagement.Update',      N'Kullanıcı Yönetimi — Rol/izin değiştirme'),
   (N'UserManagement.Delete',      N'Kullanıcı Yönetimi — Kullanıcı silme'),
+  -- Birimler
+  (N'Units.Select',               N'Birimler — Görüntüleme'),
+  (N'Units.Insert',               N'Birimler — Yeni birim'),
+  (N'Units.Update',               N'Birimler — Düzenleme'),
+  (N'Units.Delete',               N'Birimler — Silme'),
+  -- Kategoriler
+  (N'Categories.Select',          N'Kategoriler — Görüntüleme'),
+  (N'Categories.Insert',          N'Kategoriler — Yeni kategori'),
+  (N'Categories.Update',          N'Kategoriler — Düzenleme'),
+  (N'Categories.Delete',          N'Kategoriler — Silme'),
+  -- Depo Lokasyonları
+  (N'WarehouseLocations.Select',  N'Depo Lokasyonları — Görüntüleme'),
+  (N'WarehouseLocations.Insert',  N'Depo Lokasyonları — Yeni lokasyon'),
+  (N'WarehouseLocations.Update',  N'Depo Lokasyonları — Düzenleme'),
+  (N'WarehouseLocations.Delete',  N'Depo Lokasyonları — Silme'),
+  -- Emanet Takip
+  (N'Emanet.Select',              N'Emanet Takip — Görüntüleme'),
+  (N'Emanet.Insert',              N'Emanet Takip — Yeni emanet fişi'),
+  (N'Emanet.Update',              N'Emanet Takip — Düzenleme'),
+  (N'Emanet.Delete',              N'Emanet Takip — Silme'),
+  -- Transfer Emirleri
+  (N'TransferOrders.Select',      N'Transfer Emirleri — Görüntüleme'),
+  (N'TransferOrders.Insert',      N'Transfer Emirleri — Yeni transfer emri'),
+  (N'TransferOrders.Update',      N'Transfer Emirleri — Düzenleme'),
+  (N'TransferOrders.Delete',      N'Transfer Emirleri — Silme'),
+  -- Toplama Emirleri
+  (N'PickingOrders.Select',       N'Toplama Emirleri — Görüntüleme'),
+  (N'PickingOrders.Insert',       N'Toplama Emirleri — Yeni toplama emri'),
+  (N'PickingOrders.Update',       N'Toplama Emirleri — Düzenleme'),
+  (N'PickingOrders.Delete',       N'Toplama Emirleri — Silme'),
+  -- Yerleştirme Emirleri
+  (N'PutAwayOrders.Select',       N'Yerleştirme Emirleri — Görüntüleme'),
+  (N'PutAwayOrders.Insert',       N'Yerleştirme Emirleri — Yeni yerleştirme emri'),
+  (N'PutAwayOrders.Update',       N'Yerleştirme Emirleri — Düzenleme'),
+  (N'PutAwayOrders.Delete',       N'Yerleştirme Emirleri — Silme'),
+  -- Temsilciler
+  (N'Representatives.Select',     N'Temsilciler — Görüntüleme'),
+  (N'Representatives.Insert',     N'Temsilciler — Yeni temsilci'),
+  (N'Representatives.Update',     N'Temsilciler — Düzenleme'),
+  (N'Representatives.Delete',     N'Temsilciler — Silme'),
+  -- Pazaryeri
+  (N'Marketplace.Select',         N'Pazaryeri — Görüntüleme'),
+  (N'Marketplace.Insert',         N'Pazaryeri — Yeni mağaza'),
+  (N'Marketplace.Update',         N'Pazaryeri — Düzenleme'),
+  (N'Marketplace.Delete',         N'Pazaryeri — Silme'),
+  -- Döviz Kurları
+  (N'ExchangeRates.Select',       N'Döviz Kurları — Görüntüleme'),
+  (N'ExchangeRates.Insert',       N'Döviz Kurları — Yeni kur'),
+  (N'ExchangeRates.Update',       N'Döviz Kurları — Düzenleme'),
+  (N'ExchangeRates.Delete',       N'Döviz Kurları — Silme'),
   -- Onay Mekanizması
   (N'ApprovalWorkflow.Select',    N'Onay Kuralları — Görüntüleme'),
   (N'ApprovalWorkflow.Insert',    N'Onay Kuralları — Ekleme'),
