@@ -88,6 +88,96 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void NotificationServiceWarnsOfAFirmOverTheBalanceLimitWithAToastAndTheCenterMarksItRead()
+        {
+            string login = "bildirim" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            int companyId = SignIn(login);
+            string tag = login.Substring(8);
+            int over = Firm(companyId, "Yüksek Bakiyeli " + tag, 950000000m);
+            int under = Firm(companyId, "Düşük Bakiyeli " + tag, 100000000m);
+            Exec(db.ConnectionString, "INSERT INTO [Bravatix_NotificationRules] ([RuleName], [NotificationType], [ThresholdValue], [IsActive], [TargetUserLogin], [IsDeleted]) " +
+                "VALUES (N'Bakiye sınırı " + tag + "', 2, 900000000, 1, N'" + login + "', 0)");
+            int ruleId = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_NotificationRules] WHERE [RuleName] = N'Bakiye sınırı " + tag + "'"));
+
+            // the service as MainForm starts it: unread count to the menu, a toast that opens the notification centre
+            var unread = new List<int>();
+            var toasts = new List<NotificationToastForm>();
+            var messages = new List<string>();
+            using (var owner = new Form())
+            using (var service = new NotificationService(owner, MainForm.ConnectionString, MainForm.ActiveUserLogin, MainForm.ActiveCompanyId))
+            {
+                service.UnreadCountChanged += count => unread.Add(count);
+                service.ToastRequested += (title, message, severity) =>
+                {
+                    var toast = new NotificationToastForm(title, message, severity);
+                    toast.ToastClicked += () =>
+                    {
+                        var center = new NotificationCenterForm();
+                        center.NotificationsChanged += () => service.RefreshUnreadCount();
+                        center.ShowDialog();
+                    };
+                    toast.Show();
+                    toasts.Add(toast);
+                };
+                service.TriggerCheck();
+                Pump(() => toasts.Count == 1);
+                Assert.Single(toasts);
+                Assert.Equal(LanguageManager.T("Notification.AccountBalanceTitle"), toasts[0].Title);
+                Assert.Equal(string.Format(LanguageManager.T("Notification.AccountBalanceMessage"), "Yüksek Bakiyeli " + tag, 950000000m.ToString("N2")), toasts[0].Message);
+                Assert.Equal(NotificationSeverity.Warning, toasts[0].Severity);
+                Assert.Equal(toasts[0].Title, Get<LabelControl>(toasts[0], "lblTitle").Text);
+                Assert.True(toasts[0].Visible);
+                Assert.Equal(1, unread.Last());
+                Assert.Equal(new object[] { over, "Bravatix_Firms", false }, Row(db.ConnectionString,
+                    "SELECT [RelatedRecordId], [RelatedTable], [IsRead] FROM [Bravatix_Notifications] WHERE [NotificationRuleId] = " + ruleId));
+
+                // checked again within 24 hours: no second notification for the same firm, no toast
+                service.TriggerCheck();
+                var watch = Stopwatch.StartNew();
+                Pump(() => watch.Elapsed > TimeSpan.FromSeconds(3));
+                Assert.Single(toasts);
+                Assert.Equal(1, Convert.ToInt32(db.Scalar("SELECT COUNT(*) FROM [Bravatix_Notifications] WHERE [NotificationRuleId] = " + ruleId)));
+                Assert.Equal(0, Convert.ToInt32(db.Scalar("SELECT COUNT(*) FROM [Bravatix_Notifications] WHERE [RelatedRecordId] = " + under + " AND [UserLogin] = '" + login + "'")));
+
+                // the toast clicked opens the centre: the unread notification, all marked read
+                Dialogs(messages, _ => DialogResult.Yes, dialog =>
+                {
+                    if (!(dialog is NotificationCenterForm center)) return false;
+                    var view = Field<GridView>(center, "_gridView");
+                    Assert.Equal(1, view.RowCount);
+                    Assert.Equal(toasts[0].Message, view.GetRowCellValue(0, "Message"));
+                    Assert.Equal(LanguageManager.T("Notification.TypeAccountBalance"), view.GetRowCellValue(0, "TypeName"));
+                    Assert.Equal(string.Format(LanguageManager.T("Notification.UnreadCount"), 1, 1), Field<LabelControl>(center, "_lblCount").Text);
+                    Field<SimpleButton>(center, "_btnMarkAllRead").PerformClick();
+                    Assert.Equal(string.Format(LanguageManager.T("Notification.UnreadCount"), 0, 1), Field<LabelControl>(center, "_lblCount").Text);
+                    Field<SimpleButton>(center, "_btnRefresh").PerformClick();
+                    Assert.Equal(0, view.RowCount);
+                    Field<ToggleSwitch>(center, "_toggleShowAll").IsOn = true;
+                    Assert.Equal(1, view.RowCount);
+                    Assert.Equal(LanguageManager.T("Common.Yes"), view.GetRowCellDisplayText(0, "IsRead"));
+                    center.Close();
+                    return true;
+                }, () => toasts[0].OnToastClicked());
+                Assert.Empty(messages);
+                Assert.True(toasts[0].IsDisposed || !toasts[0].Visible);
+                Assert.Equal(0, unread.Last());
+                Assert.Equal(true, db.Scalar("SELECT [IsRead] FROM [Bravatix_Notifications] WHERE [NotificationRuleId] = " + ruleId));
+            }
+        }
+
+        /// <summary>A current account of the company with a balance from an account slip (debit).</summary>
+        private int Firm(int companyId, string name, decimal balance)
+        {
+            string amount = balance.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            Exec(db.ConnectionString, "INSERT INTO [Bravatix_Firms] ([Code], [Definition], [CompanyId], [Status]) VALUES (N'" + name + "', N'" + name + "', " + companyId + ", 1)");
+            int firmId = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_Firms] WHERE [Code] = N'" + name + "'"));
+            Exec(db.ConnectionString, "INSERT INTO [Bravatix_AccountSlips] ([SlipNumber], [TotalDebit], [CompanyId]) VALUES (N'" + name + "', " + amount + ", " + companyId + ")");
+            int slipId = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_AccountSlips] WHERE [SlipNumber] = N'" + name + "'"));
+            Exec(db.ConnectionString, "INSERT INTO [Bravatix_AccountSlipLines] ([SlipId], [LineNumber], [FirmId], [DebitAmount]) VALUES (" + slipId + ", 1, " + firmId + ", " + amount + ")");
+            return firmId;
+        }
+
         private int SignIn(string login)
         {
             int companyId = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 999999);
