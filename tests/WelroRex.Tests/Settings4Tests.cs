@@ -145,6 +145,8 @@ namespace WelroRex.Tests
                 {
                     if (!(dialog is NotificationCenterForm center)) return false;
                     var view = Field<GridView>(center, "_gridView");
+                    var buttons = new[] { "_btnMarkAllRead", "_btnDeleteAll", "_btnRefresh" }.Select(b => Field<SimpleButton>(center, b).Bounds).ToList();
+                    Assert.True(buttons[0].Right < buttons[1].Left && buttons[1].Right < buttons[2].Left && buttons[2].Right < center.ClientSize.Width);
                     Assert.Equal(1, view.RowCount);
                     Assert.Equal(toasts[0].Message, view.GetRowCellValue(0, "Message"));
                     Assert.Equal(LanguageManager.T("Notification.TypeAccountBalance"), view.GetRowCellValue(0, "TypeName"));
@@ -164,6 +166,131 @@ namespace WelroRex.Tests
                 Assert.Equal(0, unread.Last());
                 Assert.Equal(true, db.Scalar("SELECT [IsRead] FROM [Bravatix_Notifications] WHERE [NotificationRuleId] = " + ruleId));
             }
+        }
+
+        [Fact]
+        public void TaxRulesAddedChangedAndDeletedOnTheScreenGiveTheTaxTheServiceDetermines()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+            Exec(db.ConnectionString, "INSERT INTO [Bravatix_Companies] ([Code], [Name], [IsActive], [CountryCode], [CurrencyCode]) VALUES (N'V" + tag + "', N'Vergi Şirketi', 1, 'DE', 'EUR')");
+            int companyId = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'V" + tag + "'"));
+            MainForm.ConnectionString = db.ConnectionString;
+            MainForm.SetAuthenticatedSession("tester", "Test Kullanıcısı", companyId, "Vergi Şirketi");
+            int firmId = Firm(companyId, "Alman Müşteri " + tag, 0m);
+            int domestic = Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_CustomerTaxCategories] WHERE [Code] = 'DOMESTIC'"));
+            var tax = new EuTaxService(db.ConnectionString);
+            Assert.True(tax.DetermineTax(null, null, firmId, companyId).FallbackToDefault);
+
+            var inputs = new Queue<string>(new[] { "Almanya", "DEU - Almanya", "DE - Almanya", "standard", "Standart Oran", "reduced", "İndirimli Oran" });
+            var rules = new Queue<Action<Form>>();
+            var messages = new List<string>();
+            Dialogs(messages, message => message.StartsWith("AB vergi modu") ? DialogResult.No : DialogResult.Yes, dialog =>
+            {
+                if (dialog is XtraInputBox.InputBoxForm input)
+                {
+                    input.Editor.Text = inputs.Dequeue();
+                    input.OkButton.PerformClick();
+                    return true;
+                }
+                if (dialog.GetType().Name == "TaxRuleInputDialog")
+                {
+                    rules.Dequeue()(dialog);
+                    return true;
+                }
+                if (!(dialog is WelroRex.Forms.Tax.TaxManagementForm form)) return false;
+                var toggle = Field<ToggleSwitch>(form, "toggleTaxMode");
+                Assert.False(toggle.IsOn);
+                Assert.False(Field<Control>(form, "tabControl").Visible);
+
+                // EU mode on: the company's tax mode changes; no EU-27 seed; a rule before any zone or class is refused
+                toggle.IsOn = true;
+                var tabs = Field<DevExpress.XtraTab.XtraTabControl>(form, "tabControl");
+                Assert.True(tabs.Visible);
+                tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(form, "tabRules");
+                Field<SimpleButton>(form, "btnAddRule").PerformClick();
+                Assert.Equal(0, Convert.ToInt32(db.Scalar("SELECT COUNT(*) FROM [Bravatix_TaxRules] WHERE [CompanyId] = " + companyId)));
+
+                // a zone with its country (a three-letter code is refused), two classes
+                tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(form, "tabZones");
+                Field<SimpleButton>(form, "btnAddZone").PerformClick();
+                Field<SimpleButton>(form, "btnAddCountry").PerformClick();
+                Field<SimpleButton>(form, "btnAddCountry").PerformClick();
+                Assert.Equal("DE", Field<GridView>(form, "gridViewZoneCountries").GetRowCellValue(0, "CountryCode"));
+                tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(form, "tabClasses");
+                Field<SimpleButton>(form, "btnAddClass").PerformClick();
+                Field<SimpleButton>(form, "btnAddClass").PerformClick();
+                var classes = Field<GridView>(form, "gridViewClasses");
+                Assert.Equal(new[] { "REDUCED", "STANDARD" }, Enumerable.Range(0, classes.RowCount).Select(i => (string)classes.GetRowCellValue(i, "Code")));
+
+                // two rules: domestic customers, standard 19 % (an empty customer type is not taken), reduced 7 %
+                rules.Enqueue(rule =>
+                {
+                    Field<LookUpEdit>(rule, "cmbCategory").EditValue = null;
+                    SaveButton(rule).PerformClick();
+                    Assert.Equal(DialogResult.None, rule.DialogResult);
+                    Field<LookUpEdit>(rule, "cmbCategory").EditValue = domestic;
+                    Field<LookUpEdit>(rule, "cmbClass").EditValue = ClassId(companyId, "STANDARD");
+                    Field<SpinEdit>(rule, "txtRate").EditValue = 19m;
+                    SaveButton(rule).PerformClick();
+                });
+                rules.Enqueue(rule =>
+                {
+                    Field<LookUpEdit>(rule, "cmbCategory").EditValue = domestic;
+                    Field<LookUpEdit>(rule, "cmbClass").EditValue = ClassId(companyId, "REDUCED");
+                    Field<SpinEdit>(rule, "txtRate").EditValue = 7m;
+                    Field<TextEdit>(rule, "txtInvoiceText").Text = "Ermäßigter Steuersatz";
+                    SaveButton(rule).PerformClick();
+                });
+                tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(form, "tabRules");
+                Field<SimpleButton>(form, "btnAddRule").PerformClick();
+                Field<SimpleButton>(form, "btnAddRule").PerformClick();
+                var view = Field<GridView>(form, "gridViewRules");
+                Func<string, int> row = name => Enumerable.Range(0, view.RowCount).Single(i => (string)view.GetRowCellValue(i, "ClassName") == name);
+                Assert.Equal(2, view.RowCount);
+                Assert.Equal(19m, view.GetRowCellValue(row("Standart Oran"), "Rate"));
+                Assert.Equal("Almanya", view.GetRowCellValue(row("İndirimli Oran"), "ZoneName"));
+                Assert.Equal("Yurt İçi", view.GetRowCellValue(row("İndirimli Oran"), "CategoryName"));
+                var determined = tax.DetermineTax(null, null, firmId, companyId);
+                Assert.False(determined.FallbackToDefault);
+                Assert.Equal(19m, determined.Rate);
+                Assert.Equal("DOMESTIC", determined.CustomerTaxCategoryCode);
+
+                // changed in the grid: the service follows the saved rate
+                view.FocusedRowHandle = row("Standart Oran");
+                view.SetRowCellValue(row("Standart Oran"), "Rate", 20m);
+                Assert.Equal(20m, tax.DetermineTax(null, null, firmId, companyId).Rate);
+
+                // deleted: the default class has no rule left, the service takes the zone's other rule
+                view.FocusedRowHandle = row("Standart Oran");
+                Field<SimpleButton>(form, "btnDeleteRule").PerformClick();
+                Assert.Equal(1, view.RowCount);
+                determined = tax.DetermineTax(null, null, firmId, companyId);
+                Assert.Equal(7m, determined.Rate);
+                Assert.Equal("Ermäßigter Steuersatz", determined.InvoiceText);
+                form.Close();
+                return true;
+            }, () => new WelroRex.Forms.Tax.TaxManagementForm().ShowDialog());
+
+            Assert.Equal(new[]
+            {
+                "AB vergi modu aktif edildi. AB-27 varsayılan verilerini oluşturmak ister misiniz?",
+                "Önce en az bir bölge ve bir sınıf tanımlayın.",
+                "Ülke kodu 2 karakter olmalıdır (ISO 3166-1 alpha-2).",
+                "Bu kuralı silmek istiyor musunuz?"
+            }, messages);
+            Assert.Equal("EU", db.Scalar("SELECT [TaxMode] FROM [Bravatix_Companies] WHERE [ID] = " + companyId));
+            Assert.Equal(new object[] { 7m, false, true }, Row(db.ConnectionString, "SELECT [Rate], [IsReverseCharge], [IsActive] FROM [Bravatix_TaxRules] WHERE [CompanyId] = " + companyId));
+            Assert.Empty(inputs);
+        }
+
+        private int ClassId(int companyId, string code)
+        {
+            return Convert.ToInt32(db.Scalar("SELECT [ID] FROM [Bravatix_TaxClasses] WHERE [CompanyId] = " + companyId + " AND [Code] = '" + code + "'"));
+        }
+
+        private static SimpleButton SaveButton(Form dialog)
+        {
+            return dialog.Controls.OfType<PanelControl>().SelectMany(p => p.Controls.OfType<SimpleButton>()).Single(b => b.Text == "Kaydet");
         }
 
         /// <summary>A current account of the company with a balance from an account slip (debit).</summary>

@@ -37,7 +37,7 @@ namespace WelroRex.Forms.Notification
             MinimumSize = new Size(900, 500);
             Size = new Size(1050, 650);
             BuildUI();
-            Load += (s, e) => LoadData();
+            Load += (s, e) => { RepositionButtons(); LoadData(); };
         }
 
         private void BuildUI()
