@@ -247,7 +247,12 @@ namespace WelroRex.Tests
             string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
+            // DBAyarForm keeps the ini path it was first given for the whole process: the fresh machine's settings
+            // folder is that one, emptied
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DBAyarForm).TypeHandle);
+            string iniPath = (string)typeof(DBAyarForm).GetField("iniFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.GetDirectoryName(Path.GetDirectoryName(iniPath)));
+            File.Delete(iniPath);
             string database = "WelroRexS_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var steps = new List<string>();
             var messages = new List<string>();
@@ -269,14 +274,11 @@ namespace WelroRex.Tests
             try
             {
                 timer.Start();
-                WithDialogs(dialog =>
+                Warehouse2Tests.Dialogs(messages, dialog =>
                 {
                     steps.Add(dialog.GetType().Name);
                     switch (dialog)
                     {
-                        case KasMessageForm box:
-                            messages.Add(box.Type + ": " + box.Message);
-                            return box.Answer(box.Buttons == MessageButtons.OK ? DialogResult.OK : DialogResult.Yes);
                         case DBAyarForm settings:
                             var status = Find<LabelControl>(settings, "lblStatus");
                             Pump(() => status.Text.Length > 0 && status.Text != LanguageManager.T("Form.Settings.SearchingSqlServer"));
@@ -310,7 +312,7 @@ namespace WelroRex.Tests
 
                 Assert.True(File.Exists(Path.Combine(home, "data", "WelroRex", "license.lic")), "no trial licence was made");
                 Assert.True(LicenseManager.IsTrial);
-                Assert.Equal(database, new IniFile(Path.Combine(home, "config", "WelroRex", "FenvivelAyar.ini")).Read("Veritabani_Ayarlari", "Veritabani"));
+                Assert.Equal(database, new IniFile(iniPath).Read("Veritabani_Ayarlari", "Veritabani"));
             }
             finally
             {
@@ -319,8 +321,10 @@ namespace WelroRex.Tests
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
             }
 
-            Assert.Equal(new[] { "DBAyarForm", "KasMessageForm", "KasMessageForm", "KasMessageForm", "FirstRunSetupForm", "LoginForm" }, steps);
-            Assert.DoesNotContain(messages, m => m.StartsWith("Error") || m.StartsWith("Warning"));
+            Assert.Equal(new[] { "DBAyarForm", "FirstRunSetupForm", "LoginForm" }, steps);
+            Assert.True(messages.Count == 3, string.Join(" | ", messages));
+            Assert.Contains("'" + database + "'", messages[0]);
+            Assert.Equal(LanguageManager.T("Form.Settings.SettingsSaved"), messages[2]);
             Assert.NotNull(menu);
             Assert.Equal(new[] { "Ana Sayfa", "Ürün & Hizmet", "Depo Yönetimi", "Cari Yönetimi", "Satış Yönetimi", "Perakende",
                 "Fatura Yönetimi", "Finans", "Muhasebe & Entegrasyon", "Kasap İşlemleri", "CRM", "Pazaryeri", "Raporlar", "Ayarlar", "WelroRex" }, menu);

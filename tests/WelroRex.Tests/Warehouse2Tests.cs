@@ -234,6 +234,33 @@ namespace WelroRex.Tests
                 Assert.Equal(4m, row.TotalDeliveredQty);
                 Assert.Equal(11m, row.TotalRemainingQty);
                 Assert.Contains((LanguageManager.T("Form.StokDepo.ColConsignment"), 6m), StockByWarehouse(kavurma));
+
+                // a receipt with a delivery is not deleted; one without is, and its stock leaves the consignment store
+                messages.Clear();
+                view.FocusedRowHandle = Enumerable.Range(0, view.RowCount).Single(h => ((WelroRex.Data.ViewModels.ConsignmentReceiptListViewModel)view.GetRow(h)).SlipNo == slipNo && firmId.Equals(view.GetRowCellValue(h, "FirmId")));
+                Dialogs(messages, dialog => false, () => Invoke(list, "OnDeleteRecord"));
+                Assert.Equal(2, messages.Count);
+                Assert.Equal("Teslim fişi bulunan kabul fişi silinemez. Önce teslim fişlerini siliniz.", messages[1].Trim());
+                string secondNo = null;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WelroRex.Forms.EmanetKabulProcessForm receipt)) return false;
+                    secondNo = Get<TextEdit>(receipt, "txtFisNo").Text;
+                    Get<ButtonEdit>(receipt, "btnEditFirmaKod").Text = "EM" + companyId;
+                    Invoke(receipt, "BtnEditFirmaKod_Validating", Get<ButtonEdit>(receipt, "btnEditFirmaKod"), new System.ComponentModel.CancelEventArgs());
+                    ReceiveLine(receipt, kuzu.Code, 2m);
+                    Click(receipt, "btnSave");
+                    return true;
+                }, () => Invoke(list, "OnNewRecord"));
+                Pump(() => Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == secondNo && firmId.Equals(view.GetRowCellValue(h, "FirmId"))));
+                Assert.Contains((LanguageManager.T("Form.StokDepo.ColConsignment"), 7m), StockByWarehouse(kuzu));
+                view.FocusedRowHandle = Enumerable.Range(0, view.RowCount).Single(h => (string)view.GetRowCellValue(h, "SlipNo") == secondNo && firmId.Equals(view.GetRowCellValue(h, "FirmId")));
+                messages.Clear();
+                Dialogs(messages, dialog => false, () => Invoke(list, "OnDeleteRecord"));
+                Assert.Equal(new[] { LanguageManager.T("Form.Consignment.DeleteConfirm"), LanguageManager.T("Form.Consignment.Deleted") }, messages);
+                Pump(() => !Enumerable.Range(0, view.RowCount).Any(h => (string)view.GetRowCellValue(h, "SlipNo") == secondNo && firmId.Equals(view.GetRowCellValue(h, "FirmId"))));
+                Assert.DoesNotContain(Enumerable.Range(0, view.RowCount), h => (string)view.GetRowCellValue(h, "SlipNo") == secondNo && firmId.Equals(view.GetRowCellValue(h, "FirmId")));
+                Assert.Contains((LanguageManager.T("Form.StokDepo.ColConsignment"), 5m), StockByWarehouse(kuzu));
             }
         }
 
