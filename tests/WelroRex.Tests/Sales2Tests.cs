@@ -520,7 +520,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Types a product code into the new-item row of a document's lines, as a user does, then the quantity.</summary>
-        private static void EnterProduct(GridView lines, string code, decimal quantity)
+        internal static void EnterProduct(GridView lines, string code, decimal quantity)
         {
             lines.AddNewRow();
             int handle = lines.FocusedRowHandle;
@@ -554,21 +554,21 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Shows a document screen; a message its loading shows fails the test (instead of waiting on it).</summary>
-        private static void ShowForm(Form form)
+        internal static void ShowForm(Form form)
         {
             var shown = new List<string>();
             Dialogs(shown, d => false, () => form.Show());
             Assert.Empty(shown);
         }
 
-        private static string WaitForNumber(Form form, string name)
+        internal static string WaitForNumber(Form form, string name)
         {
             var number = Get<TextEdit>(form, name);
             Pump(() => !string.IsNullOrEmpty(number.Text));
             return number.Text;
         }
 
-        private static GridView DetailView(object form, string gridName)
+        internal static GridView DetailView(object form, string gridName)
         {
             return (GridView)Field<GridControl>(form, gridName).MainView;
         }
