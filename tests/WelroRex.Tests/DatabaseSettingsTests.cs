@@ -31,6 +31,13 @@ namespace WelroRex.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
         }
 
+        /// <summary>The ini the dialog writes: the path Program.GetIniFilePath gave when the process first used the dialog.</summary>
+        internal static string DialogIniPath()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DBAyarForm).TypeHandle);
+            return (string)typeof(DBAyarForm).GetField("iniFilePath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        }
+
         private static string Env(string name, string fallback)
         {
             var value = Environment.GetEnvironmentVariable(name);
@@ -81,7 +88,7 @@ namespace WelroRex.Tests
                     Assert.True(id != null && id != DBNull.Value, "the database was not created");
                 }
 
-                var ini = new IniFile(Program.GetIniFilePath());
+                var ini = new IniFile(DialogIniPath());
                 Assert.Equal(Server, ini.Read("Veritabani_Ayarlari", "Server"));
                 Assert.Equal(database, ini.Read("Veritabani_Ayarlari", "Veritabani"));
                 Assert.Equal(User, ini.Read("Veritabani_Ayarlari", "KullaniciAdi"));
@@ -99,7 +106,7 @@ namespace WelroRex.Tests
         [Fact]
         public void EmptyServerShowsTheWarningAndSavesNothing()
         {
-            var iniPath = Program.GetIniFilePath();
+            var iniPath = DialogIniPath();
             var before = File.Exists(iniPath) ? File.ReadAllText(iniPath) : null;
             var answered = new List<KasMessageForm>();
             using (var form = OpenDialog())

@@ -24,7 +24,7 @@ namespace WelroRex.Tests
     /// The main window (issue 24) as Program.Main opens it after the login: the side menu, each of its items through
     /// HandleElementAction, permissions and the menu search, the company switch.
     /// </summary>
-    public class MainWindowTests : IClassFixture<FreshMachine>
+    public class MainWindowTests : IClassFixture<FreshMachine>, IDisposable
     {
         private readonly FreshMachine machine;
 
@@ -32,6 +32,15 @@ namespace WelroRex.Tests
         {
             this.machine = machine;
             LanguageManager.Initialize("tr");
+        }
+
+        /// <summary>The other tests open screens with no signed-in profile: the main window's Load leaves one behind.</summary>
+        public void Dispose() => ForgetProfile();
+
+        internal static void ForgetProfile()
+        {
+            typeof(MainForm).GetProperty("ActiveProfile").SetValue(null, null);
+            typeof(MainForm).GetProperty("ActiveDataScope").SetValue(null, null);
         }
 
         [Fact]
@@ -249,8 +258,7 @@ namespace WelroRex.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
             // DBAyarForm keeps the ini path it was first given for the whole process: the fresh machine's settings
             // folder is that one, emptied
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DBAyarForm).TypeHandle);
-            string iniPath = (string)typeof(DBAyarForm).GetField("iniFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            string iniPath = DatabaseSettingsTests.DialogIniPath();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.GetDirectoryName(Path.GetDirectoryName(iniPath)));
             File.Delete(iniPath);
             string database = "WelroRexS_" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -316,6 +324,7 @@ namespace WelroRex.Tests
             }
             finally
             {
+                MainWindowTests.ForgetProfile();
                 timer.Dispose();
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
