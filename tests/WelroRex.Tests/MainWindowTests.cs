@@ -146,6 +146,44 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void AMenuItemAddedToTheShortcutsOpensItsScreenAndStaysForTheUser()
+        {
+            string file = null;
+            try
+            {
+                using (var main = OpenMainWindow(FreshMachine.Admin, "Sistem Yöneticisi"))
+                {
+                    file = (string)typeof(MainForm).GetMethod("GetShortcutsFilePath", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null);
+                    File.Delete(file);
+                    // the item right-clicked in the menu, then "Kısayola Ekle"
+                    typeof(MainForm).GetField("_rightClickedElement", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .SetValue(main, Field<AccordionElement>(main, "aceKasaListesi"));
+                    Field<ToolStripMenuItem>(main, "tsmiAddShortcut").PerformClick();
+                    var button = Field<FlowLayoutPanel>(main, "pnlShortcuts").Controls.OfType<SimpleButton>().Single();
+                    Assert.Equal("Kasa Listesi", button.Text);
+                    CloseScreens(main);
+                    button.PerformClick();
+                    Assert.IsType<KasaListForm>(Assert.Single(main.MdiChildren));
+                }
+
+                // kept for the user: the next main window shows it; "Kısayoldan Kaldır" takes it away
+                using (var main = OpenMainWindow(FreshMachine.Admin, "Sistem Yöneticisi"))
+                {
+                    var bar = Field<FlowLayoutPanel>(main, "pnlShortcuts");
+                    Assert.Equal(new[] { "Kasa Listesi" }, bar.Controls.OfType<SimpleButton>().Select(b => b.Text));
+                    typeof(MainForm).GetField("_rightClickedElement", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .SetValue(main, Field<AccordionElement>(main, "aceKasaListesi"));
+                    Field<ToolStripMenuItem>(main, "tsmiRemoveShortcut").PerformClick();
+                    Assert.Empty(bar.Controls);
+                }
+            }
+            finally
+            {
+                if (file != null) File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SwitchingTheCompanyReopensTheOpenScreensForTheNewCompany()
         {
             int firstId = Convert.ToInt32(Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
