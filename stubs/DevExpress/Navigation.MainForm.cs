@@ -307,7 +307,10 @@ namespace DevExpress.XtraTabbedMdi
             Rebuild();
         }
 
-        private void OnChildClosed(object sender, FormClosedEventArgs e) => mdiParent?.BeginInvoke(new Action(Rebuild));
+        private void OnChildClosed(object sender, FormClosedEventArgs e)
+        {
+            if (mdiParent != null && mdiParent.IsHandleCreated && !mdiParent.IsDisposed) mdiParent.BeginInvoke(new Action(Rebuild));
+        }
 
         private void Rebuild()
         {
