@@ -39,8 +39,6 @@ namespace DevExpress.XtraBars.Navigation
 
         public int Count => items.Count;
 
-        public AccordionControlElement this[int index] => items[index];
-
         public void Add(AccordionControlElement element) => Insert(items.Count, element);
 
         public void AddRange(AccordionControlElement[] elements)
@@ -57,11 +55,6 @@ namespace DevExpress.XtraBars.Navigation
         }
 
         public int IndexOf(AccordionControlElement element) => items.IndexOf(element);
-
-        public void Remove(AccordionControlElement element)
-        {
-            if (items.Remove(element)) { element.OwnerCollection = null; Changed(); }
-        }
 
         internal AccordionControl Control => control ?? parent?.Control;
 
@@ -84,15 +77,9 @@ namespace DevExpress.XtraBars.Navigation
             Elements = new AccordionControlElementCollection(null, this);
         }
 
-        public AccordionControlElement(ElementStyle style) : this()
-        {
-            this.style = style;
-        }
-
         public AccordionControlElementCollection Elements { get; }
         public AccordionElementImageOptions ImageOptions { get; } = new AccordionElementImageOptions();
         public string Name { get; set; }
-        public object Tag { get; set; }
         public string Text { get { return text; } set { text = value; Changed(); } }
         public bool Visible { get { return visible; } set { visible = value; Changed(); } }
         public bool Expanded { get { return expanded; } set { expanded = value; Changed(); } }
@@ -103,8 +90,6 @@ namespace DevExpress.XtraBars.Navigation
         internal AccordionControl Control => OwnerCollection?.Control;
 
         private void Changed() => Control?.ElementsChanged();
-
-        public override string ToString() => Text ?? Name ?? base.ToString();
     }
 
     public partial class ElementClickEventArgs : EventArgs
@@ -115,7 +100,6 @@ namespace DevExpress.XtraBars.Navigation
         }
 
         public AccordionControlElement Element { get; }
-        public bool Handled { get; set; }
     }
 
     public delegate void ElementClickEventHandler(object sender, ElementClickEventArgs e);
@@ -141,6 +125,7 @@ namespace DevExpress.XtraBars.Navigation
 
         public AccordionControlElement Element { get; }
         public Rectangle Bounds { get; }
+        internal int Depth { get; set; }
     }
 
     /// <summary>
@@ -234,15 +219,9 @@ namespace DevExpress.XtraBars.Navigation
             if (e.Button != MouseButtons.Left) return;
             var element = CalcHitInfo(e.Location).ItemInfo?.Element;
             if (element == null) return;
-            var args = new ElementClickEventArgs(element);
-            ElementClick?.Invoke(this, args);
-            if (!args.Handled && element.Style == ElementStyle.Group) element.Expanded = !element.Expanded;
+            ElementClick?.Invoke(this, new ElementClickEventArgs(element));
+            if (element.Style == ElementStyle.Group) element.Expanded = !element.Expanded;
         }
-    }
-
-    public partial class AccordionElementInfo
-    {
-        internal int Depth { get; set; }
     }
 }
 
@@ -265,9 +244,7 @@ namespace DevExpress.XtraTabbedMdi
         private Form mdiParent;
         private ToolStrip strip;
 
-        public XtraTabbedMdiManager() { }
-
-        public XtraTabbedMdiManager(IContainer container) : this()
+        public XtraTabbedMdiManager(IContainer container)
         {
             container?.Add(this);
         }
@@ -380,7 +357,6 @@ namespace DevExpress.Utils
     public partial class HyperlinkClickEventArgs : EventArgs
     {
         public string Text { get; set; }
-        public string Link { get; set; }
     }
 
     public delegate void HyperlinkClickEventHandler(object sender, HyperlinkClickEventArgs e);

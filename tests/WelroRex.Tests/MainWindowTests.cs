@@ -86,11 +86,12 @@ namespace WelroRex.Tests
                         continue;
                     }
                     opened.AddRange(main.MdiChildren.Select(f => f.GetType().Name));
-                    opened.AddRange(Application.OpenForms.Cast<Form>().Except(before).Where(f => f.MdiParent == null).Select(f => f.GetType().Name));
+                    var windows = Application.OpenForms.Cast<Form>().Except(before).Where(f => f.MdiParent == null).ToList();
+                    opened.AddRange(windows.Select(f => f.GetType().Name));
                     if (opened.Count == 0) failures.Add(item.Name + " (" + item.Text + "): nothing opened");
                     failures.AddRange(messages.Where(m => m.StartsWith("Error") || m.Contains(LanguageManager.T("MsgTitle.Error")))
                         .Select(m => item.Name + " (" + item.Text + "): " + m));
-                    foreach (var form in Application.OpenForms.Cast<Form>().Except(before).Where(f => f.MdiParent == null).ToList()) form.Close();
+                    foreach (var form in windows) form.Close();
                 }
                 Assert.Empty(failures);
             }
@@ -100,12 +101,12 @@ namespace WelroRex.Tests
         public void KasapGroupIsInTheMenuAndAUserSeesOnlyThePermittedItemsAlsoWhenSearching()
         {
             // a user whose only role gives the bank and cash screens
-            int roleId = Convert.ToInt32(Scalar(@"INSERT INTO [Bravatix_Roles]([Name]) VALUES (N'Vezne'); SELECT CAST(SCOPE_IDENTITY() AS int)"));
-            Scalar(@"INSERT INTO [Bravatix_RolePermissions]([RoleID],[PermissionID])
+            int roleId = Convert.ToInt32(machine.Database.Scalar(@"INSERT INTO [Bravatix_Roles]([Name]) VALUES (N'Vezne'); SELECT CAST(SCOPE_IDENTITY() AS int)"));
+            machine.Database.Scalar(@"INSERT INTO [Bravatix_RolePermissions]([RoleID],[PermissionID])
                 SELECT @p0, [ID] FROM [Bravatix_Permissions] WHERE [PermKey] IN (N'Banks.Select', N'Cash.Select')", roleId);
-            int userId = Convert.ToInt32(Scalar(@"INSERT INTO [Bravatix_Users]([Username],[FullName],[Password],[IsActive])
+            int userId = Convert.ToInt32(machine.Database.Scalar(@"INSERT INTO [Bravatix_Users]([Username],[FullName],[Password],[IsActive])
                 VALUES (N'vezne', N'Vezne Görevlisi', @p0, 1); SELECT CAST(SCOPE_IDENTITY() AS int)", WelroRex.Core.Helpers.PasswordHelper.HashPassword("Vezne!2026")));
-            Scalar("INSERT INTO [Bravatix_UserRoles]([UserID],[RoleID]) VALUES (@p0, @p1)", userId, roleId);
+            machine.Database.Scalar("INSERT INTO [Bravatix_UserRoles]([UserID],[RoleID]) VALUES (@p0, @p1)", userId, roleId);
 
             using (var admin = OpenMainWindow(FreshMachine.Admin, "Sistem Yöneticisi"))
             {
@@ -186,8 +187,8 @@ namespace WelroRex.Tests
         [Fact]
         public void SwitchingTheCompanyReopensTheOpenScreensForTheNewCompany()
         {
-            int firstId = Convert.ToInt32(Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
-            int secondId = Convert.ToInt32(Scalar(@"INSERT INTO [Bravatix_Companies]([Code],[Name],[IsActive]) VALUES (N'SUBE2', N'İkinci Şirket', 1);
+            int firstId = Convert.ToInt32(machine.Database.Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
+            int secondId = Convert.ToInt32(machine.Database.Scalar(@"INSERT INTO [Bravatix_Companies]([Code],[Name],[IsActive]) VALUES (N'SUBE2', N'İkinci Şirket', 1);
                 SELECT CAST(SCOPE_IDENTITY() AS int)"));
             AddBank(firstId, "Merkez Bankası");
             AddBank(secondId, "Şube Bankası");
@@ -234,7 +235,7 @@ namespace WelroRex.Tests
         private MainForm OpenMainWindow(string login, string name)
         {
             MainForm.ConnectionString = machine.Database.ConnectionString;
-            int companyId = Convert.ToInt32(Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
+            int companyId = Convert.ToInt32(machine.Database.Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
             MainForm.SetAuthenticatedSession(login, name, companyId, FreshMachine.CompanyCode + " - " + FreshMachine.CompanyName);
             var main = new MainForm();
             main.Show();
@@ -264,18 +265,6 @@ namespace WelroRex.Tests
             {
                 db.banks.Add(new Bank { CompanyId = companyId, BankName = name, Currency = "TRY", Status = true });
                 db.SaveChanges();
-            }
-        }
-
-        private object Scalar(string sql, params object[] values)
-        {
-            using (var conn = new SqlConnection(machine.Database.ConnectionString))
-            using (var cmd = new SqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                return cmd.ExecuteScalar();
             }
         }
     }

@@ -137,7 +137,7 @@ namespace WelroRex.Tests
 
             try
             {
-                Assert.Equal(1, Scalar(@"SELECT COUNT(*) FROM [Bravatix_Sessions] WHERE [IsActive] = 1 AND [UserLogin] = @p0
+                Assert.Equal(1, _machine.Database.Scalar(@"SELECT COUNT(*) FROM [Bravatix_Sessions] WHERE [IsActive] = 1 AND [UserLogin] = @p0
                     AND [CompanyId] = @p1 AND [MachineId] = @p2", FreshMachine.Admin, CompanyId(), HardwareFingerprint.GetMachineId()));
                 Assert.Equal(FreshMachine.Admin, new IniFile(Program.GetIniFilePath()).Read("Kullanici_Ayarlari", "SonKullanici"));
             }
@@ -145,7 +145,7 @@ namespace WelroRex.Tests
             {
                 SessionManager.EndSession(ConnectionString);
             }
-            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM [Bravatix_Sessions] WHERE [IsActive] = 1"));
+            Assert.Equal(0, _machine.Database.Scalar("SELECT COUNT(*) FROM [Bravatix_Sessions] WHERE [IsActive] = 1"));
         }
 
         [Fact]
@@ -179,7 +179,7 @@ namespace WelroRex.Tests
         public void SessionLimitOfTheTrialRefusesASecondMachine()
         {
             Assert.Equal(1, LicenseManager.Current.MaxConcurrentUsers);
-            Scalar(@"INSERT INTO [Bravatix_Sessions]([UserLogin],[MachineId],[LoginTime],[LastHeartbeat],[IsActive],[CompanyId])
+            _machine.Database.Scalar(@"INSERT INTO [Bravatix_Sessions]([UserLogin],[MachineId],[LoginTime],[LastHeartbeat],[IsActive],[CompanyId])
                 VALUES (N'kasiyer', N'BASKA-MAKINE', GETDATE(), GETDATE(), 1, @p0)", CompanyId());
             var messages = new List<KasMessageForm>();
             try
@@ -195,7 +195,7 @@ namespace WelroRex.Tests
             }
             finally
             {
-                Scalar("UPDATE [Bravatix_Sessions] SET [IsActive] = 0 WHERE [MachineId] = N'BASKA-MAKINE'");
+                _machine.Database.Scalar("UPDATE [Bravatix_Sessions] SET [IsActive] = 0 WHERE [MachineId] = N'BASKA-MAKINE'");
             }
 
             var message = Assert.Single(messages);
@@ -316,18 +316,6 @@ namespace WelroRex.Tests
 
         private int CompanyId() =>
             Convert.ToInt32(_machine.Database.Scalar("SELECT [ID] FROM [Bravatix_Companies] WHERE [Code] = N'" + FreshMachine.CompanyCode + "'"));
-
-        private object Scalar(string sql, params object[] values)
-        {
-            using (var conn = new SqlConnection(ConnectionString))
-            using (var cmd = new SqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
 
         /// <summary>A control the form keeps in a field (the wizard and the activation form give theirs no names).</summary>
         private static T Get<T>(Form form, string field) where T : Control

@@ -56,11 +56,14 @@ namespace WelroRex.Tests
             Migration = DbMigrator.ApplyPendingMigrations(ConnectionString);
         }
 
-        public object Scalar(string sql)
+        /// <summary>Runs a statement with its values as @p0, @p1, ... and returns the first column of the first row.</summary>
+        public object Scalar(string sql, params object[] values)
         {
             using (var conn = new SqlConnection(ConnectionString))
             using (var cmd = new SqlCommand(sql, conn))
             {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
                 conn.Open();
                 return cmd.ExecuteScalar();
             }
