@@ -63,10 +63,18 @@ namespace DevExpress.XtraGrid.Views.Grid
         private void PushValue(DataGridViewCellValueEventArgs e)
         {
             if (e.ColumnIndex >= shown.Count || pushing) return;
+            // an in-place editor posts its EditValue (a lookup its key), and only when the user changed it
+            var value = e.Value;
+            if (Table.EditingControl is DevExpress.XtraEditors.Repository.InPlaceEditorHost host)
+            {
+                if (host.Editor == null || !host.Editor.IsModified) return;
+                value = host.Editor.EditValue;
+                host.Editor.IsModified = false;
+            }
             pushing = true;
             try
             {
-                SetRowCellValue(PushRow(e.RowIndex), shown[e.ColumnIndex], e.Value);
+                SetRowCellValue(PushRow(e.RowIndex), shown[e.ColumnIndex], value);
             }
             finally
             {

@@ -102,8 +102,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>Whether the view's grid has the keyboard focus.</summary>
         public bool IsFocusedView => Grid != null && Grid.ContainsFocus;
 
-        /// <summary>The in-place editor being edited, when it is one of the stand-in's editors; else null.</summary>
-        public DevExpress.XtraEditors.BaseEdit ActiveEditor => Table?.EditingControl as DevExpress.XtraEditors.BaseEdit;
+        /// <summary>The in-place editor of the cell being edited (a cell with a repository item); else null.</summary>
+        public DevExpress.XtraEditors.BaseEdit ActiveEditor => (Table?.EditingControl as DevExpress.XtraEditors.Repository.InPlaceEditorHost)?.Editor;
 
         /// <summary>The filter applied to the rows; setting an empty text clears the find filter.</summary>
         public string ActiveFilterString

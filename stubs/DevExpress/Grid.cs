@@ -1025,7 +1025,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             set
             {
                 var index = shown.IndexOf(value);
-                if (Table != null && index >= 0 && IsDataRow(focusedRowHandle)) Table.CurrentCell = Table[index, focusedRowHandle];
+                var row = focusedRowHandle == GridControl.NewItemRowHandle && NewItemRowShown ? rows.Count : focusedRowHandle;
+                if (Table != null && index >= 0 && row >= 0 && row < Table.RowCount) Table.CurrentCell = Table[index, row];
             }
         }
 
@@ -1266,6 +1267,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             t.Scroll += (s, e) => Grid.Footer.Invalidate();
             Grid.Footer.Paint += PaintFooter;
             Grid.FindBox.TextChanged += (s, e) => { if (Grid.FindBox.Text != findFilterText) ApplyFindFilter(Grid.FindBox.Text); };
+            WireInPlaceEditors(t);
         }
 
         private MouseEventArgs Translate(MouseEventArgs e)

@@ -199,7 +199,8 @@ namespace DevExpress.XtraEditors.Repository
 {
     /// <summary>
     /// Settings of an editor. An editor owns one (its Properties) and applies it whenever a setting changes; a grid column
-    /// uses one as its in-place editor (ColumnEdit) and asks it for display texts and for a cell type.
+    /// uses one as its in-place editor (ColumnEdit) and asks it for display texts, for a cell type and for the editor of
+    /// an edit (Grid.InPlaceEditors.cs).
     /// </summary>
     public partial class RepositoryItem : Component, ISupportInitialize
     {
@@ -384,13 +385,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool Sorted { get; set; }
 
         internal void RaiseSelectedIndexChanged(object editor) => SelectedIndexChanged?.Invoke(editor, EventArgs.Empty);
-
-        protected internal override DataGridViewColumn CreateGridColumn()
-        {
-            var column = new DataGridViewComboBoxColumn { DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat };
-            foreach (var item in Items) column.Items.Add(item);
-            return column;
-        }
     }
 
     /// <summary>Settings shared by LookUpEdit and SearchLookUpEdit: a data source whose ValueMember is the value and
@@ -475,15 +469,6 @@ namespace DevExpress.XtraEditors.Repository
             {
                 return string.Equals(Convert.ToString(a, CultureInfo.InvariantCulture), Convert.ToString(b, CultureInfo.InvariantCulture));
             }
-        }
-
-        protected internal override DataGridViewColumn CreateGridColumn()
-        {
-            var column = new DataGridViewComboBoxColumn { DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat };
-            column.DataSource = GetRows();
-            column.ValueMember = ValueMember;
-            column.DisplayMember = string.IsNullOrEmpty(DisplayMember) ? ValueMember : DisplayMember;
-            return column;
         }
     }
 

@@ -602,28 +602,9 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Types a value into a column of the grid's new-item row, as the user does in the empty row under the lines.</summary>
-        private static void TypeIntoNewRow(GridControl grid, string field, string text)
-        {
-            var view = (GridView)grid.MainView;
-            view.FocusedRowHandle = GridControl.NewItemRowHandle;
-            Assert.Equal(GridControl.NewItemRowHandle, view.FocusedRowHandle);
-            TypeInto(grid, grid.Table.CurrentCell.RowIndex, field, text);
-        }
+        private static void TypeIntoNewRow(GridControl grid, string field, string text) => GridInput.Type((GridView)grid.MainView, GridControl.NewItemRowHandle, field, text);
 
-        private static void TypeCell(GridControl grid, int rowHandle, string field, string text) => TypeInto(grid, rowHandle, field, text);
-
-        /// <summary>Edits a cell of the grid's table: the cell's editor gets the text and the edit is committed.</summary>
-        private static void TypeInto(GridControl grid, int tableRow, string field, string text)
-        {
-            var table = grid.Table;
-            var column = table.Columns.Cast<DataGridViewColumn>().Single(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).FieldName == field);
-            table.CurrentCell = table[column.Index, tableRow];
-            Assert.True(table.BeginEdit(true), "the cell " + field + " does not edit");
-            table.EditingControl.Text = text;
-            table.NotifyCurrentCellDirty(true);
-            table.EndEdit();
-            Application.DoEvents();
-        }
+        private static void TypeCell(GridControl grid, int rowHandle, string field, string text) => GridInput.Type((GridView)grid.MainView, rowHandle, field, text);
 
         /// <summary>Runs an action that opens a dialog of type T; the handler fills it and saves, messages are answered OK / Yes.</summary>
         private static void Dialog<T>(List<KasMessageForm> messages, Action<T> fill, Action open) where T : Form

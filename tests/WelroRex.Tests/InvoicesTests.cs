@@ -42,9 +42,9 @@ namespace WelroRex.Tests
         {
             int companyId = SignIn();
             int firmId = AddFirm(companyId, "SM-01", "Satış Müşterisi");
-            AddWarehouse(companyId);
-            AddProduct(companyId, "SF-A", "Kalem A");
-            AddProduct(companyId, "SF-B", "Kalem B");
+            int warehouseId = AddWarehouse(companyId);
+            int productA = AddProduct(companyId, "SF-A", "Kalem A");
+            int productB = AddProduct(companyId, "SF-B", "Kalem B");
             var messages = new List<string>();
 
             using (var list = OpenList(new InvoiceListForm(new[] { InvoiceType.Satis, InvoiceType.SatisIade })))
@@ -54,7 +54,7 @@ namespace WelroRex.Tests
                 {
                     if (!(dialog is InvoiceProcessForm form)) return false;
                     Pump(() => !string.IsNullOrEmpty(Field<TextEdit>(form, "txtInvoiceNumber").Text));
-                    AddLine(form, "SF-A", 2m, 100m, 20m);
+                    AddLine(form, "SF-A", 2m, 100m, 20m, typed: true);
                     Click(form, "btnSave");                                  // no firm: refused
                     Assert.Equal(0, db.Scalar("SELECT COUNT(*) FROM [Bravatix_Invoices] WHERE [CompanyId] = " + companyId));
                     Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
@@ -71,6 +71,11 @@ namespace WelroRex.Tests
                 Assert.Equal("Satış Müşterisi", row.FirmName);
                 Assert.Equal(InvoiceType.Satis, row.InvoiceType);
                 Assert.Equal(295m, row.GrandTotal);
+                // the customer owes the invoice, and the goods left the warehouse
+                Assert.Equal(295m, db.Scalar("SELECT [BalanceAmount] FROM [vw_CariHesapList] WHERE [ID] = " + firmId));
+                var stock = StockHelper.GetStockBalances(db.ConnectionString, companyId);
+                Assert.Equal(-2m, stock[(productA, warehouseId)]);
+                Assert.Equal(-1m, stock[(productB, warehouseId)]);
 
                 // changed: its description, through the list's Edit button
                 Dialogs(messages, dialog =>
@@ -113,14 +118,15 @@ namespace WelroRex.Tests
                     if (!(dialog is InvoiceProcessForm form)) return false;
                     Pump(() => !string.IsNullOrEmpty(Field<TextEdit>(form, "txtInvoiceNumber").Text));
                     Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
-                    AddLine(form, "AF-A", 2m, 100m, 20m);
+                    AddLine(form, "AF-A", 2m, 100m, 20m, typed: true);
                     AddLine(form, "AF-B", 1m, 50m, 10m);
 
                     // an invoice discount of 20 in the expenses/discounts grid
                     var adjustments = Field<GridControl>(form, "gridControlExpensesDiscounts");
-                    TypeIntoNewRow(adjustments, "Description", "Peşin iskonto");
-                    ((GridView)adjustments.MainView).SetRowCellValue(0, "Type", LanguageManager.T("Form.Invoice.Discount"));
-                    TypeInto(adjustments, 0, "Amount", "20");
+                    var adjustmentLines = (GridView)adjustments.MainView;
+                    GridInput.Type(adjustmentLines, GridControl.NewItemRowHandle, "Description", "Peşin iskonto");
+                    GridInput.Pick(adjustmentLines, 0, "Type", LanguageManager.T("Form.Invoice.Discount"));
+                    GridInput.Type(adjustmentLines, 0, "Amount", "20");
 
                     var totalsView = Field<GridView>(form, "gridViewTotals");
                     for (int h = 0; h < totalsView.RowCount; h++)
@@ -213,8 +219,8 @@ namespace WelroRex.Tests
                 {
                     if (dialog.Text != LanguageManager.T("Form.Invoice.SequentialDiscount")) return false;
                     var grid = AllControls(dialog).OfType<GridControl>().First();
-                    ((GridView)grid.MainView).SetRowCellValue(0, "Rate", 10m);
-                    TypeIntoNewRow(grid, "Rate", "5");
+                    GridInput.Type((GridView)grid.MainView, 0, "Rate", "10");
+                    GridInput.Type((GridView)grid.MainView, GridControl.NewItemRowHandle, "Rate", "5");
                     AllControls(dialog).OfType<SimpleButton>().First(b => b.Text == "Tamam").PerformClick();
                     return true;
                 }, () => typeof(InvoiceProcessForm).GetMethod("AddAdjustmentRow", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -491,56 +497,37 @@ namespace WelroRex.Tests
         }
 
         /// <summary>
-        /// A line as the user enters it: the code cell's button of the new row opens the item picker, the product is
-        /// picked with Enter, then quantity, price and VAT rate are typed into the row.
+        /// A line as the user enters it in the empty row under the lines: the product code typed into the code cell and
+        /// Enter pressed (the code finds the product as the cell is left; the item picker that Enter opens is closed), or
+        /// the code cell's "..." button clicked and the product found in the picker by its code; then quantity, price and
+        /// VAT rate typed into the row.
         /// </summary>
-        private static void AddLine(InvoiceProcessForm form, string code, decimal quantity, decimal price, decimal vat)
+        private static void AddLine(InvoiceProcessForm form, string code, decimal quantity, decimal price, decimal vat, bool typed = false)
         {
-            var grid = Field<GridControl>(form, "gridControlDetails");
-            var view = (GridView)grid.MainView;
-            view.FocusedRowHandle = GridControl.NewItemRowHandle;
-            view.FocusedColumn = view.Columns["ProductCode"];
-            var button = (RepositoryItemButtonEdit)view.Columns["ProductCode"].ColumnEdit;
+            var view = Field<GridView>(form, "gridViewDetails");
             bool picked = false;
             Dialogs(null, dialog =>
             {
                 if (!(dialog is ProductListForSelect select)) return false;
-                var table = AllControls(select).OfType<GridControl>().First();
-                var list = (GridView)table.MainView;
-                Pump(() => list.RowCount > 0);
-                list.FocusedRowHandle = list.LocateByValue("Code", code);
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(table.Table, new object[] { new KeyEventArgs(Keys.Enter) });
                 picked = true;
+                if (typed) return false;
+                var search = AllControls(select).OfType<TextEdit>().First();
+                var list = (GridView)AllControls(select).OfType<GridControl>().First().MainView;
+                Pump(() => list.RowCount > 0);
+                search.Text = code;
+                GridInput.Press(search, Keys.Enter);
                 return true;
-            }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(button, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(button.Buttons.Count > 0 ? button.Buttons[0] : null) }));
+            }, () =>
+            {
+                if (typed) GridInput.TypeAndPress(view, GridControl.NewItemRowHandle, "ProductCode", code, Keys.Enter);
+                else GridInput.ClickButton(view, GridControl.NewItemRowHandle, "ProductCode");
+            });
             Assert.True(picked, "ProductListForSelect did not open");
             int handle = view.FocusedRowHandle;
-            view.SetRowCellValue(handle, "Quantity", quantity);
-            view.SetRowCellValue(handle, "UnitPrice", price);
-            view.SetRowCellValue(handle, "VatRate", vat);
-        }
-
-        /// <summary>Types a value into a column of the grid's new-item row, as the user does in the empty row under the lines.</summary>
-        private static void TypeIntoNewRow(GridControl grid, string field, string text)
-        {
-            var view = (GridView)grid.MainView;
-            view.FocusedRowHandle = GridControl.NewItemRowHandle;
-            TypeInto(grid, grid.Table.CurrentCell.RowIndex, field, text);
-        }
-
-        /// <summary>Edits a cell of the grid's table: the cell's editor gets the text and the edit is committed.</summary>
-        private static void TypeInto(GridControl grid, int tableRow, string field, string text)
-        {
-            var table = grid.Table;
-            var column = table.Columns.Cast<DataGridViewColumn>().Single(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).FieldName == field);
-            table.CurrentCell = table[column.Index, tableRow];
-            Assert.True(table.BeginEdit(true), "the cell " + field + " does not edit");
-            table.EditingControl.Text = text;
-            table.NotifyCurrentCellDirty(true);
-            table.EndEdit();
-            Application.DoEvents();
+            Assert.Equal(code, view.GetRowCellDisplayText(handle, "ProductCode"));
+            GridInput.Type(view, handle, "Quantity", quantity.ToString());
+            GridInput.Type(view, handle, "UnitPrice", price.ToString());
+            GridInput.Type(view, handle, "VatRate", vat.ToString());
         }
 
         private static string NextNumber(string number)
