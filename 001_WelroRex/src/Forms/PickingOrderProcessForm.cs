@@ -181,7 +181,6 @@ namespace WelroRex
             LoadProductCache();
             LoadWarehouseCache();
             FillDepoCombo();
-            ConfigureGrid();
 
             // Depo değiştiğinde lokasyon lookup'larını güncelle
             cmbDepo.SelectedIndexChanged += (s, ev) =>
@@ -203,6 +202,8 @@ namespace WelroRex
                 LoadExisting();
             }
 
+            ConfigureGrid();
+            RefreshLocationLookups();
             gridControl.DataSource = _satirlar;
         }
 

@@ -63,22 +63,27 @@ END
         internal static void EnsureReportPermissions(SqlConnection conn)
         {
             const string sql = @"
-IF NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Permissions] WHERE [PermKey] = N'Reports.Select')
-BEGIN
-    INSERT INTO [dbo].[Bravatix_Permissions]([PermKey],[Description])
-    VALUES (N'Reports.Select', N'Raporlar - Görüntüleme');
+DECLARE @perms TABLE (PermKey NVARCHAR(80), Description NVARCHAR(256));
+INSERT INTO @perms VALUES
+  (N'Reports.Select', N'Raporlar - Görüntüleme'),
+  (N'Reports.Insert', N'Raporlar - Yeni kayıt'),
+  (N'Reports.Update', N'Raporlar - Düzenleme'),
+  (N'Reports.Delete', N'Raporlar - Silme');
 
-    INSERT INTO [dbo].[Bravatix_RolePermissions]([RoleID],[PermissionID])
-    SELECT r.ID, p.ID
-    FROM [dbo].[Bravatix_Roles] r
-    CROSS JOIN [dbo].[Bravatix_Permissions] p
-    WHERE r.Name = N'Admin'
-      AND p.PermKey = N'Reports.Select'
-      AND NOT EXISTS (
-        SELECT 1 FROM [dbo].[Bravatix_RolePermissions] rp
-        WHERE rp.RoleID = r.ID AND rp.PermissionID = p.ID
-      );
-END
+INSERT INTO [dbo].[Bravatix_Permissions]([PermKey],[Description])
+SELECT p.PermKey, p.Description FROM @perms p
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Permissions] WHERE [PermKey] = p.PermKey);
+
+INSERT INTO [dbo].[Bravatix_RolePermissions]([RoleID],[PermissionID])
+SELECT r.ID, p.ID
+FROM [dbo].[Bravatix_Roles] r
+CROSS JOIN [dbo].[Bravatix_Permissions] p
+WHERE r.Name = N'Admin'
+  AND p.PermKey IN (SELECT PermKey FROM @perms)
+  AND NOT EXISTS (
+    SELECT 1 FROM [dbo].[Bravatix_RolePermissions] rp
+    WHERE rp.RoleID = r.ID AND rp.PermissionID = p.ID
+  );
 ";
             using (var cmd = new SqlCommand(sql, conn)) { cmd.CommandType = CommandType.Text; cmd.ExecuteNonQuery(); }
         }

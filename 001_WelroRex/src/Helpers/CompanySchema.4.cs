@@ -159,7 +159,10 @@ IF COL_LENGTH(N'dbo.Bravatix_Banks', N'CompanyId') IS NULL
     ALTER TABLE [dbo].[Bravatix_Banks] ADD [CompanyId] INT NULL;
 
 IF COL_LENGTH(N'dbo.Bravatix_CashBoxes', N'CompanyId') IS NULL
+BEGIN
     ALTER TABLE [dbo].[Bravatix_CashBoxes] ADD [CompanyId] INT NULL;
+    EXEC(N'UPDATE [dbo].[Bravatix_CashBoxes] SET [CompanyId] = (SELECT TOP(1) [ID] FROM [dbo].[Bravatix_Companies] ORDER BY [ID])');
+END
 
 IF COL_LENGTH(N'dbo.Bravatix_DocumentSequences', N'CompanyId') IS NULL
     ALTER TABLE [dbo].[Bravatix_DocumentSequences] ADD [CompanyId] INT NULL;

@@ -34,10 +34,10 @@ namespace WelroRex.Forms.Accounting
             grid.MainView = view;
             grid.ViewCollection.Add(view);
 
+            InitializeFilterPanel();
             Controls.Add(grid);
             grid.BringToFront();
             SetGridControl(grid, view);
-            InitializeFilterPanel();
 
             FormClosing += (s, e) => { _listContext?.Dispose(); };
         }

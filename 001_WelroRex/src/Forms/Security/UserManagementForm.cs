@@ -411,9 +411,9 @@ namespace WelroRex.Forms.Security
 
         private void LoadAll()
         {
-            LoadUsers();
             LoadRoles();
             LoadBranches();
+            LoadUsers();
         }
 
         private void LoadUsers()

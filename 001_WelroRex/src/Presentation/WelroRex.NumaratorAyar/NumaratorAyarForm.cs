@@ -358,9 +358,9 @@ ORDER BY [DocumentKey],[FirmId],[ScopeKey],[ID] DESC;";
                 new DocumentKeyOption { Key = "INVOICE_TOPTAN_SATIS", Display = "INVOICE_TOPTAN_SATIS - Toptan Satış" },
                 new DocumentKeyOption { Key = "INVOICE_PERAKENDE_SATIS", Display = "INVOICE_PERAKENDE_SATIS - Perakende Satış" },
                 new DocumentKeyOption { Key = "INVOICE_IADE", Display = "INVOICE_IADE - İade" },
-                new DocumentKeyOption { Key = "OFFER", Display = "OFFER - Teklif" },
+                new DocumentKeyOption { Key = "QUOTE", Display = "QUOTE - Teklif" },
                 new DocumentKeyOption { Key = "CHEQUE", Display = "CHEQUE - Çek" },
-                new DocumentKeyOption { Key = "KASA", Display = "KASA - Kasa" },
+                new DocumentKeyOption { Key = "CASH_SLIP", Display = "CASH_SLIP - Kasa" },
                 new DocumentKeyOption { Key = "BANK", Display = "BANK - Banka" }
             };
 
@@ -479,13 +479,14 @@ ORDER BY [DocumentKey],[FirmId],[ScopeKey],[ID] DESC;";
         {
             const string sql = @"
 INSERT INTO [dbo].[Bravatix_DocumentNumberRules]
-    ([DocumentKey],[FirmId],[ScopeKey],[Template],[ResetPolicy],[StartNumber],[Step],[IsActive],[CreateDate],[UpdateDate])
+    ([DocumentKey],[CompanyId],[FirmId],[ScopeKey],[Template],[ResetPolicy],[StartNumber],[Step],[IsActive],[CreateDate],[UpdateDate])
 VALUES
-    (@DocumentKey,@FirmId,@ScopeKey,@Template,@ResetPolicy,@StartNumber,@Step,@IsActive,GETDATE(),GETDATE());
+    (@DocumentKey,@CompanyId,@FirmId,@ScopeKey,@Template,@ResetPolicy,@StartNumber,@Step,@IsActive,GETDATE(),GETDATE());
 SELECT CAST(SCOPE_IDENTITY() AS int);";
             using (var cmd = new SqlCommand(sql, conn, tx))
             {
                 cmd.Parameters.AddWithValue("@DocumentKey", row.DocumentKey.Trim());
+                cmd.Parameters.AddWithValue("@CompanyId", (object)MainForm.ActiveCompanyId ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("@FirmId", (object)row.FirmId ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("@ScopeKey", row.ScopeKey.Trim());
                 cmd.Parameters.AddWithValue("@Template", row.Template.Trim());

@@ -201,7 +201,6 @@ namespace WelroRex
             LoadProductCache();
             LoadWarehouseCache();
             FillDepoCombo();
-            ConfigureGrid();
 
             cmbDepo.SelectedIndexChanged += (s, ev) => RefreshLocationLookups();
 
@@ -219,6 +218,8 @@ namespace WelroRex
                 LoadExisting();
             }
 
+            ConfigureGrid();
+            RefreshLocationLookups();
             gridControl.DataSource = _satirlar;
         }
 

@@ -100,7 +100,7 @@ FROM (
     UNION ALL
 
     SELECT 2, c.IssueDate, N'Çek - ' + ISNULL(ct.Name, N''), c.ChequeNumber, c.Description,
-           CASE WHEN ct.Name LIKE N'%Gelen%' THEN -c.Amount WHEN ct.Name LIKE N'%Verilen%' OR ct.Name LIKE N'%Giden%' THEN c.Amount ELSE 0 END
+           CASE WHEN ct.Name LIKE N'%Gelen%' OR ct.Name LIKE N'%Müşteri%' THEN -c.Amount WHEN ct.Name LIKE N'%Verilen%' OR ct.Name LIKE N'%Giden%' OR ct.Name LIKE N'%Firma%' THEN c.Amount ELSE 0 END
     FROM Bravatix_Cheques c
     LEFT JOIN Bravatix_FixedDefinitions ct ON c.ChequeType = ct.Id
     LEFT JOIN Bravatix_FixedDefinitions cs ON c.Status = cs.Id
