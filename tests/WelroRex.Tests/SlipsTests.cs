@@ -82,12 +82,9 @@ namespace WelroRex.Tests
                 if (!(dialog is NumaratorAyarForm form)) return false;
                 Field<SimpleButton>(form, "_btnNew").PerformClick();
                 var view = Field<GridView>(form, "_view");
-                var keys = ((IEnumerable)((RepositoryItemLookUpEdit)view.Columns["DocumentKey"].ColumnEdit).DataSource).Cast<object>()
-                    .Select(o => (string)o.GetType().GetProperty("Key").GetValue(o)).ToList();
-                Assert.Contains("QUOTE", keys);
-                Assert.Contains("CASH_SLIP", keys);
-                view.SetRowCellValue(0, "DocumentKey", "QUOTE");
-                TypeCell(Field<GridControl>(form, "_grid"), 0, "Template", "TK{SEQ:4}");
+                GridInput.Pick(view, 0, "DocumentKey", "CASH_SLIP - Kasa");   // the key cell's list offers the cash slips' key
+                GridInput.Pick(view, 0, "DocumentKey", "QUOTE - Teklif");
+                GridInput.Type(view, 0, "Template", "TK{SEQ:4}");
                 Field<SimpleButton>(form, "_btnSave").PerformClick();
                 form.Close();
                 return true;
@@ -130,7 +127,7 @@ namespace WelroRex.Tests
                 Dialogs(messages, dialog =>
                 {
                     if (!(dialog is T order)) return false;
-                    TypeCell(Field<GridControl>(order, "gridControl"), 0, field, quantity);
+                    GridInput.Type((GridView)Field<GridControl>(order, "gridControl").MainView, 0, field, quantity);
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -360,17 +357,6 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Types into a cell of the grid's table as a user does: its editor gets the text, the edit is committed.</summary>
-        private static void TypeCell(GridControl grid, int row, string field, string text)
-        {
-            var table = grid.Table;
-            table.CurrentCell = table[table.Columns.Cast<DataGridViewColumn>().Single(c => ((GridColumn)c.Tag).FieldName == field).Index, row];
-            Assert.True(table.BeginEdit(true), "the cell " + field + " does not edit");
-            table.EditingControl.Text = text;
-            table.NotifyCurrentCellDirty(true);
-            table.EndEdit();
-            Application.DoEvents();
-        }
-
         private static SimpleButton ToolbarButton(Form list, string textKey)
         {
             return Field<List<Control>>(list, "PriorityToolbarControls").OfType<SimpleButton>().Single(b => b.Text == LanguageManager.T(textKey));
