@@ -21,7 +21,8 @@ namespace DevExpress.XtraEditors.Repository
 {
     public partial class RepositoryItem
     {
-        /// <summary>An editor of this item's kind whose Properties are this very item (null: the cell edits as text).</summary>
+        /// <summary>An editor of this item's kind whose Properties are this very item (null: the cell edits as text). The
+        /// value an editor gives itself while it is made is not a change of the item's.</summary>
         internal BaseEdit CreateInPlaceEditor()
         {
             BaseEdit.InPlaceProperties = this;
@@ -234,7 +235,8 @@ namespace DevExpress.XtraEditors.Repository
         /// <summary>A character typed on the cell that opened the editor goes into the editor's text.</summary>
         internal void TypeChar(char c)
         {
-            if (Editor?.Controls.OfType<TextBox>().FirstOrDefault() is TextBox box && !box.ReadOnly) box.SelectedText = c.ToString();
+            var box = Editor?.Controls.OfType<TextBox>().FirstOrDefault() ?? Editor?.Controls.OfType<NumericUpDown>().SelectMany(n => n.Controls.OfType<TextBox>()).FirstOrDefault();
+            if (box != null && !box.ReadOnly) box.SelectedText = c.ToString();
         }
     }
 }
@@ -243,7 +245,7 @@ namespace DevExpress.XtraEditors
 {
     public abstract partial class BaseEdit
     {
-        /// <summary>Settings an editor made for a grid cell takes instead of its own (RepositoryItem.CreateInPlaceEditor).</summary>
+        /// <summary>Settings an editor made for a grid cell takes instead of its own, while it is made (RepositoryItem.CreateInPlaceEditor).</summary>
         [ThreadStatic]
         internal static RepositoryItem InPlaceProperties;
 
@@ -256,6 +258,9 @@ namespace DevExpress.XtraEditors
         }
 
         internal void RaiseInPlaceKeyDown(KeyEventArgs e) => OnKeyDown(e);
+
+        /// <summary>Takes what the user typed as the value (a number editor parses its text only when asked).</summary>
+        internal virtual void TakeTypedText() { }
 
         protected override void Dispose(bool disposing)
         {
@@ -273,6 +278,13 @@ namespace DevExpress.XtraEditors
             if (disposing) Properties.Buttons.Changed -= ButtonsChangedHandler;
             base.Dispose(disposing);
         }
+    }
+
+    public partial class SpinEdit
+    {
+        internal override void TakeTypedText() => _ = Spin.Value;
+
+        public override void SelectAll() => Spin.Select(0, Spin.Text.Length);
     }
 
     public partial class ComboBoxEdit
@@ -309,7 +321,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             // a modified editor is validated (its Validating, with the editor as the sender) before its value is posted
             t.CellValidating += (s, e) =>
             {
-                if (t.EditingControl is InPlaceEditorHost host && host.Editor != null && host.Editor.IsModified && !host.Editor.DoValidate()) e.Cancel = true;
+                if (!(t.EditingControl is InPlaceEditorHost host) || host.Editor == null) return;
+                host.Editor.TakeTypedText();
+                if (host.Editor.IsModified && !host.Editor.DoValidate()) e.Cancel = true;
             };
             // the key that opened the editor (the table begins the edit, the character comes to the table)
             t.KeyPress += (s, e) =>
