@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Core.Entities;
@@ -166,11 +165,10 @@ namespace WelroRex.Tests
                 var view = Field<GridView>(form, "gridView");
                 Assert.False(view.Columns["CreditAmount"].Visible);
 
-                PickFirm(form, "DF-001");
-                view.SetRowCellValue(0, "DebitAmount", 150m);
-                view.FocusedRowHandle = GridControl.InvalidRowHandle;
-                PickFirm(form, "DF-002");
-                view.SetRowCellValue(1, "DebitAmount", 250m);
+                EnterFirm(form, "DF-001", null);
+                GridInput.Type(view, view.FocusedRowHandle, "DebitAmount", "150");
+                EnterFirm(form, null, "DF-002");
+                GridInput.Type(view, view.FocusedRowHandle, "DebitAmount", "250");
                 Assert.Equal(400m.ToString("N2"), Field<Label>(form, "lblTotalDebit").Text);
 
                 WithDialogs(messages, dialog => false, () => ((SimpleButton)Find(form, "btnSave")).PerformClick());
@@ -212,7 +210,7 @@ namespace WelroRex.Tests
                     var lines = Field<GridView>(form, "gridView");
                     Assert.Equal(1, lines.RowCount);
                     Assert.Equal("SL-001", lines.GetRowCellValue(0, "FirmCode"));
-                    lines.SetRowCellValue(0, "CreditAmount", 120m);
+                    GridInput.Type(lines, 0, "CreditAmount", "120");
                     ((SimpleButton)Find(form, "btnSave")).PerformClick();
                     return true;
                 }, () => ((SimpleButton)Find(list, "btnEdit")).PerformClick());
@@ -269,11 +267,10 @@ namespace WelroRex.Tests
                 form.Show();
                 Pump(() => form.IsHandleCreated);
                 var view = Field<GridView>(form, "gridView");
-                PickFirm(form, "VR-001");
-                view.SetRowCellValue(0, "DebitAmount", 300m);
-                view.FocusedRowHandle = GridControl.InvalidRowHandle;
-                PickFirm(form, "VR-002");
-                view.SetRowCellValue(1, "CreditAmount", 200m);
+                EnterFirm(form, null, "VR-001");
+                GridInput.Type(view, view.FocusedRowHandle, "DebitAmount", "300");
+                EnterFirm(form, "YOK-" + companyId, "VR-002");                 // a code of no firm: Enter opens the picker
+                GridInput.Type(view, view.FocusedRowHandle, "CreditAmount", "200");
 
                 WithDialogs(messages, dialog => false, () => ((SimpleButton)Find(form, "btnSave")).PerformClick());
                 Assert.Equal(LanguageManager.T("Validation.DebitCreditMustMatch"), Assert.Single(messages).Message);
@@ -282,7 +279,7 @@ namespace WelroRex.Tests
                     Assert.False(ctx.accountSlips.Any(s => s.CompanyId == companyId));
                 }
 
-                view.SetRowCellValue(1, "CreditAmount", 300m);
+                GridInput.Type(view, 1, "CreditAmount", "300");
                 WithDialogs(messages, dialog => false, () => ((SimpleButton)Find(form, "btnSave")).PerformClick());
             }
 
@@ -368,25 +365,31 @@ namespace WelroRex.Tests
         private static decimal Balance(SuiteDbContext ctx, int firmId) =>
             ctx.cariHesapListViews.Single(v => v.ID == firmId).BalanceAmount;
 
-        /// <summary>The firm button of the slip's line grid, as the grid's button editor raises it; picks the firm
-        /// in FirmListForSelect by its code.</summary>
-        private static void PickFirm(AccountSlipProcessForm form, string code)
+        /// <summary>
+        /// A line's firm as the user enters it in the empty row under the lines: a code typed into the Cari Kodu cell and
+        /// Enter pressed, or the cell's "..." button clicked; either opens FirmListForSelect, where the firm is picked by
+        /// its code, or which is closed (the typed code then finds the firm as the cell is left).
+        /// </summary>
+        private static void EnterFirm(AccountSlipProcessForm form, string typed, string picked)
         {
-            var grid = Field<GridControl>(form, "gridControl");
-            var button = grid.RepositoryItems.OfType<RepositoryItemButtonEdit>().First();
-            bool picked = false;
+            var view = Field<GridView>(form, "gridView");
+            bool opened = false;
             WithDialogs(null, dialog =>
             {
                 if (!(dialog is FirmListForSelect select)) return false;
-                var view = (GridView)((GridControl)Find(select, "gridControlList")).MainView;
-                Pump(() => view.RowCount > 0);
-                view.FocusedRowHandle = view.LocateByValue("Code", code);
+                opened = true;
+                if (picked == null) return false;
+                var list = (GridView)((GridControl)Find(select, "gridControlList")).MainView;
+                Pump(() => list.RowCount > 0);
+                list.FocusedRowHandle = list.LocateByValue("Code", picked);
                 ((SimpleButton)Find(select, "btnSelect")).PerformClick();
-                picked = true;
                 return true;
-            }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(button, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(button.Buttons.Count > 0 ? button.Buttons[0] : null) }));
-            Assert.True(picked, "FirmListForSelect did not open");
+            }, () =>
+            {
+                if (typed != null) GridInput.TypeAndPress(view, GridControl.NewItemRowHandle, "FirmCode", typed, Keys.Enter);
+                else GridInput.ClickButton(view, GridControl.NewItemRowHandle, "FirmCode");
+            });
+            Assert.True(opened, "FirmListForSelect did not open");
         }
 
         private static T OpenList<T>(T form) where T : BaseListForm

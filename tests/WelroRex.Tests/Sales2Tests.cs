@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Controls.Lookup;
@@ -56,7 +54,7 @@ namespace WelroRex.Tests
                     var lines = DetailView(form, "gridControlDetails");
                     EnterProduct(lines, "P1-" + companyId, 2m);
                     Invoke(form, "AddAdjustmentRow", (int)ItemType.Discount, false);
-                    lines.SetRowCellValue(1, "AdjustmentRate", 10m);
+                    GridInput.Type(lines, 1, "AdjustmentRate", "10");
                     EnterProduct(lines, "P2-" + companyId, 1m);
                     AddExpenseOrDiscount(form, LanguageManager.T("Common.Expense"), 30m);
                     AddExpenseOrDiscount(form, LanguageManager.T("Common.Discount"), 20m);
@@ -78,7 +76,7 @@ namespace WelroRex.Tests
                     var lines = DetailView(form, "gridControlDetails");
                     Pump(() => lines.RowCount == 3);
                     Field<ComboBoxEdit>(form, "cmbStatus").SelectedIndex = (int)QuoteStatus.Approved;
-                    lines.SetRowCellValue(2, nameof(QuoteDetail.Quantity), 3m);
+                    GridInput.Type(lines, 2, nameof(QuoteDetail.Quantity), "3");
                     Click(form, "btnSave");
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -124,11 +122,11 @@ namespace WelroRex.Tests
                 Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
                 var lines = DetailView(form, "gridControlDetails");
                 EnterProduct(lines, "P1-" + companyId, 2m);
-                lines.SetRowCellValue(0, nameof(QuoteDetail.VatRate), 20m);
+                GridInput.Type(lines, 0, nameof(QuoteDetail.VatRate), "20");
                 Invoke(form, "AddAdjustmentRow", (int)ItemType.Discount, false);
-                lines.SetRowCellValue(1, "AdjustmentRate", 10m);
+                GridInput.Type(lines, 1, "AdjustmentRate", "10");
                 EnterProduct(lines, "P2-" + companyId, 1m);
-                lines.SetRowCellValue(2, nameof(QuoteDetail.VatRate), 10m);
+                GridInput.Type(lines, 2, nameof(QuoteDetail.VatRate), "10");
                 AddExpenseOrDiscount(form, LanguageManager.T("Common.Expense"), 30m);
                 AddExpenseOrDiscount(form, LanguageManager.T("Common.Discount"), 20m);
 
@@ -195,8 +193,8 @@ namespace WelroRex.Tests
             int companyId = SignIn();
             int firmId = AddFirm(companyId, "M-" + companyId, "Sipariş Müşterisi");
             int warehouseId = AddWarehouse(companyId, "D1", "Merkez Depo");
-            AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
-            AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
+            int table = AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
+            int chair = AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
             int quoteId = SaveQuote(firmId, "P1-" + companyId, "P2-" + companyId);
             var messages = new List<string>();
             string orderNumber = null;
@@ -230,7 +228,11 @@ namespace WelroRex.Tests
                 Assert.Equal(orderNumber, order.OrderNumber);
                 Assert.Equal(warehouseId, order.WarehouseId);
                 Assert.Equal(companyId, order.CompanyId);
+                var quoted = ctx.quoteDetails.Where(d => d.QuoteId == quoteId).OrderBy(d => d.LineNr).ToList();
+                Assert.Equal(new int?[] { table, chair }, quoted.Select(d => d.ProductId));
+                Assert.Equal(new[] { 2m, 1m }, quoted.Select(d => d.Quantity));
                 var details = ctx.orderDetails.Where(d => d.OrderId == orderId).OrderBy(d => d.LineNr).ToList();
+                Assert.Equal(new int?[] { table, chair }, details.Select(d => d.ProductId));
                 Assert.Equal(new[] { 2m, 1m }, details.Select(d => d.Quantity));
                 Assert.Equal(new[] { 100m, 50m }, details.Select(d => d.UnitPrice));
             }
@@ -249,7 +251,7 @@ namespace WelroRex.Tests
                     var lines = DetailView(form, "gridControlDetails");
                     Pump(() => lines.RowCount == 2);
                     Field<ComboBoxEdit>(form, "cmbStatus").SelectedIndex = (int)OrderStatus.Approved;
-                    lines.SetRowCellValue(0, nameof(OrderDetail.Quantity), 5m);
+                    GridInput.Type(lines, 0, nameof(OrderDetail.Quantity), "5");
                     Click(form, "btnSave");
                     return true;
                 }, () => Click(orders, "btnEdit"));
@@ -317,19 +319,16 @@ namespace WelroRex.Tests
                 EnterProduct(lines, "N-" + companyId, 3m);
                 EnterProduct(lines, "S-" + companyId, 2m);
 
-                var serialButton = (RepositoryItemButtonEdit)lines.Columns["SerialLotInfo"].ColumnEdit;
                 Dialogs(messages, dialog =>
                 {
                     if (!(dialog is SerialLotPickerForm picker)) return false;
                     var serials = Field<GridView>(picker, "gridView");
                     Assert.Equal(2, serials.RowCount);
-                    serials.CloseEditor();
-                    serials.SetRowCellValue(0, "SerialNumber", "SN-" + companyId + "-1");
-                    serials.SetRowCellValue(1, "SerialNumber", "SN-" + companyId + "-2");
+                    GridInput.Type(serials, 0, "SerialNumber", "SN-" + companyId + "-1");
+                    GridInput.Type(serials, 1, "SerialNumber", "SN-" + companyId + "-2");
                     Field<SimpleButton>(picker, "btnOk").PerformClick();
                     return true;
-                }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(serialButton, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(serialButton.Buttons[0]) }));
+                }, () => GridInput.ClickButton(lines, 1, "SerialLotInfo"));
                 Assert.Empty(messages);
 
                 Dialogs(messages, d => false, () => Click(form, "btnSave"));
@@ -355,7 +354,7 @@ namespace WelroRex.Tests
                 ShowForm(form);
                 var lines = DetailView(form, "gridControlDetails");
                 Pump(() => lines.RowCount == 2);
-                lines.SetRowCellValue(0, nameof(WaybillDetail.Quantity), 5m);
+                GridInput.Type(lines, 0, nameof(WaybillDetail.Quantity), "5");
                 Dialogs(messages, d => false, () => Click(form, "btnSave"));
                 Pump(() => !form.Visible);
                 Assert.Empty(messages);
@@ -373,8 +372,8 @@ namespace WelroRex.Tests
             int companyId = SignIn();
             int firmId = AddFirm(companyId, "M-" + companyId, "Sevk Müşterisi");
             AddWarehouse(companyId, "D1", "Merkez Depo");
-            AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
-            AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
+            int table = AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
+            int chair = AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
             int orderId;
             using (var form = new OrderProcessForm(1, true, false))
             {
@@ -415,7 +414,9 @@ namespace WelroRex.Tests
                 Assert.All(ctx.orderDetails.Where(d => d.OrderId == orderId).ToList(), d => Assert.Equal(d.Quantity, d.ShippedQuantity));
                 var waybill = ctx.waybills.Single(w => w.SourceOrderId == orderId);
                 Assert.Equal(DocumentType.Satis, waybill.DocumentType);
-                Assert.Equal(new[] { 2m, 4m }, ctx.waybillDetails.Where(d => d.WaybillId == waybill.ID).OrderBy(d => d.LineNr).Select(d => d.Quantity).ToList());
+                var details = ctx.waybillDetails.Where(d => d.WaybillId == waybill.ID).OrderBy(d => d.LineNr).ToList();
+                Assert.Equal(new int?[] { table, chair }, details.Select(d => d.ProductId));
+                Assert.Equal(new[] { 2m, 4m }, details.Select(d => d.Quantity));
             }
         }
 
@@ -519,27 +520,22 @@ namespace WelroRex.Tests
             }
         }
 
-        /// <summary>Types a product code into the new-item row of a document's lines, as a user does, then the quantity.</summary>
+        /// <summary>Types a product code into the code cell of the new-item row of a document's lines and leaves it (the
+        /// code finds the product), then types the quantity into the row.</summary>
         internal static void EnterProduct(GridView lines, string code, decimal quantity)
         {
-            lines.AddNewRow();
+            GridInput.Type(lines, GridControl.NewItemRowHandle, "ProductCode", code);
             int handle = lines.FocusedRowHandle;
-            var codeEdit = (RepositoryItemButtonEdit)lines.Columns["ProductCode"].ColumnEdit;
-            using (var editor = new ButtonEdit())
-            {
-                editor.Text = code;
-                typeof(RepositoryItem).GetMethod("RaiseValidating", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(codeEdit, new object[] { editor, new CancelEventArgs() });
-            }
-            lines.SetRowCellValue(handle, "Quantity", quantity);
+            Assert.NotEqual("", lines.GetRowCellDisplayText(handle, "ProductName"));   // the code found the product
+            GridInput.Type(lines, handle, "Quantity", quantity.ToString());
         }
 
+        /// <summary>A general expense or discount: its type picked in the new-item row of the expenses grid, its amount typed.</summary>
         private static void AddExpenseOrDiscount(Form form, string type, decimal amount)
         {
             var view = DetailView(form, "gridControlExpensesDiscounts");
-            view.AddNewRow();
-            view.SetRowCellValue(view.FocusedRowHandle, "Type", type);
-            view.SetRowCellValue(view.FocusedRowHandle, "Amount", amount);
+            GridInput.Pick(view, GridControl.NewItemRowHandle, "Type", type);
+            GridInput.Type(view, view.FocusedRowHandle, "Amount", amount.ToString());
         }
 
         private static decimal[] Totals(Form form)
