@@ -23,6 +23,13 @@ namespace DevExpress.XtraEditors
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
 
+        /// <summary>Mono raises Load before it has docked the form's controls (.NET docks them first): dock them now.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            PerformLayout();
+            base.OnLoad(e);
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);

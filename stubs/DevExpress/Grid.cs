@@ -740,14 +740,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             FocusedRowHandle = handle;
         }
 
-        /// <summary>Recomputes the shown rows: the find filter, then the sort order.</summary>
+        /// <summary>Recomputes the shown rows: the find filter and the filter row, then the sort order.</summary>
         internal void ApplyRows()
         {
             rows.Clear();
             var words = findFilterText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             for (var i = 0; i < list.Count; i++)
             {
-                if (words.Length == 0 || words.All(w => MatchesFind(i, w))) rows.Add(i);
+                if ((words.Length == 0 || words.All(w => MatchesFind(i, w))) && MatchesAutoFilter(i)) rows.Add(i);
             }
             var sortColumn = Columns.FirstOrDefault(c => c.SortOrder != ColumnSortOrder.None);
             if (sortColumn != null)
@@ -1213,6 +1213,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 c.AutoSizeMode = OptionsView.ColumnAutoWidth && !column.OptionsColumn.FixedWidth ? DataGridViewAutoSizeColumnMode.Fill : DataGridViewAutoSizeColumnMode.None;
             }
             Grid.FindPanel.Visible = OptionsFind.AlwaysVisible || findFilterText.Length > 0;
+            ApplyAutoFilterRow();
             Grid.Footer.Visible = OptionsView.ShowFooter;
             if (Table.ColumnCount > 0 && Table.RowCount != rows.Count + NewItemRowCount) ApplyRows();
             UpdateFooter();

@@ -351,8 +351,11 @@ namespace DevExpress.XtraLayout
             laying = true;
             try
             {
-                var area = new Rectangle(AutoScrollPosition, new Size(ClientSize.Width - (VerticalScroll.Visible ? 0 : 0), ClientSize.Height));
-                var height = root.PreferredHeight(area.Width);
+                var width = ClientSize.Width;
+                var height = root.PreferredHeight(width);
+                // items taller than the control leave room for the vertical scroll bar (Mono keeps it inside ClientSize)
+                if (height > ClientSize.Height) height = root.PreferredHeight(width -= SystemInformation.VerticalScrollBarWidth);
+                var area = new Rectangle(AutoScrollPosition, new Size(width, ClientSize.Height));
                 root.Bounds = new Rectangle(area.X, area.Y, area.Width, Math.Max(height, area.Height));
                 Place(root, root.Bounds);
                 AutoScrollMinSize = new Size(0, height);

@@ -350,9 +350,20 @@ namespace DevExpress.XtraReports.UI
             }
         }
 
+        /// <summary>Prints on the default printer; with no printer installed the printing system says so and nothing is printed.</summary>
         public void Print()
         {
-            using (var document = CreatePrintDocument()) document.Print();
+            using (var document = CreatePrintDocument())
+            {
+                try
+                {
+                    document.Print();
+                }
+                catch (InvalidPrinterException e)
+                {
+                    XtraEditors.XtraMessageBox.Show(e.Message, DisplayName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
         }
 
         internal PrintDocument CreatePrintDocument()

@@ -196,7 +196,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private int AddWarehouse(int companyId)
+        internal int AddWarehouse(int companyId)
         {
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
@@ -207,7 +207,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private int AddProduct(int companyId, string code, string name, decimal averageCost)
+        internal int AddProduct(int companyId, string code, string name, decimal averageCost)
         {
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
@@ -218,7 +218,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private string AddInvoice(int companyId, int firmId, int warehouseId, InvoiceType type, string prefix, params (int product, decimal quantity, decimal price)[] lines)
+        internal string AddInvoice(int companyId, int firmId, int warehouseId, InvoiceType type, string prefix, params (int product, decimal quantity, decimal price)[] lines)
         {
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {

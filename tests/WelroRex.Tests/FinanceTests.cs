@@ -395,7 +395,7 @@ namespace WelroRex.Tests
         // ---- helpers ----
 
         /// <summary>Signs a user in to a company of its own, as the login does.</summary>
-        private int SignIn()
+        internal int SignIn()
         {
             int companyId = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 999999);
             MainForm.ConnectionString = db.ConnectionString;
@@ -403,7 +403,7 @@ namespace WelroRex.Tests
             return companyId;
         }
 
-        private int AddFirm(int companyId, string code, string name)
+        internal int AddFirm(int companyId, string code, string name)
         {
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
@@ -414,7 +414,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private int AddBank(int companyId, string name, string accountNumber)
+        internal int AddBank(int companyId, string name, string accountNumber)
         {
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {

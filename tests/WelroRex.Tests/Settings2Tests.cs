@@ -173,7 +173,7 @@ namespace WelroRex.Tests
             }
         }
 
-        private static void Exec(string cs, string sql)
+        internal static void Exec(string cs, string sql)
         {
             using (var conn = new SqlConnection(cs))
             using (var cmd = new SqlCommand(sql, conn))
@@ -184,7 +184,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>The only row a query gives, as its values.</summary>
-        private static object[] Row(string cs, string sql)
+        internal static object[] Row(string cs, string sql)
         {
             using (var conn = new SqlConnection(cs))
             using (var cmd = new SqlCommand(sql, conn))

@@ -1,0 +1,79 @@
+// Stand-in for DevExpress WinForms (no registry serves it), built on System.Windows.Forms and written from
+// WelroRex's callers: the grid's auto filter row (GridView.OptionsView.ShowAutoFilterRow), a text box under each
+// column's header; a row is shown while its shown text in every column contains what was typed in that column's box
+// (case-insensitive), together with the find panel's search. No DevExpress code is used.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraGrid.Columns;
+
+namespace DevExpress.XtraGrid.Views.Grid
+{
+    public partial class GridView
+    {
+        private readonly Dictionary<GridColumn, TextBox> filterBoxes = new Dictionary<GridColumn, TextBox>();
+        private bool filterRowWired;
+
+        /// <summary>True when the filter row is off, or the row's shown text in each column contains that column's typed text.</summary>
+        private bool MatchesAutoFilter(int listIndex)
+        {
+            if (!OptionsView.ShowAutoFilterRow) return true;
+            foreach (var filter in filterBoxes)
+            {
+                if (filter.Value.Text.Length == 0) continue;
+                var text = GetDisplayText(listIndex, filter.Key, GetListValue(listIndex, filter.Key));
+                if (text == null || text.IndexOf(filter.Value.Text, StringComparison.CurrentCultureIgnoreCase) < 0) return false;
+            }
+            return true;
+        }
+
+        /// <summary>Puts a filter box under each shown column's header while the filter row is on (the headers grow to hold them).</summary>
+        private void ApplyAutoFilterRow()
+        {
+            var on = OptionsView.ShowAutoFilterRow && OptionsView.ShowColumnHeaders;
+            foreach (var column in filterBoxes.Keys.Where(c => !on || !shown.Contains(c)).ToList())
+            {
+                filterBoxes[column].Dispose();
+                filterBoxes.Remove(column);
+            }
+            if (!on)
+            {
+                Table.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+                return;
+            }
+            foreach (var column in shown.Where(c => !filterBoxes.ContainsKey(c)))
+            {
+                var box = new TextBox { BorderStyle = BorderStyle.FixedSingle, Name = "filter" + column.FieldName };
+                box.TextChanged += (s, e) => RefreshData();
+                filterBoxes.Add(column, box);
+                Table.Controls.Add(box);
+            }
+            if (filterBoxes.Count == 0) return;
+            if (!filterRowWired)
+            {
+                filterRowWired = true;
+                Table.ColumnWidthChanged += (s, e) => PlaceFilterBoxes();
+                Table.ColumnDisplayIndexChanged += (s, e) => PlaceFilterBoxes();
+                Table.Scroll += (s, e) => PlaceFilterBoxes();
+                Table.Layout += (s, e) => PlaceFilterBoxes();
+            }
+            Table.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
+            Table.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.TopLeft;
+            Table.ColumnHeadersHeight = TextRenderer.MeasureText("Ag", Table.Font).Height + 8 + filterBoxes.Values.First().PreferredHeight;
+            PlaceFilterBoxes();
+        }
+
+        private void PlaceFilterBoxes()
+        {
+            foreach (var filter in filterBoxes)
+            {
+                var index = shown.IndexOf(filter.Key);
+                var header = index >= 0 && index < Table.ColumnCount ? Table.GetCellDisplayRectangle(index, -1, false) : Rectangle.Empty;
+                filter.Value.Visible = header.Width > 4;
+                if (filter.Value.Visible) filter.Value.Bounds = new Rectangle(header.X + 1, header.Bottom - filter.Value.PreferredHeight - 1, header.Width - 2, filter.Value.PreferredHeight);
+            }
+        }
+    }
+}
