@@ -58,11 +58,22 @@ namespace DevExpress.XtraGrid.Views.Grid
                 Table.ColumnDisplayIndexChanged += (s, e) => PlaceFilterBoxes();
                 Table.Scroll += (s, e) => PlaceFilterBoxes();
                 Table.Layout += (s, e) => PlaceFilterBoxes();
+                Table.CellPainting += PaintCaptionAboveFilterBox;
             }
             Table.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
-            Table.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.TopLeft;
             Table.ColumnHeadersHeight = TextRenderer.MeasureText("Ag", Table.Font).Height + 8 + filterBoxes.Values.First().PreferredHeight;
             PlaceFilterBoxes();
+        }
+
+        /// <summary>A header's caption is drawn in the part of the header above its filter box.</summary>
+        private void PaintCaptionAboveFilterBox(object sender, DataGridViewCellPaintingEventArgs e)
+        {
+            if (e.RowIndex != -1 || e.ColumnIndex < 0 || filterBoxes.Count == 0) return;
+            var caption = new Rectangle(e.CellBounds.X + 3, e.CellBounds.Y + 2, e.CellBounds.Width - 6, e.CellBounds.Height - filterBoxes.Values.First().PreferredHeight - 4);
+            e.Paint(e.ClipBounds, e.PaintParts & ~DataGridViewPaintParts.ContentForeground);
+            TextRenderer.DrawText(e.Graphics, Convert.ToString(e.FormattedValue), e.CellStyle.Font, caption, e.CellStyle.ForeColor,
+                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+            e.Handled = true;
         }
 
         private void PlaceFilterBoxes()
