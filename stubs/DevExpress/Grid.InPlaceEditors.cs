@@ -118,6 +118,13 @@ namespace DevExpress.XtraEditors.Repository
             if (setSize) host.Size = new Size(cellBounds.Width - 1, cellBounds.Height - 1);
         }
 
+        /// <summary>The table commits the editor's EditValue (a lookup's key), not its text parsed as the cell's type.</summary>
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            return DataGridView?.EditingControl is InPlaceEditorHost host && host.Editor != null ? host.Editor.EditValue
+                : base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
+        }
+
         public override bool KeyEntersEditMode(KeyEventArgs e)
         {
             return base.KeyEntersEditMode(e) || e.KeyCode == Keys.F2 || e.KeyCode == Keys.F4;
@@ -195,6 +202,8 @@ namespace DevExpress.XtraEditors.Repository
             Editor.SetInPlaceValue(value);
             Editor.EditValueChanged += (s, e) =>
             {
+                // an edit begun on the new-item row adds the new row (InitNewRow) under the editor, as the user starts it
+                if (EditingControlDataGridView?.CurrentCell is InPlaceEditCell cell) cell.View?.PushRow(cell.RowIndex);
                 EditingControlValueChanged = true;
                 EditingControlDataGridView?.NotifyCurrentCellDirty(true);
             };

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using WelroRex.Core.Entities;
@@ -162,8 +160,6 @@ namespace WelroRex.Tests
             using (var card = OpenCard(productId, "xtraTabPageUdi"))
             {
                 var udi = Field<GridView>(card, "gridViewUdi");
-                udi.FocusedRowHandle = GridControl.NewItemRowHandle;
-                var button = (RepositoryItemButtonEdit)Field<DevExpress.XtraGrid.Columns.GridColumn>(card, "colUdiCode").ColumnEdit;
                 var messages = new List<KasMessageForm>();
                 bool selected = false;
                 Dialogs(messages, dialog =>
@@ -185,8 +181,7 @@ namespace WelroRex.Tests
                     Field<SimpleButton>(select, "btnOk").PerformClick();
                     selected = true;
                     return true;
-                }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(button, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(button.Buttons[0]) }));
+                }, () => GridInput.ClickButton(udi, GridControl.NewItemRowHandle, "Code"));
                 Assert.True(selected, "UdiSelectForm did not open");
                 Assert.Equal("Menşei Ülke", udi.GetRowCellValue(0, "Description"));
 
@@ -229,18 +224,17 @@ namespace WelroRex.Tests
                 {
                     if (!(dialog is ProductUnitManagementForm units)) return false;
                     opened = true;
+                    // the units picked in the empty row's unit cell, the base unit's box ticked; a conversion typed in
                     var unitView = Field<GridView>(units, "gridViewUnits");
-                    unitView.AddNewRow();
-                    unitView.SetRowCellValue(unitView.FocusedRowHandle, "UnitId", adet);
-                    unitView.SetRowCellValue(unitView.FocusedRowHandle, "IsBaseUnit", true);
-                    unitView.AddNewRow();
-                    unitView.SetRowCellValue(unitView.FocusedRowHandle, "UnitId", koli);
+                    GridInput.Pick(unitView, GridControl.NewItemRowHandle, "UnitId", "Adet");
+                    unitView.FocusedColumn = unitView.Columns["IsBaseUnit"];
+                    GridInput.Press(unitView.GridControl.Table, Keys.Space);
+                    GridInput.Pick(unitView, GridControl.NewItemRowHandle, "UnitId", "Koli");
                     var conversions = Field<GridView>(units, "gridViewConversions");
-                    conversions.AddNewRow();
-                    conversions.SetRowCellValue(conversions.FocusedRowHandle, "FromUnitId", koli);
-                    conversions.SetRowCellValue(conversions.FocusedRowHandle, "ToUnitId", adet);
-                    conversions.SetRowCellValue(conversions.FocusedRowHandle, "ConversionRate", 20m);
-                    conversions.SetRowCellValue(conversions.FocusedRowHandle, "Description", "1 Koli = 20 Adet");
+                    GridInput.Pick(conversions, GridControl.NewItemRowHandle, "FromUnitId", "Koli");
+                    GridInput.Pick(conversions, 0, "ToUnitId", "Adet");
+                    GridInput.Type(conversions, 0, "ConversionRate", "20");
+                    GridInput.Type(conversions, 0, "Description", "1 Koli = 20 Adet");
                     Click(units, "btnSave");
                     return true;
                 }, () => Click(card, "btnManageUnits"));
@@ -251,7 +245,7 @@ namespace WelroRex.Tests
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
                 Assert.Equal(adet, ctx.productUnits.Single(u => u.ProductId == productId && u.IsBaseUnit).UnitId);
-                Assert.Equal(2, ctx.productUnits.Count(u => u.ProductId == productId));
+                Assert.Equal(new[] { adet, koli }.OrderBy(u => u), ctx.productUnits.Where(u => u.ProductId == productId).Select(u => u.UnitId).OrderBy(u => u).ToArray());
                 var rates = ctx.productUnitConversions.Where(c => c.ProductId == productId).ToList();
                 Assert.Equal(20m, rates.Single(c => c.FromUnitId == koli && c.ToUnitId == adet).ConversionRate);
                 Assert.Equal(0.05m, Math.Round(rates.Single(c => c.FromUnitId == adet && c.ToUnitId == koli).ConversionRate, 4));
@@ -269,8 +263,6 @@ namespace WelroRex.Tests
                 voucher.Show();
                 var lines = Field<GridView>(voucher, "gridView");
                 Pump(() => lines.Columns.Count > 0);
-                lines.FocusedRowHandle = GridControl.NewItemRowHandle;
-                var button = Field<RepositoryItemButtonEdit>(voucher, "repoProductName");
                 var found = new List<int>();
                 WithDialogs(dialog =>
                 {
@@ -286,8 +278,7 @@ namespace WelroRex.Tests
                     view.FocusedRowHandle = 0;
                     AllControls(dialog).OfType<SimpleButton>().Single(b => b.Text == LanguageManager.T("Common.Select")).PerformClick();
                     return true;
-                }, () => typeof(RepositoryItemButtonEdit).GetMethod("RaiseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(button, new object[] { null, new DevExpress.XtraEditors.Controls.ButtonPressedEventArgs(button.Buttons[0]) }));
+                }, () => GridInput.ClickButton(lines, GridControl.NewItemRowHandle, "ProductName"));
                 Assert.Equal(new[] { 0, 1, 1 }, found.ToArray());
                 Assert.Equal(productId, lines.GetRowCellValue(0, "ProductId"));
                 Assert.Equal(code, lines.GetRowCellValue(0, "ProductCode"));

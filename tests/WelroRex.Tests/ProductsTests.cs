@@ -56,17 +56,18 @@ namespace WelroRex.Tests
                     Field<SimpleButton>(card, "btnAddUnit").PerformClick();
                     Field<SimpleButton>(card, "btnAddUnit").PerformClick();
                     var units = Field<GridView>(card, "gridViewUnits");
-                    units.SetRowCellValue(0, "UnitId", adet);
-                    units.SetRowCellValue(0, "IsBaseUnit", true);
-                    units.SetRowCellValue(1, "UnitId", koli);
+                    GridInput.Pick(units, 0, "UnitId", "Adet");              // each unit picked in its cell's list
+                    units.FocusedColumn = units.Columns["IsBaseUnit"];
+                    GridInput.Press(units.GridControl.Table, Keys.Space);     // the base unit's box ticked
+                    GridInput.Pick(units, 1, "UnitId", "Koli");
                     tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(card, "xtraTabPageBarcodes");
                     Field<SimpleButton>(card, "btnAddBarcode").PerformClick();
                     Field<SimpleButton>(card, "btnAddBarcode").PerformClick();
                     var barcodes = Field<GridView>(card, "gridViewBarcodes");
-                    barcodes.SetRowCellValue(0, "UnitId", adet);
-                    barcodes.SetRowCellValue(0, "Barcode", "8690000000011");
-                    barcodes.SetRowCellValue(1, "UnitId", koli);
-                    barcodes.SetRowCellValue(1, "Barcode", "8690000000028");
+                    GridInput.Pick(barcodes, 0, "UnitId", "Adet");
+                    GridInput.Type(barcodes, 0, "Barcode", "8690000000011");
+                    GridInput.Pick(barcodes, 1, "UnitId", "Koli");
+                    GridInput.Type(barcodes, 1, "Barcode", "8690000000028");
                 });
                 Assert.Equal(LanguageManager.T("BaseProcess.SaveSuccess"), Assert.Single(messages).Message);
 
@@ -79,7 +80,8 @@ namespace WelroRex.Tests
                     Assert.True(product.Status);
                     Assert.Equal(new[] { adet, koli }.OrderBy(u => u), ctx.productUnits.Where(u => u.ProductId == id).Select(u => u.UnitId).OrderBy(u => u).ToArray());
                     Assert.Equal(adet, ctx.productUnits.Single(u => u.ProductId == id && u.IsBaseUnit).UnitId);
-                    Assert.Equal(new[] { "8690000000011", "8690000000028" }, ctx.productBarcodes.Where(b => b.ProductId == id).Select(b => b.Barcode).OrderBy(b => b).ToArray());
+                    Assert.Equal(new[] { (adet, "8690000000011"), (koli, "8690000000028") },
+                        ctx.productBarcodes.Where(b => b.ProductId == id).OrderBy(b => b.Barcode).ToList().Select(b => (b.UnitId, b.Barcode)));
                 }
                 Assert.Equal(2, view.RowCount);
                 Assert.Equal("Çelik Vida", view.GetRowCellValue(view.LocateByValue("ID", id), "Name"));
@@ -88,7 +90,8 @@ namespace WelroRex.Tests
                 view.FocusedRowHandle = view.LocateByValue("ID", id);
                 AnswerCard<ProductProcessForm>(list, "btnEdit", card =>
                 {
-                    Assert.Equal(2, Field<GridView>(card, "gridViewUnits").RowCount);
+                    var units = Field<GridView>(card, "gridViewUnits");
+                    Assert.Equal(new[] { "Adet", "Koli" }, new[] { units.GetRowCellDisplayText(0, "UnitId"), units.GetRowCellDisplayText(1, "UnitId") }.OrderBy(u => u));
                     Field<TextEdit>(card, "teProductName").Text = "Çelik Vida M8";
                 });
                 Assert.Equal("Çelik Vida M8", view.GetRowCellValue(view.LocateByValue("ID", id), "Name"));
@@ -371,16 +374,27 @@ namespace WelroRex.Tests
                     var messages = new List<KasMessageForm>();
                     WithMessages(messages, () => Click(card, "btnSave"));
                     Assert.Equal("En az bir satır eklemelisiniz.", Assert.Single(messages).Message);
-                    var lines = (System.ComponentModel.BindingList<PriceListLineModel>)typeof(PriceListProcessForm)
-                        .GetField("_lines", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(card);
-                    lines.Add(new PriceListLineModel { ItemType = 1, ProductId = p1, UnitPrice = 100m, DiscountRate = 5m });
-                    lines.Add(new PriceListLineModel { ItemType = 1, ProductId = p2, UnitPrice = 40m });
+                    // each line's code typed into the code cell (Enter opens the picker, closed; the code is found as the
+                    // cell is left), then its price and discount typed
+                    var lines = Field<GridView>(card, "gridViewLines");
+                    foreach (var (item, price, discount) in new[] { ("FY-1", "100", "5"), ("FY-2", "40", "0") })
+                    {
+                        WithDialogs(dialog => false, () => GridInput.TypeAndPress(lines, GridControl.NewItemRowHandle, "ItemCode", item, Keys.Enter));
+                        int row = lines.FocusedRowHandle;
+                        GridInput.Type(lines, row, "UnitPrice", price);
+                        Assert.Equal(item, lines.GetRowCellDisplayText(row, "ItemCode"));
+                        GridInput.Type(lines, row, "DiscountRate", discount);
+                    }
                 });
                 Pump(() => view.RowCount == before + 1);
                 int handle = view.LocateByValue("Code", code);
                 Assert.True(handle >= 0);
                 int id = Convert.ToInt32(view.GetRowCellValue(handle, "ID"));
-                Assert.Equal(140m, db.Scalar("SELECT SUM([UnitPrice]) FROM [Bravatix_PriceListLines] WHERE [PriceListId] = " + id));
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                {
+                    Assert.Equal(new[] { (p1, 100m, 5m), (p2, 40m, 0m) },
+                        ctx.priceListLines.Where(l => l.PriceListId == id).OrderBy(l => l.ProductId).ToList().Select(l => (l.ProductId.Value, l.UnitPrice, l.DiscountRate)));
+                }
 
                 view.FocusedRowHandle = handle;
                 AnswerCard<PriceListProcessForm>(list, "btnEdit", card =>

@@ -124,8 +124,7 @@ namespace WelroRex.Tests
                     if (!(dialog is StokFisProcessForm slip)) return false;
                     var grid = Field<GridView>(slip, "gridView");
                     Assert.Equal(2, grid.RowCount);
-                    grid.FocusedRowHandle = 1;
-                    grid.SetFocusedRowCellValue("Quantity", 6m);
+                    GridInput.Type(grid, 1, "Quantity", "6");
                     Field<SimpleButton>(slip, "btnOnayla").PerformClick();
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -221,8 +220,8 @@ namespace WelroRex.Tests
                     var lines = (GridView)Get<GridControl>(delivery, "gridKalemler").MainView;
                     Assert.Equal(2, lines.RowCount);
                     Assert.Equal(10m, lines.GetRowCellValue(0, "DeliverQty"));
-                    lines.SetRowCellValue(0, "DeliverQty", 4m);
-                    lines.SetRowCellValue(1, "DeliverQty", 0m);
+                    GridInput.Type(lines, 0, "DeliverQty", "4");
+                    GridInput.Type(lines, 1, "DeliverQty", "0");
                     Click(delivery, "btnSave");
                     return true;
                 }, () => Field<ToolStripMenuItem>(list, "_menuYeniTeslimFisi").PerformClick());
@@ -266,11 +265,11 @@ namespace WelroRex.Tests
 
         private static void ReceiveLine(WelroRex.Forms.EmanetKabulProcessForm receipt, string code, decimal quantity)
         {
+            // the code typed into the empty row's code cell (found as the cell is left), then the quantity
             var grid = (GridView)Get<GridControl>(receipt, "gridKalemler").MainView;
-            grid.AddNewRow();
-            // the code typed into the line's code editor, as its Validating handler reads it
-            Invoke(receipt, "RepoButtonEditCode_Validating", new ButtonEdit { Text = code }, new System.ComponentModel.CancelEventArgs());
-            grid.SetFocusedRowCellValue("ReceivedQty", quantity);
+            GridInput.Type(grid, GridControl.NewItemRowHandle, "ProductCode", code);
+            Assert.Equal(code, grid.GetRowCellDisplayText(grid.FocusedRowHandle, "ProductCode"));
+            GridInput.Type(grid, grid.FocusedRowHandle, "ReceivedQty", quantity.ToString());
         }
 
         internal static object Invoke(object owner, string method, params object[] args)
@@ -329,8 +328,7 @@ namespace WelroRex.Tests
                     if (!(dialog is TransferOrderProcessForm order)) return false;
                     var grid = Field<GridView>(order, "gridView");
                     Assert.Equal(2, grid.RowCount);
-                    grid.FocusedRowHandle = 0;
-                    grid.SetFocusedRowCellValue("Quantity", 6m);
+                    GridInput.Type(grid, 0, "Quantity", "6");
                     Field<SimpleButton>(order, "btnOnayla").PerformClick();
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -376,11 +374,10 @@ namespace WelroRex.Tests
             var grid = Field<GridView>(count, "gridView");
             foreach (var (code, qty) in new[] { (sucuk.Code, 12.5m), (salam.Code, 3m) })
             {
-                // the new row opens the code cell's editor; it is left, then the code and the count are entered
+                // the new row opens the code cell's editor: the code is typed into it, then the count
                 Field<SimpleButton>(count, "btnSatirEkle").PerformClick();
-                grid.CloseEditor();
-                grid.SetFocusedRowCellValue("ProductCode", code);
-                grid.SetFocusedRowCellValue("SayilanMiktar", qty);
+                GridInput.Type(grid, grid.FocusedRowHandle, "ProductCode", code);
+                GridInput.Type(grid, grid.FocusedRowHandle, "SayilanMiktar", qty.ToString());
             }
             Assert.Equal(2, grid.RowCount);
             Dialogs(messages, dialog => false, () => Field<SimpleButton>(count, "btnKaydet").PerformClick());
@@ -491,8 +488,8 @@ namespace WelroRex.Tests
                 {
                     if (!(dialog is PickingOrderProcessForm order)) return false;
                     var grid = Field<GridView>(order, "gridView");
-                    grid.SetRowCellValue(0, "PickedQty", 5m);
-                    grid.SetRowCellValue(1, "PickedQty", 1m);
+                    GridInput.Type(grid, 0, "PickedQty", "5");
+                    GridInput.Type(grid, 1, "PickedQty", "1");
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -532,7 +529,7 @@ namespace WelroRex.Tests
                     AddLine(grid, sucuk.Code, "Quantity", 0m);
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     Assert.Equal(new[] { string.Format(LanguageManager.T("Validation.QuantityMustBePositiveOnRow"), 1) }, messages);
-                    grid.SetRowCellValue(0, "Quantity", 20m);
+                    GridInput.Type(grid, 0, "Quantity", "20");
                     AddLine(grid, salam.Code, "Quantity", 4m);
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     return true;
@@ -548,10 +545,10 @@ namespace WelroRex.Tests
                 {
                     if (!(dialog is PutAwayOrderProcessForm order)) return false;
                     var grid = Field<GridView>(order, "gridView");
-                    grid.SetRowCellValue(0, "PlacedQty", 20m);
-                    grid.SetRowCellValue(0, "ActualLocationId", shelf);
-                    grid.SetRowCellValue(1, "PlacedQty", 4m);
-                    grid.SetRowCellValue(1, "ActualLocationId", shelf);
+                    GridInput.Type(grid, 0, "PlacedQty", "20");
+                    GridInput.Pick(grid, 0, "ActualLocationId", "R" + companyId);
+                    GridInput.Type(grid, 1, "PlacedQty", "4");
+                    GridInput.Pick(grid, 1, "ActualLocationId", "R" + companyId);
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     return true;
                 }, () => Click(list, "btnEdit"));
@@ -575,9 +572,9 @@ namespace WelroRex.Tests
 
         private static void AddLine(GridView grid, string code, string quantityField, decimal quantity)
         {
-            grid.AddNewRow();
-            grid.SetFocusedRowCellValue("ProductCode", code);
-            grid.SetFocusedRowCellValue(quantityField, quantity);
+            // the code typed into the empty row's code cell, then the quantity into the new line
+            GridInput.Type(grid, GridControl.NewItemRowHandle, "ProductCode", code);
+            GridInput.Type(grid, grid.FocusedRowHandle, quantityField, quantity.ToString());
         }
 
         private int AddLocation(int companyId, int warehouseId, string code)
@@ -627,9 +624,9 @@ namespace WelroRex.Tests
                     SelectWarehouse(Field<ComboBoxEdit>(slip, "cmbDepo"), main);
                     var grid = Field<GridView>(slip, "gridView");
                     AddLine(grid, sucuk.Code, 7m);
-                    grid.SetFocusedRowCellValue("LocationId", shelf);
+                    GridInput.Pick(grid, 0, "LocationId", "R" + companyId);  // the shelf picked in the line's location list
                     AddLine(grid, salam.Code, 2m);
-                    grid.SetFocusedRowCellValue("LocationId", shelf);
+                    GridInput.Pick(grid, 1, "LocationId", "R" + companyId);
                     Field<SimpleButton>(slip, "btnOnayla").PerformClick();
                     return true;
                 }, () => Click(list, "btnNew"));
