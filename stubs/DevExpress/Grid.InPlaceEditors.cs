@@ -207,8 +207,6 @@ namespace DevExpress.XtraEditors.Repository
                 if (EditingControlDataGridView?.CurrentCell is InPlaceEditCell cell) cell.View?.PushRow(cell.RowIndex);
                 EditingControlValueChanged = true;
                 EditingControlDataGridView?.NotifyCurrentCellDirty(true);
-                // typing into the new-item row adds the row (InitNewRow) before its value is validated and posted
-                if (EditingControlDataGridView?.CurrentCell is InPlaceEditCell cell) cell.View?.PushRow(cell.RowIndex);
             };
             Controls.Add(Editor);
             ApplyCellStyleToEditingControl(style);
