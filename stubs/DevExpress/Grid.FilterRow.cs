@@ -14,7 +14,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     public partial class GridView
     {
         private readonly Dictionary<GridColumn, TextBox> filterBoxes = new Dictionary<GridColumn, TextBox>();
-        private bool filterRowWired;
+        private bool filterRowWired, filterBoxesToPlace;
 
         /// <summary>True when the filter row is off, or the row's shown text in each column contains that column's typed text.</summary>
         private bool MatchesAutoFilter(int listIndex)
@@ -54,15 +54,24 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (!filterRowWired)
             {
                 filterRowWired = true;
-                Table.ColumnWidthChanged += (s, e) => PlaceFilterBoxes();
-                Table.ColumnDisplayIndexChanged += (s, e) => PlaceFilterBoxes();
+                Table.ColumnWidthChanged += (s, e) => PlaceFilterBoxesLater();
+                Table.ColumnDisplayIndexChanged += (s, e) => PlaceFilterBoxesLater();
                 Table.Scroll += (s, e) => PlaceFilterBoxes();
-                Table.Layout += (s, e) => PlaceFilterBoxes();
+                Table.Layout += (s, e) => PlaceFilterBoxesLater();
                 Table.CellPainting += PaintCaptionAboveFilterBox;
             }
             Table.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
             Table.ColumnHeadersHeight = TextRenderer.MeasureText("Ag", Table.Font).Height + 8 + filterBoxes.Values.First().PreferredHeight;
-            PlaceFilterBoxes();
+            PlaceFilterBoxesLater();
+        }
+
+        /// <summary>Places the boxes once the columns have settled (a layout change moves every column many times).</summary>
+        private void PlaceFilterBoxesLater()
+        {
+            if (filterBoxesToPlace) return;
+            if (!Table.IsHandleCreated) return;                 // its first layout on screen places them
+            filterBoxesToPlace = true;
+            Table.BeginInvoke((Action)(() => { filterBoxesToPlace = false; PlaceFilterBoxes(); }));
         }
 
         /// <summary>A header's caption is drawn in the part of the header above its filter box.</summary>

@@ -209,6 +209,7 @@ namespace DevExpress.XtraGrid
                     Table.RowsAdded += (s, e) => navigator.UpdateText();
                     Table.RowsRemoved += (s, e) => navigator.UpdateText();
                     Table.CurrentCellChanged += (s, e) => navigator.UpdateText();
+                    if (MainView is GridView view) view.FocusedRowChanged += (s, e) => navigator.UpdateText();
                     navigator.UpdateText();
                 }
                 return navigator;

@@ -513,7 +513,7 @@ namespace WelroRex.Tests
             form.StartPosition = FormStartPosition.CenterScreen;
             form.Show();
             var view = MainView(form);
-            Pump(() => view.Columns.Count > 0 && (!needRows || view.RowCount > 0) && view.FocusedRowHandle == 0);
+            Pump(() => view.Columns.Count > 0 && (!needRows || view.RowCount > 0 && view.FocusedRowHandle == 0));
             Application.DoEvents();
             return form;
         }
