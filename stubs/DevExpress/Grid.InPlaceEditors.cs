@@ -338,8 +338,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             t.KeyPress += (s, e) =>
             {
                 if (char.IsControl(e.KeyChar) || !t.IsCurrentCellInEditMode) return;
-                if (t.EditingControl is InPlaceEditorHost host) host.TypeChar(e.KeyChar);
-                else if (t.EditingControl is TextBox box && !box.Focused) box.SelectedText = e.KeyChar.ToString();
+                if (!(t.EditingControl is InPlaceEditorHost host)) return;
+                host.TypeChar(e.KeyChar);
                 e.Handled = true;
             };
             t.CurrentCellChanged += (s, e) => t.Invalidate();
