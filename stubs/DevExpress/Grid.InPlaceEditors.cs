@@ -101,14 +101,13 @@ namespace DevExpress.XtraEditors.Repository
 
         internal GridView View => (OwningColumn?.Tag as GridColumn)?.View;
 
-        internal RepositoryItem Item => View?.GetRowCellRepositoryItem(View.HandleOfTableRow(RowIndex), (GridColumn)OwningColumn.Tag);
+        /// <summary>The repository item of this column's cell in a table row (the row's own, through CustomRowCellEdit).</summary>
+        private RepositoryItem ItemAt(int rowIndex) => View?.GetRowCellRepositoryItem(View.HandleOfTableRow(rowIndex), (GridColumn)OwningColumn.Tag);
 
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
             var host = (InPlaceEditorHost)DataGridView.EditingControl;
-            var column = (GridColumn)OwningColumn.Tag;
-            var handle = View.HandleOfTableRow(rowIndex);
-            host.Attach(View.GetRowCellRepositoryItem(handle, column), View.GetRowCellValue(handle, column), dataGridViewCellStyle);
+            host.Attach(ItemAt(rowIndex), View.GetRowCellValue(View.HandleOfTableRow(rowIndex), (GridColumn)OwningColumn.Tag), dataGridViewCellStyle);
         }
 
         public override void PositionEditingControl(bool setLocation, bool setSize, Rectangle cellBounds, Rectangle cellClip, DataGridViewCellStyle cellStyle,
@@ -156,9 +155,8 @@ namespace DevExpress.XtraEditors.Repository
         internal Rectangle[] ButtonBounds(Rectangle cellBounds, int rowIndex, out string[] texts)
         {
             texts = new string[0];
-            var view = View;
-            if (view == null || DataGridView == null || rowIndex < 0 || !(view.GetRowCellRepositoryItem(view.HandleOfTableRow(rowIndex), (GridColumn)OwningColumn.Tag) is RepositoryItemButtonEdit item)
-                || item.ReadOnly || OwningColumn.ReadOnly || !view.ShowsButtons(rowIndex, ColumnIndex))
+            if (View == null || DataGridView == null || rowIndex < 0 || !(ItemAt(rowIndex) is RepositoryItemButtonEdit item)
+                || item.ReadOnly || OwningColumn.ReadOnly || !View.ShowsButtons(rowIndex, ColumnIndex))
                 return new Rectangle[0];
             texts = ShownButtons(item).Select(b => b?.DisplayText ?? "▼").ToArray();
             var bounds = new Rectangle[texts.Length];
@@ -342,7 +340,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 host.TypeChar(e.KeyChar);
                 e.Handled = true;
             };
-            t.CurrentCellChanged += (s, e) => t.Invalidate();
+            // the focused cell draws its editor's buttons: a focus move redraws the cells that have editors
+            t.CurrentCellChanged += (s, e) => { if (t.Columns.OfType<InPlaceEditColumn>().Any()) t.Invalidate(); };
             t.CellMouseClick += (s, e) =>
             {
                 if (e.Button != MouseButtons.Left || e.RowIndex < 0 || e.ColumnIndex < 0 || !(t[e.ColumnIndex, e.RowIndex] is InPlaceEditCell cell)) return;

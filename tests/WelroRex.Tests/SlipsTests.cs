@@ -320,13 +320,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>A user signed in to a company of its own.</summary>
-        private int SignIn()
-        {
-            int companyId = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 999999);
-            MainForm.ConnectionString = Db.ConnectionString;
-            MainForm.SetAuthenticatedSession("tester", "Test Kullanıcısı", companyId, "Test Şirketi");
-            return companyId;
-        }
+        private int SignIn() => WelroRexGroupTests.SignIn(Db.ConnectionString);
 
         private void AddProduct(int companyId, string barcode, decimal price)
         {

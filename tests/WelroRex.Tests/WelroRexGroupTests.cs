@@ -304,7 +304,7 @@ namespace WelroRex.Tests
 
         // ---- helpers ----
 
-        private static int SignIn(string connectionString)
+        internal static int SignIn(string connectionString)
         {
             int companyId = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 999999);
             MainForm.ConnectionString = connectionString;
