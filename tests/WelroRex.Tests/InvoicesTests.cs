@@ -166,6 +166,9 @@ namespace WelroRex.Tests
             var stock = StockHelper.GetStockBalances(db.ConnectionString, companyId);
             Assert.Equal(2m, stock[(productA, warehouseId)]);
             Assert.Equal(1m, stock[(productB, warehouseId)]);
+            // bought into an empty stock, the products' average costs are their purchase prices
+            Assert.Equal(100m, db.Scalar("SELECT [AverageCost] FROM [Bravatix_Products] WHERE [ID] = " + productA));
+            Assert.Equal(50m, db.Scalar("SELECT [AverageCost] FROM [Bravatix_Products] WHERE [ID] = " + productB));
 
             // a cash payment of 275 to the supplier, spread over its open invoices, closes the invoice
             using (var slips = OpenList(new KasaFisListForm()))

@@ -258,7 +258,7 @@ namespace WelroRex.Services
             if (product == null) return;
 
             var balances = StockHelper.GetStockBalances(connectionString, companyId);
-            decimal currentStock = StockHelper.GetTotalStock(productId, balances);
+            decimal currentStock = StockHelper.GetTotalStock(productId, balances) - purchasedQty; // the balances already hold this purchase
             decimal currentAvgCost = product.AverageCost ?? 0;
 
             if (currentStock <= 0)
