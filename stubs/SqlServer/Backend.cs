@@ -193,7 +193,7 @@ public static partial class Backend
         switch (e.SqlState)
         {
             case "42P01": return new(208, $"Invalid object name '{Quoted(e.MessageText)}'.");
-            case "42703": return new(207, $"Invalid column name '{Quoted(e.MessageText).Split('.').Last()}'.");
+            case "42703": return new(207, $"Invalid column name '{Quoted(e.MessageText).Split('.').Last().Replace(" does not exist", "")}'.");
             case "23505":
                 return e.ConstraintName != null && (e.ConstraintName.StartsWith("ix_") || e.ConstraintName.StartsWith("ux_"))
                     ? new(2601, $"Cannot insert duplicate key row in object '{table}' with unique index '{e.ConstraintName}'. The duplicate key value is ({key}).", 14, false)

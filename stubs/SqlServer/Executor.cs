@@ -443,9 +443,39 @@ public sealed partial class Session
             case "sp_reset_connection":
                 Reset(false);
                 break;
+            case "sp_describe_first_result_set":
+                DescribeFirstResultSet(Text(0) ?? "", Text(1));
+                break;
             default:
                 throw new TSqlException(2812, $"Could not find stored procedure '{proc}'.");
         }
+    }
+
+    /// <summary>sp_describe_first_result_set @tsql, @params: a row per column of the batch's first SELECT (name and T-SQL
+    /// type as a query's result gets them here), found by running it without rows, its parameters NULL.</summary>
+    void DescribeFirstResultSet(string tsql, string parameters)
+    {
+        var script = (TSqlScript)new TSql160Parser(true).Parse(new StringReader(tsql), out var errors);
+        if (errors.Count > 0) throw new TSqlException(102, errors[0].Message) { Line = errors[0].Line };
+        var scope = new Scope { InProc = true };
+        foreach (var d in ParseParameters(parameters)) scope.Vars[d.name] = new Variable { Type = d.type };
+        var statements = script.Batches.SelectMany(b => b.Statements).ToList();
+        Hoist(statements, scope);
+        var select = statements.OfType<SelectStatement>().FirstOrDefault(s => s.Into == null);
+        var cols = new List<Column>();
+        try { if (select != null) cols = Query("SELECT * FROM (" + new Translator(this, scope).Select(select) + ") AS ss_describe LIMIT 0").cols; }
+        catch (PostgresException e) { throw ToTSql(e, select); }
+        var shape = new List<Column>
+        {
+            new("is_hidden", new SqlType(K.Bit)),
+            new("column_ordinal", new SqlType(K.Int)),
+            new("name", new SqlType(K.NVarChar, 128)),
+            new("system_type_name", new SqlType(K.NVarChar, 256)),
+        };
+        Flush();
+        _w.ColMetadata(shape);
+        for (int i = 0; i < cols.Count; i++) _w.Row(shape, new object[] { false, i + 1, cols[i].Name, cols[i].Type.ToString() });
+        Done(scope, Tds.CmdSelect, cols.Count);
     }
 
     /// <summary>sp_executesql's parameter list: N'@a int, @b nvarchar(10) OUTPUT'.</summary>

@@ -11,6 +11,7 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraReports.UI;
+using DevExpress.XtraTab;
 using WelroRex.Core.Entities;
 using WelroRex.Data;
 using WelroRex.Forms;
@@ -182,6 +183,28 @@ namespace WelroRex.Tests
                 Dialogs(messages, d => false, () => Click(list, "btnDelete"));
                 Pump(() => view.RowCount == before);
                 Assert.Equal(0, Convert.ToInt32(db.Scalar("SELECT COUNT(*) FROM [Bravatix_ReportDefinitions] WHERE [MenuKey] = N'FirmaListesi'")));
+            }
+        }
+
+        [Fact]
+        public void GenerateColumnsFillsTheColumnsTabFromTheQuerysResult()
+        {
+            using (var card = OpenReport(new ReportDefinitionProcessForm()))
+            {
+                var messages = new List<string>();
+                Field<XtraTabControl>(card, "tabControl").SelectedTabPage = Field<XtraTabPage>(card, "tabSql");
+                var generate = All(card).OfType<SimpleButton>().First(b => b.Text == LanguageManager.T("Report.Definition.GenerateColumns"));
+                Field<MemoEdit>(card, "memoSqlQuery").Text = "SELECT InvoiceNumber FRM Bravatix_Invoices";
+                Dialogs(messages, d => false, generate.PerformClick);
+                Assert.Contains("Incorrect syntax", messages.Single());
+
+                Field<MemoEdit>(card, "memoSqlQuery").Text = "SELECT i.InvoiceNumber, i.InvoiceDate, i.ID, SUM(d.Quantity * d.UnitPrice) AS Total " +
+                    "FROM Bravatix_Invoices i JOIN Bravatix_InvoiceDetails d ON d.InvoiceId = i.ID " +
+                    "WHERE i.InvoiceDate >= @StartDate AND i.CompanyId = @CompanyId GROUP BY i.InvoiceNumber, i.InvoiceDate, i.ID";
+                Dialogs(messages, d => false, generate.PerformClick);
+                var view = (GridView)Get<GridControl>(card, "gridColumns").MainView;
+                var rows = Enumerable.Range(0, view.RowCount).Select(h => string.Join(" ", new[] { "Field", "FormatString", "Alignment" }.Select(c => view.GetRowCellValue(h, c))));
+                Assert.Equal(new[] { "InvoiceNumber  ", "InvoiceDate dd.MM.yyyy ", "ID N0 Far", "Total N2 Far" }, rows.ToArray());
             }
         }
 
