@@ -757,7 +757,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Signs in to a company that stands in the company table (its settings row refers to it).</summary>
-        private int SignInToANewCompany()
+        internal int SignInToANewCompany()
         {
             int companyId;
             using (var ctx = new SuiteDbContext(db.ConnectionString))
