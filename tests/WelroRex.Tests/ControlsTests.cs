@@ -290,5 +290,46 @@ namespace WelroRex.Tests
             Assert.Equal(new[] { LanguageManager.T("Form.WarehouseSettings.SaveSuccess") }, messages);
             Assert.Equal(true, db.Scalar($"SELECT [LocationTrackingEnabled] FROM [Bravatix_CompanySettings] WHERE [CompanyId] = {companyId}"));
         }
+
+        [Fact]
+        public void SortOrderTypedIsStoredAsTypedAfterATabSwitchAndOnALocation()
+        {
+            int companyId = finance.SignIn();
+            int warehouseId = documents.AddWarehouse(companyId);
+            string key = "Sirali" + companyId;
+            var messages = new List<string>();
+            Action<SpinEdit, string> type = (spin, text) => spin.Controls.OfType<NumericUpDown>().Single().Controls.OfType<TextBox>().Single().Text = text;
+
+            // Rapor Tanımları › Yeni: Sıra typed, the SQL tab opened and the query typed there, then Kaydet
+            using (var list = OpenList(new WelroRex.Forms.Reports.ReportDefinitionListForm(), false))
+            {
+                Warehouse2Tests.Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WelroRex.Forms.Reports.ReportDefinitionProcessForm card)) return false;
+                    Field<TextEdit>(card, "txtName").Text = "Sıralı Rapor";
+                    Field<TextEdit>(card, "txtMenuKey").Text = key;
+                    type(Field<SpinEdit>(card, "spinSortOrder"), "6");
+                    Field<DevExpress.XtraTab.XtraTabControl>(card, "tabControl").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(card, "tabSql");
+                    Field<MemoEdit>(card, "memoSqlQuery").Text = "SELECT 1 AS Bir";
+                    Click(card, "btnSave");
+                    return true;
+                }, () => Click(list, "btnNew"));
+            }
+            Assert.Equal(6, db.Scalar($"SELECT [SortOrder] FROM [Bravatix_ReportDefinitions] WHERE [MenuKey] = N'{key}'"));
+
+            // Depo Lokasyonları › Yeni: Sıra typed, then Kaydet
+            using (var list = OpenList(new WarehouseLocationListForm(), false))
+            {
+                Warehouse2Tests.Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WarehouseLocationProcessForm card)) return false;
+                    Field<TextEdit>(card, "txtCode").Text = "K01";
+                    type(Field<SpinEdit>(card, "seSortOrder"), "2");
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+            }
+            Assert.Equal(2, db.Scalar($"SELECT [SortOrder] FROM [Bravatix_WarehouseLocations] WHERE [WarehouseId] = {warehouseId}"));
+        }
     }
 }
