@@ -331,5 +331,38 @@ namespace WelroRex.Tests
             }
             Assert.Equal(2, db.Scalar($"SELECT [SortOrder] FROM [Bravatix_WarehouseLocations] WHERE [WarehouseId] = {warehouseId}"));
         }
+
+        [Fact]
+        public void ProductCardsSmallButtonsShowTheirCaptions()
+        {
+            finance.SignIn();
+            using (var card = new ProductProcessForm())
+            {
+                card.Show();
+                Pump(() => card.IsHandleCreated);
+                var tabs = Field<DevExpress.XtraTab.XtraTabControl>(card, "xtraTabControl1");
+                foreach (var page in new[] { "xtraTabPageUnits", "xtraTabPageBarcodes" })
+                {
+                    tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(card, page);
+                    Application.DoEvents();
+                    var buttons = AllControls(tabs.SelectedTabPage).OfType<SimpleButton>().ToList();
+                    Assert.NotEmpty(buttons);
+                    foreach (var button in buttons)
+                    {
+                        // the button as drawn: the caption's dark pixels between its frame
+                        Assert.True(button.Visible && button.Text.Length > 0 && button.Height < 30, button.Name + " " + button.Size);
+                        using (var bitmap = new Bitmap(button.Width, button.Height))
+                        {
+                            button.DrawToBitmap(bitmap, new Rectangle(Point.Empty, button.Size));
+                            int dark = 0;
+                            for (int x = 4; x < button.Width - 4; x++)
+                                for (int y = 4; y < button.Height - 4; y++)
+                                    if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f) dark++;
+                            Assert.True(dark > 20, button.Name + " (" + button.Text + ") shows no caption");
+                        }
+                    }
+                }
+            }
+        }
     }
 }
