@@ -24,10 +24,11 @@ using static WelroRex.Tests.ProductsTests;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The editors and grid parts the screens are used through (issue 29), driven as a user drives them: a date typed
-    /// into the date editor's box or picked in its calendar, a lookup's button beside its box, a number editor's value in
-    /// sight, the product list's filter row, the print button of an invoice preview on a machine without a printer, the
-    /// list of backups to restore from.
+    /// The editors and grid parts the screens are used through (issues 29 and 33), driven as a user drives them: a date
+    /// typed into the date editor's box or picked in its calendar, a lookup's button beside its box, a number editor's
+    /// value in sight and a number typed into it, the product list's filter row, the print button of an invoice preview
+    /// on a machine without a printer, the list of backups to restore from, a dialog whose labels sit in fixed-height
+    /// layout items, the captions of small buttons.
     /// </summary>
     [Collection("CompanyDatabase")]
     public class ControlsTests
@@ -35,12 +36,14 @@ namespace WelroRex.Tests
         private readonly CompanyDatabase db;
         private readonly FinanceTests finance;
         private readonly DocumentsTests documents;
+        private readonly Warehouse2Tests warehouse;
 
         public ControlsTests(CompanyDatabase db)
         {
             this.db = db;
             finance = new FinanceTests(db);
             documents = new DocumentsTests(db);
+            warehouse = new Warehouse2Tests(db);
         }
 
         [Fact]
@@ -264,6 +267,102 @@ namespace WelroRex.Tests
             System.Data.SqlClient.SqlConnection.ClearAllPools();
             Assert.Equal(new object[] { "yedekte" }, Settings2Tests.Row(cs, "SELECT [SMTP] FROM [Bravatix_MailSettings]"));
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void WarehouseSettingsOpenAndSwitchLocationTrackingOn()
+        {
+            int companyId = warehouse.SignInToANewCompany();
+            var messages = new List<string>();
+            Warehouse2Tests.Dialogs(messages, dialog =>
+            {
+                if (!(dialog is WarehouseSettingsForm settings)) return false;
+                // the dialog's loop runs a while: its info label keeps the height of its 30-pixel layout item
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                Pump(() => watch.ElapsedMilliseconds > 1000);
+                var info = Field<LabelControl>(settings, "lblLocationInfo");
+                Assert.True(info.Visible && info.Bottom <= Field<ToggleSwitch>(settings, "togglePickingOrder").Top, info.Bounds + " runs into the next switch");
+                Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn = true;
+                Field<SimpleButton>(settings, "btnSave").PerformClick();
+                return true;
+            }, () => new WarehouseSettingsForm().ShowDialog());
+
+            Assert.Equal(new[] { LanguageManager.T("Form.WarehouseSettings.SaveSuccess") }, messages);
+            Assert.Equal(true, db.Scalar($"SELECT [LocationTrackingEnabled] FROM [Bravatix_CompanySettings] WHERE [CompanyId] = {companyId}"));
+        }
+
+        [Fact]
+        public void SortOrderTypedIsStoredAsTypedAfterATabSwitchAndOnALocation()
+        {
+            int companyId = finance.SignIn();
+            int warehouseId = documents.AddWarehouse(companyId);
+            string key = "Sirali" + companyId;
+            var messages = new List<string>();
+            Action<SpinEdit, string> type = (spin, text) => spin.Controls.OfType<NumericUpDown>().Single().Controls.OfType<TextBox>().Single().Text = text;
+
+            // Rapor Tanımları › Yeni: Sıra typed, the SQL tab opened and the query typed there, then Kaydet
+            using (var list = OpenList(new WelroRex.Forms.Reports.ReportDefinitionListForm(), false))
+            {
+                Warehouse2Tests.Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WelroRex.Forms.Reports.ReportDefinitionProcessForm card)) return false;
+                    Field<TextEdit>(card, "txtName").Text = "Sıralı Rapor";
+                    Field<TextEdit>(card, "txtMenuKey").Text = key;
+                    type(Field<SpinEdit>(card, "spinSortOrder"), "6");
+                    Field<DevExpress.XtraTab.XtraTabControl>(card, "tabControl").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(card, "tabSql");
+                    Field<MemoEdit>(card, "memoSqlQuery").Text = "SELECT 1 AS Bir";
+                    Click(card, "btnSave");
+                    return true;
+                }, () => Click(list, "btnNew"));
+            }
+            Assert.Equal(6, db.Scalar($"SELECT [SortOrder] FROM [Bravatix_ReportDefinitions] WHERE [MenuKey] = N'{key}'"));
+
+            // Depo Lokasyonları › Yeni: Sıra typed, then Kaydet
+            using (var list = OpenList(new WarehouseLocationListForm(), false))
+            {
+                Warehouse2Tests.Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is WarehouseLocationProcessForm card)) return false;
+                    Field<TextEdit>(card, "txtCode").Text = "K01";
+                    type(Field<SpinEdit>(card, "seSortOrder"), "2");
+                    Field<SimpleButton>(card, "btnSave").PerformClick();
+                    return true;
+                }, () => Click(list, "btnNew"));
+            }
+            Assert.Equal(2, db.Scalar($"SELECT [SortOrder] FROM [Bravatix_WarehouseLocations] WHERE [WarehouseId] = {warehouseId}"));
+        }
+
+        [Fact]
+        public void ProductCardsSmallButtonsShowTheirCaptions()
+        {
+            finance.SignIn();
+            using (var card = new ProductProcessForm())
+            {
+                card.Show();
+                Pump(() => card.IsHandleCreated);
+                var tabs = Field<DevExpress.XtraTab.XtraTabControl>(card, "xtraTabControl1");
+                foreach (var page in new[] { "xtraTabPageUnits", "xtraTabPageBarcodes" })
+                {
+                    tabs.SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(card, page);
+                    Application.DoEvents();
+                    var buttons = AllControls(tabs.SelectedTabPage).OfType<SimpleButton>().ToList();
+                    Assert.NotEmpty(buttons);
+                    foreach (var button in buttons)
+                    {
+                        // the button as drawn: the caption's dark pixels between its frame
+                        Assert.True(button.Visible && button.Text.Length > 0 && button.Height < 30, button.Name + " " + button.Size);
+                        using (var bitmap = new Bitmap(button.Width, button.Height))
+                        {
+                            button.DrawToBitmap(bitmap, new Rectangle(Point.Empty, button.Size));
+                            int dark = 0;
+                            for (int x = 4; x < button.Width - 4; x++)
+                                for (int y = 4; y < button.Height - 4; y++)
+                                    if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f) dark++;
+                            Assert.True(dark > 20, button.Name + " (" + button.Text + ") shows no caption");
+                        }
+                    }
+                }
+            }
         }
     }
 }
