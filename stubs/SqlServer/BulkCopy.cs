@@ -29,18 +29,21 @@ public sealed partial class Session
     /// such (SqlBulkCopy leaves them out unless told to keep identity values).</summary>
     void FmtOnly(SelectStatement s, Translator tr, Scope scope)
     {
-        var res = Query("SELECT * FROM (" + tr.Select(s) + ") AS ss_fmtonly LIMIT 0");
+        var cols = ColumnsOf(s, tr);
         if (s.QueryExpression is QuerySpecification { FromClause.TableReferences: [NamedTableReference table] })
         {
             var identity = Query("SELECT name FROM sys.columns WHERE is_identity AND object_id = dbo.object_id(" +
                                  Translator.Str(string.Join(".", table.SchemaObject.Identifiers.Select(i => "[" + i.Value + "]"))) + ")")
                 .rows.Select(r => (string)r[0]).ToHashSet(StringComparer.OrdinalIgnoreCase);
-            foreach (var c in res.cols) c.Identity = identity.Contains(c.Name);
+            foreach (var c in cols) c.Identity = identity.Contains(c.Name);
         }
         Flush();
-        _w.ColMetadata(res.cols);
+        _w.ColMetadata(cols);
         Done(scope, Tds.CmdSelect, 0);
     }
+
+    /// <summary>The columns of a SELECT's result (names and types), found by running it without rows.</summary>
+    List<Column> ColumnsOf(SelectStatement s, Translator tr) => Query("SELECT * FROM (" + tr.Select(s) + ") AS ss_fmtonly LIMIT 0").cols;
 
     /// <summary>sp_tablecollations_100 / _90 N'schema.table': each column's id, name and collation (NULL for columns
     /// that are not character data), in column order.</summary>

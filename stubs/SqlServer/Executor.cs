@@ -463,7 +463,7 @@ public sealed partial class Session
         Hoist(statements, scope);
         var select = statements.OfType<SelectStatement>().FirstOrDefault(s => s.Into == null);
         var cols = new List<Column>();
-        try { if (select != null) cols = Query("SELECT * FROM (" + new Translator(this, scope).Select(select) + ") AS ss_describe LIMIT 0").cols; }
+        try { if (select != null) cols = ColumnsOf(select, new Translator(this, scope)); }
         catch (PostgresException e) { throw ToTSql(e, select); }
         var shape = new List<Column>
         {
