@@ -266,9 +266,6 @@ namespace DevExpress.XtraEditors
 
         internal void RaiseInPlaceKeyDown(KeyEventArgs e) => OnKeyDown(e);
 
-        /// <summary>Takes what the user typed as the value (a number editor parses its text only when asked).</summary>
-        internal virtual void TakeTypedText() { }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing) properties.PropertiesChanged -= PropertiesChangedHandler;
@@ -289,8 +286,6 @@ namespace DevExpress.XtraEditors
 
     public partial class SpinEdit
     {
-        internal override void TakeTypedText() => _ = Spin.Value;
-
         public override void SelectAll() => Spin.Select(0, Spin.Text.Length);
     }
 
@@ -329,7 +324,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             t.CellValidating += (s, e) =>
             {
                 if (!(t.EditingControl is InPlaceEditorHost host) || host.Editor == null) return;
-                host.Editor.TakeTypedText();
                 if (host.Editor.IsModified && !host.Editor.DoValidate()) e.Cancel = true;
             };
             // the key that opened the editor (the table begins the edit, the character comes to the table)
