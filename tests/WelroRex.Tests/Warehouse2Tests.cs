@@ -456,11 +456,23 @@ namespace WelroRex.Tests
         [Fact]
         public void PickingOrderGoesFromDraftThroughPickingToCompletedWithAPickingSlip()
         {
-            int companyId = SignIn();
+            int companyId = SignInToANewCompany();
             int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            int shelf = AddLocation(companyId, main, "R" + companyId);
             var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
             var salam = AddProduct(companyId, "SL" + companyId, "Salam " + companyId);
             var messages = new List<string>();
+
+            // with location tracking on, 8 sucuk and 3 salam lie on the shelf
+            db.Scalar($"UPDATE [Bravatix_CompanySettings] SET [LocationTrackingEnabled] = 1 WHERE [CompanyId] = {companyId}");
+            MainForm.LoadCompanySettings();
+            new StockVoucherService(db.ConnectionString).SaveVoucher(
+                new StockVoucher { SlipType = StockVoucherType.UretimdenGiris, VoucherNo = "U" + companyId, VoucherDate = DateTime.Today, WarehouseId = main, CompanyId = companyId },
+                new List<StockVoucherLineDto>
+                {
+                    new StockVoucherLineDto { LineNo = 1, ProductId = sucuk.ID, Quantity = 8m, WarehouseLocationId = shelf },
+                    new StockVoucherLineDto { LineNo = 2, ProductId = salam.ID, Quantity = 3m, WarehouseLocationId = shelf }
+                }, true, null);
             using (var list = OpenList(new PickingOrderListForm()))
             {
                 var view = MainView(list);
@@ -473,6 +485,8 @@ namespace WelroRex.Tests
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     Assert.Equal(new[] { LanguageManager.T("Validation.SelectWarehouse") }, messages);
                     SelectWarehouse(Field<ComboBoxEdit>(order, "cmbDepo"), main);
+                    GridInput.Pick(grid, 0, "SourceLocationId", "R" + companyId);
+                    GridInput.Pick(grid, 1, "SourceLocationId", "R" + companyId);
                     Field<SimpleButton>(order, "btnKaydet").PerformClick();
                     return true;
                 }, () => Click(list, "btnNew"));
@@ -501,12 +515,13 @@ namespace WelroRex.Tests
 
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
-                var slip = ctx.stockVouchers.Single(v => v.CompanyId == companyId);
-                Assert.Equal(StockVoucherType.ToplamaCikis, slip.SlipType);
+                var slip = ctx.stockVouchers.Single(v => v.CompanyId == companyId && v.SlipType == StockVoucherType.ToplamaCikis);
                 Assert.Equal(main, slip.WarehouseId);
                 var lines = ctx.stockVoucherLines.Where(l => l.VoucherId == slip.ID).OrderBy(l => l.LineNo).ToList();
-                Assert.Equal(new[] { (sucuk.ID, 5m), (salam.ID, 1m) }, lines.Select(l => (l.ProductId, l.Quantity)));
+                Assert.Equal(new[] { (sucuk.ID, 5m, (int?)shelf), (salam.ID, 1m, (int?)shelf) }, lines.Select(l => (l.ProductId, l.Quantity, l.WarehouseLocationId)));
             }
+            // what was picked has left the shelf in the location stock report
+            Assert.Equal(new[] { $"SC{companyId}@R{companyId}=3", $"SL{companyId}@R{companyId}=2" }, LocationStockReportRows(companyId, messages));
         }
 
         [Fact]
@@ -634,17 +649,22 @@ namespace WelroRex.Tests
             }
             Assert.Equal(7m, Convert.ToDecimal(db.Scalar($"SELECT [Quantity] FROM [Bravatix_WarehouseLocationStocks] WHERE [ProductId] = {sucuk.ID} AND [WarehouseLocationId] = {shelf}")));
 
+            Assert.Equal(new[] { $"SC{companyId}@R{companyId}=7", $"SL{companyId}@R{companyId}=2" }, LocationStockReportRows(companyId, messages));
+        }
+
+        /// <summary>Depo Raporları › Lokasyon Stok Raporu run; its rows of the company's products as code@location=stock.</summary>
+        private static string[] LocationStockReportRows(int companyId, List<string> messages)
+        {
             using (var report = new WelroRex.Forms.Reports.LocationStockBalanceForm())
             {
                 report.Show();
                 Application.DoEvents();
                 Dialogs(messages, dialog => false, () => Invoke(report, "ExecuteReport"));
                 var view = (GridView)Field<GridControl>(report, "_gridControl").MainView;
-                var rows = Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Forms.Reports.LocationStockRow)view.GetRow(h))
+                return Enumerable.Range(0, view.RowCount).Select(h => (WelroRex.Forms.Reports.LocationStockRow)view.GetRow(h))
                     .Where(r => r.ProductCode.EndsWith(companyId.ToString()))
                     .Select(r => r.ProductCode + "@" + r.LocationPath + "=" + r.TotalStock.ToString("0"))
                     .OrderBy(x => x, StringComparer.Ordinal).ToArray();
-                Assert.Equal(new[] { $"SC{companyId}@R{companyId}=7", $"SL{companyId}@R{companyId}=2" }, rows);
             }
         }
 

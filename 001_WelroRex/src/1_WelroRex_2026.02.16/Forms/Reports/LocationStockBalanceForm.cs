@@ -135,7 +135,7 @@ namespace WelroRex.Forms.Reports
 ;WITH SlipLocationStock AS (
     SELECT l.ProductId, l.WarehouseLocationId,
            SUM(CASE WHEN v.SlipType IN (2,4) THEN l.Quantity
-                    WHEN v.SlipType IN (1,3) THEN -l.Quantity
+                    WHEN v.SlipType IN (1,3,6) THEN -l.Quantity
                     WHEN v.SlipType = 5 THEN -l.Quantity
                     ELSE 0 END) AS Qty
     FROM Bravatix_StockVoucherLines l
