@@ -323,8 +323,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             // a modified editor is validated (its Validating, with the editor as the sender) before its value is posted
             t.CellValidating += (s, e) =>
             {
-                if (!(t.EditingControl is InPlaceEditorHost host) || host.Editor == null) return;
-                if (host.Editor.IsModified && !host.Editor.DoValidate()) e.Cancel = true;
+                if (t.EditingControl is InPlaceEditorHost host && host.Editor != null && host.Editor.IsModified && !host.Editor.DoValidate()) e.Cancel = true;
             };
             // the key that opened the editor (the table begins the edit, the character comes to the table)
             t.KeyPress += (s, e) =>

@@ -27,8 +27,7 @@ namespace WelroRex.Tests
     /// The editors and grid parts the screens are used through (issues 29 and 33), driven as a user drives them: a date
     /// typed into the date editor's box or picked in its calendar, a lookup's button beside its box, a number editor's
     /// value in sight and a number typed into it, the product list's filter row, the print button of an invoice preview
-    /// on a machine without a printer, the list of backups to restore from, a dialog whose labels sit in fixed-height
-    /// layout items, the captions of small buttons.
+    /// on a machine without a printer, the list of backups to restore from, the captions of small buttons.
     /// </summary>
     [Collection("CompanyDatabase")]
     public class ControlsTests
@@ -36,14 +35,12 @@ namespace WelroRex.Tests
         private readonly CompanyDatabase db;
         private readonly FinanceTests finance;
         private readonly DocumentsTests documents;
-        private readonly Warehouse2Tests warehouse;
 
         public ControlsTests(CompanyDatabase db)
         {
             this.db = db;
             finance = new FinanceTests(db);
             documents = new DocumentsTests(db);
-            warehouse = new Warehouse2Tests(db);
         }
 
         [Fact]
@@ -267,28 +264,6 @@ namespace WelroRex.Tests
             System.Data.SqlClient.SqlConnection.ClearAllPools();
             Assert.Equal(new object[] { "yedekte" }, Settings2Tests.Row(cs, "SELECT [SMTP] FROM [Bravatix_MailSettings]"));
             Directory.Delete(folder, true);
-        }
-
-        [Fact]
-        public void WarehouseSettingsOpenAndSwitchLocationTrackingOn()
-        {
-            int companyId = warehouse.SignInToANewCompany();
-            var messages = new List<string>();
-            Warehouse2Tests.Dialogs(messages, dialog =>
-            {
-                if (!(dialog is WarehouseSettingsForm settings)) return false;
-                // the dialog's loop runs a while: its info label keeps the height of its 30-pixel layout item
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                Pump(() => watch.ElapsedMilliseconds > 1000);
-                var info = Field<LabelControl>(settings, "lblLocationInfo");
-                Assert.True(info.Visible && info.Bottom <= Field<ToggleSwitch>(settings, "togglePickingOrder").Top, info.Bounds + " runs into the next switch");
-                Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn = true;
-                Field<SimpleButton>(settings, "btnSave").PerformClick();
-                return true;
-            }, () => new WarehouseSettingsForm().ShowDialog());
-
-            Assert.Equal(new[] { LanguageManager.T("Form.WarehouseSettings.SaveSuccess") }, messages);
-            Assert.Equal(true, db.Scalar($"SELECT [LocationTrackingEnabled] FROM [Bravatix_CompanySettings] WHERE [CompanyId] = {companyId}"));
         }
 
         [Fact]

@@ -621,6 +621,11 @@ namespace WelroRex.Tests
             Dialogs(messages, dialog =>
             {
                 if (!(dialog is WarehouseSettingsForm settings)) return false;
+                // the dialog's loop runs a while: its info label keeps the height of its 30-pixel layout item
+                var watch = Stopwatch.StartNew();
+                Pump(() => watch.ElapsedMilliseconds > 1000);
+                var info = Field<LabelControl>(settings, "lblLocationInfo");
+                Assert.True(info.Visible && info.Bottom <= Field<ToggleSwitch>(settings, "togglePickingOrder").Top, info.Bounds + " runs into the next switch");
                 Assert.False(Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn);
                 Field<ToggleSwitch>(settings, "toggleLocationTracking").IsOn = true;
                 Field<SimpleButton>(settings, "btnSave").PerformClick();
@@ -777,7 +782,7 @@ namespace WelroRex.Tests
         }
 
         /// <summary>Signs in to a company that stands in the company table (its settings row refers to it).</summary>
-        internal int SignInToANewCompany()
+        private int SignInToANewCompany()
         {
             int companyId;
             using (var ctx = new SuiteDbContext(db.ConnectionString))
