@@ -232,8 +232,8 @@ namespace WelroRex.Services
                 using (var cmd = new SqlCommand(@"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity ELSE 0 END) AS Qty
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL AND i.WarehouseId IS NOT NULL
@@ -321,7 +321,7 @@ WHERE p.Status = 1 AND p.MinimumStock IS NOT NULL
 SELECT c.ID, c.ChequeNumber, c.DueDate, c.Amount, c.ChequeType
 FROM Bravatix_Cheques c
 WHERE c.Status = 0
-  AND c.DueDate BETWEEN GETDATE() AND DATEADD(DAY, @DaysBefore, GETDATE())
+  AND c.DueDate BETWEEN CAST(GETDATE() AS DATE) AND DATEADD(DAY, @DaysBefore, GETDATE())
   AND NOT EXISTS (
       SELECT 1 FROM Bravatix_Notifications n
       WHERE n.NotificationRuleId = @RuleId AND n.RelatedTable = 'Bravatix_Cheques' AND n.RelatedRecordId = c.ID
