@@ -131,6 +131,15 @@ namespace WelroRex.Forms.Reports
                 ? Convert.ToInt32(_filterLocation.EditValue) : (int?)null;
             bool onlyInStock = _filterOnlyInStock.Checked;
 
+            var scope = MainForm.ActiveDataScope;
+            string scopeFilter = "";
+            if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null)
+            {
+                scopeFilter = scope.AllowedWarehouseIds.Any()
+                    ? "      AND w.ID IN (" + string.Join(",", scope.AllowedWarehouseIds) + ")\n"
+                    : "      AND 1 = 0\n";
+            }
+
             string sql = @"
 ;WITH SlipLocationStock AS (
     SELECT l.ProductId, l.WarehouseLocationId,
@@ -174,7 +183,7 @@ INNER JOIN Bravatix_Warehouses w ON w.ID = wl.WarehouseId
 WHERE p.Status = 1 AND wl.IsDeleted = 0
       AND (@WarehouseId IS NULL OR w.ID = @WarehouseId)
       AND (@LocationId IS NULL OR wl.ID = @LocationId)
-" + (onlyInStock ? "      AND lb.TotalStock <> 0" : "") + @"
+" + scopeFilter + (onlyInStock ? "      AND lb.TotalStock <> 0" : "") + @"
 ORDER BY w.Name, wl.FullPath, p.Name";
 
             var rows = new List<LocationStockRow>();
