@@ -500,6 +500,10 @@ namespace WelroRex.Services
                                 .DefaultIfEmpty(0)
                                 .Sum() ?? 0;
 
+                            currentAllocated += context.ChangeTracker.Entries<InvoicePayment>()
+                                .Where(e => e.State == EntityState.Added && e.Entity.InvoiceId == model.InvoiceId)
+                                .Sum(e => (decimal?)e.Entity.AllocatedAmount) ?? 0;
+
                             decimal remaining = grandTotal - currentAllocated;
                             decimal allocAmount = Math.Min(model.Amount, remaining + 0.01m);
 
