@@ -24,6 +24,7 @@ namespace WelroRex
         private readonly TransferOrderService _service;
 
         private TransferOrderStatus _currentStatus = TransferOrderStatus.Draft;
+        private int _savedOrderId;
 
         // Header
         private LayoutControl layoutControl;
@@ -641,7 +642,7 @@ namespace WelroRex
         {
             var order = new TransferOrder
             {
-                ID = _orderId,
+                ID = _savedOrderId != 0 ? _savedOrderId : _orderId,
                 OrderNo = txtOrderNo.Text.Trim(),
                 OrderDate = Convert.ToDateTime(dateOrderDate.EditValue),
                 Description = txtAciklama.Text.Trim(),
@@ -663,7 +664,8 @@ namespace WelroRex
                 TargetLocationId = row.TargetLocationId
             }).ToList();
 
-            return _service.SaveOrder(order, lines);
+            _savedOrderId = _service.SaveOrder(order, lines);
+            return _savedOrderId;
         }
 
         public class TransferLineRow
