@@ -77,6 +77,7 @@ namespace WelroRex
                 if (string.IsNullOrEmpty(searchText))
                 {
                     gridView1.ActiveFilterString = "";
+                    gridView1.ApplyFindFilter(string.Empty);
                     return;
                 }
                 gridView1.ApplyFindFilter(searchText);
