@@ -31,6 +31,7 @@ namespace WelroRex.Forms
         private int _receiptId;
         private bool _isProcessing;
         private int? _selectedFirmId;
+        private bool _loadingDelivery;
         private readonly EmanetService _service;
         private BindingList<DeliveryLineRow> _lines = new BindingList<DeliveryLineRow>();
 
@@ -77,7 +78,9 @@ namespace WelroRex.Forms
 
                 if (_deliveryId > 0)
                 {
-                    LoadExistingDelivery();
+                    _loadingDelivery = true;
+                    try { LoadExistingDelivery(); }
+                    finally { _loadingDelivery = false; }
                 }
                 else
                 {
@@ -555,7 +558,8 @@ namespace WelroRex.Forms
 
                 if (firm != null)
                 {
-                    SetSelectedFirm(firm.ID, firm.Code, firm.Definition);
+                    if (firm.ID != _selectedFirmId)
+                        SetSelectedFirm(firm.ID, firm.Code, firm.Definition);
                 }
                 else
                 {
@@ -654,7 +658,7 @@ namespace WelroRex.Forms
 
         private void LookupKabulFis_EditValueChanged(object sender, EventArgs e)
         {
-            if (_deliveryId > 0) return; // Duzenleme modunda otomatik yukleme yapma
+            if (_loadingDelivery) return; // Duzenleme kaydi yuklenirken otomatik yukleme yapma
             LoadReceiptLines();
         }
 
@@ -787,6 +791,10 @@ namespace WelroRex.Forms
                     // Onceki teslim = bu teslimden cikararak hesapla
                     dlRow.AlreadyDelivered -= dl.DeliveredQty; // LoadReceiptLines'te zaten toplam yuklendi
                     dlRow.DeliverQty = dl.DeliveredQty;
+                }
+                else
+                {
+                    dlRow.DeliverQty = 0;
                 }
             }
 
