@@ -125,7 +125,7 @@ namespace WelroRex
             }
 
             string teklifTipi = teklifTipiValue?.ToString() ?? "Normal";
-            bool isManual = teklifTipi == "Manuel";
+            bool isManual = teklifTipi == Localization.LanguageManager.T("Form.Offer.TypeManual");
 
             var offerForm = isManual ? new OfferShowForm(offerID, true) : new OfferShowForm(offerID);
             offerForm.ShowDialog(this);
