@@ -178,6 +178,7 @@ namespace WelroRex.Forms.Update
 
             _updateService.DownloadProgressChanged += (pct) =>
             {
+                if (IsDisposed || !IsHandleCreated) return;
                 BeginInvoke(new Action(() =>
                 {
                     progressBar.EditValue = pct;
