@@ -15,6 +15,7 @@ namespace WelroRex.Forms
     {
         private int? _categoryId;
         private BindingList<ProductAttribute> _attributes;
+        private bool _saveFailed;
 
         public ProductAttributeManagementForm()
         {
@@ -159,6 +160,7 @@ namespace WelroRex.Forms
                 if (string.IsNullOrWhiteSpace(attr.Name)) { BravatixMessageBox.ShowWarning(LanguageManager.T("Form.ProductAttr.SaveFirst")); return; }
                 // Yeni ozellik henuz kayitli degil, once kaydet
                 SaveAll();
+                if (_saveFailed) return;
                 LoadData();
                 attr = _attributes.FirstOrDefault(a => a.Name == attr.Name && a.DataType == AttributeDataType.List);
                 if (attr == null || attr.ID == 0) return;
@@ -173,18 +175,21 @@ namespace WelroRex.Forms
         private void BtnSave_Click(object sender, EventArgs e)
         {
             SaveAll();
+            if (_saveFailed) return;
             LoadData();
         }
 
         private void BtnClose_Click(object sender, EventArgs e)
         {
             SaveAll();
+            if (_saveFailed) return;
             DialogResult = DialogResult.OK;
             Close();
         }
 
         private void SaveAll()
         {
+            _saveFailed = false;
             try
             {
                 using (var db = new SuiteDbContext(MainForm.ConnectionString))
@@ -214,6 +219,7 @@ namespace WelroRex.Forms
             }
             catch (Exception ex)
             {
+                _saveFailed = true;
                 BravatixMessageBox.ShowError(ex.Message);
             }
         }
