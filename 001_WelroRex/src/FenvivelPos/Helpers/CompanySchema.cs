@@ -346,6 +346,7 @@ BEGIN
 END
 
 -- ─── Kullanıcı-Şube ilişki tablosu ──────────────────────────────────────────
+DECLARE @ubCreated bit = 0;
 IF OBJECT_ID(N'[dbo].[Bravatix_UserBranches]', N'U') IS NULL
 BEGIN
     CREATE TABLE [dbo].[Bravatix_UserBranches](
@@ -355,6 +356,7 @@ BEGIN
         CONSTRAINT [FK_UserBranches_User]   FOREIGN KEY ([UserID])   REFERENCES [Bravatix_Users]([ID])    ON DELETE CASCADE,
         CONSTRAINT [FK_UserBranches_Branch] FOREIGN KEY ([BranchID]) REFERENCES [Bravatix_Branches]([ID]) ON DELETE CASCADE
     );
+    SET @ubCreated = 1;
 END
 
 -- ─── Mevcut tablolara BranchId sütunu ekle ──────────────────────────────────
@@ -396,23 +398,28 @@ IF NOT EXISTS (SELECT 1 FROM sys.indexes WHERE name = N'IX_Bravatix_AccountSlips
     CREATE INDEX [IX_Bravatix_AccountSlips_BranchId] ON [dbo].[Bravatix_AccountSlips]([BranchId]);
 
 -- ─── Varsayılan Merkez şubesi oluştur (her şirket için) ─────────────────────
+DECLARE @newBranches TABLE (CompanyId int);
+INSERT INTO @newBranches(CompanyId)
+SELECT c.ID FROM [dbo].[Bravatix_Companies] c
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Branches] b WHERE b.CompanyId = c.ID);
 INSERT INTO [dbo].[Bravatix_Branches]([CompanyId],[Code],[Name],[IsActive])
 SELECT c.ID, N'MERKEZ', N'Merkez Şube', 1
 FROM [dbo].[Bravatix_Companies] c
 WHERE NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Branches] b WHERE b.CompanyId = c.ID);
 
 -- ─── Sahipsiz depoları Merkez şubesine ata ──────────────────────────────────
-UPDATE w SET w.BranchId = b.ID
+EXEC(N'UPDATE w SET w.BranchId = b.ID
 FROM [dbo].[Bravatix_Warehouses] w
-JOIN [dbo].[Bravatix_Branches] b ON b.CompanyId = w.CompanyId AND b.Code = N'MERKEZ'
-WHERE w.BranchId IS NULL;
+JOIN [dbo].[Bravatix_Branches] b ON b.CompanyId = w.CompanyId AND b.Code = N''MERKEZ''
+WHERE w.BranchId IS NULL;');
 
--- ─── Tüm aktif kullanıcıları tüm şubelere ata (geriye uyumluluk) ───────────
+-- ─── Aktif kullanıcıları ilk kurulumda / yeni şubelere ata (geriye uyumluluk)
 INSERT INTO [dbo].[Bravatix_UserBranches]([UserID],[BranchID])
 SELECT u.ID, b.ID
 FROM [dbo].[Bravatix_Users] u
 CROSS JOIN [dbo].[Bravatix_Branches] b
 WHERE u.IsActive = 1
+  AND (@ubCreated = 1 OR b.CompanyId IN (SELECT CompanyId FROM @newBranches))
   AND NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_UserBranches] ub WHERE ub.UserID = u.ID AND ub.BranchID = b.ID);
 
 -- ─── Branches izinleri seed ─────────────────────────────────────────────────
