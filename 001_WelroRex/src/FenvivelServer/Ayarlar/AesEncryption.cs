@@ -14,7 +14,7 @@ namespace WelroRex
         public AesEncryption(string keyString)
         {
             // Anahtarı 32 byte olarak ayarla
-            key = Encoding.UTF8.GetBytes(keyString.PadRight(32).Substring(0, 32));
+            key = Encoding.UTF8.GetBytes(keyString.PadRight(32).Substring(0, 32)).Take(32).ToArray();
 
             // IV olarak anahtarın ilk 16 byte’ını kullan
             iv = new byte[16];
