@@ -97,6 +97,13 @@ namespace WelroRex
                     servers.Insert(0, ".");
                 }
 
+                if (IsDisposed || !IsHandleCreated)
+                {
+                    return;
+                }
+
+                try
+                {
                 BeginInvoke(new Action(() =>
                 {
                     string currentValue = cmbServer.Text;
@@ -127,6 +134,13 @@ namespace WelroRex
                     lblStatus.Text = string.Format(LanguageManager.T("Form.Settings.SqlServerFound"), servers.Count);
                     lblStatus.ForeColor = System.Drawing.Color.Green;
                 }));
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+                catch (InvalidOperationException)
+                {
+                }
             });
         }
 
