@@ -268,6 +268,7 @@ namespace WelroRex.Forms.Marketplace
                 if (variants.Any())
                 {
                     lueVariant.Properties.DataSource = variants;
+                    lueVariant.EditValue = null;
                     lueVariant.Properties.DisplayMember = "ValueCombination";
                     lueVariant.Properties.ValueMember = "ID";
 
