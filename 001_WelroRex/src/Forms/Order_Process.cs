@@ -73,6 +73,10 @@ namespace WelroRex.Forms
                 {
                     _spnExchangeRate.EditValue = rate.Value;
                 }
+                else
+                {
+                    _spnExchangeRate.EditValue = null;
+                }
             }
         }
         private void ConfigureDetailGrid()
@@ -429,7 +433,7 @@ namespace WelroRex.Forms
                 var adjRow = view.GetRow(e.RowHandle) as OrderDetail;
                 if (adjRow != null && IsAdjustment(adjRow.ItemType))
                 {
-                    var orderTotal = GetAdjustmentBaseAmount(e.RowHandle);
+                    var orderTotal = GetAdjustmentBaseAmount(view.GetDataSourceRowIndex(e.RowHandle));
                     if (orderTotal != 0)
                     {
                         _isSyncingAdjustment = true;
