@@ -18,6 +18,7 @@ namespace WelroRex.Forms
     {
         private int _attributeId;
         private BindingList<ProductAttributeOption> _options;
+        private bool _saved;
 
         private IContainer components;
         private Panel panelTop;
@@ -95,6 +96,7 @@ namespace WelroRex.Forms
         private void BtnSave_Click(object sender, EventArgs e)
         {
             Save();
+            if (!_saved) return;
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.Close();
         }
@@ -141,6 +143,7 @@ namespace WelroRex.Forms
                     }
 
                     ctx.SaveChanges();
+                    _saved = true;
                 }
             }
             catch (Exception ex)
