@@ -160,6 +160,16 @@ namespace WelroRex
             return selectedStatuses;
         }
 
+        private bool MatchesSelectedCategories(string grupName, List<string> selectedCategories)
+        {
+            if (string.IsNullOrEmpty(grupName))
+            {
+                return false;
+            }
+
+            return grupName.Split(new[] { ", " }, StringSplitOptions.None).Any(selectedCategories.Contains);
+        }
+
         private void ConfigureDialogAppearance()
         {
             if (IsDialogMode)
@@ -324,7 +334,7 @@ namespace WelroRex
                     {
                         ProductListModel selectedProduct = (ProductListModel)gridView1.GetRow(rowHandle);
                         
-                        if (selectedCategories.Contains(selectedProduct.GrupName) && selectedProduct.Price > 0)
+                        if (MatchesSelectedCategories(selectedProduct.GrupName, selectedCategories) && selectedProduct.Price > 0)
                         {
                             if (isPercentage)
                             {
@@ -369,7 +379,7 @@ namespace WelroRex
                     {
                         ProductListModel selectedProduct = (ProductListModel)gridView1.GetRow(rowHandle);
                         
-                        if (selectedCategories.Contains(selectedProduct.GrupName) && selectedProduct.Price > 0)
+                        if (MatchesSelectedCategories(selectedProduct.GrupName, selectedCategories) && selectedProduct.Price > 0)
                         {
                             if (isPercentage)
                             {
@@ -434,7 +444,7 @@ namespace WelroRex
                             .Where(x => x.OfferID == offer.ID)
                             .ToList();
                         
-                        context.offersDetails.RemoveRange(existingDetails);
+                        context.offersDetails.RemoveRange(existingDetails.Where(d => products.Any(p => p.ID == d.ProductID)).ToList());
                         context.SaveChanges();
 
                         foreach (var item in products)
@@ -704,7 +714,7 @@ namespace WelroRex
                     }
                     else
                     {
-                        price = null;
+                        price = selected.Product.Price;
                     }
                 }
 
