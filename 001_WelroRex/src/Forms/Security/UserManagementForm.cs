@@ -485,6 +485,7 @@ namespace WelroRex.Forms.Security
             clbUserRoles.Items.Clear();
             foreach (var r in _allRoles)
                 clbUserRoles.Items.Add(r, r.Name, CheckState.Unchecked, true);
+            if (_selectedUserId > 0) LoadUserRoles(_selectedUserId);
 
             lbRoles.Items.Clear();
             foreach (var r in _allRoles)
@@ -595,11 +596,12 @@ namespace WelroRex.Forms.Security
             {
                 using var cn  = new SqlConnection(MainForm.ConnectionString);
                 cn.Open();
-                const string sql = "UPDATE Bravatix_Users SET FullName=@fn, IsActive=@a, UpdateDate=GETDATE() WHERE ID=@id";
+                const string sql = "UPDATE Bravatix_Users SET FullName=@fn, IsActive=@a, Password=COALESCE(@p, Password), UpdateDate=GETDATE() WHERE ID=@id";
                 using var cmd = new SqlCommand(sql, cn);
                 cmd.Parameters.AddWithValue("@fn", (object?)dlg.ResultFullName ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("@a",  dlg.ResultIsActive);
                 cmd.Parameters.AddWithValue("@id", _selectedUserId);
+                cmd.Parameters.AddWithValue("@p",  string.IsNullOrEmpty(dlg.ResultPassword) ? DBNull.Value : (object)PasswordHelper.HashPassword(dlg.ResultPassword));
                 cmd.ExecuteNonQuery();
                 LoadUsers();
                 BravatixMessageBox.ShowInfo(LanguageManager.T("Form.UserManagement.UserUpdated"));
