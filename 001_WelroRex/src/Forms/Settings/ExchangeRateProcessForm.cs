@@ -228,6 +228,26 @@ namespace WelroRex.Forms.Settings
                 return false;
             }
 
+            if (_editId.HasValue)
+            {
+                using (var context = new SuiteDbContext(MainForm.ConnectionString))
+                {
+                    var existing = context.currencyExchangeRates.Find(_editId.Value);
+                    if (existing != null)
+                    {
+                        existing.SourceCurrencyId = source.Id;
+                        existing.TargetCurrencyId = target.Id;
+                        existing.Rate = rate;
+                        existing.RateDate = rateDate.Value;
+                        existing.RateType = ExchangeRateType.Manual;
+                        existing.UpdateDate = DateTime.Now;
+                        existing.UpdatedBy = SuiteDbContext.GetActiveUserLogin?.Invoke();
+                        context.SaveChanges();
+                        return true;
+                    }
+                }
+            }
+
             _currencyService.SaveRate(
                 source.Id, target.Id, rateDate.Value, rate,
                 ExchangeRateType.Manual, MainForm.ActiveCompanyId,
