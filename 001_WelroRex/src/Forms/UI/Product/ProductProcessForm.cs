@@ -446,7 +446,17 @@ namespace WelroRex
             lookUpEditCategory.EditValueChanged += (s, e) =>
             {
                 if (productAttributes != null)
+                {
+                    gridViewAttributes.PostEditor();
+                    var enteredValues = productAttributes.ToDictionary(a => a.AttributeId, a => a.Value);
                     LoadAttributesForCategory();
+                    foreach (var attr in productAttributes)
+                    {
+                        if (enteredValues.ContainsKey(attr.AttributeId))
+                            attr.Value = enteredValues[attr.AttributeId];
+                    }
+                    gridViewAttributes.RefreshData();
+                }
             };
         }
 

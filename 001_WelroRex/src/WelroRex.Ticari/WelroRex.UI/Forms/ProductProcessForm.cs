@@ -188,7 +188,7 @@ namespace WelroRex
                     dbCtx.SaveChanges();
 
                     var savedGroups = dbCtx.productVariantGroups
-                        .Where(g => g.ProductId == ID).ToList();
+                        .Where(g => g.ProductId == ID && g.IsActive).ToList();
                     var savedGroupIds = savedGroups.Select(g => g.ID).ToList();
                     var allDbValues   = dbCtx.productVariantGroupValues
                         .Where(v => savedGroupIds.Contains(v.GroupId)).ToList();
@@ -203,7 +203,7 @@ namespace WelroRex
                             .Select(v => v.Trim()).Where(v => !string.IsNullOrEmpty(v)).Distinct().ToList();
 
                         var existingVals = allDbValues.Where(v => v.GroupId == savedGroup.ID).ToList();
-                        var removedVals  = existingVals.Where(ev => !newVals.Contains(ev.Value)).ToList();
+                        var removedVals  = existingVals.Where(ev => ev.IsActive && !newVals.Contains(ev.Value)).ToList();
 
                         if (removedVals.Count > 0)
                         {
