@@ -545,7 +545,7 @@ namespace WelroRex.Forms.Dashboard
                 }
 
                 // ── En cok satilan urunler — fatura ID'leri cekilir, kalemler ayri sorguda toplanir
-                var salesInvoices = ctx.invoices
+                var salesInvoices = invoiceListQuery
                     .Where(x => salesTypes.Contains(x.InvoiceType)
                         && x.InvoiceDate >= monthStart && x.InvoiceDate < tomorrow)
                     .Select(x => new { x.ID, x.ExchangeRate })
@@ -612,7 +612,8 @@ namespace WelroRex.Forms.Dashboard
                 var chequeCutoff = today.AddDays(28);
                 var chequeQuery = ctx.cheques
                     .Where(x => x.DueDate >= today && x.DueDate < chequeCutoff
-                        && x.Status == 0);
+                        && x.Status == 0
+                        && (!companyId.HasValue || x.CompanyId == companyId.Value));
 
                 if (scope != null && !scope.HasFullAccess
                     && scope.AllowedBranchIds.Count > 0)
@@ -652,7 +653,8 @@ namespace WelroRex.Forms.Dashboard
                 // Kasa hareketleri
                 var rawCashMovements = ctx.cashBoxMovements
                     .Join(ctx.cashBoxes, km => km.KasaId, k => k.ID, (km, k) => new { km, k })
-                    .Where(x => x.km.MovementDate >= today && x.km.MovementDate < tomorrow)
+                    .Where(x => x.km.MovementDate >= today && x.km.MovementDate < tomorrow
+                        && (!companyId.HasValue || x.k.CompanyId == companyId.Value))
                     .Select(x => new
                     {
                         x.km.MovementType,
