@@ -181,16 +181,19 @@ ELSE
 
         private static void SeedKdvReport(SqlConnection conn)
         {
-            // PurchaseBase/Vat: tip 11 eklenir, tip 12 düşülür. SalesBase/Vat: tip 1,2.
+            // PurchaseBase/Vat: tip 11 eklenir, tip 12 düşülür. SalesBase/Vat: tip 1 eklenir, tip 2 düşülür.
             string sqlQuery = @"
 SELECT d.VatRate,
        SUM(CASE WHEN i.InvoiceType IN (11) THEN d.Quantity * d.UnitPrice ELSE 0 END)
        - SUM(CASE WHEN i.InvoiceType IN (12) THEN d.Quantity * d.UnitPrice ELSE 0 END) AS PurchaseBase,
        SUM(CASE WHEN i.InvoiceType IN (11) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
        - SUM(CASE WHEN i.InvoiceType IN (12) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END) AS PurchaseVAT,
-       SUM(CASE WHEN i.InvoiceType IN (1,2) THEN d.Quantity * d.UnitPrice ELSE 0 END) AS SalesBase,
-       SUM(CASE WHEN i.InvoiceType IN (1,2) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END) AS SalesVAT,
-       SUM(CASE WHEN i.InvoiceType IN (1,2) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
+       SUM(CASE WHEN i.InvoiceType IN (1) THEN d.Quantity * d.UnitPrice ELSE 0 END)
+       - SUM(CASE WHEN i.InvoiceType IN (2) THEN d.Quantity * d.UnitPrice ELSE 0 END) AS SalesBase,
+       SUM(CASE WHEN i.InvoiceType IN (1) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
+       - SUM(CASE WHEN i.InvoiceType IN (2) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END) AS SalesVAT,
+       SUM(CASE WHEN i.InvoiceType IN (1) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
+       - SUM(CASE WHEN i.InvoiceType IN (2) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
        - (SUM(CASE WHEN i.InvoiceType IN (11) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)
           - SUM(CASE WHEN i.InvoiceType IN (12) THEN d.Quantity * d.UnitPrice * d.VatRate / 100.0 ELSE 0 END)) AS NetVAT
 FROM Bravatix_InvoiceDetails d
@@ -221,8 +224,8 @@ WHERE d.ItemType IN (1,2) AND 1=1";
             string sqlQuery = @"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId, i.WarehouseId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity ELSE 0 END) AS Qty
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL AND i.WarehouseId IS NOT NULL
