@@ -230,7 +230,12 @@ FROM Bravatix_InvoiceDetails d
 JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
 JOIN Bravatix_TaxRules r ON d.TaxRuleId = r.ID
 JOIN Bravatix_TaxZones z ON r.TaxZoneId = z.ID
-LEFT JOIN Bravatix_TaxZoneCountries tzc ON tzc.TaxZoneId = z.ID
+OUTER APPLY (
+    SELECT TOP 1 a.CountryCode FROM Bravatix_FirmAddresses a
+    WHERE a.FirmId = i.FirmId AND a.Status = 1
+    ORDER BY CASE WHEN a.AddressType = 1 THEN 0 ELSE 1 END, a.IsDefault DESC
+) fa
+LEFT JOIN Bravatix_TaxZoneCountries tzc ON tzc.TaxZoneId = z.ID AND tzc.CountryCode = fa.CountryCode
 JOIN Bravatix_TaxClasses tc ON r.TaxClassId = tc.ID
 JOIN Bravatix_CustomerTaxCategories cat ON r.CustomerTaxCategoryId = cat.ID
 WHERE d.TaxRuleId IS NOT NULL
