@@ -7,6 +7,7 @@ using WelroRex.Forms.Base;
 using WelroRex.Localization;
 using WelroRex.Security;
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -78,9 +79,24 @@ namespace WelroRex
         {
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
             {
-                var parents = context.categories
-                    .Where(c => c.CompanyId == MainForm.ActiveCompanyId && c.ID != RecordId)
+                var allCategories = context.categories
+                    .Where(c => c.CompanyId == MainForm.ActiveCompanyId)
                     .OrderBy(c => c.Name)
+                    .Select(c => new { c.ID, c.Name, c.ParentId })
+                    .ToList();
+                var excluded = new HashSet<int>();
+                if (RecordId > 0)
+                    excluded.Add(RecordId);
+                bool addedAny = excluded.Count > 0;
+                while (addedAny)
+                {
+                    addedAny = false;
+                    foreach (var c in allCategories)
+                        if (c.ParentId.HasValue && excluded.Contains(c.ParentId.Value) && excluded.Add(c.ID))
+                            addedAny = true;
+                }
+                var parents = allCategories
+                    .Where(c => !excluded.Contains(c.ID))
                     .Select(c => new { c.ID, c.Name })
                     .ToList();
                 lookUpParent.Properties.DataSource = parents;
