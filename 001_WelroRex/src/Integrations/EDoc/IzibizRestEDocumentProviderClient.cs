@@ -262,6 +262,8 @@ namespace WelroRex.Integrations.EDoc
         {
             string path = "users/check?vkn=" + Uri.EscapeDataString(vkn ?? "") + "&documentType=" + Uri.EscapeDataString(documentType ?? "");
             var reply = await SendJsonAsync(HttpMethod.Get, path, null, cancellationToken).ConfigureAwait(false);
+            if (!reply.IsSuccess)
+                throw new InvalidOperationException(reply.ErrorMessage);
             var aliases = reply.IsSuccess ? ReadAliases(reply.Json, documentType) : new List<ProviderAliasRecord>();
             return new ProviderCheckUserResult
             {
