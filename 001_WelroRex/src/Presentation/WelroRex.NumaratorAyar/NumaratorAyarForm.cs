@@ -557,6 +557,11 @@ BEGIN
         ALTER TABLE [dbo].[Bravatix_DocumentNumberRules] ADD [FirmId] [int] NULL;
     END
 
+    IF COL_LENGTH('dbo.Bravatix_DocumentNumberRules', 'CompanyId') IS NULL
+    BEGIN
+        ALTER TABLE [dbo].[Bravatix_DocumentNumberRules] ADD [CompanyId] [int] NULL;
+    END
+
     IF NOT EXISTS (SELECT 1 FROM sys.indexes WHERE name = N'IX_Bravatix_DocumentNumberRules_DocumentKey_FirmId_ScopeKey' AND object_id = OBJECT_ID(N'[dbo].[Bravatix_DocumentNumberRules]'))
     BEGIN
         CREATE INDEX [IX_Bravatix_DocumentNumberRules_DocumentKey_FirmId_ScopeKey]
