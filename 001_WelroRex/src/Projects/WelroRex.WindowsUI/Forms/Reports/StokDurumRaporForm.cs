@@ -112,16 +112,18 @@ namespace WelroRex.Forms.Reports
             // SQL'deki WarehouseId filtreleri: InvoiceStock (i.), SlipStock (v.), SlipStock target (v.TargetWarehouseId)
             string invoiceFilter = "";
             string slipFilter = "";
+            string warehouseScopeFilter = "";
             if (warehouseId.HasValue)
             {
                 invoiceFilter = " AND i.WarehouseId = @WarehouseId";
                 slipFilter = " AND v.WarehouseId = @WarehouseId";
             }
-            else if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null && scope.AllowedWarehouseIds.Any())
+            else if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null)
             {
-                var ids = string.Join(",", scope.AllowedWarehouseIds);
+                var ids = scope.AllowedWarehouseIds.Any() ? string.Join(",", scope.AllowedWarehouseIds) : "NULL";
                 invoiceFilter = $" AND i.WarehouseId IN ({ids})";
                 slipFilter = $" AND v.WarehouseId IN ({ids})";
+                warehouseScopeFilter = $" AND w.ID IN ({ids})";
             }
 
             string categoryJoin = categoryId.HasValue
@@ -134,8 +136,8 @@ namespace WelroRex.Forms.Reports
                 sql = $@"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId, d.VariantId, i.WarehouseId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity
                     ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
@@ -202,8 +204,8 @@ ORDER BY p.Name, pv.Code, w.Name";
                 sql = $@"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId, i.WarehouseId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity
                     ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
@@ -264,7 +266,7 @@ FROM Bravatix_Products p
 CROSS JOIN Bravatix_Warehouses w
 LEFT JOIN AllStock s ON s.ProductId = p.ID AND s.WarehouseId = w.ID
 LEFT JOIN ConsignmentBalance cb ON cb.ProductId = p.ID
-WHERE p.Status = 1 AND w.IsActive = 1{categoryJoin}
+WHERE p.Status = 1 AND w.IsActive = 1{categoryJoin}{warehouseScopeFilter}
       {(warehouseId.HasValue ? "AND w.ID = @WarehouseId" : "")}
       {(onlyInStock ? "AND ISNULL(s.TotalStock, 0) <> 0" : "")}
 ORDER BY p.Name, w.Name";
