@@ -122,7 +122,7 @@ namespace WelroRex.Forms.Reports
                 ? (int?)null : Convert.ToInt32(_filterWarehouse.EditValue);
 
             // Önceki dönem aralığı (seçilen dönemin hemen öncesi).
-            var periodDays = (endDate - startDate).TotalDays;
+            var periodDays = (endDate - startDate).Days;
             var prevStart = startDate.AddDays(-periodDays - 1).Date;
             var prevEnd = startDate.AddSeconds(-1);
 
@@ -135,7 +135,8 @@ namespace WelroRex.Forms.Reports
                 if (compare && data.Count > 0)
                 {
                     var prevData = QuerySalesData(context, prevStart, prevEnd, warehouseId, groupByIndex, currencyId)
-                        .ToDictionary(x => x.GroupKey1 + "|" + x.GroupKey2, x => x);
+                        .GroupBy(x => x.GroupKey1 + "|" + x.GroupKey2)
+                        .ToDictionary(g => g.Key, g => new SalesRow { GrandTotal = g.Sum(x => x.GrandTotal) });
                     foreach (var row in data)
                     {
                         var key = row.GroupKey1 + "|" + row.GroupKey2;
@@ -188,8 +189,7 @@ namespace WelroRex.Forms.Reports
             //    faturaları görmemeli.
             var scopeForData = MainForm.ActiveDataScope;
             if (scopeForData != null && !scopeForData.HasFullAccess
-                && scopeForData.AllowedWarehouseIds != null
-                && scopeForData.AllowedWarehouseIds.Any())
+                && scopeForData.AllowedWarehouseIds != null)
             {
                 var allowedIds = scopeForData.AllowedWarehouseIds;
                 invQuery = invQuery.Where(inv => inv.WarehouseId != null && allowedIds.Contains(inv.WarehouseId.Value));
@@ -268,6 +268,7 @@ namespace WelroRex.Forms.Reports
                 {
                     inv.InvoiceDate,
                     inv.FirmId,
+                    d.InvoiceId,
                     d.ProductId,
                     d.ServiceId,
                     d.ItemType,
@@ -288,7 +289,7 @@ namespace WelroRex.Forms.Reports
                     {
                         GroupKey1 = g.Key.Year.ToString(),
                         GroupKey2 = g.Key.Month.ToString("D2"),
-                        InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                        InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                         TotalQuantity = g.Sum(x => x.Quantity),
                         TotalAmount = g.Sum(x => x.LineTotal),
                         VatAmount = g.Sum(x => x.VatAmount),
@@ -308,7 +309,7 @@ namespace WelroRex.Forms.Reports
                         {
                             GroupKey1 = firm?.Code ?? "-",
                             GroupKey2 = firm?.Definition ?? "-",
-                            InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                            InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                             TotalQuantity = g.Sum(x => x.Quantity),
                             TotalAmount = g.Sum(x => x.LineTotal),
                             VatAmount = g.Sum(x => x.VatAmount),
@@ -340,7 +341,7 @@ namespace WelroRex.Forms.Reports
                     {
                         GroupKey1 = code,
                         GroupKey2 = name,
-                        InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                        InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                         TotalQuantity = g.Sum(x => x.Quantity),
                         TotalAmount = g.Sum(x => x.LineTotal),
                         VatAmount = g.Sum(x => x.VatAmount),
