@@ -133,14 +133,14 @@ namespace WelroRex.Forms.Reports
                     invoicesQuery = invoicesQuery.Where(inv => inv.Currency == selectedCurrencyId.Value);
 
                 var scope = MainForm.ActiveDataScope;
-                if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null && scope.AllowedWarehouseIds.Any())
+                if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null)
                 {
                     var allowedIds = scope.AllowedWarehouseIds;
                     invoicesQuery = invoicesQuery.Where(inv => inv.WarehouseId != null && allowedIds.Contains((int)inv.WarehouseId));
                 }
 
                 // Firma para birimi bazlı toplama icin para birimi dönüşüm bilgileri
-                var convertToBase = !selectedCurrencyId.HasValue;
+                var convertToBase = true;
                 var currencyLookup = convertToBase
                     ? context.fixedDefinitions
                         .Where(fd => fd.Type == 3 && fd.IsActive && !fd.IsDeleted)
