@@ -39,6 +39,7 @@ namespace WelroRex.Services
                 throw new InvalidOperationException(errors);
 
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 PickingOrder entity;
 
@@ -100,6 +101,7 @@ namespace WelroRex.Services
                 }
 
                 ctx.SaveChanges();
+                tx.Commit();
                 return entity.ID;
             }
         }
@@ -152,6 +154,7 @@ namespace WelroRex.Services
         public int CompleteOrder(int orderId, string completedBy)
         {
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 var order = ctx.pickingOrders
                     .Include(o => o.Lines)
@@ -212,6 +215,7 @@ namespace WelroRex.Services
                 order.UpdatedBy = completedBy;
 
                 ctx.SaveChanges();
+                tx.Commit();
                 return voucher.ID;
             }
         }
@@ -290,7 +294,7 @@ namespace WelroRex.Services
                         CompanyId = order.CompanyId,
                         ScopeKey = "GLOBAL",
                         DocumentDate = DateTime.Today,
-                        ResetPolicy = DocumentNumberResetPolicy.Daily,
+                        ResetPolicy = DocumentNumberResetPolicy.Yearly,
                         DefaultTemplate = "TP-{YYYY}-{SEQ:5}",
                         StartNumber = 1,
                         Step = 1
