@@ -41,6 +41,7 @@ namespace WelroRex.Services
                 throw new InvalidOperationException(errors);
 
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 PutAwayOrder entity;
 
@@ -100,6 +101,7 @@ namespace WelroRex.Services
                 }
 
                 ctx.SaveChanges();
+                tx.Commit();
                 return entity.ID;
             }
         }
