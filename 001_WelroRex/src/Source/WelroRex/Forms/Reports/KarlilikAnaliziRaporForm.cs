@@ -182,14 +182,14 @@ namespace WelroRex.Forms.Reports
 
             // Veri kapsamı: izinli depolar dışındaki faturaları dışarıda bırak.
             var scope = MainForm.ActiveDataScope;
-            if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null && scope.AllowedWarehouseIds.Any())
+            if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null)
             {
                 var allowedIds = scope.AllowedWarehouseIds;
                 invoiceQuery = invoiceQuery.Where(inv => inv.WarehouseId != null && allowedIds.Contains(inv.WarehouseId.Value));
             }
 
-            // 2. Hedef para birimi: ortak currency filtresi seçilmediyse şirket para birimine çevir.
-            bool convertToBase = !selectedCurrencyId.HasValue;
+            // 2. Hedef para birimi: tutarlar her zaman şirket para birimine çevrilir.
+            bool convertToBase = true;
             var company = context.companies.Find(MainForm.ActiveCompanyId);
             string baseCurrencyCode = company?.CurrencyCode ?? "TRY";
             var currencyLookup = convertToBase
