@@ -169,6 +169,24 @@ namespace WelroRex
             Controls.Add(bottomPanel);
 
             _previewGrid.BringToFront();
+
+            _spinKoridorCount.EditValueChanged += (s, e) => _btnSave.Enabled = false;
+            _spinRafCount.EditValueChanged += (s, e) => _btnSave.Enabled = false;
+            _spinBolmeCount.EditValueChanged += (s, e) => _btnSave.Enabled = false;
+            _spinHucreCount.EditValueChanged += (s, e) => _btnSave.Enabled = false;
+            _cmbKoridorPattern.SelectedIndexChanged += (s, e) => _btnSave.Enabled = false;
+        }
+
+        private static string AlphaCode(int n)
+        {
+            string s = "";
+            while (n > 0)
+            {
+                n--;
+                s = (char)('A' + n % 26) + s;
+                n /= 26;
+            }
+            return s;
         }
 
         private void BtnGenerate_Click(object sender, EventArgs e)
@@ -193,7 +211,7 @@ namespace WelroRex
 
             for (int k = 1; k <= koridorCount; k++)  
             {
-                string koridorCode = useAlpha ? ((char)('A' + k - 1)).ToString() : k.ToString("D2");
+                string koridorCode = useAlpha ? AlphaCode(k) : k.ToString("D2");
 
                 if (rafCount == 0)
                 {
@@ -298,7 +316,7 @@ namespace WelroRex
                 // Önce koridorları oluştur
                 for (int k = 1; k <= koridorCount; k++)
                 {
-                    string koridorCode = useAlpha ? ((char)('A' + k - 1)).ToString() : k.ToString("D2");
+                    string koridorCode = useAlpha ? AlphaCode(k) : k.ToString("D2");
                     var koridor = new WarehouseLocation
                     {
                         WarehouseId = _warehouseId,
