@@ -301,7 +301,10 @@ namespace WelroRex.Forms.Accounting
             else if (e.KeyCode == Keys.Return || e.KeyCode == Keys.F2)
                 OnEditAccount();
             else if (e.KeyCode == Keys.Delete)
-                OnDeleteAccount();
+            {
+                if (MainForm.ActiveProfile?.HasPermission(AppPermission.ChartOfAccounts, PermissionAction.Delete) != false)
+                    OnDeleteAccount();
+            }
             else if (e.KeyCode == Keys.Escape)
                 Close();
         }
