@@ -874,6 +874,7 @@ namespace WelroRex.Forms
                 }
                 else
                 {
+                    _selectedFirmId = null;
                     OpenFirmSelectDialog();
                 }
             }
@@ -902,6 +903,11 @@ namespace WelroRex.Forms
 
         private void SetSelectedFirm(int firmId, string code, string name)
         {
+            if (_selectedFirmId != firmId)
+            {
+                _invoiceId = null;
+                btnEditFatura.Text = string.Empty;
+            }
             _selectedFirmId = firmId;
             btnEditFirmaKod.Text = code;
             btnEditFirmaAd.Text = name;
@@ -1146,6 +1152,7 @@ namespace WelroRex.Forms
                         SetSelectedFirm(firm.ID, firm.Code, firm.Definition);
                 }
 
+                _invoiceId = invoiceId;
                 btnEditFatura.Text = invoice.InvoiceNumber;
 
                 var details = context.invoiceDetails
