@@ -559,7 +559,7 @@ namespace WelroRex
         protected override void LoadData()
         {
             var slip = _service.LoadAccountSlip(_slipId);
-            if (slip == null) return;
+            if (slip == null) { _lines = new BindingList<AccountSlipProcessForm.AccountSlipLineRow>(); return; }
 
             txtSlipNumber.Text = slip.SlipNumber;
             dateSlipDate.EditValue = slip.SlipDate;
@@ -747,6 +747,11 @@ namespace WelroRex
                         row.FirmId = firm.ID;
                         row.FirmCode = firm.Code;
                         row.FirmName = firm.Definition;
+                        gridView.RefreshRow(e.RowHandle);
+                    }
+                    else if (row.FirmId > 0)
+                    {
+                        row.FirmCode = context.firms.Where(f => f.ID == row.FirmId).Select(f => f.Code).FirstOrDefault();
                         gridView.RefreshRow(e.RowHandle);
                     }
                 }
