@@ -343,13 +343,9 @@ namespace WelroRex
             {
                 // Bagli InvoicePayment kayitlari varsa dealloc yap - fatura bakiyesi geri acilsin.
                 var paymentService = new InvoicePaymentService(MainForm.ConnectionString);
-                var paymentLinks = paymentService.GetPaymentsBySource(PaymentSourceType.CashBox, selected.ID);
-                foreach (var link in paymentLinks)
-                {
-                    paymentService.DeallocatePayment(link.ID);
-                }
-
+                List<int> invoiceIds;
                 using (var context = new SuiteDbContext(MainForm.ConnectionString))
+                using (var tx = context.Database.BeginTransaction())
                 {
                     var existing = context.cashBoxMovements.Find(selected.ID);
                     if (existing == null)
@@ -357,8 +353,17 @@ namespace WelroRex
                         ShowWarning(LanguageManager.T("Common.RecordNotFound"));
                         return;
                     }
+                    var paymentLinks = context.invoicePayments
+                        .Where(p => p.SourceType == PaymentSourceType.CashBox && p.SourceId == selected.ID).ToList();
+                    invoiceIds = paymentLinks.Select(p => p.InvoiceId).Distinct().ToList();
+                    context.invoicePayments.RemoveRange(paymentLinks);
                     context.cashBoxMovements.Remove(existing);
                     context.SaveChanges();
+                    tx.Commit();
+                }
+                foreach (var invoiceId in invoiceIds)
+                {
+                    paymentService.RecalculatePaymentStatus(invoiceId);
                 }
 
                 ShowInfo(LanguageManager.T("Common.RecordDeleted"));
