@@ -411,7 +411,7 @@ namespace WelroRex.Controls.Lookup
         public List<ChartOfAccount> Search(string searchText)
         {
             var normalizedText = searchText?.ToLower().Trim() ?? string.Empty;
-            var cacheKey = $"{_connectionString.GetHashCode()}:{_onlyPostable}:{normalizedText}";
+            var cacheKey = $"{_connectionString.GetHashCode()}:{(MainForm.ActiveCompanyId ?? 0)}:{_onlyPostable}:{normalizedText}";
 
             // Cache'de var mi kontrol et
             if (_searchCache.TryGetValue(cacheKey, out var cached) && cached.Expiry > DateTime.Now)
