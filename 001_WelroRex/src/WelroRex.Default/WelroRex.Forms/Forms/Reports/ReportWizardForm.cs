@@ -289,10 +289,9 @@ namespace WelroRex.Forms.Reports
             var scope = MainForm.ActiveDataScope;
             if (scope == null || scope.HasFullAccess) return sql;
 
-            if (dataScopeFilter == "Warehouse" && scope.AllowedWarehouseIds != null &&
-                scope.AllowedWarehouseIds.Any())
+            if (dataScopeFilter == "Warehouse" && scope.AllowedWarehouseIds != null)
             {
-                var whIds = string.Join(",", scope.AllowedWarehouseIds);
+                var whIds = scope.AllowedWarehouseIds.Any() ? string.Join(",", scope.AllowedWarehouseIds) : "NULL";
                 sql = InjectWhereCondition(sql, $"ID IN ({whIds})");
             }
             else if (dataScopeFilter == "Branch" && scope.AllowedBranchIds != null &&
@@ -307,20 +306,21 @@ namespace WelroRex.Forms.Reports
 
         /// <summary>
         /// Inject a condition into a SQL query: before ORDER BY if present,
-        /// otherwise appended when a WHERE clause exists.
+        /// otherwise appended; a WHERE clause is started when none exists.
         /// </summary>
         private static string InjectWhereCondition(string sql, string condition)
         {
             int orderByIdx = sql.IndexOf("ORDER BY", StringComparison.OrdinalIgnoreCase);
             if (orderByIdx > 0)
             {
-                return sql.Insert(orderByIdx, "AND " + condition + " ");
+                string keyword = sql.IndexOf("WHERE", 0, orderByIdx, StringComparison.OrdinalIgnoreCase) > 0 ? "AND " : "WHERE ";
+                return sql.Insert(orderByIdx, keyword + condition + " ");
             }
             if (sql.IndexOf("WHERE", StringComparison.OrdinalIgnoreCase) > 0)
             {
                 return sql + " AND " + condition;
             }
-            return sql;
+            return sql + " WHERE " + condition;
         }
 
         private void ConfigureGridColumns()
@@ -707,8 +707,7 @@ namespace WelroRex.Forms.Reports
             var scope = MainForm.ActiveDataScope;
             if (scope == null || scope.HasFullAccess) return sql;
 
-            if (_definition.DataScopeMode == "Warehouse" && scope.AllowedWarehouseIds != null &&
-                scope.AllowedWarehouseIds.Any())
+            if (_definition.DataScopeMode == "Warehouse" && scope.AllowedWarehouseIds != null)
             {
                 // Check if user already filtered by a specific warehouse
                 var warehouseFilter = _filters.FirstOrDefault(f =>
@@ -729,7 +728,7 @@ namespace WelroRex.Forms.Reports
                 if (depotFilter != null && depotFilter.Success)
                 {
                     string whParam = depotFilter.Groups[1].Value;
-                    string whIds = string.Join(",", scope.AllowedWarehouseIds);
+                    string whIds = scope.AllowedWarehouseIds.Any() ? string.Join(",", scope.AllowedWarehouseIds) : "NULL";
                     int orderByIdx = sql.LastIndexOf("ORDER BY", StringComparison.OrdinalIgnoreCase);
                     string condition = $" AND {whParam} IN ({whIds}) ";
 
