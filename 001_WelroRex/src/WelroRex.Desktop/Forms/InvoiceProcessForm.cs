@@ -335,7 +335,7 @@ namespace WelroRex.Forms
                 var detail = view.GetRow(e.RowHandle) as InvoiceDetail;
                 if (detail != null && IsAdjustment(detail.ItemType))
                 {
-                    decimal baseAmount = GetAdjustmentBaseAmount(e.RowHandle);
+                    decimal baseAmount = GetAdjustmentBaseAmount(view.GetDataSourceRowIndex(e.RowHandle));
                     if (baseAmount != 0m)
                     {
                         _isSyncingAdjustment = true;
