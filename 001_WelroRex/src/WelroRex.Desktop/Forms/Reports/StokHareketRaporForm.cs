@@ -145,9 +145,9 @@ namespace WelroRex.Forms.Reports
                 voucherWareFilter = " AND v.WarehouseId = @WarehouseId";
                 voucherTargetWareFilter = " AND v.TargetWarehouseId = @WarehouseId";
             }
-            else if (dataScope != null && !dataScope.HasFullAccess && dataScope.AllowedWarehouseIds != null && dataScope.AllowedWarehouseIds.Any())
+            else if (dataScope != null && !dataScope.HasFullAccess && dataScope.AllowedWarehouseIds != null)
             {
-                var allowedStr = string.Join(",", dataScope.AllowedWarehouseIds);
+                var allowedStr = dataScope.AllowedWarehouseIds.Any() ? string.Join(",", dataScope.AllowedWarehouseIds) : "NULL";
                 invoiceWareFilter = " AND i.WarehouseId IN (" + allowedStr + ")";
                 voucherWareFilter = " AND v.WarehouseId IN (" + allowedStr + ")";
                 voucherTargetWareFilter = " AND v.TargetWarehouseId IN (" + allowedStr + ")";
@@ -162,15 +162,15 @@ namespace WelroRex.Forms.Reports
             string sql = @"
 ;WITH InvoiceMoves AS (
     SELECT i.InvoiceDate AS MovementDate,
-           CASE WHEN i.InvoiceType = 1 THEN N'Alış Faturası'
-                WHEN i.InvoiceType = 2 THEN N'Toptan Satış Faturası'
-                WHEN i.InvoiceType = 3 THEN N'Perakende Satış Faturası'
-                WHEN i.InvoiceType = 4 THEN N'İade Faturası'
+           CASE WHEN i.InvoiceType = 1 THEN N'Satış Faturası'
+                WHEN i.InvoiceType = 2 THEN N'Satış İade Faturası'
+                WHEN i.InvoiceType = 11 THEN N'Alış Faturası'
+                WHEN i.InvoiceType = 12 THEN N'Alış İade Faturası'
            END AS DocumentType,
            i.InvoiceNumber AS DocumentNo,
            d.ProductId, i.WarehouseId,
-           CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity ELSE 0 END AS QtyIn,
-           CASE WHEN i.InvoiceType IN (1,2) THEN d.Quantity ELSE 0 END AS QtyOut
+           CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity ELSE 0 END AS QtyIn,
+           CASE WHEN i.InvoiceType IN (1,12) THEN d.Quantity ELSE 0 END AS QtyOut
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL AND i.WarehouseId IS NOT NULL
