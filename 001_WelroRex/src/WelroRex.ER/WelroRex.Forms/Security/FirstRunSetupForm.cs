@@ -411,12 +411,13 @@ namespace WelroRex.Forms.Security
                 using (var conn = new SqlConnection(_connectionString))
                 {
                     conn.Open();
+                    var tx = conn.BeginTransaction();
 
                     // 1) Company record (UPDATE - existing first record)
                     using (var cmd = new SqlCommand(@"
 UPDATE [dbo].[Bravatix_Companies]
 SET [Code] = @code, [Name] = @name, [UpdateDate] = GETDATE()
-WHERE [ID] = (SELECT TOP(1) [ID] FROM [dbo].[Bravatix_Companies] ORDER BY [ID]);", conn))
+WHERE [ID] = (SELECT TOP(1) [ID] FROM [dbo].[Bravatix_Companies] ORDER BY [ID]);", conn, tx))
                     {
                         cmd.Parameters.AddWithValue("@code", txtCompanyCode.Text.Trim().ToUpperInvariant());
                         cmd.Parameters.AddWithValue("@name", txtCompanyName.Text.Trim());
@@ -431,7 +432,7 @@ WHERE [ID] = (SELECT TOP(1) [ID] FROM [dbo].[Bravatix_Companies] ORDER BY [ID]);
                     using (var cmd = new SqlCommand(@"
 IF NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Users] WHERE [Username] = @username)
     INSERT INTO [dbo].[Bravatix_Users]([Username],[Password],[FullName],[IsActive],[Language])
-    VALUES(@username, @password, @fullname, 1, N'tr');", conn))
+    VALUES(@username, @password, @fullname, 1, N'tr');", conn, tx))
                     {
                         cmd.Parameters.AddWithValue("@username", username);
                         cmd.Parameters.AddWithValue("@password", Core.Helpers.PasswordHelper.HashPassword(password));
@@ -446,7 +447,7 @@ SELECT u.ID, r.ID
 FROM [dbo].[Bravatix_Users] u
 CROSS JOIN [dbo].[Bravatix_Roles] r
 WHERE u.Username = @username AND r.Name = N'Admin'
-  AND NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_UserRoles] ur WHERE ur.UserID = u.ID AND ur.RoleID = r.ID);", conn))
+  AND NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_UserRoles] ur WHERE ur.UserID = u.ID AND ur.RoleID = r.ID);", conn, tx))
                     {
                         cmd.Parameters.AddWithValue("@username", username);
                         cmd.ExecuteNonQuery();
@@ -458,10 +459,12 @@ IF NOT EXISTS (SELECT 1 FROM [dbo].[Bravatix_Parameters] WHERE [Code] = N'SETUP_
     INSERT INTO [dbo].[Bravatix_Parameters]([Code],[Name],[Value],[DataType],[Group])
     VALUES(N'SETUP_COMPLETED', N'İlk Kurulum Tamamlandı', N'1', N'bool', N'System');
 ELSE
-    UPDATE [dbo].[Bravatix_Parameters] SET [Value] = N'1' WHERE [Code] = N'SETUP_COMPLETED';", conn))
+    UPDATE [dbo].[Bravatix_Parameters] SET [Value] = N'1' WHERE [Code] = N'SETUP_COMPLETED';", conn, tx))
                     {
                         cmd.ExecuteNonQuery();
                     }
+
+                    tx.Commit();
                 }
 
                 return true;
