@@ -248,6 +248,9 @@ namespace WelroRex.Forms.Base
                 else return;
 
                 tableName = GetAuditTableNameFromForm();
+                string mappedTableName;
+                if (tableName != null && _auditTableMap.TryGetValue(tableName, out mappedTableName))
+                    tableName = mappedTableName;
             }
             else
             {
@@ -486,6 +489,12 @@ namespace WelroRex.Forms.Base
             {
                 LoadData();
             }
+            catch (Exception ex)
+            {
+                HideLoading();
+                ShowError(LanguageManager.T("BaseList.RefreshError") + " " + ex.Message);
+                return;
+            }
             finally
             {
                 HideLoading();
@@ -640,6 +649,13 @@ namespace WelroRex.Forms.Base
             OnEditRecord();
         }
 
+        private bool HasFormPermission(PermissionAction action)
+        {
+            if (!FormModule.HasValue || MainForm.ActiveProfile == null)
+                return true;
+            return MainForm.ActiveProfile.HasPermission(FormModule.Value, action);
+        }
+
         /// <summary>
         /// Üst alana sürükleyerek formu taşıma
         /// </summary>
@@ -676,7 +692,7 @@ namespace WelroRex.Forms.Base
             // Insert veya Ctrl+N = Yeni
             if (e.KeyCode == Keys.Insert || (e.Control && e.KeyCode == Keys.N))
             {
-                if (ShowNewButton)
+                if (ShowNewButton && HasFormPermission(PermissionAction.Insert))
                 {
                     OnNewRecord();
                     e.Handled = true;
@@ -700,7 +716,7 @@ namespace WelroRex.Forms.Base
             // Delete = Sil
             if (e.KeyCode == Keys.Delete)
             {
-                if (ShowDeleteButton && mainGridView != null && mainGridView.FocusedRowHandle >= 0)
+                if (ShowDeleteButton && HasFormPermission(PermissionAction.Delete) && mainGridView != null && mainGridView.FocusedRowHandle >= 0)
                 {
                     OnDeleteRecord();
                     e.Handled = true;
