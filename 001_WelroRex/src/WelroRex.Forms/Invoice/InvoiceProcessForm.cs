@@ -295,6 +295,7 @@ namespace WelroRex.Forms
                 return;
             }
 
+            string typedSearchText = (gv.ActiveEditor as ButtonEdit)?.Text ?? string.Empty;
             gv.CloseEditor();
 
             using (ProductListForSelect productSelectForm = new ProductListForSelect())
@@ -304,7 +305,7 @@ namespace WelroRex.Forms
 
                 if (gv.FocusedColumn.FieldName == "ProductCode")
                 {
-                    productSelectForm.SearchText = (gv.ActiveEditor as ButtonEdit)?.Text ?? string.Empty;
+                    productSelectForm.SearchText = typedSearchText;
                 }
 
                 productSelectForm.StartPosition = FormStartPosition.CenterParent;
