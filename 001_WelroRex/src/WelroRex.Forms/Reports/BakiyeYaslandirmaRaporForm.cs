@@ -328,11 +328,11 @@ namespace WelroRex.Forms.Reports
                         switch (pinvoice.InvoiceType)
                         {
                             case InvoiceType.Satis:
+                            case InvoiceType.AlisIade:
                                 signedAmt = pinvoice.GrandTotal;
                                 break;
                             case InvoiceType.SatisIade:
                             case InvoiceType.Alis:
-                            case InvoiceType.AlisIade:
                                 signedAmt = -pinvoice.GrandTotal;
                                 break;
                             default:
