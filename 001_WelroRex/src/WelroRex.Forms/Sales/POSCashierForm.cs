@@ -203,7 +203,7 @@ namespace WelroRex.Forms
 
         private void AddProductToCart(int productId, SuiteDbContext context)
         {
-            var existing = _cartItems.FirstOrDefault(x => x.ProductId == productId);
+            var existing = _cartItems.FirstOrDefault(x => x.ProductId == productId && x.VariantId == null);
             if (existing != null)
             {
                 existing.Quantity += 1;
