@@ -309,8 +309,11 @@ namespace WelroRex.Forms.Tax
             {
                 using (var db = new SuiteDbContext(MainForm.ConnectionString))
                 {
-                    // Check if already exists in any zone
-                    var existing = db.taxZoneCountries.FirstOrDefault(c => c.CountryCode == code);
+                    // Check if already exists in any zone of this company
+                    var companyZoneIds = db.taxZones
+                        .Where(z => z.CompanyId == CompanyId)
+                        .Select(z => z.ID).ToList();
+                    var existing = db.taxZoneCountries.FirstOrDefault(c => c.CountryCode == code && companyZoneIds.Contains(c.TaxZoneId));
                     if (existing != null)
                     {
                         XtraMessageBox.Show("'" + code + "' zaten başka bir bölgede kayıtlı.");
