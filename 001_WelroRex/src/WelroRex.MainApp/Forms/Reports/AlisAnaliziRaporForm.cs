@@ -160,7 +160,7 @@ namespace WelroRex.Forms.Reports
 
             // Karşılaştırma dönemi hesapla
             var periodLength = endDate - startDate;
-            var prevStartDate = startDate.AddDays(-periodLength.TotalDays - 1).Date;
+            var prevStartDate = startDate.AddDays(-periodLength.TotalDays).Date;
             var prevEndDate = startDate.AddSeconds(-1);
 
             var currencyId = GetSelectedCurrencyId(_filterCurrency);
@@ -171,7 +171,8 @@ namespace WelroRex.Forms.Reports
                 if (compare && results.Count > 0)
                 {
                     var prevResults = QueryPurchaseData(context, prevStartDate, prevEndDate, warehouseId, groupByIndex, currencyId);
-                    var prevLookup = prevResults.ToDictionary(x => x.GroupKey1 + "|" + x.GroupKey2, x => x);
+                    var prevLookup = prevResults.GroupBy(x => x.GroupKey1 + "|" + x.GroupKey2)
+                        .ToDictionary(g => g.Key, g => new PurchaseRow { GrandTotal = g.Sum(x => x.GrandTotal) });
 
                     foreach (var row in results)
                     {
@@ -207,7 +208,7 @@ namespace WelroRex.Forms.Reports
             if (currencyId.HasValue) invoicesQuery = invoicesQuery.Where(inv => inv.Currency == currencyId.Value);
             var scopedFn = MainForm.ActiveDataScope;
             if (scopedFn != null && !scopedFn.HasFullAccess &&
-                scopedFn.AllowedWarehouseIds != null && scopedFn.AllowedWarehouseIds.Any())
+                scopedFn.AllowedWarehouseIds != null)
             {
                 var allowedIds = scopedFn.AllowedWarehouseIds;
                 invoicesQuery = invoicesQuery.Where(inv => inv.WarehouseId != null && allowedIds.Contains(inv.WarehouseId.Value));
@@ -275,6 +276,7 @@ namespace WelroRex.Forms.Reports
 
                 return new
                 {
+                    d.InvoiceId,
                     inv.InvoiceDate,
                     inv.FirmId,
                     d.ProductId,
@@ -297,7 +299,7 @@ namespace WelroRex.Forms.Reports
                     {
                         GroupKey1 = g.Key.Year.ToString(),
                         GroupKey2 = g.Key.Month.ToString("D2"),
-                        InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                        InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                         TotalQuantity = g.Sum(x => x.Quantity),
                         TotalAmount = g.Sum(x => x.LineTotal),
                         VatAmount = g.Sum(x => x.VatAmount),
@@ -319,7 +321,7 @@ namespace WelroRex.Forms.Reports
                         {
                             GroupKey1 = firm?.Code ?? "-",
                             GroupKey2 = firm?.Definition ?? "-",
-                            InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                            InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                             TotalQuantity = g.Sum(x => x.Quantity),
                             TotalAmount = g.Sum(x => x.LineTotal),
                             VatAmount = g.Sum(x => x.VatAmount),
@@ -352,7 +354,7 @@ namespace WelroRex.Forms.Reports
                     {
                         GroupKey1 = code,
                         GroupKey2 = name,
-                        InvoiceCount = g.Select(x => x.InvoiceDate).Distinct().Count(),
+                        InvoiceCount = g.Select(x => x.InvoiceId).Distinct().Count(),
                         TotalQuantity = g.Sum(x => x.Quantity),
                         TotalAmount = g.Sum(x => x.LineTotal),
                         VatAmount = g.Sum(x => x.VatAmount),
