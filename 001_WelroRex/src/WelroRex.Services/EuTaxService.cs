@@ -53,8 +53,10 @@ namespace WelroRex.Services
                     var category = DetectCustomerTaxCategory(context, firm, company);
 
                     // 5. Hedef ülkeyi belirle (Firm'in adresinden)
-                    string destinationCountry = GetFirmCountryCode(context, firm.ID)
-                        ?? company.CountryCode?.Trim() ?? "TR";
+                    string firmCountry = GetFirmCountryCode(context, firm.ID);
+                    string destinationCountry = !string.IsNullOrEmpty(firmCountry)
+                        ? firmCountry
+                        : company.CountryCode?.Trim() ?? "TR";
 
                     if (string.IsNullOrEmpty(destinationCountry)) return Fallback();
 
