@@ -52,6 +52,7 @@ namespace WelroRex.Services
                 throw new InvalidOperationException(validationError);
 
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 TransferOrder order;
 
@@ -110,6 +111,7 @@ namespace WelroRex.Services
                 }
 
                 ctx.SaveChanges();
+                tx.Commit();
                 return order.ID;
             }
         }
@@ -121,6 +123,7 @@ namespace WelroRex.Services
         public int ApproveOrder(int orderId, string approvedBy)
         {
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 var order = ctx.transferOrders
                     .Include(o => o.Lines)
@@ -214,6 +217,7 @@ namespace WelroRex.Services
                 order.UpdatedBy = approvedBy;
 
                 ctx.SaveChanges();
+                tx.Commit();
 
                 return stockVoucher.ID;
             }
