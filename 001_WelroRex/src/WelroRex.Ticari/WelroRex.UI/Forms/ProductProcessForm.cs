@@ -80,8 +80,11 @@ namespace WelroRex
 
         // ─── Varyant Grubu ve Varyant Yönetim Metodları ─────────────────────────
 
+        private bool _variantsLoadFailed;
+
         private void LoadVariantsData()
         {
+            _variantsLoadFailed = false;
             try
             {
                 using (var dbCtx = new Data.SuiteDbContext(MainForm.ConnectionString))
@@ -123,8 +126,10 @@ namespace WelroRex
                         }).ToList());
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                _variantsLoadFailed = true;
+                BravatixMessageBox.Show("Varyant yükleme hatası: " + ex.Message, WelroRex.Localization.LanguageManager.T("MsgTitle.Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 _variantGroups = new BindingList<VariantGroupViewModel>();
                 _variants      = new BindingList<VariantViewModel>();
             }
@@ -144,15 +149,17 @@ namespace WelroRex
 
         private void SaveVariantsData()
         {
-            if (ID == 0) return;
+            if (ID == 0 || _variantsLoadFailed) return;
 
             try
             {
                 using (var dbCtx = new Data.SuiteDbContext(MainForm.ConnectionString))
+                using (var tx = dbCtx.Database.BeginTransaction())
                 {
                     var existingGroups = dbCtx.productVariantGroups
                         .Where(g => g.ProductId == ID).ToList();
-                    var keepGroupIds = new HashSet<int>(_variantGroups.Where(g => g.ID > 0).Select(g => g.ID));
+                    var keepGroupIds = new HashSet<int>(_variantGroups.Where(g => g.ID > 0).Select(g => g.ID)
+                        .Concat(existingGroups.Where(g => !g.IsActive).Select(g => g.ID)));
 
                     dbCtx.productVariantGroups.RemoveRange(
                         existingGroups.Where(g => !keepGroupIds.Contains(g.ID)).ToList());
@@ -293,6 +300,7 @@ namespace WelroRex
 
                     dbCtx.productVariants.RemoveRange(removeVariants);
                     dbCtx.SaveChanges();
+                    tx.Commit();
                 }
             }
             catch (Exception ex)
