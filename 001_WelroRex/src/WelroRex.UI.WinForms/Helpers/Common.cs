@@ -150,7 +150,7 @@ namespace WelroRex.Helpers
                 // XML düğüm değerlerinde veya niteliklerinde "System.Data.DataSet" içeren elementleri kaldır.
                 foreach (var el in xdoc.Descendants().Where(d =>
                 {
-                    var val = d.Value;
+                    var val = string.Concat(d.Nodes().OfType<XText>().Select(t => t.Value));
                     return (val != null && val.IndexOf("System.Data.DataSet", StringComparison.OrdinalIgnoreCase) >= 0)
                            || d.Attributes().Any(a => a.Value.IndexOf("System.Data.DataSet", StringComparison.OrdinalIgnoreCase) >= 0);
                 }).ToList())
