@@ -480,11 +480,10 @@ namespace WelroRex.Forms.Base
             if (currencyFilter == null || currencyFilter.EditValue == null || currencyFilter.EditValue == DBNull.Value)
                 return null;
 
-            var view = currencyFilter.Properties.View;
-            var focusedRow = view.FocusedRowHandle;
-            if (focusedRow >= 0)
+            var row = currencyFilter.GetSelectedDataRow();
+            if (row != null)
             {
-                var code = view.GetRowCellValue(focusedRow, "Code");
+                var code = row.GetType().GetProperty("Code")?.GetValue(row);
                 return code?.ToString();
             }
             return null;
@@ -679,13 +678,13 @@ namespace WelroRex.Forms.Base
             btnClose.Location = new Point(x - btnClose.Width, 10);
             x = btnClose.Left - spacing;
 
-            if (btnPrint.Visible)
+            if (ShowPrintButton)
             {
                 btnPrint.Location = new Point(x - btnPrint.Width, 10);
                 x = btnPrint.Left - spacing;
             }
 
-            if (btnDesignReport.Visible)
+            if (ShowPrintButton)
             {
                 btnDesignReport.Location = new Point(x - btnDesignReport.Width, 10);
                 x = btnDesignReport.Left - spacing;
