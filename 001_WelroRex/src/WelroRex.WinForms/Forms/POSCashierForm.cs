@@ -357,7 +357,7 @@ ELSE
                         CompanyId = MainForm.ActiveCompanyId,
                         ScopeKey = "GLOBAL",
                         DocumentDate = dt,
-                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Daily,
+                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Yearly,
                         DefaultTemplate = "BH-{YYYY}-{SEQ:6}",
                         StartNumber = 1,
                         Step = 1
