@@ -673,7 +673,13 @@ namespace WelroRex.Forms.Reports
                         _filterRows.Clear();
                         foreach (var r in rows) _filterRows.Add(r);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        ShowWarning(ex.Message);
+                        DialogResult = DialogResult.Cancel;
+                        Close();
+                        return;
+                    }
                 }
 
                 // Columns JSON → Grid Rows
@@ -686,7 +692,13 @@ namespace WelroRex.Forms.Reports
                         _columnRows.Clear();
                         foreach (var r in rows) _columnRows.Add(r);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        ShowWarning(ex.Message);
+                        DialogResult = DialogResult.Cancel;
+                        Close();
+                        return;
+                    }
                 }
             }
         }
