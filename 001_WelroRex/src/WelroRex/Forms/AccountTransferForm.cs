@@ -290,6 +290,12 @@ namespace WelroRex
                 }
             }
 
+            if (!WelroRex.Business.Services.FiscalYearService.IsPeriodOpenForDate(MainForm.ConnectionString, dateTransferDate.DateTime, MainForm.ActiveCompanyId.GetValueOrDefault()))
+            {
+                BravatixMessageBox.ShowWarning(LanguageManager.T("Validation.PeriodClosed"));
+                return false;
+            }
+
             try
             {
                 SaveTransfer();
