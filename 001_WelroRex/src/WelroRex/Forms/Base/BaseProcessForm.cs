@@ -462,12 +462,21 @@ public partial class BaseProcessForm : DevExpress.XtraEditors.XtraForm
         Close();
     }
 
+    // WM_CLOSE (X / Alt+F4) sonucu seçilmeden geldi mi; modal formda çerçeve DialogResult'u Cancel yapar
+    private bool _closeWithoutResult;
+
+    protected override void WndProc(ref Message m)
+    {
+        if (m.Msg == 0x0010) _closeWithoutResult = DialogResult == DialogResult.None;
+        base.WndProc(ref m);
+    }
+
     /// <summary>
     /// Kaydedilmemiş değişiklik varken kapatma kontrolü
     /// </summary>
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-        if (e.CloseReason == CloseReason.UserClosing && DialogResult == DialogResult.None)
+        if (e.CloseReason == CloseReason.UserClosing && (DialogResult == DialogResult.None || _closeWithoutResult))
         {
             if (IsDirty && !IsReadOnly)
             {
