@@ -660,7 +660,8 @@ namespace WelroRex
 
                     foreach (var a in _addresses)
                     {
-                        if (string.IsNullOrWhiteSpace(a.CityName) && string.IsNullOrWhiteSpace(a.StreetName))
+                        if (string.IsNullOrWhiteSpace(a.CityName) && string.IsNullOrWhiteSpace(a.StreetName)
+                            && string.IsNullOrWhiteSpace(a.AddressLine) && string.IsNullOrWhiteSpace(a.District))
                             continue;
 
                         ctx.firmAddresses.Add(new FirmAddress
@@ -684,7 +685,7 @@ namespace WelroRex
                     ctx.SaveChanges();
                 }
             }
-            catch (Exception ex) { AppErrorHandler.HandleSilent(ex, "SaveAddresses"); }
+            catch (Exception ex) { AppErrorHandler.HandleSilent(ex, "SaveAddresses"); throw; }
         }
 
         private void chkRiskControl_CheckedChanged(object sender, EventArgs e)
@@ -822,7 +823,7 @@ namespace WelroRex
                     ctx.SaveChanges();
                 }
             }
-            catch (Exception ex) { AppErrorHandler.HandleSilent(ex, "SaveTaxRegistrations"); }
+            catch (Exception ex) { AppErrorHandler.HandleSilent(ex, "SaveTaxRegistrations"); throw; }
         }
 
         protected override void Dispose(bool disposing)
