@@ -385,9 +385,10 @@ namespace WelroRex
                 };
                 return new WelroRex.Core.Numbering.SqlServerDocumentNumberator().GetNext(MainForm.ConnectionString, req).Number;
             }
-            catch
+            catch (Exception ex)
             {
-                return string.Format("YE-{0:yyyy}-{1:HHmmss}", tarih, tarih);
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+                return string.Format("YE-{0:yyyy}-{1:HHmmss}", tarih, DateTime.Now);
             }
         }
 
