@@ -649,6 +649,7 @@ END").FirstOrDefault() == 1;
                     int totalDeleted = 0;
                     using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
                     {
+                        using var tx = ctx.Database.BeginTransaction();
                         foreach (var invoice in selected)
                         {
                             var sourceWaybillId = ctx.invoices.Where(i => i.ID == invoice.ID).Select(i => i.SourceWaybillId).FirstOrDefault();
@@ -675,6 +676,7 @@ END").FirstOrDefault() == 1;
                                 }
                             }
                         }
+                        tx.Commit();
                     }
 
                     LoadData();
