@@ -225,7 +225,7 @@ namespace WelroRex.Forms
                         CompanyId = MainForm.ActiveCompanyId,
                         ScopeKey = "GLOBAL",
                         DocumentDate = docDate,
-                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Monthly,
+                        ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Yearly,
                         DefaultTemplate = "FAT-{YYYY}-{SEQ:6}",
                         StartNumber = 1,
                         Step = 1
