@@ -133,6 +133,12 @@ namespace WelroRex
         {
             ApplyLocalization();
 
+            if (_offerModel == null)
+            {
+                Close();
+                return;
+            }
+
             // 🔹 Firma adını LabelControl'e yazdır
             lblFirmName.Text = _offerModel.FirmName;
 
