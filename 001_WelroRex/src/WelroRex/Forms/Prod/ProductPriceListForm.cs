@@ -149,11 +149,15 @@ namespace WelroRex
                         .Where(x => x.PriceListId == idValue)
                         .ToList();
 
-                    context.productPriceListDetails.RemoveRange(details);
-                    context.SaveChanges();
-                    context.productPriceLists.Remove(entity);
+                    using (var transaction = context.Database.BeginTransaction())
+                    {
+                        context.productPriceListDetails.RemoveRange(details);
+                        context.SaveChanges();
+                        context.productPriceLists.Remove(entity);
 
-                    context.SaveChanges();
+                        context.SaveChanges();
+                        transaction.Commit();
+                    }
 
                     System.Diagnostics.Trace.WriteLine($"[ProductPriceList] Deleted Header={idValue}, LineCount={details.Count}, FirmId={entity.FirmId}");
                 }
