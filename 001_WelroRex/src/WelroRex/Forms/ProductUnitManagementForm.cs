@@ -98,7 +98,8 @@ namespace WelroRex.Forms
                     .ToList();
 
                 productConversions = new BindingList<ProductUnitConversionViewModel>(
-                    conversions.Select(pc => new ProductUnitConversionViewModel
+                    conversions.Where(c => !conversions.Any(o => o.FromUnitId == c.ToUnitId && o.ToUnitId == c.FromUnitId && o.ID < c.ID))
+                    .Select(pc => new ProductUnitConversionViewModel
                     {
                         ID = pc.ID,
                         FromUnitId = pc.FromUnitId,
