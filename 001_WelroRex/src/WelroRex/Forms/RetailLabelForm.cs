@@ -207,7 +207,16 @@ namespace WelroRex.Forms
                     };
                     db.retailPrices.Add(newProduct);
                     db.SaveChanges();
-                    LoadData();
+                    var list = gridControl.DataSource as List<RetailPrice>;
+                    if (list != null)
+                    {
+                        list.Add(newProduct);
+                        gridControl.RefreshDataSource();
+                    }
+                    else
+                    {
+                        LoadData();
+                    }
                 }
             }
             catch (Exception ex)
@@ -293,7 +302,30 @@ namespace WelroRex.Forms
                 
                 // Formu kapattıktan sonra şablonları yeniden yükle
                 // Kullanıcı yeni şablon ekledi veya default'u değiştirdi olabilir
-                LoadData();
+                ReloadDefaultTemplate();
+            }
+        }
+
+        private void ReloadDefaultTemplate()
+        {
+            try
+            {
+                using (var db = new SuiteDbContext(MainForm.ConnectionString))
+                {
+                    var defaultTemplate = db.reportTemplates
+                        .Where(t => t.IsActive && t.Type == "RetailLabel")
+                        .OrderByDescending(t => t.IsDefault)
+                        .FirstOrDefault();
+
+                    if (defaultTemplate != null)
+                    {
+                        selectedTemplateId = defaultTemplate.ID;
+                    }
+                }
+            }
+            catch
+            {
+                selectedTemplateId = null;
             }
         }
 
@@ -506,10 +538,7 @@ namespace WelroRex.Forms
                     }
                 };
 
-                if (form.ShowDialog(this) == DialogResult.OK)
-                {
-                    LoadData();
-                }
+                form.ShowDialog(this);
             }
         }
 
