@@ -137,7 +137,8 @@ namespace WelroRex.Forms.Settings
                 return;
             }
 
-            var output = RunElevatedCommand($"sc.exe create {ServiceName} binPath= \"\\\"{_apiExePath}\\\" --urls=http://localhost:{ApiPort}\" start= auto DisplayName= \"{ServiceDisplayName}\" && sc.exe description {ServiceName} \"WelroRex REST API Servisi\"");
+            var cmdExePath = _apiExePath.Replace("^", "^^").Replace("&", "^&").Replace("(", "^(").Replace(")", "^)").Replace("|", "^|").Replace("<", "^<").Replace(">", "^>");
+            var output = RunElevatedCommand($"sc.exe create {ServiceName} binPath= \"\\\"{cmdExePath}\\\" --urls=http://localhost:{ApiPort}\" start= auto DisplayName= \"{ServiceDisplayName}\" && sc.exe description {ServiceName} \"WelroRex REST API Servisi\"");
             if (output.Contains("FAILED") || output.Contains("Hata:"))
                 BravatixMessageBox.ShowError($"Servis kurulumu başarısız:\n{output}");
             else
