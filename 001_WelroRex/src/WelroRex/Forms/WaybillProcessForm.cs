@@ -68,7 +68,7 @@ namespace WelroRex.Forms
                     WaybillDetail detail = view.GetRow(e.RowHandle) as WaybillDetail;
                     if (detail != null && IsAdjustment(detail.ItemType))
                     {
-                        decimal baseAmount = GetAdjustmentBaseAmount(e.RowHandle);
+                        decimal baseAmount = GetAdjustmentBaseAmount(view.GetDataSourceRowIndex(e.RowHandle));
                         if (baseAmount != 0m)
                         {
                             _isSyncingAdjustment = true;
@@ -545,9 +545,10 @@ namespace WelroRex.Forms
 
                 txtWaybillNumber.Text = result.Number;
             }
-            catch
+            catch (Exception ex)
             {
-                txtWaybillNumber.Text = string.Format("IRS-{0:yyyy}-000001", DateTime.Now);
+                txtWaybillNumber.Text = string.Empty;
+                AppErrorHandler.Handle(ex, ex.Message);
             }
         }
     }
