@@ -228,6 +228,7 @@ public int WaybillID;
             SaveHandlerWasCalled = true;
             if (_isProcessing) return;
             _isProcessing = true;
+            int waybillIdBeforeSave = WaybillID;
 
             try
             {
@@ -274,6 +275,7 @@ public int WaybillID;
                 }
 
                 using (SuiteDbContext context = new SuiteDbContext(MainForm.ConnectionString))
+                using (var transaction = context.Database.BeginTransaction())
                 {
                     Waybill waybill;
 
@@ -459,6 +461,8 @@ public int WaybillID;
                         }
                     }
 
+                    transaction.Commit();
+                    waybillIdBeforeSave = WaybillID;
                 }
 
                 // Onay sürecine gönder (soft — ayar kapalıysa no-op).
@@ -473,6 +477,7 @@ public int WaybillID;
             }
             catch (Exception ex)
             {
+                WaybillID = waybillIdBeforeSave; // rolled back: a new waybill has no row yet
                 AppErrorHandler.Handle(ex, LanguageManager.T("Form.Waybill.SaveError"));
             }
             finally
