@@ -75,6 +75,17 @@ namespace WelroRex.Services
                 {
                     var db = ctx.warehouseLocations.Find(location.ID);
                     if (db == null) throw new InvalidOperationException("Lokasyon bulunamadı.");
+                    int? ancestorId = location.ParentId;
+                    while (ancestorId != null)
+                    {
+                        if (ancestorId.Value == location.ID)
+                            throw new InvalidOperationException("Lokasyon kendisinin veya alt lokasyonunun altına taşınamaz.");
+                        int currentId = ancestorId.Value;
+                        ancestorId = ctx.warehouseLocations
+                            .Where(l => l.ID == currentId)
+                            .Select(l => l.ParentId)
+                            .FirstOrDefault();
+                    }
                     db.Code         = location.Code;
                     db.Name         = location.Name;
                     db.LocationType = location.LocationType;
