@@ -171,6 +171,15 @@ namespace WelroRex.Services
                         foreach (var oldDetail in existingDetails)
                         {
                             StockHelper.DeleteSerialLotMovements(context, null, oldDetail.ID);
+
+                            if (oldDetail.SourceOrderDetailId.HasValue)
+                            {
+                                var oldOrderDetail = context.orderDetails.Find(oldDetail.SourceOrderDetailId.Value);
+                                if (oldOrderDetail != null)
+                                {
+                                    oldOrderDetail.ShippedQuantity = Math.Max(0, oldOrderDetail.ShippedQuantity - oldDetail.Quantity);
+                                }
+                            }
                         }
 
                         context.waybillDetails.RemoveRange(existingDetails);
