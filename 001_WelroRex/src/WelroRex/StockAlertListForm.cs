@@ -193,8 +193,8 @@ namespace WelroRex
                 string sql = @"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId, i.WarehouseId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity     -- Alış + Alış İade = giriş
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity     -- Satış + Satış İade = çıkış
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity     -- Alış + Satış İade = giriş
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity     -- Satış + Alış İade = çıkış
                     ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
@@ -325,8 +325,8 @@ ORDER BY
                 con.Open();
                 string sql = @"
 ;WITH InvoiceStock AS (
-    SELECT d.ProductId, SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                                 WHEN i.InvoiceType IN (1,2) THEN -d.Quantity ELSE 0 END) AS Qty
+    SELECT d.ProductId, SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                                 WHEN i.InvoiceType IN (1,12) THEN -d.Quantity ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL AND i.WarehouseId IS NOT NULL
