@@ -350,7 +350,9 @@ namespace WelroRex
                     LocationId = s.WarehouseLocationId,
                     LocationPath = s.WarehouseLocation?.FullPath,
                     TargetLocationId = s.TargetWarehouseLocationId,
-                    TargetLocationPath = s.TargetWarehouseLocation?.FullPath
+                    TargetLocationPath = s.TargetWarehouseLocation?.FullPath,
+                    TrackingType = prod?.TrackingType ?? ProductTrackingType.None,
+                    SerialLotInfo = prod != null && prod.TrackingType != ProductTrackingType.None ? LanguageManager.T("Form.SerialLotPicker.NotSelected") : ""
                 };
             }).ToList();
 
@@ -527,6 +529,7 @@ namespace WelroRex
 
             if (match != null)
             {
+                _serialLotData.Remove(row.LineNo);
                 row.ProductId = match.ID;
                 row.ProductCode = match.Code;
                 row.ProductName = match.Name;
