@@ -190,12 +190,19 @@ namespace WelroRex
             {
                 using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
                 {
+                    var order = ctx.transferOrders.Find(selected.ID);
+                    if (order != null && (int)order.Status != (int)TransferOrderStatus.Draft)
+                    {
+                        ShowWarning(LanguageManager.T("Form.TransferOrder.OnlyDraftCanDelete"));
+                        RefreshData();
+                        return;
+                    }
+
                     // Satırları sil
                     var lines = ctx.transferOrderLines.Where(l => l.TransferOrderId == selected.ID).ToList();
                     ctx.transferOrderLines.RemoveRange(lines);
 
                     // Transfer emrini sil
-                    var order = ctx.transferOrders.Find(selected.ID);
                     if (order != null) ctx.transferOrders.Remove(order);
 
                     ctx.SaveChanges();
