@@ -154,7 +154,6 @@ namespace WelroRex.Forms
             // Hesap detayı ise isim doğrulama yapma
             if (IsAdjustment(detail.ItemType))
             {
-                e.Cancel = true;
                 return;
             }
 
