@@ -127,7 +127,31 @@ namespace WelroRex.Integrations.EDoc
                     string.Format("send-start outboxId={0}, status={1}, retryCount={2}, type={3}, uuid={4}",
                         item.ID, item.Status, item.RetryCount, item.DocumentType, item.DocumentUuid));
 
-                ProviderSendResult result = await _providerClient.SendAsync(item, cancellationToken).ConfigureAwait(false);
+                ProviderSendResult result;
+                try
+                {
+                    result = await _providerClient.SendAsync(item, cancellationToken).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    EDocumentDiagnostics.Log("Worker.Outbox",
+                        string.Format("send-exception outboxId={0}, error={1}", item.ID, EDocumentDiagnostics.Trim(ex.ToString(), 1200)));
+                    using (SuiteDbContext context = new SuiteDbContext(_connectionString))
+                    {
+                        EDocumentOutbox record = context.Set<EDocumentOutbox>().FirstOrDefault(x => x.ID == item.ID);
+                        if (record != null)
+                        {
+                            record.RetryCount++;
+                            record.LastError = ex.Message;
+                            record.UpdateDate = DateTime.Now;
+                            bool isFinal = record.RetryCount >= 10;
+                            record.Status = isFinal ? "FINAL_FAILED" : "RETRY";
+                            record.NextRetryDate = isFinal ? (DateTime?)null : DateTime.Now.AddMinutes(Math.Min(30, record.RetryCount * 2));
+                            context.SaveChanges();
+                        }
+                    }
+                    continue;
+                }
 
                 EDocumentDiagnostics.Log("Worker.Outbox",
                     string.Format("send-result outboxId={0}, success={1}, final={2}, txnId={3}, error={4}",
@@ -215,7 +239,7 @@ namespace WelroRex.Integrations.EDoc
                                 CurrencyCode = item.CurrencyCode,
                                 CreateDate = DateTime.Now,
                                 UpdateDate = DateTime.Now,
-                                CompanyId = MainForm.ActiveCompanyId
+                                CompanyId = _companyId ?? MainForm.ActiveCompanyId
                             });
                         }
                     }
@@ -241,7 +265,8 @@ namespace WelroRex.Integrations.EDoc
                         .FirstOrDefault(x => x.DocumentType == item.DocumentType && x.DocumentUuid == item.DocumentUuid && x.MatchedInvoiceId == null);
                     if (inboxRecord == null) continue;
 
-                    Firm firm = context.firms.FirstOrDefault(f => f.TaxNumber == item.SenderVkn && f.CompanyId == MainForm.ActiveCompanyId);
+                    var companyId = _companyId ?? MainForm.ActiveCompanyId;
+                    Firm firm = context.firms.FirstOrDefault(f => f.TaxNumber == item.SenderVkn && f.CompanyId == companyId);
                     if (firm == null) continue;
 
                     DateTime issueDate = item.IssueDate.Value.Date;
