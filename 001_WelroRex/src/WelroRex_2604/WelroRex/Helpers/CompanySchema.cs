@@ -88,7 +88,7 @@ BEGIN
               AND ISNULL(n.[FirmId],0) = ISNULL(o.[FirmId],0)
     );
     -- 2. Sayaçları taşı: FK kaldır, RuleId güncelle, yeniden adlandır
-    IF OBJECT_ID(N'[dbo].[documentNumberCounters]', N'U') IS NOT NULL
+    IF OBJECT_ID(N'[dbo].[documentNumberCounters]', N'U') IS NOT NULL AND OBJECT_ID(N'[dbo].[Bravatix_DocumentNumberCounters]', N'U') IS NULL
     BEGIN
         IF EXISTS (SELECT 1 FROM sys.foreign_keys WHERE name = N'FK_documentNumberCounters_RuleId')
             ALTER TABLE [dbo].[documentNumberCounters] DROP CONSTRAINT [FK_documentNumberCounters_RuleId];
@@ -100,7 +100,8 @@ BEGIN
         ALTER TABLE [dbo].[Bravatix_DocumentNumberCounters] ADD CONSTRAINT [FK_Bravatix_DocumentNumberCounters_RuleId]
             FOREIGN KEY ([RuleId]) REFERENCES [dbo].[Bravatix_DocumentNumberRules]([ID]);
     END
-    DROP TABLE [dbo].[documentNumberRules];
+    IF OBJECT_ID(N'[dbo].[documentNumberCounters]', N'U') IS NULL
+        DROP TABLE [dbo].[documentNumberRules];
 END
 -- Fallback: sadece eski tablo varsa basit rename
 IF OBJECT_ID(N'[dbo].[documentNumberRules]', N'U') IS NOT NULL AND OBJECT_ID(N'[dbo].[Bravatix_DocumentNumberRules]', N'U') IS NULL EXEC sp_rename N'dbo.documentNumberRules', N'Bravatix_DocumentNumberRules';
