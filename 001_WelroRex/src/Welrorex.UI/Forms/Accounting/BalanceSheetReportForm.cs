@@ -194,9 +194,9 @@ ORDER BY parent.Code";
                     newRow["HesapAdi"] = row["HesapAdi"];
                     newRow["AccountType"] = row["AccountType"];
                     newRow["Bakiye"] = bakiye;
-                    newRow["Tutar"] = Math.Abs(bakiye);
+                    newRow["Tutar"] = bakiye;
                     dtActive.Rows.Add(newRow);
-                    totalActive += Math.Abs(bakiye);
+                    totalActive += bakiye;
                 }
                 else if (acctType == 2 || acctType == 3)
                 {
@@ -206,9 +206,9 @@ ORDER BY parent.Code";
                     newRow["HesapAdi"] = row["HesapAdi"];
                     newRow["AccountType"] = row["AccountType"];
                     newRow["Bakiye"] = bakiye;
-                    newRow["Tutar"] = Math.Abs(bakiye);
+                    newRow["Tutar"] = -bakiye;
                     dtPassive.Rows.Add(newRow);
-                    totalPassive += Math.Abs(bakiye);
+                    totalPassive += -bakiye;
                 }
             }
 
