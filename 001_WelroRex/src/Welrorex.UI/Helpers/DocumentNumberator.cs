@@ -86,11 +86,12 @@ BEGIN
         [DocumentKey] [nvarchar](64) NOT NULL,
         [Year] [int] NOT NULL,
         [LastNumber] [int] NOT NULL,
+        [CompanyId] [int] NULL,
         [UpdateDate] [datetime] NOT NULL CONSTRAINT [DF_Bravatix_DocumentSequences_UpdateDate] DEFAULT(GETDATE())
     );
 
     CREATE UNIQUE INDEX [UX_Bravatix_DocumentSequences_DocumentKey_Year]
-        ON [dbo].[Bravatix_DocumentSequences]([DocumentKey], [Year]);
+        ON [dbo].[Bravatix_DocumentSequences]([CompanyId], [DocumentKey], [Year]);
 END
 ";
 
