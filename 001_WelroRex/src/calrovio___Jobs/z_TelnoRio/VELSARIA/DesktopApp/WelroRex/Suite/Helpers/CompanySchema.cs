@@ -22,11 +22,11 @@ namespace WelroRex.Helpers
 ),
 FirmInvoiceSummary AS (
     SELECT FirmId,
-           SUM(CASE WHEN InvoiceType IN (1,2) THEN GrandTotal WHEN InvoiceType IN (11,12) THEN -GrandTotal ELSE 0 END) AS InvoiceBalance,
-           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) <= 30 THEN CASE WHEN InvoiceType IN (1,2) THEN GrandTotal WHEN InvoiceType IN (11,12) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket0_30,
-           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) BETWEEN 31 AND 60 THEN CASE WHEN InvoiceType IN (1,2) THEN GrandTotal WHEN InvoiceType IN (11,12) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket31_60,
-           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) BETWEEN 61 AND 90 THEN CASE WHEN InvoiceType IN (1,2) THEN GrandTotal WHEN InvoiceType IN (11,12) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket61_90,
-           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) > 90 THEN CASE WHEN InvoiceType IN (1,2) THEN GrandTotal WHEN InvoiceType IN (11,12) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket90Plus
+           SUM(CASE WHEN InvoiceType IN (1,12) THEN GrandTotal WHEN InvoiceType IN (11,2) THEN -GrandTotal ELSE 0 END) AS InvoiceBalance,
+           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) <= 30 THEN CASE WHEN InvoiceType IN (1,12) THEN GrandTotal WHEN InvoiceType IN (11,2) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket0_30,
+           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) BETWEEN 31 AND 60 THEN CASE WHEN InvoiceType IN (1,12) THEN GrandTotal WHEN InvoiceType IN (11,2) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket31_60,
+           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) BETWEEN 61 AND 90 THEN CASE WHEN InvoiceType IN (1,12) THEN GrandTotal WHEN InvoiceType IN (11,2) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket61_90,
+           SUM(CASE WHEN DATEDIFF(DAY, InvoiceDate, @RefDate) > 90 THEN CASE WHEN InvoiceType IN (1,12) THEN GrandTotal WHEN InvoiceType IN (11,2) THEN -GrandTotal ELSE 0 END ELSE 0 END) AS Bucket90Plus
     FROM InvoiceTotals GROUP BY FirmId
 ),
 PaymentAdj AS (
@@ -94,7 +94,7 @@ FROM (
     SELECT 1 AS SortOrder, ia.InvoiceDate AS MovementDate,
            N'Fatura - ' + CASE ia.InvoiceType WHEN 1 THEN N'Satış' WHEN 2 THEN N'Satış İade' WHEN 11 THEN N'Alış' WHEN 12 THEN N'Alış İade' END AS MovementType,
            ia.InvoiceNumber AS DocumentNo, ia.Description,
-           CASE WHEN ia.InvoiceType IN (1,2) THEN ia.GrandTotal WHEN ia.InvoiceType IN (11,12) THEN -ia.GrandTotal ELSE 0 END AS SignedAmount
+           CASE WHEN ia.InvoiceType IN (1,12) THEN ia.GrandTotal WHEN ia.InvoiceType IN (11,2) THEN -ia.GrandTotal ELSE 0 END AS SignedAmount
     FROM InvoiceAmounts ia
 
     UNION ALL
