@@ -123,7 +123,7 @@ namespace WelroRex
                 case InvoiceType.Satis: return grandTotal;
                 case InvoiceType.Alis: return -grandTotal;
                 case InvoiceType.SatisIade: return -grandTotal;
-                case InvoiceType.AlisIade: return -grandTotal;
+                case InvoiceType.AlisIade: return grandTotal;
                 default: return 0;
             }
         }
