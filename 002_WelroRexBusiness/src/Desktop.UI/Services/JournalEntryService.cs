@@ -49,6 +49,7 @@ namespace WelroRex.Business.Services
                     "Bu tarih için mali dönem kapalıdır. İşlem yapılamaz.");
 
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 JournalEntry entity;
                 bool isNew = (header.ID == 0);
@@ -89,6 +90,11 @@ namespace WelroRex.Business.Services
                         throw new InvalidOperationException(
                             "Otomatik oluşturulmuş fişler düzenlenemez.");
 
+                    if (!FiscalYearService.IsPeriodOpenForDate(
+                            _connectionString, entity.EntryDate, companyId))
+                        throw new InvalidOperationException(
+                            "Bu tarih için mali dönem kapalıdır. İşlem yapılamaz.");
+
                     var existingLines = ctx.journalEntryLines
                         .Where(l => l.EntryId == entity.ID)
                         .ToList();
@@ -120,6 +126,7 @@ namespace WelroRex.Business.Services
                     ctx.journalEntryLines.Add(line);
                 }
                 ctx.SaveChanges();
+                tx.Commit();
 
                 return entity.ID;
             }
