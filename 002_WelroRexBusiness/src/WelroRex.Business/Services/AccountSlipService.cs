@@ -51,6 +51,7 @@ namespace WelroRex.Business.Services
                 throw new InvalidOperationException("Bu tarih için mali dönem kapalıdır. İşlem yapılamaz.");
 
             using (var ctx = new SuiteDbContext(_connectionString))
+            using (var tx = ctx.Database.BeginTransaction())
             {
                 bool isNew = header.ID == 0;
                 AccountSlip entity;
@@ -73,7 +74,7 @@ namespace WelroRex.Business.Services
                         IsApproved = approve,
                         TotalDebit = totalDebit,
                         TotalCredit = totalCredit,
-                        CompanyId = companyId,
+                        CompanyId = companyId ?? header.CompanyId,
                         BranchId = header.BranchId,
                         CreatedAt = DateTime.Now,
                         CreatedBy = userLogin
@@ -101,7 +102,7 @@ namespace WelroRex.Business.Services
                     entity.IsApproved = approve;
                     entity.TotalDebit = totalDebit;
                     entity.TotalCredit = totalCredit;
-                    entity.CompanyId = companyId;
+                    entity.CompanyId = companyId ?? header.CompanyId ?? entity.CompanyId;
                     entity.UpdatedAt = DateTime.Now;
                     entity.UpdatedBy = userLogin;
                 }
@@ -121,6 +122,7 @@ namespace WelroRex.Business.Services
                     ctx.accountSlipLines.Add(line);
                 }
                 ctx.SaveChanges();
+                tx.Commit();
 
                 return entity.ID;
             }
