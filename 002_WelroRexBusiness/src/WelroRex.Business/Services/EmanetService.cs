@@ -117,6 +117,14 @@ namespace WelroRex.Business.Services
                                     Errors = new List<string> { "Tamamlanmış fiş düzenlenemez." }
                                 };
 
+                            // Teslim fişleri varsa düzenlenemez
+                            if (context.consignmentDeliveries.Any(d => d.ConsignmentReceiptId == receipt.ID))
+                                return new ConsignmentSaveResult
+                                {
+                                    Success = false,
+                                    Errors = new List<string> { "Teslim fişi bulunan kabul fişi düzenlenemez. Önce teslim fişlerini siliniz." }
+                                };
+
                             receipt.ReceiptDate = model.ReceiptDate;
                             receipt.DueDate = model.DueDate;
                             receipt.FirmId = model.FirmId;
