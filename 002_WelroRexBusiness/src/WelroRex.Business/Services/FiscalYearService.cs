@@ -89,6 +89,10 @@ namespace WelroRex.Business.Services
                 if (period == null)
                     throw new InvalidOperationException("Dönem bulunamadı.");
 
+                var fiscalYear = ctx.fiscalYears.Find(period.FiscalYearId);
+                if (fiscalYear != null && fiscalYear.Status != FiscalYearStatus.Open)
+                    throw new InvalidOperationException("Yıl sonu kapanışı yapılmış mali yılın dönemi açılamaz.");
+
                 if (period.Status != FiscalPeriodStatus.Closed)
                     return; // Already open
 
@@ -143,6 +147,9 @@ namespace WelroRex.Business.Services
                 ctx.SaveChanges();
             }
 
+            int? createdClosingId = null, createdOpeningId = null;
+            try
+            {
             // Fetch account balances via raw SQL
             balances = GetAccountBalances(connectionString, fiscalYearId);
 
@@ -169,6 +176,7 @@ namespace WelroRex.Business.Services
                 };
                 ctx.journalEntries.Add(closingEntry);
                 ctx.SaveChanges();
+                createdClosingId = closingEntry.ID;
 
                 decimal totalDebit = 0, totalCredit = 0;
                 int lineNo = 0;
@@ -196,6 +204,9 @@ namespace WelroRex.Business.Services
                     totalDebit += net < 0 ? Math.Abs(net) : 0;
                     totalCredit += net > 0 ? net : 0;
                 }
+
+                if (!netIncomeAccountId.HasValue && totalDebit != totalCredit)
+                    throw new InvalidOperationException("Dönem kâr/zararının aktarılacağı aktif 590 hesabı bulunamadı.");
 
                 if (netIncomeAccountId.HasValue && totalDebit != totalCredit)
                 {
@@ -239,6 +250,7 @@ namespace WelroRex.Business.Services
                 };
                 ctx.journalEntries.Add(openingEntry);
                 ctx.SaveChanges();
+                createdOpeningId = openingEntry.ID;
 
                 // Açılış bakiyeleri kapanış fişinden sonra okunur: dönem kârı 590'a aktarılmış olmalı
                 balances = GetAccountBalances(connectionString, fiscalYearId);
@@ -275,8 +287,42 @@ namespace WelroRex.Business.Services
                 result.OpeningEntryNumber = openingEntry.EntryNumber;
                 result.Success = true;
             }
+            }
+            catch
+            {
+                UndoYearEndClosing(connectionString, fiscalYearId, createdClosingId, createdOpeningId);
+                throw;
+            }
 
             return result;
+        }
+
+        private static void UndoYearEndClosing(string connectionString, int fiscalYearId, int? closingEntryId, int? openingEntryId)
+        {
+            using (var ctx = new SuiteDbContext(connectionString))
+            {
+                foreach (var entryId in new[] { closingEntryId, openingEntryId })
+                {
+                    if (entryId == null) continue;
+                    int id = entryId.Value;
+                    var lines = ctx.journalEntryLines.Where(l => l.EntryId == id).ToList();
+                    ctx.journalEntryLines.RemoveRange(lines);
+                    ctx.SaveChanges(); // the lines first: the database deletes them with their slip too
+                    var entry = ctx.journalEntries.Find(id);
+                    if (entry != null) ctx.journalEntries.Remove(entry);
+                }
+
+                var fy = ctx.fiscalYears.Find(fiscalYearId);
+                if (fy != null)
+                {
+                    fy.Status = FiscalYearStatus.Open;
+                    fy.ClosingEntryId = null;
+                    fy.OpeningEntryId = null;
+                    fy.ClosedDate = null;
+                    fy.ClosedBy = null;
+                }
+                ctx.SaveChanges();
+            }
         }
 
         public static void RevertYearEndClosing(string connectionString, int fiscalYearId)
