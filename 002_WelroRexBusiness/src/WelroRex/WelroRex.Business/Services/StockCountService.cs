@@ -35,6 +35,7 @@ namespace WelroRex.Business.Services
                 throw new InvalidOperationException(validationError);
 
             using (var context = new SuiteDbContext(_connectionString))
+            using (var transaction = context.Database.BeginTransaction())
             {
                 StockCount entity;
 
@@ -91,6 +92,7 @@ namespace WelroRex.Business.Services
                 }
 
                 context.SaveChanges();
+                transaction.Commit();
                 return entity.ID;
             }
         }
