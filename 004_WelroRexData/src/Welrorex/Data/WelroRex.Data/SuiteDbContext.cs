@@ -1268,7 +1268,8 @@ namespace WelroRex.Data
             }
             catch (Exception ex)
             {
-                _ = ex.InnerException;
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+                throw;
             }
         }
 
