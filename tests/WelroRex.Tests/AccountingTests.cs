@@ -337,6 +337,25 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void AnEntryOfAClosedPeriodIsNotMovedToAnOpenOne()
+        {
+            int companyId = SignIn();
+            AddAccounts(companyId);
+            var year = FiscalYearService.CreateFiscalYear(db.ConnectionString, 2030, companyId, "tester");
+            string number = Post(companyId, new DateTime(2030, 1, 10), "Satış", ("120", 500m, 0m), ("600", 0m, 500m));
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                FiscalYearService.ClosePeriod(db.ConnectionString, ctx.fiscalPeriods.Single(p => p.FiscalYearId == year.ID && p.PeriodNumber == 1).ID, "tester");
+                var entry = ctx.journalEntries.Single(e => e.CompanyId == companyId && e.EntryNumber == number);
+                var lines = ctx.journalEntryLines.Where(l => l.EntryId == entry.ID).ToList()
+                    .Select(l => new JournalEntryLineDto { AccountId = l.AccountId, DebitAmount = l.DebitAmount, CreditAmount = l.CreditAmount }).ToList();
+                entry.EntryDate = new DateTime(2030, 2, 10);
+                Assert.Throws<InvalidOperationException>(() => new JournalEntryService(db.ConnectionString).SaveJournalEntry(entry, lines, "tester", companyId));
+            }
+            Assert.Equal(new DateTime(2030, 1, 10), db.Scalar($"SELECT [EntryDate] FROM [Bravatix_JournalEntries] WHERE [CompanyId] = {companyId}"));
+        }
+
+        [Fact]
         public void YearEndClosingMovesIncomeToProfitOpensTheNextYearAndReverts()
         {
             int companyId = SignIn();

@@ -148,6 +148,39 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void APurchaseReturnLowersWhatIsOwedToTheSupplierInTheFirmsMovements()
+        {
+            int companyId = SignIn();
+            var firm = AddFirm(companyId, "RP-002", "İade Tedarikçi");
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                foreach (var (no, type, day, price) in new[] { ("AF-1", InvoiceType.Alis, 1, 100m), ("AI-1", InvoiceType.AlisIade, 5, 40m) })
+                {
+                    var invoice = new Invoice { InvoiceNumber = no, InvoiceDate = new DateTime(2026, 3, day), InvoiceType = type, FirmId = firm.ID, CompanyId = companyId, Status = true, CreateDate = DateTime.Now };
+                    ctx.invoices.Add(invoice);
+                    ctx.SaveChanges();
+                    ctx.invoiceDetails.Add(new InvoiceDetail { InvoiceId = invoice.ID, LineNr = 1, ItemType = 1, Quantity = 1, UnitPrice = price, VatRate = 0 });
+                    ctx.SaveChanges();
+                }
+            }
+            using (var report = new CariHesapHareketRaporForm(firm.ID, firm.Definition))
+            {
+                report.Show();
+                var grid = Field<GridView>(report, "gridViewMovements");
+                Assert.Equal(2, grid.RowCount);
+                Assert.Equal(N(40), grid.GetRowCellDisplayText(1, "Debit"));
+                Assert.StartsWith(N(60), grid.GetRowCellDisplayText(1, "RunningBalanceDisplay"));
+            }
+            using (var report = new Forms.Reports.CariEkstreRaporForm(firm.ID, firm.Definition))
+            {
+                WithDialogs(null, dialog => false, () => report.Show());
+                var grid = Field<GridView>(report, "_gridView");
+                Assert.Equal(2, grid.RowCount);
+                Assert.StartsWith(N(60), grid.GetRowCellDisplayText(1, "BalanceDisplay"));
+            }
+        }
+
         // ---- Cari Hesap Fişleri ----
 
         [Fact]
@@ -185,6 +218,33 @@ namespace WelroRex.Tests
                 Assert.Equal(new[] { first.ID, second.ID }, slip.Lines.OrderBy(l => l.LineNumber).Select(l => l.FirmId).ToArray());
                 Assert.Equal(150m, Balance(ctx, first.ID));
                 Assert.Equal(250m, Balance(ctx, second.ID));
+            }
+        }
+
+        [Fact]
+        public void LineWhoseCodeIsRetypedToNoFirmShowsTheFirmItIsSavedAgainst()
+        {
+            int companyId = SignIn();
+            var firm = AddFirm(companyId, "RT-001", "Eski Cari");
+            var messages = new List<KasMessageForm>();
+
+            using (var form = new AccountSlipProcessForm(0, AccountSlipType.DebitNote))
+            {
+                form.Show();
+                Pump(() => form.IsHandleCreated);
+                var view = Field<GridView>(form, "gridView");
+                EnterFirm(form, null, "RT-001");
+                GridInput.Type(view, view.FocusedRowHandle, "DebitAmount", "150");
+                GridInput.Type(view, 0, "FirmCode", "YOK-" + companyId);
+                Assert.Equal("RT-001", view.GetRowCellValue(0, "FirmCode"));
+
+                WithDialogs(messages, dialog => false, () => ((SimpleButton)Find(form, "btnSave")).PerformClick());
+            }
+
+            Assert.Equal(LanguageManager.T("BaseProcess.SaveSuccess"), messages.Last().Message);
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                Assert.Equal(150m, Balance(ctx, firm.ID));
             }
         }
 

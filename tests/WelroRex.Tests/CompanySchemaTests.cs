@@ -33,5 +33,18 @@ namespace WelroRex.Tests
             Assert.NotNull(_db.Scalar("SELECT COL_LENGTH('dbo.Bravatix_StockVoucherLines', 'TargetWarehouseLocationId')"));
             Assert.Equal(1, _db.Scalar("SELECT COUNT(*) FROM __AppVersion WHERE MigrationFile = N'001_Model_Tables_1.0.0.sql'"));
         }
+
+        [Fact]
+        public void StartUpDoesNotGiveBackTheBranchesTakenFromAUser()
+        {
+            // the administrator took every branch from this user (UserManagementForm leaves no row)
+            int userId = Convert.ToInt32(_db.Scalar(@"INSERT INTO [Bravatix_Users]([Username],[FullName],[Password],[IsActive])
+                VALUES (N'subesiz', N'Şubesiz Kullanıcı', N'x', 1); SELECT CAST(SCOPE_IDENTITY() AS int)"));
+            Assert.NotEqual(0, _db.Scalar("SELECT COUNT(*) FROM [Bravatix_Branches]"));
+
+            CompanySchema.EnsureAll(_db.ConnectionString);
+
+            Assert.Equal(0, _db.Scalar("SELECT COUNT(*) FROM [Bravatix_UserBranches] WHERE [UserID] = @p0", userId));
+        }
     }
 }

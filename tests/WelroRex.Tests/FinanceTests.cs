@@ -337,6 +337,10 @@ namespace WelroRex.Tests
             {
                 var view = MainView(list);
                 var fetch = Field<SimpleButton>(list, "_btnFetchRates");
+                // a working day: for a weekend day the bank's bulletin is Friday's, and the message says so
+                var day = DateTime.Today;
+                while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday) day = day.AddDays(-1);
+                Field<DateEdit>(list, "_dateFilter").EditValue = day;
                 Dialogs(messages, dialog => false, () =>
                 {
                     fetch.PerformClick();
@@ -389,6 +393,42 @@ namespace WelroRex.Tests
                 Dialogs(messages, dialog => false, () => Click(list, "btnDelete"));
                 Pump(() => view.RowCount == 16);
                 Assert.Equal(16, view.RowCount);
+            }
+        }
+
+        [Fact]
+        public void EditingASellingRateByHandChangesThatRateOnly()
+        {
+            int companyId = SignIn();
+            int id;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var currencies = ctx.fixedDefinitions.Where(f => f.Type == 3).ToDictionary(f => f.Code, f => f.Id);
+                var rate = new CurrencyExchangeRate { SourceCurrencyId = currencies["GBP"], TargetCurrencyId = currencies["CHF"], Rate = 1.1m, RateDate = DateTime.Today, RateType = ExchangeRateType.Manual, RateCategory = ExchangeRateCategory.ForexSelling, CompanyId = companyId, CreateDate = DateTime.Now };
+                ctx.currencyExchangeRates.Add(rate);
+                ctx.SaveChanges();
+                id = rate.ID;
+            }
+            var messages = new List<string>();
+            using (var list = OpenList(new ExchangeRateListForm()))
+            {
+                var view = MainView(list);
+                Pump(() => view.RowCount == 1);
+                view.FocusedRowHandle = 0;
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is ExchangeRateProcessForm form)) return false;
+                    Field<TextEdit>(form, "txtRate").EditValue = 1.12m;
+                    Click(form, "btnSave");
+                    return true;
+                }, () => Click(list, "btnEdit"));
+            }
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var rate = ctx.currencyExchangeRates.Single(r => r.CompanyId == companyId);
+                Assert.Equal(id, rate.ID);
+                Assert.Equal(1.12m, rate.Rate);
+                Assert.Equal(ExchangeRateCategory.ForexSelling, rate.RateCategory);
             }
         }
 

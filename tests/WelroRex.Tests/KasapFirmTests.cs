@@ -244,6 +244,45 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void FirmOfferSaveKeepsThePricesOfPassiveProducts()
+        {
+            int companyId = SignIn();
+            var firm = AddFirm(companyId, "FP-001", "Pasif Lokanta", null);
+            var dana = AddCategory(companyId, "Dana");
+            var kiyma = AddProduct(companyId, "FP-KIYMA", "Dana Kıyma", 400m, dana.ID);
+            var sucuk = AddProduct(companyId, "FP-SUCUK", "Dana Sucuk", 300m, dana.ID);
+            int offerId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                ctx.products.Single(p => p.ID == sucuk.ID).Status = false;
+                var offer = new Offer { FirmID = firm.ID, OfferDate = DateTime.Now };
+                ctx.offers.Add(offer);
+                ctx.SaveChanges();
+                offerId = offer.ID.Value;
+                ctx.offersDetails.Add(new OfferDetail { OfferID = offerId, ProductID = kiyma.ID, Price = 420m });
+                ctx.offersDetails.Add(new OfferDetail { OfferID = offerId, ProductID = sucuk.ID, Price = 310m });
+                ctx.SaveChanges();
+            }
+            var messages = new List<KasMessageForm>();
+
+            using (var prices = new ProductListForm { FirmId = firm.ID })
+            {
+                prices.Show();
+                var grid = Field<GridView>(prices, "gridView1");
+                Pump(() => grid.RowCount == 1);
+                Assert.Equal(1, grid.RowCount);
+                WithDialogs(messages, dialog => false, () => ((SimpleButton)Find(prices, "btnSave")).PerformClick());
+            }
+
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var details = ctx.offersDetails.Where(d => d.OfferID == offerId).ToDictionary(d => d.ProductID, d => d.Price);
+                Assert.Equal(420m, details[kiyma.ID]);
+                Assert.Equal(310m, details[sucuk.ID]);
+            }
+        }
+
         // ---- helpers ----
 
         private int SignIn()

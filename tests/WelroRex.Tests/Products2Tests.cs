@@ -250,6 +250,22 @@ namespace WelroRex.Tests
                 Assert.Equal(20m, rates.Single(c => c.FromUnitId == koli && c.ToUnitId == adet).ConversionRate);
                 Assert.Equal(0.05m, Math.Round(rates.Single(c => c.FromUnitId == adet && c.ToUnitId == koli).ConversionRate, 4));
             }
+
+            // opened again and saved unchanged: the loaded reverse row is not saved as a conversion of its own
+            int shown = -1;
+            using (var card = OpenCard(productId, "xtraTabPageUnits"))
+            {
+                Dialogs(new List<KasMessageForm>(), dialog =>
+                {
+                    if (!(dialog is ProductUnitManagementForm units)) return false;
+                    shown = Field<GridView>(units, "gridViewConversions").RowCount;
+                    Click(units, "btnSave");
+                    return true;
+                }, () => Click(card, "btnManageUnits"));
+            }
+            Assert.Equal(1, shown);
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+                Assert.Equal(2, ctx.productUnitConversions.Count(c => c.ProductId == productId));
         }
 
         [Fact]

@@ -107,6 +107,26 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void MaterialCardSaveKeepsAPassiveVariantGroup()
+        {
+            int companyId = SignIn();
+            int id = AddProduct(companyId, "VRY-1", "Varyantlı Ürün");
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                ctx.productVariantGroups.Add(new ProductVariantGroup { ProductId = id, Name = "Beden", IsActive = true, CreatedDate = DateTime.Now });
+                ctx.productVariantGroups.Add(new ProductVariantGroup { ProductId = id, Name = "Renk", IsActive = false, CreatedDate = DateTime.Now });
+                ctx.SaveChanges();
+            }
+            using (var list = OpenList(new MalListForm()))
+            {
+                var view = MainView(list);
+                view.FocusedRowHandle = view.LocateByValue("ID", id);
+                AnswerCard<ProductProcessForm>(list, "btnEdit", card => Field<TextEdit>(card, "teProductName").Text = "Varyantlı Ürün 2");
+            }
+            Assert.Equal(2, db.Scalar("SELECT COUNT(*) FROM [Bravatix_ProductVariantGroups] WHERE [ProductId] = " + id));
+        }
+
+        [Fact]
         public void MaterialCardWithoutANameIsRefused()
         {
             int companyId = SignIn();
@@ -301,7 +321,13 @@ namespace WelroRex.Tests
                 Assert.Equal("Vidalar", Assert.Single(root.Nodes).GetValue("Name"));
 
                 tree.FocusedNode = root;
-                AnswerCard<CategoryProcessForm>(list, "btnEdit", card => Find<TextEdit>(card, "txtName").Text = "Hırdavat ve Bağlantı");
+                int childId = (int)db.Scalar("SELECT [ID] FROM [Bravatix_Categories] WHERE [ParentId] = " + rootId);
+                AnswerCard<CategoryProcessForm>(list, "btnEdit", card =>
+                {
+                    // its own sub-category is not offered as its parent
+                    Assert.Null(Find<LookUpEdit>(card, "lookUpParent").Properties.GetDataSourceRowByKeyValue(childId));
+                    Find<TextEdit>(card, "txtName").Text = "Hırdavat ve Bağlantı";
+                });
                 Assert.Equal("Hırdavat ve Bağlantı", db.Scalar("SELECT [Name] FROM [Bravatix_Categories] WHERE [ID] = " + rootId));
 
                 tree.FocusedNode = tree.FindNodeByKeyID(rootId);

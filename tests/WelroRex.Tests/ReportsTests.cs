@@ -231,6 +231,18 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void KasaRaporuInAnotherCurrencyListsNoTryMovements()
+        {
+            using (var report = OpenReport(new KasaRaporForm()))
+            {
+                using (var ctx = new SuiteDbContext(db.ConnectionString))
+                    Field<SearchLookUpEdit>(report, "_filterCurrency").EditValue = ctx.fixedDefinitions.Single(f => f.Type == 3 && f.Code == "USD").Id;
+                Dialogs(new List<string>(), d => false, () => Generate(report));
+                Assert.Equal(0, GridOf(report).RowCount);
+            }
+        }
+
+        [Fact]
         public void BankaRaporuListsTheBankMovements()
         {
             using (var report = OpenReport(new BankaRaporForm()))

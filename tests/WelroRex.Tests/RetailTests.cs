@@ -158,6 +158,29 @@ namespace WelroRex.Tests
             Assert.Equal(0, (int)db.Scalar($"SELECT COUNT(*) FROM [Bravatix_Invoices] WHERE [CompanyId] = {shop.CompanyId} AND [InvoiceType] = 1"));
         }
 
+        [Fact]
+        public void PosCashier_BaseProductSearchedAfterItsVariantWasScanned_AddsItsOwnLine()
+        {
+            var shop = Seed();
+            string barcode = "869" + shop.CompanyId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                ctx.productVariants.Add(new ProductVariant { ProductId = shop.ProductB, ValueCombination = "", Code = "P-002-K", Barcode = barcode, IsActive = true, CreatedDate = DateTime.Now });
+                ctx.SaveChanges();
+            }
+            var messages = new List<string>();
+            using (var form = OpenPos())
+            {
+                var cart = Field<GridView>(form, "gridViewCart");
+                Scan(form, barcode);
+                Search(form, messages, "P-002");
+                Assert.Equal(2, cart.RowCount);
+                Assert.Equal(1m, (decimal)cart.GetRowCellValue(0, "Quantity"));
+                Assert.NotNull(cart.GetRowCellValue(0, "VariantId"));
+                Assert.Null(cart.GetRowCellValue(1, "VariantId"));
+            }
+        }
+
         // ---- Raf Etiketleri ----
 
         [Fact]
@@ -177,7 +200,7 @@ namespace WelroRex.Tests
                 for (int i = 0; i < 3; i++) Tool(toolbar, "Satır Ekle").PerformClick();
                 Assert.Equal(3, view.RowCount);
 
-                view.SetRowCellValue(0, "ProductName", "Elma Amasya");
+                GridInput.Type(view, 0, "ProductName", "Elma Amasya");
                 view.SetRowCellValue(0, "Price", 24.5m);
                 view.SetRowCellValue(1, "ProductName", "Armut Deveci");
                 view.SetRowCellValue(1, "Price", 31m);
@@ -212,6 +235,25 @@ namespace WelroRex.Tests
                 Assert.Contains("Elma\nAmasya", pages.SelectMany(p => p));
                 Assert.Contains(pages[0], t => t.Contains("24") || t.Contains("31"));
                 Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+            }
+        }
+
+        [Fact]
+        public void RetailLabels_AddingARowKeepsTheUnsavedEditsOfTheOtherRows()
+        {
+            Seed();
+            ClearLabels();
+            using (var form = new RetailLabelForm())
+            {
+                form.Show();
+                var view = Field<GridView>(form, "gridView");
+                Pump(() => view.Columns.Count > 0);
+                var toolbar = Field<ToolStrip>(form, "toolbar");
+                Tool(toolbar, "Satır Ekle").PerformClick();
+                GridInput.Type(view, 0, "ProductName", "Elma Amasya");
+                Tool(toolbar, "Satır Ekle").PerformClick();
+                Assert.Equal(2, view.RowCount);
+                Assert.Contains("Elma Amasya", Enumerable.Range(0, view.RowCount).Select(h => view.GetRowCellValue(h, "ProductName") as string));
             }
         }
 

@@ -402,10 +402,17 @@ namespace WelroRex.Tests
                     var lines = DetailView(form, "gridControlDetails");
                     Pump(() => lines.RowCount == 2);
                     Assert.Equal(firmId, Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId);
+                    GridInput.Type(lines, 1, "Quantity", "5");   // more chairs than ordered: refused, nothing half saved
+                    int shown = messages.Count;
+                    Click(form, "btnSave");
+                    Pump(() => messages.Count > shown);
+                    Assert.Equal(shown + 1, messages.Count);
+                    Assert.Equal(0, db.Scalar($"SELECT COUNT(*) FROM [Bravatix_Waybills] WHERE [SourceOrderId] = {orderId}"));
+                    GridInput.Type(lines, 1, "Quantity", "4");
                     Click(form, "btnSave");
                     return true;
                 }, () => Click(orders, "btnConvertToWaybill"));
-                Assert.Single(messages);
+                Assert.Equal(2, messages.Count);
             }
 
             using (var ctx = new SuiteDbContext(db.ConnectionString))

@@ -222,6 +222,8 @@ namespace WelroRex.Tests
                     Assert.Equal(10m, lines.GetRowCellValue(0, "DeliverQty"));
                     GridInput.Type(lines, 0, "DeliverQty", "4");
                     GridInput.Type(lines, 1, "DeliverQty", "0");
+                    // leaving the firm code box again keeps the receipt and the typed quantities
+                    Invoke(delivery, "BtnEditFirmaKod_Validating", Get<ButtonEdit>(delivery, "btnEditFirmaKod"), new System.ComponentModel.CancelEventArgs());
                     Click(delivery, "btnSave");
                     return true;
                 }, () => Field<ToolStripMenuItem>(list, "_menuYeniTeslimFisi").PerformClick());
@@ -497,6 +499,19 @@ namespace WelroRex.Tests
                 Pump(() => !LanguageManager.T("Common.Draft").Equals(view.GetRowCellValue(0, "StatusText")));
                 Assert.Equal(1, db.Scalar($"SELECT [Status] FROM [Bravatix_PickingOrders] WHERE [CompanyId] = {companyId}"));
 
+                // 9 sucuk typed, only 8 on the shelf: completing fails and leaves no picking slip behind
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PickingOrderProcessForm order)) return false;
+                    GridInput.Type(Field<GridView>(order, "gridView"), 0, "PickedQty", "9");
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+                messages.Clear();
+                Dialogs(messages, dialog => false, () => ToolbarButton(list, "Form.PickingOrder.Complete").PerformClick());
+                Assert.Contains(messages, m => m.StartsWith(LanguageManager.T("Form.PickingOrder.CompleteError")));
+                Assert.Equal(0, db.Scalar($"SELECT COUNT(*) FROM [Bravatix_StockVouchers] WHERE [CompanyId] = {companyId} AND [SlipType] = {(int)StockVoucherType.ToplamaCikis}"));
+
                 // the picker enters what was picked: all the sucuk, one of the two salam
                 Dialogs(messages, dialog =>
                 {
@@ -716,6 +731,44 @@ namespace WelroRex.Tests
             Assert.Equal(3m, turnover.CurrentStock);
             Assert.Equal(0m, turnover.AnnualSalesQty);
             Assert.Empty(messages);
+
+            // a purchase return of 1 takes it out of the stock
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var iade = new Invoice { InvoiceNumber = "AI-" + companyId, InvoiceDate = DateTime.Today, InvoiceType = InvoiceType.AlisIade, WarehouseId = main, CompanyId = companyId, Status = true, CreateDate = DateTime.Now };
+                ctx.invoices.Add(iade);
+                ctx.SaveChanges();
+                ctx.invoiceDetails.Add(new InvoiceDetail { InvoiceId = iade.ID, LineNr = 1, ItemType = 1, ProductId = sucuk.ID, Quantity = 1m, UnitPrice = 10m, VatRate = 20 });
+                ctx.SaveChanges();
+            }
+            Dialogs(messages, dialog =>
+            {
+                if (!(dialog is StockAlertListForm alerts)) return false;
+                var view = (GridView)Field<GridControl>(alerts, "_gridControl").MainView;
+                Pump(() => Rows<StockAlertRow>(view).Any(r => r.ProductId == sucuk.ID));
+                alert = Rows<StockAlertRow>(view).Single(r => r.ProductId == sucuk.ID);
+                alerts.Close();
+                return true;
+            }, () => new StockAlertListForm().ShowDialog());
+            Assert.Equal(2m, alert.CurrentStock);
+            Dialogs(messages, dialog =>
+            {
+                if (!(dialog is StockTurnoverForm form)) return false;
+                var view = (GridView)Field<GridControl>(form, "_gridControl").MainView;
+                Pump(() => Rows<StockTurnoverRow>(view).Any(r => r.ProductId == sucuk.ID));
+                turnover = Rows<StockTurnoverRow>(view).Single(r => r.ProductId == sucuk.ID);
+                form.Close();
+                return true;
+            }, () => new StockTurnoverForm().ShowDialog());
+            Assert.Equal(2m, turnover.CurrentStock);
+            using (var report = new WelroRex.Forms.Reports.StokDurumRaporForm())
+            {
+                report.Show();
+                Application.DoEvents();
+                Dialogs(messages, dialog => false, () => typeof(WelroRex.Forms.Reports.StokDurumRaporForm).GetMethod("ExecuteReport", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(report, null));
+                var view = (GridView)Field<GridControl>(report, "_gridControl").MainView;
+                Assert.Equal(2m, Enumerable.Range(0, view.RowCount).Where(h => (string)view.GetRowCellValue(h, "ProductCode") == sucuk.Code).Select(h => (decimal)view.GetRowCellValue(h, "CurrentStock")).Single());
+            }
         }
 
         internal static IEnumerable<T> Rows<T>(GridView view)

@@ -204,6 +204,41 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void StockMovementReportCountsAPurchaseAndASalesReturnAsIncoming()
+        {
+            int companyId = SignIn();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                foreach (var (type, no, day, qty) in new[] { (InvoiceType.Alis, "AF-", -1, 10m), (InvoiceType.SatisIade, "SI-", 0, 3m) })
+                {
+                    var invoice = new Invoice { InvoiceNumber = no + companyId, InvoiceDate = DateTime.Today.AddDays(day), InvoiceType = type, WarehouseId = main, CompanyId = companyId, Status = true, CreateDate = DateTime.Now, CreatedBy = "tester" };
+                    ctx.invoices.Add(invoice);
+                    ctx.SaveChanges();
+                    ctx.invoiceDetails.Add(new InvoiceDetail { InvoiceId = invoice.ID, LineNr = 1, ItemType = 1, ProductId = sucuk.ID, Quantity = qty, UnitPrice = 5m, VatRate = 20m });
+                    ctx.SaveChanges();
+                }
+            }
+            var messages = new List<string>();
+
+            using (var report = new WelroRex.Forms.Reports.StokHareketRaporForm())
+            {
+                report.Show();
+                Application.DoEvents();
+                Field<SearchLookUpEdit>(report, "_filterProduct").EditValue = sucuk.ID;
+                Dialogs(messages, dialog => false, () => Invoke(report, "ExecuteReport"));
+                Assert.Empty(messages);
+                var view = (GridView)Field<GridControl>(report, "_gridControl").MainView;
+                var rows = Enumerable.Range(0, view.RowCount)
+                    .Select(h => string.Join("|", view.GetRowCellValue(h, "DocumentType"), view.GetRowCellValue(h, "DocumentNo"),
+                        ((decimal)view.GetRowCellValue(h, "QtyIn")).ToString("0"), ((decimal)view.GetRowCellValue(h, "QtyOut")).ToString("0")))
+                    .ToArray();
+                Assert.Equal(new[] { $"Alış Faturası|AF-{companyId}|10|0", $"Satış İade Faturası|SI-{companyId}|3|0" }, rows);
+            }
+        }
+
+        [Fact]
         public void CountSlipListShowsTheSlipSavedFromIt()
         {
             int otherCompany = SignIn();
