@@ -98,7 +98,7 @@ namespace WelroRex.Forms.Reports
 
                 // Veri Yetki Filtresi
                 var scope = MainForm.ActiveDataScope;
-                if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null && scope.AllowedWarehouseIds.Any())
+                if (scope != null && !scope.HasFullAccess && scope.AllowedWarehouseIds != null)
                 {
                     var allowedIds = scope.AllowedWarehouseIds;
                     query = query.Where(inv => inv.WarehouseId != null && allowedIds.Contains(inv.WarehouseId.Value));
