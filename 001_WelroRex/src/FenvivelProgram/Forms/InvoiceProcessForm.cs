@@ -51,6 +51,8 @@ namespace WelroRex.Forms
                     decimal? rate = svc.GetRateOrLatest(currency.Id, baseC.Id, rateDate);
                     if (rate.HasValue)
                         ((DevExpress.XtraEditors.SpinEdit)_spnExchangeRate).EditValue = rate.Value;
+                    else
+                        ((DevExpress.XtraEditors.SpinEdit)_spnExchangeRate).EditValue = null;
                 }
             }
             catch { }
