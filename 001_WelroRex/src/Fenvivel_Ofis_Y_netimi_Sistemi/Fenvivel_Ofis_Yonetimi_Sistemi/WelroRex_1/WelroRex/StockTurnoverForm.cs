@@ -214,8 +214,8 @@ namespace WelroRex
             const string sql = @"
 ;WITH InvoiceStock AS (
     SELECT d.ProductId,
-           SUM(CASE WHEN i.InvoiceType IN (11,12) THEN d.Quantity
-                    WHEN i.InvoiceType IN (1,2) THEN -d.Quantity ELSE 0 END) AS Qty
+           SUM(CASE WHEN i.InvoiceType IN (11,2) THEN d.Quantity
+                    WHEN i.InvoiceType IN (1,12) THEN -d.Quantity ELSE 0 END) AS Qty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL AND i.WarehouseId IS NOT NULL
@@ -247,7 +247,7 @@ AllStock AS (
 ),
 AnnualSales AS (
     SELECT d.ProductId,
-           SUM(d.Quantity) AS SalesQty
+           SUM(CASE WHEN i.InvoiceType = 2 THEN -d.Quantity ELSE d.Quantity END) AS SalesQty
     FROM Bravatix_InvoiceDetails d
     INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
     WHERE d.ProductId IS NOT NULL
