@@ -211,12 +211,19 @@ namespace WelroRex
             {
                 using (var ctx = new SuiteDbContext(MainForm.ConnectionString))
                 {
+                    var order = ctx.putAwayOrders.Find(selected.ID);
+                    if (order != null && (int)order.Status != (int)PutAwayOrderStatus.Draft)
+                    {
+                        ShowWarning(LanguageManager.T("Form.PutAwayOrder.OnlyDraftCanDelete"));
+                        RefreshData();
+                        return;
+                    }
+
                     // Satırları sil
                     var lines = ctx.putAwayOrderLines.Where(l => l.PutAwayOrderId == selected.ID).ToList();
                     ctx.putAwayOrderLines.RemoveRange(lines);
 
                     // Ana kaydı sil
-                    var order = ctx.putAwayOrders.Find(selected.ID);
                     if (order != null)
                     {
                         ctx.putAwayOrders.Remove(order);
