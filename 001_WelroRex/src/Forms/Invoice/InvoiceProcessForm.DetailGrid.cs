@@ -37,7 +37,6 @@ namespace WelroRex.Forms
             // Düzeltme kalemlerinde isim girişi devre dışı
             if (IsAdjustment(focusedDetail.ItemType))
             {
-                e.Cancel = true;
                 return;
             }
 
