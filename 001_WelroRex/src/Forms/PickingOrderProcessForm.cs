@@ -369,9 +369,10 @@ namespace WelroRex
                         Step = 1
                     }).Number;
             }
-            catch
+            catch (Exception ex)
             {
-                return string.Format("TP-{0:yyyy}-{1:HHmmss}", tarih, tarih);
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+                return string.Format("TP-{0:yyyy}-{1:HHmmss}", tarih, DateTime.Now);
             }
         }
 
