@@ -224,7 +224,6 @@ namespace WelroRex.Forms
 
             if (IsAdjustment(detail.ItemType))
             {
-                e.Cancel = true;
                 return;
             }
 
