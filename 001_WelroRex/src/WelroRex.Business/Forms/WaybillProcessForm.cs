@@ -123,6 +123,14 @@ namespace WelroRex.Forms
 
                     }
 
+                    else
+
+                    {
+
+                      _spnExchangeRate.EditValue = null;
+
+                    }
+
                   }
 
                 }
