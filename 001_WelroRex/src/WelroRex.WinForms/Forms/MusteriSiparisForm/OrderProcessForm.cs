@@ -257,9 +257,8 @@ namespace WelroRex.Forms
             }
             catch (Exception ex)
             {
-                AppErrorHandler.HandleSilent(ex, "GenerateOrderNumber");
-                // Fallback
-                txtOrderNumber.Text = string.Format("SIP-{0:yyyy}-000001", DateTime.Now);
+                txtOrderNumber.Text = string.Empty;
+                AppErrorHandler.Handle(ex, ex.Message);
             }
         }
 
