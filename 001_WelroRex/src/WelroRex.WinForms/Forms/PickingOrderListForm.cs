@@ -193,10 +193,17 @@ namespace WelroRex
             {
                 using (var db = new SuiteDbContext(MainForm.ConnectionString))
                 {
+                    var po = db.pickingOrders.Find(selected.ID);
+                    if (po != null && (int)po.Status != 0)
+                    {
+                        BravatixMessageBox.ShowWarning(LanguageManager.T("Form.PickingOrder.OnlyDraftCanDelete"));
+                        RefreshData();
+                        return;
+                    }
+
                     var lines = db.pickingOrderLines.Where(l => l.PickingOrderId == selected.ID).ToList();
                     db.pickingOrderLines.RemoveRange(lines);
 
-                    var po = db.pickingOrders.Find(selected.ID);
                     if (po != null) db.pickingOrders.Remove(po);
 
                     db.SaveChanges();
