@@ -104,7 +104,7 @@ namespace WelroRex.Forms
             {
                 return new WelroRex.Core.Numbering.SqlServerDocumentNumberator().GetNext(MainForm.ConnectionString, new WelroRex.Core.Numbering.DocumentNumberRequest { DocumentKey = "WAYBILL", CompanyId = MainForm.ActiveCompanyId, ScopeKey = "GLOBAL", DocumentDate = waybillDate, ResetPolicy = WelroRex.Core.Numbering.DocumentNumberResetPolicy.Yearly, DefaultTemplate = "IRS-{YYYY}-{SEQ:6}", StartNumber = 1, Step = 1 }).Number;
             }
-            catch { return string.Format("IRS-{0:yyyy}-{1:HHmmss}", waybillDate, waybillDate); }
+            catch (Exception ex) { System.Diagnostics.Trace.TraceError(ex.ToString()); return string.Format("IRS-{0:yyyy}-{1:HHmmss}", waybillDate, DateTime.Now); }
         }
 
         private int CreateWaybillFromInvoice(SuiteDbContext context, Invoice invoice, List<InvoiceDetail> validDetails)
