@@ -203,6 +203,7 @@ namespace WelroRex
         protected override bool SaveRecord()
         {
             using (var db = new SuiteDbContext(MainForm.ConnectionString))
+            using (var tx = db.Database.BeginTransaction())
             {
                 ProductPriceList list;
                 if (IsNewRecord)
@@ -231,6 +232,7 @@ namespace WelroRex
                 foreach (var line in lines)
                     db.productPriceListDetails.Add(new ProductPriceListDetail { PriceListId = list.ID, ProductId = line.ProductId, Price = line.Price });
                 db.SaveChanges();
+                tx.Commit();
                 RecordId = list.ID;
             }
             return true;
