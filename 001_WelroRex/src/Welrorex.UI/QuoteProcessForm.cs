@@ -236,9 +236,8 @@ namespace WelroRex.Forms
             }
             catch (Exception ex)
             {
-                AppErrorHandler.HandleSilent(ex, "GenerateQuoteNumber");
-                // Hata olursa varsayılan format
-                txtQuoteNumber.Text = $"TKL-{DateTime.Now:yyyy}-000001";
+                txtQuoteNumber.Text = string.Empty;
+                AppErrorHandler.Handle(ex, ex.Message);
             }
         }
 
@@ -510,6 +509,7 @@ namespace WelroRex.Forms
                 if (onDate == DateTime.MinValue) onDate = DateTime.Now.Date;
                 var rate = currencyService.GetRateOrLatest(selected.Id, baseCurrency.Id, onDate);
                 if (rate.HasValue) _spnExchangeRate.EditValue = rate.Value;
+                else _spnExchangeRate.EditValue = null;
             }
         }
 
@@ -901,7 +901,7 @@ namespace WelroRex.Forms
                 var detail = view.GetRow(e.RowHandle) as QuoteDetail;
                 if (detail != null && IsAdjustment(detail.ItemType))
                 {
-                    decimal baseAmount = GetAdjustmentBaseAmount(e.RowHandle);
+                    decimal baseAmount = GetAdjustmentBaseAmount(view.GetDataSourceRowIndex(e.RowHandle));
                     if (baseAmount != 0)
                     {
                         _isSyncingAdjustment = true;
@@ -1614,7 +1614,6 @@ namespace WelroRex.Forms
             if (detail == null) return;
             if (IsAdjustment(detail.ItemType))
             {
-                e.Cancel = true;
                 return;
             }
 
