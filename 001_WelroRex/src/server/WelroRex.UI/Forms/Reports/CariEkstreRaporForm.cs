@@ -309,18 +309,18 @@ namespace WelroRex.Forms.Reports
 
         /// <summary>
         /// Fatura tipinden cari bakiyesine etki eden işaretli tutarı döndürür.
-        /// Satış faturaları bakiyeyi ARTIRIR (+).
-        /// Alış ve iade faturaları bakiyeyi AZALTIR (-).
+        /// Satış ve alış iade faturaları bakiyeyi ARTIRIR (+).
+        /// Alış ve satış iade faturaları bakiyeyi AZALTIR (-).
         /// </summary>
         private static decimal GetSignedInvoiceAmount(InvoiceType type, decimal grandTotal)
         {
             switch (type)
             {
                 case InvoiceType.Satis:
+                case InvoiceType.AlisIade:
                     return grandTotal;
                 case InvoiceType.Alis:
                 case InvoiceType.SatisIade:
-                case InvoiceType.AlisIade:
                     return -grandTotal;
                 default:
                     return 0m;
