@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): chart members the sales report screen calls (issue 13):
+// Part of the DevExpress stand-in (stubs/DevExpress): chart members the sales report screen calls:
 // a chart's series and their points (argument, value), cleared and refilled by the report's UpdateChart.
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): the dashboard's charts (issue 21): a series made with its view
+// Part of the DevExpress stand-in (stubs/DevExpress): the dashboard's charts: a series made with its view
 // type (bars or a line), and the chart drawing its series plainly: a legend, a value axis from zero, one group of
 // bars or one line per series over the points' arguments. Points added or cleared redraw the chart.
 using System;

@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: the error event of
-// LinqServerModeSource, which the invoice list (InvoiceListForm) handles (issue 15). No DevExpress code is used.
+// LinqServerModeSource, which the invoice list (InvoiceListForm) handles. No DevExpress code is used.
 using System;
 
 namespace DevExpress.Data.Linq

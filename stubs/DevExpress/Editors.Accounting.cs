@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): editor members the accounting screens call (issue 17): the
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the accounting screens call: the
 // progress bar of the year-end closing (ProgressBarControl with Properties.Maximum and Position), its log's
 // ScrollToCaret, the fiscal year's SpinEdit.ValueChanged and the splitter between the fiscal years and their periods.
 using System;

@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: what the invoice and waybill
-// lists (InvoiceListForm, WaybillListForm) call for their menu icons (issue 15). No DevExpress code is used.
+// lists (InvoiceListForm, WaybillListForm) call for their menu icons. No DevExpress code is used.
 using DevExpress.Utils;
 
 namespace DevExpress.Utils.Svg

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): editor members the product screens call (issue 10): combo box
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the product screens call: combo box
 // items, the lookup's search mode, the spin editor's EditMask, the list box, the form's icon options.
 using System;
 using System.Drawing;

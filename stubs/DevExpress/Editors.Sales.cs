@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): editor members the sales screens call (issue 13):
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the sales screens call:
 // the panels of a SplitContainerControl as SplitGroupPanel, which the designer code of the document forms
 // (quote, waybill) brackets with ISupportInitialize.BeginInit/EndInit.
 using System.ComponentModel;

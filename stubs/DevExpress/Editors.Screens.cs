@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): editor members the shared screen classes call (issue 9): the
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the shared screen classes call: the
 // drop-down's close-up arguments and the multi-choice combo CheckedComboBoxEdit.
 using System;
 using System.Collections;

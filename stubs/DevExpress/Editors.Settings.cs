@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): editor members the settings screens call (issue 20): the user
+// Part of the DevExpress stand-in (stubs/DevExpress): editor members the settings screens call: the user
 // screen's checked lists of roles and branches (CheckedListBoxControl) and the backup screen's progress bar title
 // (ProgressBarControl's Properties.ShowTitle).
 using System;

@@ -1,5 +1,5 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): the image combo box the feedback screen picks its type with
-// (issue 21): items with a shown description and a value; EditValue is the picked item's value.
+// Part of the DevExpress stand-in (stubs/DevExpress): the image combo box the feedback screen picks its type with:
+// items with a shown description and a value; EditValue is the picked item's value.
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

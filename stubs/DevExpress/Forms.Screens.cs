@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): form members the shared screen classes call (issue 9).
+// Part of the DevExpress stand-in (stubs/DevExpress): form members the shared screen classes call.
 namespace DevExpress.XtraEditors
 {
     public partial class XtraForm

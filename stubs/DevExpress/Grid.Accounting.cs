@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): grid members the accounting screens call (issue 17): the new-item
+// Part of the DevExpress stand-in (stubs/DevExpress): grid members the accounting screens call: the new-item
 // row of an editable view over a list that takes new items (OptionsView.NewItemRowPosition): an empty row after the
 // data rows, focused as GridControl.NewItemRowHandle; a value typed into it adds an item to the list (AddNewRow), raises
 // InitNewRow and goes into the new row; a handler of the change may close the editor. A footer total

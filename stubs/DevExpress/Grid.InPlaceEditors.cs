@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): the grid's in-place editors (issue 28). A cell whose column has
+// Part of the DevExpress stand-in (stubs/DevExpress): the grid's in-place editors. A cell whose column has
 // a ColumnEdit (or whose row gets one through CustomRowCellEdit) is edited by an editor of that item's kind, made for
 // the edit over the item itself, so the item's events (KeyDown, Validating, EditValueChanged, ButtonClick, CloseUp, ...)
 // come with the active editor as the sender. Enter, Tab and Escape reach the editor's KeyDown before the grid takes

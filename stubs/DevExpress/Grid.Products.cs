@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): grid members the product screens call (issue 10):
+// Part of the DevExpress stand-in (stubs/DevExpress): grid members the product screens call:
 // CustomRowCellEdit, through which a row's cell gets its own repository item (its display text comes from that item).
 using System;
 using System.Linq;

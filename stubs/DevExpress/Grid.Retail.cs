@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): grid members the retail screens call (issue 14):
+// Part of the DevExpress stand-in (stubs/DevExpress): grid members the retail screens call:
 // RowCellClick, raised when a data cell is clicked with the mouse. No DevExpress code is used.
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Columns;

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): grid members the shared screen classes call (issue 9): the
+// Part of the DevExpress stand-in (stubs/DevExpress): grid members the shared screen classes call: the
 // embedded record navigator, double-click on the grid, visible columns, the filter editor, RowUpdated, export to
 // xlsx / pdf / csv / html and the print preview (through DevExpress.XtraPrinting.GridExporter in Printing.cs).
 using System;

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): grid members the warehouse screens call (issue 11):
+// Part of the DevExpress stand-in (stubs/DevExpress): grid members the warehouse screens call:
 // OptionsNavigation.EnterMoveNextColumn.
 using System;
 using System.Windows.Forms;

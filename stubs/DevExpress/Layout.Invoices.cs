@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: layout members the invoice
-// screen (InvoiceProcessForm) calls (issue 15): a new item placed beside another, and the customization form's
+// screen (InvoiceProcessForm) calls: a new item placed beside another, and the customization form's
 // design-time position (kept; the stand-in has no customization form).
 using System.Drawing;
 using DevExpress.XtraLayout.Utils;

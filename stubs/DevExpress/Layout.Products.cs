@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): layout members the product screens call (issue 10): Add on a
+// Part of the DevExpress stand-in (stubs/DevExpress): layout members the product screens call: Add on a
 // group, the table-layout options of groups and items (held; the stand-in places items by their designed locations
 // and rows), AllowCustomization.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): layout and grid members the settings screens call (issue 20):
+// Part of the DevExpress stand-in (stubs/DevExpress): layout and grid members the settings screens call:
 // the caption's place of a layout item (TextLocation) and the grid view's repaint (Invalidate).
 namespace DevExpress.Utils
 {

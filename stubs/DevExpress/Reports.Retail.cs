@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress): what the shelf labels (RetailLabelForm) call on reports
-// (issue 14): a control's BeforePrint event and DevExpress.Drawing's DXFont. No DevExpress code is used.
+//: a control's BeforePrint event and DevExpress.Drawing's DXFont. No DevExpress code is used.
 using System;
 using System.Collections;
 using System.Collections.Generic;

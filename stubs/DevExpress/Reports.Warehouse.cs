@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: report members the warehouse
-// location label (WarehouseLocationListForm) calls (issue 11): a page size set in report units, DevExpress.Drawing's
+// location label (WarehouseLocationListForm) calls: a page size set in report units, DevExpress.Drawing's
 // margins, and XRLine. No DevExpress code is used.
 using System.Drawing;
 using DevExpress.Drawing.Printing;

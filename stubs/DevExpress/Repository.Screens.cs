@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): repository-item members the shared screen classes call (issue 9):
+// Part of the DevExpress stand-in (stubs/DevExpress): repository-item members the shared screen classes call:
 // the key events every editor passes on to its Properties, and the lookup's best-fit mode.
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Controls;

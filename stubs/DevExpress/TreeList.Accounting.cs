@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): the tree list the chart of accounts shows (issue 17). TreeList
+// Part of the DevExpress stand-in (stubs/DevExpress): the tree list the chart of accounts shows. TreeList
 // hosts a DataGridView: the data source's rows as nodes (KeyFieldName / ParentFieldName), shown in tree order in the
 // columns the code defines, the first column indented by level with a +/- glyph that expands or collapses the node
 // (a click on the glyph); the focused node, its values, ExpandAll / CollapseAll, and the control's key and double-click

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): chart-control members the report screens' base class calls (issue 9).
+// Part of the DevExpress stand-in (stubs/DevExpress): chart-control members the report screens' base class calls.
 using System.ComponentModel;
 
 namespace DevExpress.XtraCharts

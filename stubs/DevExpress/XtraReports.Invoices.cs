@@ -1,5 +1,5 @@
 // Part of the DevExpress stand-in (stubs/DevExpress), written from WelroRex's callers: what invoice printing
-// (InvoiceListForm.OnPrintRecord) calls (issue 15): a report's laid-out pages, to which the pages of other reports
+// (InvoiceListForm.OnPrintRecord) calls: a report's laid-out pages, to which the pages of other reports
 // can be added (several invoices printed as one document). No DevExpress code is used.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Part of the DevExpress stand-in (stubs/DevExpress): what the report screens call on reports (issue 19): report
+// Part of the DevExpress stand-in (stubs/DevExpress): what the report screens call on reports: report
 // parameters (DevExpress.XtraReports.Parameters) kept in the layout file and read by expressions ("[Parameters.X]"),
 // expression functions Concat and FormatString, a page size set in report units, margins given as
 // System.Drawing.Printing.Margins, the preview window (ReportPreviewForm, also the designer's window), ReportPrintTool

@@ -18,7 +18,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Screen groups "Cari Yönetimi" and "Kasap İşlemleri" (issue 12), opened as the menu opens them, on a database
+    /// Screen groups "Cari Yönetimi" and "Kasap İşlemleri", opened as the menu opens them, on a database
     /// prepared by the program's start-up code: the current-account list and card, the account slips and their effect
     /// on the firm's balance, the firm's movement and statement reports.
     /// </summary>

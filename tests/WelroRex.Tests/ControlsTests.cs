@@ -24,7 +24,7 @@ using static WelroRex.Tests.ProductsTests;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The editors and grid parts the screens are used through (issues 29 and 33), driven as a user drives them: a date
+    /// The editors and grid parts the screens are used through, driven as a user drives them: a date
     /// typed into the date editor's box or picked in its calendar, a lookup's button beside its box, a number editor's
     /// value in sight and a number typed into it, the product list's filter row, the print button of an invoice preview
     /// on a machine without a printer, the list of backups to restore from, the captions of small buttons.

@@ -20,7 +20,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Issue 18, screen groups "CRM" and "Pazaryeri": each screen opened as the menu opens it, driven through its own
+    /// Screen groups "CRM" and "Pazaryeri": each screen opened as the menu opens it, driven through its own
     /// buttons and dialogs on a database prepared by the program's start-up code; then the rules the screens rest on.
     /// </summary>
     [Collection("CompanyDatabase")]

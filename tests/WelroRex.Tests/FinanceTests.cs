@@ -19,7 +19,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The Finans screens (issue 16) as the menu opens them, on a database prepared by the program's start-up code:
+    /// The Finans screens as the menu opens them, on a database prepared by the program's start-up code:
     /// bank and cash cards, cheques, bank and cash slips, transfers between accounts, exchange rates. Each test signs a
     /// user in to a company of its own, drives the screens' controls and buttons, answers their dialogs and reads back
     /// the rows from the screens and the database.

@@ -21,7 +21,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Fatura Yönetimi (issue 15) as the menu opens it, on a database prepared by the program's start-up code: the
+    /// Fatura Yönetimi as the menu opens it, on a database prepared by the program's start-up code: the
     /// sales and purchase invoice lists (InvoiceListForm with the menu's invoice types) and the invoice screen they
     /// open, a cash payment closing an invoice, the waybill list's conversion of a waybill into an invoice, and the
     /// purchase analysis and profit/loss reports. Each test signs a user in to a company of its own.

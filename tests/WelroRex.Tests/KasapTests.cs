@@ -18,7 +18,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Screen group "Kasap İşlemleri" (issue 12b), opened as the menu opens them, on a database prepared by the
+    /// Screen group "Kasap İşlemleri", opened as the menu opens them, on a database prepared by the
     /// program's start-up code: the product price lists and the manual offers with their lines.
     /// </summary>
     [Collection("CompanyDatabase")]

@@ -19,7 +19,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Sending offers by e-mail (issue 23): OfferShowForm (from FirmListForm and OfferHistoryForm) and
+    /// Sending offers by e-mail: OfferShowForm (from FirmListForm and OfferHistoryForm) and
     /// ManuelOfferProcessForm, with the mail settings MailAyarForm keeps pointed at the SMTP stand-in (stubs/Smtp),
     /// whose stored .eml files are read back. A database of their own: the send paths take the first mail settings
     /// row of the database, whatever its company.

@@ -21,7 +21,7 @@ using AccordionElement = DevExpress.XtraBars.Navigation.AccordionControlElement;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The main window (issue 24) as Program.Main opens it after the login: the side menu, each of its items through
+    /// The main window as Program.Main opens it after the login: the side menu, each of its items through
     /// HandleElementAction, permissions and the menu search, the company switch.
     /// </summary>
     public class MainWindowTests : IClassFixture<FreshMachine>, IDisposable

@@ -306,7 +306,7 @@ namespace WelroRex.Tests
         {
             int companyId = SignIn();
             int serviceId;
-            // issue 15 (InvoiceService, the invoice screens) is not in this branch: the invoices are written through SuiteDbContext
+            // the invoices are written through SuiteDbContext
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
                 var service = new Service { Code = "HZM-" + companyId, Name = "Kurulum", Status = true, CompanyId = companyId, Price = 100m };

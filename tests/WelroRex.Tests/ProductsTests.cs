@@ -20,7 +20,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The "Ürün & Hizmet" screens (issue 10) as the menu opens them, on a database prepared by the program's start-up
+    /// The "Ürün & Hizmet" screens as the menu opens them, on a database prepared by the program's start-up
     /// code: each list shows its rows, New opens the card, the card saves (with its lines), Edit changes it, Delete
     /// removes it or sets it passive, and a card with an empty required field shows the program's warning and saves
     /// nothing. Then the rules the screens rest on: product code numbering, stock effects of the movement report.

@@ -24,7 +24,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The Raporlar screens (issue 19) as the menu opens them, on a database of their own prepared by the program's
+    /// The Raporlar screens as the menu opens them, on a database of their own prepared by the program's
     /// start-up code (the wizard's stored reports read every company's rows): the report wizard over the seeded
     /// definitions, the report definitions list and card, the cash, bank, cheque and receivable/payable reports, the
     /// template manager and designer, printing a template. Figures are checked against the rows the tests saved:

@@ -20,7 +20,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Satış Yönetimi (issue 13b): quotes, orders and waybills through their own screens as the menu opens them, the
+    /// Satış Yönetimi: quotes, orders and waybills through their own screens as the menu opens them, the
     /// totals, VAT, discounts and expenses, numbering, status changes and stock effects on the saved rows.
     /// </summary>
     [Collection("CompanyDatabase")]

@@ -15,7 +15,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Satış Yönetimi (issue 13): the quote list as the menu opens it, and a new quote as its "Yeni" button opens it.
+    /// Satış Yönetimi: the quote list as the menu opens it, and a new quote as its "Yeni" button opens it.
     /// </summary>
     [Collection("CompanyDatabase")]
     public class SalesTests

@@ -22,7 +22,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The shared screen classes (issue 9) on a database prepared by the program's start-up code: a list screen on
+    /// The shared screen classes on a database prepared by the program's start-up code: a list screen on
     /// BaseListForm shows its rows, its "İşlem Geçmişi" item opens AuditLogListForm with the row's entries, the firm
     /// lookup returns the picked firm, ExportManager writes the grid to a file that reads back; then the rules of the
     /// base classes that can break (validation refusing to save, numbering).

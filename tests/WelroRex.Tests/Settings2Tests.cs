@@ -16,7 +16,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The rest of the Ayarlar screens (issue 20) as the menu opens them, on databases prepared by the program's
+    /// The rest of the Ayarlar screens as the menu opens them, on databases prepared by the program's
     /// start-up code: database backup and restore, numbering, users, approvals, audit trail, notifications, tax rules.
     /// </summary>
     [Collection("CompanyDatabase")]

@@ -25,7 +25,7 @@ using static WelroRex.Tests.Warehouse2Tests;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Yönetim (issue 20): user management with roles, permissions and the licence's user limit, then the new user's
+    /// Yönetim: user management with roles, permissions and the licence's user limit, then the new user's
     /// login and authorization; approval rules, a quote above a rule's limit waiting for approval, the pending list
     /// (approve, reject, open the document) and the approval notifications. On a fresh machine's trial licence and
     /// databases set up by the program's start-up code (the first-run wizard's company and admin user).

@@ -18,7 +18,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Ayarlar (issue 20), the notification and tax screens as the menu opens them, on a database prepared by the
+    /// Ayarlar, the notification and tax screens as the menu opens them, on a database prepared by the
     /// program's start-up code: Bildirim Kuralları, the timer-driven notification service with its toast and the
     /// Bildirim Merkezi, Vergi Yönetimi with its rule dialog and the EU tax service.
     /// </summary>

@@ -16,7 +16,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The Ayarlar screens (issue 20) as the menu opens them, on a database prepared by the program's start-up code:
+    /// The Ayarlar screens as the menu opens them, on a database prepared by the program's start-up code:
     /// mail and WhatsApp settings, company cards, the company picker, branches. Each test signs a user in to a company
     /// of its own, drives the screens' controls and buttons, answers their dialogs and reads back the rows.
     /// </summary>

@@ -30,7 +30,7 @@ using static WelroRex.Tests.Warehouse2Tests;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// Issue 30: slips found by a new user on a fresh database (first-run wizard's company and administrator): the
+    /// Slips found by a new user on a fresh database (first-run wizard's company and administrator): the
     /// seeded till in a POS cash sale, numbering rules added in Numaratör Ayarları, quantities entered in started
     /// picking and put-away orders, the user's roles on opening user management, the journal entry list's filter
     /// panel, the updater in the build output, the POS keypad under the Turkish culture, cheques in the account

@@ -20,7 +20,7 @@ using Xunit;
 namespace WelroRex.Tests
 {
     /// <summary>
-    /// The "Depo Yönetimi" screens (issue 11) as the menu opens them, on a database prepared by the program's start-up
+    /// The "Depo Yönetimi" screens as the menu opens them, on a database prepared by the program's start-up
     /// code: warehouses, stock slips and the stock figures the reports show after them. Each test signs a user in to a
     /// company of its own, drives the screens' controls and buttons, answers their dialogs and reads back the rows.
     /// </summary>
