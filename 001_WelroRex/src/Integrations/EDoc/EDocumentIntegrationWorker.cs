@@ -136,21 +136,7 @@ namespace WelroRex.Integrations.EDoc
                 {
                     EDocumentDiagnostics.Log("Worker.Outbox",
                         string.Format("send-exception outboxId={0}, error={1}", item.ID, EDocumentDiagnostics.Trim(ex.ToString(), 1200)));
-                    using (SuiteDbContext context = new SuiteDbContext(_connectionString))
-                    {
-                        EDocumentOutbox record = context.Set<EDocumentOutbox>().FirstOrDefault(x => x.ID == item.ID);
-                        if (record != null)
-                        {
-                            record.RetryCount++;
-                            record.LastError = ex.Message;
-                            record.UpdateDate = DateTime.Now;
-                            bool isFinal = record.RetryCount >= 10;
-                            record.Status = isFinal ? "FINAL_FAILED" : "RETRY";
-                            record.NextRetryDate = isFinal ? (DateTime?)null : DateTime.Now.AddMinutes(Math.Min(30, record.RetryCount * 2));
-                            context.SaveChanges();
-                        }
-                    }
-                    continue;
+                    result = new ProviderSendResult { IsSuccess = false, ErrorMessage = ex.Message };
                 }
 
                 EDocumentDiagnostics.Log("Worker.Outbox",

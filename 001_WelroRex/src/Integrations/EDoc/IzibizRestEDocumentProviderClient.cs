@@ -264,7 +264,7 @@ namespace WelroRex.Integrations.EDoc
             var reply = await SendJsonAsync(HttpMethod.Get, path, null, cancellationToken).ConfigureAwait(false);
             if (!reply.IsSuccess)
                 throw new InvalidOperationException(reply.ErrorMessage);
-            var aliases = reply.IsSuccess ? ReadAliases(reply.Json, documentType) : new List<ProviderAliasRecord>();
+            var aliases = ReadAliases(reply.Json, documentType);
             return new ProviderCheckUserResult
             {
                 Vkn = vkn,
