@@ -107,22 +107,7 @@ namespace WelroRex.Forms
                     ConfigureGrid();
                     
                     // Seçili şablonu yükle
-                    try
-                    {
-                        var defaultTemplate = db.reportTemplates
-                            .Where(t => t.IsActive && t.Type == "RetailLabel")
-                            .OrderByDescending(t => t.IsDefault)
-                            .FirstOrDefault();
-                        
-                        if (defaultTemplate != null)
-                        {
-                            selectedTemplateId = defaultTemplate.ID;
-                        }
-                    }
-                    catch
-                    {
-                        selectedTemplateId = null;
-                    }
+                    ReloadDefaultTemplate();
                 }
             }
             catch (Exception ex)
