@@ -97,11 +97,6 @@ namespace WelroRex
                     servers.Insert(0, ".");
                 }
 
-                if (IsDisposed || !IsHandleCreated)
-                {
-                    return;
-                }
-
                 try
                 {
                 BeginInvoke(new Action(() =>
