@@ -425,6 +425,27 @@ namespace WelroRex.Tests
                 Assert.Equal(new int?[] { table, chair }, details.Select(d => d.ProductId));
                 Assert.Equal(new[] { 2m, 4m }, details.Select(d => d.Quantity));
             }
+
+            // the shipped order changed afterwards: its lines are on the waybill, so the save is refused as a whole
+            messages.Clear();
+            using (var orders = OpenList(new OrderListForm()))
+            {
+                var view = MainView(orders);
+                Pump(() => Handle(view, "ID", orderId) >= 0);
+                view.FocusedRowHandle = Handle(view, "ID", orderId);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is OrderProcessForm form)) return false;
+                    Pump(() => DetailView(form, "gridControlDetails").RowCount == 2);
+                    Field<MemoEdit>(form, "txtDescription").Text = "Sevk sonrası not";
+                    Click(form, "btnSave");
+                    Pump(() => messages.Count > 0);
+                    form.DialogResult = DialogResult.Cancel;
+                    return true;
+                }, () => Click(orders, "btnEdit"));
+            }
+            Assert.Equal(new[] { LanguageManager.T("Form.Order.CannotDeleteReferencedRows") }, messages);
+            Assert.NotEqual("Sevk sonrası not", db.Scalar($"SELECT [Description] FROM [Bravatix_Orders] WHERE [ID] = {orderId}"));
         }
 
         [Fact]

@@ -345,6 +345,7 @@ namespace WelroRex.Forms
 
             if (_isProcessing) return;
             _isProcessing = true;
+            int orderIdBeforeSave = OrderID;
 
             try
             {
@@ -380,6 +381,7 @@ namespace WelroRex.Forms
                 }
 
                 using (var context = new SuiteDbContext(MainForm.ConnectionString))
+                using (var transaction = context.Database.BeginTransaction())
                 {
                     Order sip;
 
@@ -512,6 +514,9 @@ namespace WelroRex.Forms
                             await context.SaveChangesAsync();
                         }
                     }
+
+                    transaction.Commit();
+                    orderIdBeforeSave = OrderID;
                 }
 
                 decimal? grandTotal = totalsList.FirstOrDefault(t => t.Label == LanguageManager.T("Common.GrandTotal"))?.Amount;
@@ -522,6 +527,7 @@ namespace WelroRex.Forms
             }
             catch (Exception ex)
             {
+                OrderID = orderIdBeforeSave; // rolled back: a new order has no row yet
                 AppErrorHandler.Handle(ex, LanguageManager.T("Form.Order.SaveError"));
             }
             finally
