@@ -129,6 +129,44 @@ namespace WelroRex.Tests
             }
         }
 
+        [Fact]
+        public void AUserKeptToOneWarehouseSeesOnlyItsInvoicesInKdvRaporuAndSatisAnalizi()
+        {
+            int warehouseId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var warehouse = new Warehouse { Code = "RD1", Name = "Rapor Depo", CompanyId = companyId, IsActive = true };
+                ctx.warehouses.Add(warehouse);
+                ctx.SaveChanges();
+                warehouseId = warehouse.ID;
+            }
+            db.Scalar($"UPDATE [Bravatix_Invoices] SET [WarehouseId] = {warehouseId} WHERE [InvoiceNumber] = 'SF-0001'");
+            var scope = typeof(MainForm).GetProperty("ActiveDataScope");
+            scope.SetValue(null, new WelroRex.Security.DataScope { AllowedWarehouseIds = { warehouseId } });
+            try
+            {
+                var messages = new List<string>();
+                using (var wizard = OpenReport(new ReportWizardForm("KdvRaporu")))
+                {
+                    Dialogs(messages, d => false, () => Generate(wizard));
+                    var rows = Rows(wizard).ToDictionary(r => Convert.ToDecimal(r["VatRate"]));
+                    Assert.Equal(200m, Convert.ToDecimal(rows[20m]["SalesBase"]));
+                    Assert.Equal(0m, Convert.ToDecimal(rows[20m]["PurchaseBase"]));   // the purchase lies in no warehouse of the user's
+                }
+                using (var wizard = OpenReport(new ReportWizardForm("SatisAnalizi")))
+                {
+                    Dialogs(messages, d => false, () => Generate(wizard));
+                    Assert.Equal(295m, Convert.ToDecimal(Assert.Single(Rows(wizard))["GrandTotal"]));
+                }
+                Assert.Empty(messages);
+            }
+            finally
+            {
+                scope.SetValue(null, null);
+                db.Scalar("UPDATE [Bravatix_Invoices] SET [WarehouseId] = NULL WHERE [InvoiceNumber] = 'SF-0001'");
+            }
+        }
+
         // ---- Rapor Tanımları ----
 
         [Fact]

@@ -202,7 +202,8 @@ WHERE d.ItemType IN (1,2) AND 1=1";
 
             string filtersJson = @"[
 {""Key"":""StartDate"",""Label"":""Report.StartDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""YearStart"",""SqlCondition"":""AND i.InvoiceDate >= @StartDate""},
-{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate <= @EndDate""}
+{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate <= @EndDate""},
+{""Key"":""WarehouseId"",""Label"":""Report.Warehouse"",""Type"":""SearchLookup"",""DataType"":""int"",""Required"":false,""SqlCondition"":""AND i.WarehouseId = @WarehouseId"",""LookupSource"":{""Sql"":""SELECT ID, Name FROM Bravatix_Warehouses WHERE IsActive=1 ORDER BY Name"",""DisplayMember"":""Name"",""ValueMember"":""ID"",""DataScopeFilter"":""Warehouse""}}
 ]";
 
             string columnsJson = @"[

@@ -730,6 +730,9 @@ namespace WelroRex.Forms.Reports
                     string whParam = depotFilter.Groups[1].Value;
                     string whIds = scope.AllowedWarehouseIds.Any() ? string.Join(",", scope.AllowedWarehouseIds) : "NULL";
                     int orderByIdx = sql.LastIndexOf("ORDER BY", StringComparison.OrdinalIgnoreCase);
+                    int groupByIdx = sql.LastIndexOf("GROUP BY", StringComparison.OrdinalIgnoreCase);
+                    if (groupByIdx > sql.LastIndexOf("WHERE", StringComparison.OrdinalIgnoreCase))
+                        orderByIdx = groupByIdx; // the condition belongs to the outer WHERE, before its GROUP BY
                     string condition = $" AND {whParam} IN ({whIds}) ";
 
                     if (orderByIdx > 0)
