@@ -104,6 +104,7 @@ namespace WelroRex
 
         private void LoadData()
         {
+            DateTime? offerDate = null;
             if (_OfferId > 0)
             {
                 ManuelOfferService manuelOfferService = new ManuelOfferService(MainForm.ConnectionString);
@@ -120,10 +121,11 @@ namespace WelroRex
                     }
 
                     this.list = loadResult.Details;
+                    offerDate = loadResult.Offer.OfferDate;
                 }
             }
 
-            this.deOfferDate.DateTime = DateTime.Now;
+            this.deOfferDate.DateTime = offerDate ?? DateTime.Now;
             gridControlList.DataSource = this.list;
             gridControlList.RefreshDataSource();
         }

@@ -141,6 +141,7 @@ namespace WelroRex.Tests
                     if (!(dialog is ManuelOfferProcessForm offer)) return false;
                     PickFirm(offer, "MO-001");
                     Assert.Equal("Teklif Lokantası", Field<ButtonEdit>(offer, "btnEditFirm").Text);
+                    Field<DateEdit>(offer, "deOfferDate").DateTime = new DateTime(2026, 3, 2);
                     AddItem(offer, "Kuzu", "Kuzu Pirzola", 620m, "Kg");
                     AddItem(offer, "Dana", "Dana Antrikot", 540m, "Kg");
                     ((SimpleButton)Find(offer, "btnSave")).PerformClick();
@@ -172,6 +173,7 @@ namespace WelroRex.Tests
                     var prices = ctx.manualOfferDetails.Where(d => d.OfferID == header.ID).ToDictionary(d => d.ProductName, d => d.Price);
                     Assert.Equal(682m, prices["Kuzu Pirzola"]);
                     Assert.Equal(540m, prices["Dana Antrikot"]);
+                    Assert.Equal(new DateTime(2026, 3, 2), header.OfferDate);   // the offer's date is kept by the change
                 }
 
                 view.FocusedRowHandle = 0;
