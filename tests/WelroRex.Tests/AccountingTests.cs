@@ -304,12 +304,14 @@ namespace WelroRex.Tests
                 {
                     Get<SpinEdit>(f, "seYear").Value = 2031;
                     Assert.Equal("2031 Mali Yılı", Get<TextEdit>(f, "txtName").Text);
+                    Get<TextEdit>(f, "txtName").Text = "2031 Faaliyet Yılı";
                     Get<SimpleButton>(f, "btnSave").PerformClick();
                 }, () => Get<SimpleButton>(form, "btnNew").PerformClick());
                 Assert.Equal(LanguageManager.T("Form.FiscalYear.Created"), messages.Last().Message);
 
                 Pump(() => view.RowCount == 1);
                 Assert.Equal(2031, view.GetRowCellValue(0, "Year"));
+                Assert.Equal("2031 Faaliyet Yılı", view.GetRowCellValue(0, "Name"));
                 Assert.Equal(LanguageManager.T("Form.FiscalYear.StatusOpen"), view.GetRowCellValue(0, "StatusName"));
                 var periods = (GridView)Get<GridControl>(form, "gridPeriods").MainView;
                 Pump(() => periods.RowCount == 12);

@@ -10,7 +10,8 @@ namespace WelroRex.Business.Services
 {
     public static class FiscalYearService
     {
-        public static FiscalYear CreateFiscalYear(string connectionString, int year, int companyId, string createdBy)
+        public static FiscalYear CreateFiscalYear(string connectionString, int year, int companyId, string createdBy,
+            string name = null, DateTime? startDate = null, DateTime? endDate = null)
         {
             using (var ctx = new SuiteDbContext(connectionString))
             {
@@ -21,9 +22,9 @@ namespace WelroRex.Business.Services
                 var fiscalYear = new FiscalYear
                 {
                     Year = year,
-                    Name = $"{year} Mali Yılı",
-                    StartDate = new DateTime(year, 1, 1),
-                    EndDate = new DateTime(year, 12, 31),
+                    Name = name ?? $"{year} Mali Yılı",
+                    StartDate = startDate ?? new DateTime(year, 1, 1),
+                    EndDate = endDate ?? new DateTime(year, 12, 31),
                     Status = FiscalYearStatus.Open,
                     CompanyId = companyId,
                     CreatedDate = DateTime.Now,

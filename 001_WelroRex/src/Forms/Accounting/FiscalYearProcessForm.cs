@@ -126,7 +126,8 @@ namespace WelroRex.Forms.Accounting
             {
                 if (_editId == 0)
                 {
-                    FiscalYearService.CreateFiscalYear(MainForm.ConnectionString, year, MainForm.ActiveCompanyId ?? 0, MainForm.ActiveUserLogin);
+                    FiscalYearService.CreateFiscalYear(MainForm.ConnectionString, year, MainForm.ActiveCompanyId ?? 0, MainForm.ActiveUserLogin,
+                        name, deStartDate.DateTime.Date, deEndDate.DateTime.Date);
                     BravatixMessageBox.ShowInfo(LanguageManager.T("Form.FiscalYear.Created"));
                 }
                 else
