@@ -397,6 +397,20 @@ namespace WelroRex.Tests
                 Assert.Equal(4m, view.GetRowCellValue(0, "TotalQuantity"));
                 Assert.Equal(100m, view.GetRowCellValue(0, "TotalAmount"));
                 Assert.Equal(120m, view.GetRowCellValue(0, "GrandTotal"));
+
+                // by month, March against the month before it
+                db.Scalar($"UPDATE [Bravatix_Invoices] SET [InvoiceDate] = '2026-03-10' WHERE [CompanyId] = {companyId}");
+                AddInvoice(companyId, firmId, warehouseId, InvoiceType.Alis, productId, 2m, 25m, 20m);
+                db.Scalar($"UPDATE [Bravatix_Invoices] SET [InvoiceDate] = '2026-02-10' WHERE [CompanyId] = {companyId} AND [InvoiceDate] <> '2026-03-10'");
+                Field<ComboBoxEdit>(report, "_filterGroupBy").SelectedIndex = 0;
+                Field<DateEdit>(report, "_filterStartDate").DateTime = new DateTime(2026, 3, 1);
+                Field<DateEdit>(report, "_filterEndDate").DateTime = new DateTime(2026, 3, 31);
+                Field<CheckEdit>(report, "_filterCompare").Checked = true;
+                Dialogs(messages, dialog => false, () => ExecuteButton(report).PerformClick());
+                Assert.Equal(1, view.RowCount);
+                Assert.Equal("03", view.GetRowCellValue(0, "GroupKey2"));
+                Assert.Equal(60m, view.GetRowCellValue(0, "PrevGrandTotal"));
+                Assert.Equal(60m, view.GetRowCellValue(0, "ChangeAmount"));
             }
         }
 

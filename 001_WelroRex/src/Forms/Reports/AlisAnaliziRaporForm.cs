@@ -162,6 +162,8 @@ namespace WelroRex.Forms.Reports
             var periodLength = endDate - startDate;
             var prevStartDate = startDate.AddDays(-periodLength.TotalDays).Date;
             var prevEndDate = startDate.AddSeconds(-1);
+            // Aylık gruplamada önceki dönemin ayları, karşılık geldikleri bu dönem aylarıyla eşleşir.
+            var monthShift = (endDate.Year - prevEndDate.Year) * 12 + endDate.Month - prevEndDate.Month;
 
             var currencyId = GetSelectedCurrencyId(_filterCurrency);
             using (var context = new SuiteDbContext(MainForm.ConnectionString))
@@ -171,7 +173,9 @@ namespace WelroRex.Forms.Reports
                 if (compare && results.Count > 0)
                 {
                     var prevResults = QueryPurchaseData(context, prevStartDate, prevEndDate, warehouseId, groupByIndex, currencyId);
-                    var prevLookup = prevResults.GroupBy(x => x.GroupKey1 + "|" + x.GroupKey2)
+                    var prevLookup = prevResults.GroupBy(x => groupByIndex == 0
+                            ? new DateTime(int.Parse(x.GroupKey1), int.Parse(x.GroupKey2), 1).AddMonths(monthShift).ToString("yyyy|MM")
+                            : x.GroupKey1 + "|" + x.GroupKey2)
                         .ToDictionary(g => g.Key, g => new PurchaseRow { GrandTotal = g.Sum(x => x.GrandTotal) });
 
                     foreach (var row in results)

@@ -125,6 +125,8 @@ namespace WelroRex.Forms.Reports
             var periodDays = (endDate - startDate).Days;
             var prevStart = startDate.AddDays(-periodDays - 1).Date;
             var prevEnd = startDate.AddSeconds(-1);
+            // Aylık gruplamada önceki dönemin ayları, karşılık geldikleri bu dönem aylarıyla eşleşir.
+            var monthShift = (endDate.Year - prevEnd.Year) * 12 + endDate.Month - prevEnd.Month;
 
             var currencyId = GetSelectedCurrencyId(_filterCurrency);
 
@@ -135,7 +137,9 @@ namespace WelroRex.Forms.Reports
                 if (compare && data.Count > 0)
                 {
                     var prevData = QuerySalesData(context, prevStart, prevEnd, warehouseId, groupByIndex, currencyId)
-                        .GroupBy(x => x.GroupKey1 + "|" + x.GroupKey2)
+                        .GroupBy(x => groupByIndex == 0
+                            ? new DateTime(int.Parse(x.GroupKey1), int.Parse(x.GroupKey2), 1).AddMonths(monthShift).ToString("yyyy|MM")
+                            : x.GroupKey1 + "|" + x.GroupKey2)
                         .ToDictionary(g => g.Key, g => new SalesRow { GrandTotal = g.Sum(x => x.GrandTotal) });
                     foreach (var row in data)
                     {
