@@ -53,8 +53,11 @@ namespace WelroRex.Forms.Accounting
             btnExport.Click += (s, e) =>
             {
                 var menu = new ContextMenuStrip();
-                menu.Items.Add(LanguageManager.T("Common.ExportExcel"), null, (s2, e2) => ExportManager.ExportGridToXlsx(gridActive, this.Text, this));
-                menu.Items.Add(LanguageManager.T("Common.ExportPdf"), null, (s2, e2) => ExportManager.ExportGridToPdf(gridActive, this.Text, this));
+                // Aktifler ve pasifler ayrı grid'lerde: her taraf kendi dosyasına
+                string activeTitle = this.Text + " - " + LanguageManager.T("Form.BalanceSheet.ActiveAssets");
+                string passiveTitle = this.Text + " - " + LanguageManager.T("Form.BalanceSheet.PassiveLiabilities");
+                menu.Items.Add(LanguageManager.T("Common.ExportExcel"), null, (s2, e2) => { ExportManager.ExportGridToXlsx(gridActive, activeTitle, this); ExportManager.ExportGridToXlsx(gridPassive, passiveTitle, this); });
+                menu.Items.Add(LanguageManager.T("Common.ExportPdf"), null, (s2, e2) => { ExportManager.ExportGridToPdf(gridActive, activeTitle, this); ExportManager.ExportGridToPdf(gridPassive, passiveTitle, this); });
                 menu.Show(btnExport, new Point(0, btnExport.Height));
             };
             topPanel.Controls.Add(btnExport);
