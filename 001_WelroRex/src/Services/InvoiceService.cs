@@ -146,6 +146,7 @@ namespace WelroRex.Services
                     bool isPurchase = IsPurchaseInvoice(model.InvoiceType);
 
                     var createdDetails = new List<InvoiceDetail>();
+                    var costRecords = new List<Action>(); // maliyet kendi bağlantısında yazılır: fatura kaydedildikten sonra
                     foreach (var det in model.Details)
                     {
                         var detail = new InvoiceDetail
@@ -186,7 +187,7 @@ namespace WelroRex.Services
                                         .FirstOrDefault();
                                 }
 
-                                StockCostingService.RecordPurchase(
+                                costRecords.Add(() => StockCostingService.RecordPurchase(
                                     _connectionString,
                                     model.CompanyId,
                                     det.ProductId.Value,
@@ -194,16 +195,16 @@ namespace WelroRex.Services
                                     det.Quantity,
                                     det.UnitPrice,
                                     "Invoice", invoice.ID, model.InvoiceDate,
-                                    purchaseCurrencyCode, invoice.ExchangeRate);
+                                    purchaseCurrencyCode, invoice.ExchangeRate));
                             }
                             else if (!isIncoming)
                             {
-                                StockCostingService.RecordSale(
+                                costRecords.Add(() => StockCostingService.RecordSale(
                                     _connectionString,
                                     model.CompanyId,
                                     det.ProductId.Value,
                                     invoice.WarehouseId.GetValueOrDefault(),
-                                    det.Quantity);
+                                    det.Quantity));
                             }
                         }
                     }
@@ -240,6 +241,7 @@ namespace WelroRex.Services
 
                     db.SaveChanges();
                     transaction.Commit();
+                    costRecords.ForEach(record => record());
 
                     return new InvoiceSaveResult
                     {
