@@ -463,12 +463,12 @@ namespace WelroRex.Services
                         errors.Add($"Satır {i + 1}: Miktar sıfırdan büyük olmalıdır.");
 
                     // Product validation
-                    if (detail.ItemType == "product")
+                    if (detail.ItemType == "1") // 1 = Ürün
                     {
                         if (!detail.ProductId.HasValue || detail.ProductId.Value == 0)
                             errors.Add($"Satır {i + 1}: Ürün seçilmelidir.");
                     }
-                    else if (detail.ItemType == "service")
+                    else if (detail.ItemType == "2") // 2 = Hizmet
                     {
                         if (!detail.ServiceId.HasValue || detail.ServiceId.Value == 0)
                             errors.Add($"Satır {i + 1}: Hizmet seçilmelidir.");
@@ -504,7 +504,7 @@ namespace WelroRex.Services
                 if (allShipped)
                     order.Status = OrderStatus.Shipped;
                 else if (anyShipped)
-                    order.Status = OrderStatus.Shipped;
+                    order.Status = OrderStatus.PartiallyShipped;
                 else
                     order.Status = OrderStatus.Pending;
             }

@@ -345,11 +345,11 @@ namespace WelroRex.Business.Services
                     {
                         errors.Add("Satır " + (i + 1) + ": Miktar sıfırdan büyük olmalıdır.");
                     }
-                    if (d.ItemType == "product" && (!d.ProductId.HasValue || d.ProductId.Value == 0))
+                    if (d.ItemType == "1" && (!d.ProductId.HasValue || d.ProductId.Value == 0))
                     {
                         errors.Add("Satır " + (i + 1) + ": Ürün seçilmelidir.");
                     }
-                    if (d.ItemType == "service" && (!d.ServiceId.HasValue || d.ServiceId.Value == 0))
+                    if (d.ItemType == "2" && (!d.ServiceId.HasValue || d.ServiceId.Value == 0))
                     {
                         errors.Add("Satır " + (i + 1) + ": Hizmet seçilmelidir.");
                     }

@@ -288,14 +288,14 @@ namespace WelroRex.Business.Services
                         errors.Add(string.Format("Satır {0}: Miktar sıfırdan büyük olmalıdır.", i + 1));
                     }
 
-                    if (detail.ItemType == "product")
+                    if (detail.ItemType == "1") // 1 = Ürün
                     {
                         if (!detail.ProductId.HasValue || detail.ProductId.Value == 0)
                         {
                             errors.Add(string.Format("Satır {0}: Ürün seçilmelidir.", i + 1));
                         }
                     }
-                    else if (detail.ItemType == "service")
+                    else if (detail.ItemType == "2") // 2 = Hizmet
                     {
                         if (!detail.ServiceId.HasValue || detail.ServiceId.Value == 0)
                         {
