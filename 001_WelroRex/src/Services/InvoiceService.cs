@@ -251,7 +251,7 @@ namespace WelroRex.Services
                         JournalEntryId = journalEntryId
                     };
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (transaction.UnderlyingTransaction.Connection != null) // onaydan sonra yalnız maliyet kaydı hata verebilir: fatura kayıtlı kalır, hata çağırana gider
                 {
                     transaction.Rollback();
                     return new InvoiceSaveResult
