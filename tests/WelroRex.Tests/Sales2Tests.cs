@@ -304,6 +304,7 @@ namespace WelroRex.Tests
             int companyId = SignIn();
             int firmId = AddFirm(companyId, "T-" + companyId, "Tedarikçi");
             int warehouseId = AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddWarehouse(companyId, "D0", "Ana Depo");   // offered first; the user picks Merkez Depo
             AddProduct(companyId, "N-" + companyId, "Vida", 40m);
             int trackedId = AddProduct(companyId, "S-" + companyId, "Matkap", 300m, ProductTrackingType.Serial);
             var messages = new List<string>();
@@ -315,6 +316,7 @@ namespace WelroRex.Tests
                 ShowForm(form);
                 string number = WaitForNumber(form, "txtWaybillNumber");
                 Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                Field<LookUpEdit>(form, "_lookUpWarehouse").EditValue = warehouseId;
                 var lines = DetailView(form, "gridControlDetails");
                 EnterProduct(lines, "N-" + companyId, 3m);
                 EnterProduct(lines, "S-" + companyId, 2m);
@@ -371,7 +373,8 @@ namespace WelroRex.Tests
         {
             int companyId = SignIn();
             int firmId = AddFirm(companyId, "M-" + companyId, "Sevk Müşterisi");
-            AddWarehouse(companyId, "D1", "Merkez Depo");
+            int warehouseId = AddWarehouse(companyId, "D1", "Merkez Depo");
+            AddWarehouse(companyId, "D0", "Ana Depo");   // offered first; the user picks Merkez Depo
             int table = AddProduct(companyId, "P1-" + companyId, "Masa", 100m);
             int chair = AddProduct(companyId, "P2-" + companyId, "Sandalye", 50m);
             int orderId;
@@ -380,6 +383,7 @@ namespace WelroRex.Tests
                 ShowForm(form);
                 WaitForNumber(form, "txtOrderNumber");
                 Field<FirmLookupButtonEdit>(form, "lookUpFirmCode").SelectedId = firmId;
+                Field<LookUpEdit>(form, "_lookUpWarehouse").EditValue = warehouseId;
                 var lines = DetailView(form, "gridControlDetails");
                 EnterProduct(lines, "P1-" + companyId, 2m);
                 EnterProduct(lines, "P2-" + companyId, 4m);
@@ -418,6 +422,7 @@ namespace WelroRex.Tests
             using (var ctx = new SuiteDbContext(db.ConnectionString))
             {
                 Assert.Equal(OrderStatus.Shipped, ctx.orders.Find(orderId).Status);
+                Assert.Equal(warehouseId, ctx.orders.Find(orderId).WarehouseId);
                 Assert.All(ctx.orderDetails.Where(d => d.OrderId == orderId).ToList(), d => Assert.Equal(d.Quantity, d.ShippedQuantity));
                 var waybill = ctx.waybills.Single(w => w.SourceOrderId == orderId);
                 Assert.Equal(DocumentType.Satis, waybill.DocumentType);

@@ -550,13 +550,13 @@ namespace WelroRex.Forms
                 _lookUpWarehouse.Properties.NullText = LanguageManager.T("Common.SelectWarehouse");
                 _lookUpWarehouse.Properties.ShowHeader = false;
                 _lookUpWarehouse.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
-                _lookUpWarehouse.EditValueChanged += (s, e) =>
-                {
-                    _selectedWarehouseId = _lookUpWarehouse.EditValue is int warehouseId ? warehouseId : (int?)null;
-                };
                 panelTop.Controls.Add(_lookUpWarehouse);
                 _lookUpWarehouse.BringToFront();
             }
+            _lookUpWarehouse.EditValueChanged += (s, e) =>
+            {
+                _selectedWarehouseId = _lookUpWarehouse.EditValue is int warehouseId ? warehouseId : (int?)null;
+            };
 
             _lookUpWarehouse.Properties.DataSource = warehouseItems;
             _lookUpWarehouse.Properties.DisplayMember = "DisplayText";

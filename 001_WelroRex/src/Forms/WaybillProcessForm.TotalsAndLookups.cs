@@ -479,17 +479,17 @@ namespace WelroRex.Forms
                 _lookUpWarehouse.Properties.NullText = LanguageManager.T("Common.SelectWarehouse");
                 _lookUpWarehouse.Properties.ShowHeader = false;
                 _lookUpWarehouse.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.HideTextEditor;
-                _lookUpWarehouse.EditValueChanged += (s, e) =>
-                {
-                    object editValue = _lookUpWarehouse.EditValue;
-                    _selectedWarehouseId = editValue is int
-                        ? (int)editValue
-                        : (int?)null;
-                };
 
                 panelTop.Controls.Add(_lookUpWarehouse);
                 _lookUpWarehouse.BringToFront();
             }
+            _lookUpWarehouse.EditValueChanged += (s, e) =>
+            {
+                object editValue = _lookUpWarehouse.EditValue;
+                _selectedWarehouseId = editValue is int
+                    ? (int)editValue
+                    : (int?)null;
+            };
 
             _lookUpWarehouse.Properties.DataSource = warehouses;
             _lookUpWarehouse.Properties.DisplayMember = "DisplayText";
