@@ -394,6 +394,14 @@ namespace WelroRex.Tests
                     Assert.Equal(new[] { 1180m, 1180m }, new[] { opening.TotalDebit, opening.TotalCredit });
                     Assert.Equal(new[] { 1000m, 1000m }, new[] { closing.TotalDebit, closing.TotalCredit });
                 }
+                using (var sheet = new BalanceSheetReportForm())   // the next year's balance sheet counts the carried balances once
+                {
+                    sheet.Show();
+                    Get<DateEdit>(sheet, "deDate").DateTime = new DateTime(2028, 1, 31);
+                    Get<SimpleButton>(sheet, "btnExecute").PerformClick();
+                    var active = (GridView)Get<GridControl>(sheet, "gridActive").MainView;
+                    Assert.Equal(1180m, (decimal)active.GetRowCellValue(0, "Tutar"));
+                }
 
                 WithMessages(messages, () => Get<SimpleButton>(form, "btnRevert").PerformClick());
                 Assert.Equal(LanguageManager.T("Form.YearEndClosing.RevertSuccess"), messages.Last().Message);

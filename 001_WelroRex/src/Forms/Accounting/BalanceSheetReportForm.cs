@@ -144,6 +144,7 @@ namespace WelroRex.Forms.Accounting
             DateTime endDate = date.AddDays(1);
 
             // Query: Hesap gruplarina gore toplam bakuyeleri getir (tüm alt hesapları dahil)
+            // Yıl sonu kapanışının açılış fişi önceki kayıtların bakiyelerini tekrarlar; baştan toplanınca sayılmaz
             const string query = @"
 SELECT
     parent.Code AS HesapKodu,
@@ -152,6 +153,7 @@ SELECT
     ISNULL(SUM(jl.DebitAmount), 0) - ISNULL(SUM(jl.CreditAmount), 0) AS Bakiye
 FROM Bravatix_JournalEntryLines jl
 INNER JOIN Bravatix_JournalEntries je ON je.ID = jl.EntryId AND je.Status = 1 AND je.CompanyId = @CompanyId AND je.EntryDate < @EndDate
+    AND je.ID NOT IN (SELECT fy.OpeningEntryId FROM Bravatix_FiscalYears fy WHERE fy.OpeningEntryId IS NOT NULL)
 INNER JOIN Bravatix_ChartOfAccounts ca ON ca.ID = jl.AccountId
 INNER JOIN Bravatix_ChartOfAccounts parent ON parent.CompanyId = @CompanyId AND parent.Status = 1 AND parent.Level = 1
     AND ca.Code LIKE parent.Code + '%'
