@@ -34,17 +34,18 @@ namespace WelroRex.Business.Services
                 ctx.fiscalYears.Add(fiscalYear);
                 ctx.SaveChanges();
 
-                // Create 12 accounting periods
+                // Create 12 accounting periods, month by month from the fiscal year's start
                 string[] monthNames = { "Ocak", "Şubat", "Mart", "Nisan", "Mayıs", "Haziran", "Temmuz", "Ağustos", "Eylül", "Ekim", "Kasım", "Aralık" };
                 for (int m = 1; m <= 12; m++)
                 {
+                    var periodStart = fiscalYear.StartDate.AddMonths(m - 1);
                     var period = new FiscalPeriod
                     {
                         FiscalYearId = fiscalYear.ID,
                         PeriodNumber = m,
-                        Name = $"{monthNames[m - 1]} {year}",
-                        StartDate = new DateTime(year, m, 1),
-                        EndDate = new DateTime(year, m, DateTime.DaysInMonth(year, m)),
+                        Name = $"{monthNames[periodStart.Month - 1]} {periodStart.Year}",
+                        StartDate = periodStart,
+                        EndDate = periodStart.AddMonths(1).AddDays(-1),
                         Status = FiscalPeriodStatus.Open,
                         CompanyId = companyId
                     };
@@ -237,7 +238,7 @@ namespace WelroRex.Business.Services
                 var openingEntry = new JournalEntry
                 {
                     EntryNumber = GenerateEntryNumber(ctx, companyId, "ACS"),
-                    EntryDate = new DateTime(nextYear, 1, 1),
+                    EntryDate = fy.EndDate.AddDays(1),
                     EntryType = (int)JournalEntryType.Acilis,
                     Description = $"{nextYear} Açılış Fişi",
                     SourceType = (int)JournalSourceType.Manual,
