@@ -99,9 +99,18 @@ namespace WelroRex.Tests
         [Fact]
         public void SatisAnaliziTotalsTheSalesInvoiceLinesOfThePeriod()
         {
+            Invoice refund;   // a sales return is no sale
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                refund = ctx.invoices.Add(new Invoice { InvoiceNumber = "SIF-0001", InvoiceDate = DateTime.Today, InvoiceType = InvoiceType.SatisIade, FirmId = customerId, CompanyId = companyId, Status = true });
+                ctx.SaveChanges();
+                ctx.invoiceDetails.Add(new InvoiceDetail { InvoiceId = refund.ID, LineNr = 1, ItemType = 1, Quantity = 1, UnitPrice = 50, VatRate = 10 });
+                ctx.SaveChanges();
+            }
             using (var wizard = OpenReport(new ReportWizardForm("SatisAnalizi")))
             {
                 Dialogs(new List<string>(), d => false, () => Generate(wizard));
+                db.Scalar($"DELETE FROM [Bravatix_InvoiceDetails] WHERE [InvoiceId] = {refund.ID}; DELETE FROM [Bravatix_Invoices] WHERE [ID] = {refund.ID}");
                 var row = Assert.Single(Rows(wizard));
                 Assert.Equal(1, Convert.ToInt32(row["InvoiceCount"]));
                 Assert.Equal(3m, Convert.ToDecimal(row["TotalQuantity"]));
@@ -114,9 +123,12 @@ namespace WelroRex.Tests
         [Fact]
         public void KdvRaporuSplitsSalesAndPurchaseVatByRate()
         {
+            // the sale made at ten o'clock today, as the invoice screen stamps it: the report up to today counts it
+            db.Scalar("UPDATE [Bravatix_Invoices] SET [InvoiceDate] = DATEADD(HOUR, 10, [InvoiceDate]) WHERE [InvoiceNumber] = 'SF-0001'");
             using (var wizard = OpenReport(new ReportWizardForm("KdvRaporu")))
             {
                 Dialogs(new List<string>(), d => false, () => Generate(wizard));
+                db.Scalar("UPDATE [Bravatix_Invoices] SET [InvoiceDate] = DATEADD(HOUR, -10, [InvoiceDate]) WHERE [InvoiceNumber] = 'SF-0001'");
                 var rows = Rows(wizard).ToDictionary(r => Convert.ToDecimal(r["VatRate"]));
                 Assert.Equal(new[] { 10m, 20m }, rows.Keys.OrderBy(k => k).ToArray());
                 Assert.Equal(50m, Convert.ToDecimal(rows[10m]["SalesBase"]));

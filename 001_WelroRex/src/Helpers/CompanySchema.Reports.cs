@@ -202,7 +202,7 @@ WHERE d.ItemType IN (1,2) AND 1=1";
 
             string filtersJson = @"[
 {""Key"":""StartDate"",""Label"":""Report.StartDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""YearStart"",""SqlCondition"":""AND i.InvoiceDate >= @StartDate""},
-{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate <= @EndDate""},
+{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate < DATEADD(DAY, 1, @EndDate)""},
 {""Key"":""WarehouseId"",""Label"":""Report.Warehouse"",""Type"":""SearchLookup"",""DataType"":""int"",""Required"":false,""SqlCondition"":""AND i.WarehouseId = @WarehouseId"",""LookupSource"":{""Sql"":""SELECT ID, Name FROM Bravatix_Warehouses WHERE IsActive=1 ORDER BY Name"",""DisplayMember"":""Name"",""ValueMember"":""ID"",""DataScopeFilter"":""Warehouse""}}
 ]";
 
@@ -299,13 +299,13 @@ INNER JOIN Bravatix_Invoices i ON d.InvoiceId = i.ID
 LEFT JOIN Bravatix_Firms f ON i.FirmId = f.ID
 LEFT JOIN Bravatix_Products p ON d.ProductId = p.ID
 LEFT JOIN Bravatix_Services sv ON d.ServiceId = sv.ID
-WHERE i.InvoiceType IN (1,2) AND d.ItemType IN (1,2) AND 1=1
+WHERE i.InvoiceType IN (1) AND d.ItemType IN (1,2) AND 1=1
 GROUP BY {GROUP_BY}
 ORDER BY {GROUP_ORDER}";
 
             string filtersJson = @"[
 {""Key"":""StartDate"",""Label"":""Report.StartDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""YearStart"",""SqlCondition"":""AND i.InvoiceDate >= @StartDate""},
-{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate <= @EndDate""},
+{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate < DATEADD(DAY, 1, @EndDate)""},
 {""Key"":""GroupBy"",""Label"":""Report.GroupBy"",""Type"":""ComboBox"",""DataType"":""int"",""Required"":false,""DefaultValue"":""0"",""ComboItems"":[""Report.GroupByPeriod"",""Report.GroupByCustomer"",""Report.GroupByProduct""],""TemplateReplacements"":[{""{GROUP_SELECT}"":""YEAR(i.InvoiceDate) AS GroupKey1, RIGHT('0'+CAST(MONTH(i.InvoiceDate) AS VARCHAR),2) AS GroupKey2"",""{GROUP_BY}"":""YEAR(i.InvoiceDate), MONTH(i.InvoiceDate)"",""{GROUP_ORDER}"":""YEAR(i.InvoiceDate), MONTH(i.InvoiceDate)""},{""{GROUP_SELECT}"":""f.Code AS GroupKey1, f.Definition AS GroupKey2"",""{GROUP_BY}"":""f.Code, f.Definition"",""{GROUP_ORDER}"":""SUM(d.Quantity * d.UnitPrice * (1 + d.VatRate / 100.0)) DESC""},{""{GROUP_SELECT}"":""ISNULL(p.Code,N'') AS GroupKey1, ISNULL(p.Name, sv.Name) AS GroupKey2"",""{GROUP_BY}"":""ISNULL(p.Code,N''), ISNULL(p.Name, sv.Name)"",""{GROUP_ORDER}"":""SUM(d.Quantity * d.UnitPrice * (1 + d.VatRate / 100.0)) DESC""}]},
 {""Key"":""WarehouseId"",""Label"":""Report.Warehouse"",""Type"":""SearchLookup"",""DataType"":""int"",""Required"":false,""SqlCondition"":""AND i.WarehouseId = @WarehouseId"",""LookupSource"":{""Sql"":""SELECT ID, Name FROM Bravatix_Warehouses WHERE IsActive=1 ORDER BY Name"",""DisplayMember"":""Name"",""ValueMember"":""ID"",""DataScopeFilter"":""Warehouse""}}
 ]";

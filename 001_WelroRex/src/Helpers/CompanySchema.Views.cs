@@ -139,7 +139,7 @@ ORDER BY MovementDate, SortOrder";
             string parametersJson = @"[
 {""Key"":""FirmId"",""Label"":""Report.CariEkstre.Firm"",""Type"":""SearchLookup"",""DataType"":""int"",""Required"":true,""SqlCondition"":"""",""LookupSource"":{""Sql"":""SELECT ID, Code, Definition FROM Bravatix_Firms WHERE Status=1 ORDER BY Definition"",""DisplayMember"":""Definition"",""ValueMember"":""ID"",""Columns"":[{""Field"":""Code"",""Caption"":""Entity.Firm.Code"",""Width"":80},{""Field"":""Definition"",""Caption"":""Entity.Firm.Definition"",""Width"":200}]}},
 {""Key"":""StartDate"",""Label"":""Report.StartDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""YearStart"",""SqlCondition"":""AND i.InvoiceDate >= @StartDate"",""SqlConditionAlt"":""AND c.IssueDate >= @StartDate;AND km.MovementDate >= @StartDate;AND bm.MovementDate >= @StartDate;AND ash.SlipDate >= @StartDate""},
-{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate <= @EndDate"",""SqlConditionAlt"":""AND c.IssueDate <= @EndDate;AND km.MovementDate <= @EndDate;AND bm.MovementDate <= @EndDate;AND ash.SlipDate <= @EndDate""}
+{""Key"":""EndDate"",""Label"":""Report.EndDate"",""Type"":""DateEdit"",""DataType"":""datetime"",""Required"":false,""DefaultValue"":""Today"",""SqlCondition"":""AND i.InvoiceDate < DATEADD(DAY, 1, @EndDate)"",""SqlConditionAlt"":""AND c.IssueDate < DATEADD(DAY, 1, @EndDate);AND km.MovementDate < DATEADD(DAY, 1, @EndDate);AND bm.MovementDate < DATEADD(DAY, 1, @EndDate);AND ash.SlipDate < DATEADD(DAY, 1, @EndDate)""}
 ]";
 
             string columnsJson = @"[
