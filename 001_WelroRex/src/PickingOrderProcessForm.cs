@@ -340,6 +340,7 @@ namespace WelroRex
                         ID = l.ID,
                         LineNo = l.LineNo,
                         ProductId = l.ProductId,
+                        VariantId = l.VariantId,
                         ProductCode = product?.Code ?? "",
                         ProductName = product?.Name ?? "",
                         RequestedQty = l.RequestedQty,
@@ -681,6 +682,7 @@ namespace WelroRex
             {
                 LineNo = row.LineNo,
                 ProductId = row.ProductId,
+                VariantId = row.VariantId,
                 RequestedQty = row.RequestedQty,
                 PickedQty = row.PickedQty,
                 SourceLocationId = row.SourceLocationId,
@@ -726,6 +728,7 @@ namespace WelroRex
             public int ID { get; set; }
             public int LineNo { get; set; }
             public int ProductId { get; set; }
+            public int? VariantId { get; set; }
             public string ProductCode { get; set; }
             public string ProductName { get; set; }
             public decimal RequestedQty { get; set; }

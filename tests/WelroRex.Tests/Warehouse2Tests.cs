@@ -540,6 +540,41 @@ namespace WelroRex.Tests
         }
 
         [Fact]
+        public void PickingOrderFromAnOrderKeepsTheLinesVariantWhenTheDraftIsSaved()
+        {
+            int companyId = SignInToANewCompany();
+            int main = AddWarehouse(companyId, "A" + companyId, "Merkez " + companyId);
+            var sucuk = AddProduct(companyId, "SC" + companyId, "Sucuk " + companyId);
+            int variantId, orderId;
+            using (var ctx = new SuiteDbContext(db.ConnectionString))
+            {
+                var variant = ctx.productVariants.Add(new ProductVariant { ProductId = sucuk.ID, ValueCombination = "", Code = "SC-A" + companyId, IsActive = true, CreatedDate = DateTime.Now });
+                var order = ctx.orders.Add(new Order { OrderNumber = "S" + companyId, OrderDate = DateTime.Today, DocumentType = DocumentType.Satis, CompanyId = companyId, WarehouseId = main, Status = OrderStatus.Approved, CreateDate = DateTime.Now });
+                ctx.SaveChanges();
+                ctx.orderDetails.Add(new OrderDetail { OrderId = order.ID, LineNr = 1, ItemType = 1, ProductId = sucuk.ID, VariantId = variant.ID, Quantity = 2m, UnitPrice = 10m });
+                ctx.SaveChanges();
+                variantId = variant.ID;
+                orderId = order.ID;
+            }
+            new PickingOrderService(db.ConnectionString).CreateFromOrder(orderId, "tester");
+            var messages = new List<string>();
+            using (var list = OpenList(new PickingOrderListForm()))
+            {
+                var view = MainView(list);
+                Pump(() => view.RowCount == 1);
+                Dialogs(messages, dialog =>
+                {
+                    if (!(dialog is PickingOrderProcessForm order)) return false;
+                    GridInput.Type(Field<GridView>(order, "gridView"), 0, "RequestedQty", "3");
+                    Field<SimpleButton>(order, "btnKaydet").PerformClick();
+                    return true;
+                }, () => Click(list, "btnEdit"));
+            }
+            Assert.Equal(3m, db.Scalar("SELECT [RequestedQty] FROM [Bravatix_PickingOrderLines] WHERE [ProductId] = @p0", sucuk.ID));
+            Assert.Equal(variantId, db.Scalar("SELECT [VariantId] FROM [Bravatix_PickingOrderLines] WHERE [ProductId] = @p0", sucuk.ID));
+        }
+
+        [Fact]
         public void PutAwayOrderPlacesTheGoodsOnAShelfLocation()
         {
             int companyId = SignIn();
